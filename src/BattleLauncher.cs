@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class BattleLauncher : MonoBehaviour
+{
+    void Start()
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no behaviour; both callbacks are empty.
+/// </summary>
+public class CreditContainer : MonoBehaviour 
+{
+	void Start () 
+    {
+	}
+	
+	void Update () 
+    {
+	}
+}

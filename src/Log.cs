@@ -1,0 +1,41 @@
+using UnityEngine;
+
+/// <summary>
+/// Each method prints only when ConfigGame's LogLevel compares at or above that method's level.
+/// </summary>
+public static class Log
+{
+
+    public static void Error(string message)
+    {
+        if (ConfigGame.instance.LogLevel >= ConfigGame.LogEnum.ERROR)
+        {
+            Debug.LogError(message);
+        }
+    }
+
+    public static void Warning(string message)
+    {
+        if (ConfigGame.instance.LogLevel >= ConfigGame.LogEnum.WARNING)
+        {
+            Debug.LogWarning(message);
+        }
+    }
+
+    public static void Info(string message)
+    {
+        if (ConfigGame.instance.LogLevel >= ConfigGame.LogEnum.INFO)
+        {
+            // Info and Test both use Debug.Log, so the prefix tells them apart.
+            Debug.Log("Info: " + message);
+        }
+    }
+
+    public static void Test(string message)
+    {
+        if(ConfigGame.instance.LogLevel >= ConfigGame.LogEnum.TEST)
+        {
+            Debug.Log("Test: " + message);
+        }
+    }
+}

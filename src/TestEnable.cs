@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TestEnable : MonoBehaviour {
+	void OnEnable () {
+    Debug.Break();
+	}
+}
