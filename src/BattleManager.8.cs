@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SimpleJSON;
 using CielaSpike;
-using CodeStage.AdvancedFPSCounter;
-using CodeStage.AdvancedFPSCounter.CountersData;
-using CodeStage.AdvancedFPSCounter.Labels;
 
 public partial class BattleManager : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using SimpleJSON;
-using HighlightingSystem;
 
 public partial class BattleManager : MonoBehaviour {
 

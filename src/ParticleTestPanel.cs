@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using ExitGames.Client.Photon;
 using System;
 
 public class ParticleTestPanel : MonoBehaviour {

@@ -1,0 +1,93 @@
+using UnityEngine;
+
+/// <summary>
+/// The splash screen's login. A player who registered before logs in again at once with the
+/// same login type; a new player picks guest, Facebook or the game account.
+/// </summary>
+public class LoginPanel : MonoBehaviour
+{
+    public static LoginPanel instance;
+
+    public GameObject Container;
+    public UIInput GuestNameInput;
+
+    void Awake()
+    {
+        instance = this;
+    }
+
+    void Start()
+    {
+        if (ConfigGame.instance.RegisterTime != "0" && PlayerPrefs.GetString("LoginType") != string.Empty)
+        {
+            if (PlayerPrefs.GetString("LoginType") == "facebook")
+            {
+                GameManager.instance.FBUID = PlayerPrefs.GetString("fbuid");
+                GameManager.instance.FBAccessToken = PlayerPrefs.GetString("fbAccessToken");
+            }
+            Login();
+        }
+        else
+        {
+            Utils.Show(Container);
+        }
+    }
+
+    public void GuestButton()
+    {
+        SoundManager.SFX.Play(SoundManager.SFX.OK);
+        ConfigGame.instance.LoginType = "guest";
+        GameManager.instance.GuestName = GuestNameInput.value;
+        Login();
+    }
+
+    public void FacebookButton()
+    {
+        SoundManager.SFX.Play(SoundManager.SFX.OK);
+        LoadingPanel.instance.ShowSmall();
+        Utils.FacebookInit(() =>
+        {
+            Facebook.Unity.FB.LogInWithReadPermissions(ConfigGame.FacebookScope, delegate(Facebook.Unity.ILoginResult result)
+            {
+                if (result.Cancelled || !string.IsNullOrEmpty(result.Error))
+                {
+                    LoadingPanel.instance.Hide();
+                    MessageBoxPanel.instance.Show(Localization.Get("facebook_login_cancelled"));
+                    return;
+                }
+                GameManager.instance.FBUID = result.AccessToken.UserId;
+                GameManager.instance.FBAccessToken = result.AccessToken.TokenString;
+                // LoginType's setter refuses "facebook", so the key is written directly.
+                PlayerPrefs.SetString("LoginType", "facebook");
+                Login();
+            });
+        });
+    }
+
+    public void MGameButton()
+    {
+        SoundManager.SFX.Play(SoundManager.SFX.OK);
+        SelneTixSDK.Login();
+    }
+
+    /// <summary>
+    /// The game account's login came back.
+    /// </summary>
+    public void OnLogin(string userID, string name, string token)
+    {
+        ConfigGame.instance.LoginType = "mgame";
+        Login();
+    }
+
+    private void Login()
+    {
+        Utils.Hide(Container);
+        LoadingPanel.instance.ShowSmall();
+        GameManager.instance.Register();
+    }
+
+    void OnDestroy()
+    {
+        instance = null;
+    }
+}

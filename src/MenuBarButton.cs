@@ -1,0 +1,61 @@
+using UnityEngine;
+
+/// <summary>
+/// A button that opens a main page; its GameObject name picks the page. The map's village opens
+/// the town.
+/// </summary>
+public class MenuBarButton : MonoBehaviour
+{
+    float LastClickTime;
+
+    public void OnClick()
+    {
+        // A second tap while the first page is still opening is dropped.
+        if (Time.time - LastClickTime < 0.5f || !PageController.instance.PageLoaded)
+        {
+            return;
+        }
+        LastClickTime = Time.time;
+        SoundManager.SFX.Play(SoundManager.SFX.Menu);
+
+        switch (gameObject.name)
+        {
+            case "Home":
+                Navigation.instance.GoTo(Navigation.GamePage.Home);
+                GameManager.instance.LoadHomePanel();
+                break;
+            case "Quest":
+                Navigation.instance.GoTo(Navigation.GamePage.Quest);
+                GameManager.instance.LoadQuestPanel();
+                break;
+            case "Town":
+            case "Village":
+                Navigation.instance.GoTo(Navigation.GamePage.Town);
+                GameManager.instance.LoadTownPanel();
+                break;
+            case "Unit":
+                Navigation.instance.GoTo(Navigation.GamePage.Unit);
+                GameManager.instance.LoadUnitPanel();
+                break;
+            case "Summon":
+                Navigation.instance.GoTo(Navigation.GamePage.Summon);
+                GameManager.instance.LoadSummonPanel();
+                break;
+            case "Shop":
+                Navigation.instance.GoTo(Navigation.GamePage.Shop);
+                ShopPanel.instance.Show();
+                break;
+            case "Arena":
+                Navigation.instance.GoTo(Navigation.GamePage.Arena);
+                GameManager.instance.LoadArenaPanel();
+                break;
+            case "Vortex":
+                Navigation.instance.GoTo(Navigation.GamePage.Vortex);
+                GameManager.instance.LoadVortextPanel();
+                break;
+            default:
+                Debug.LogWarning("MenuBarButton without a page: " + gameObject.name);
+                break;
+        }
+    }
+}

@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The navigation bar above the main pages: the title of the current page, its back and close
+/// buttons. GoTo records each step into a page so that Back returns through them; pages with
+/// their own back handling (quest, vortex, menu) get the back button themselves.
+/// </summary>
+public class Navigation : MonoBehaviour
+{
+    public enum GamePage
+    {
+        Home,
+        Quest,
+        Town,
+        Unit,
+        Summon,
+        Shop,
+        Menu,
+        Gift,
+        Friend,
+        Arena,
+        Vortex,
+        UserInfo
+    }
+
+    public static Navigation instance;
+
+    public GameObject Container;
+    public UILabel Label;
+    public UIPanel panel;
+
+    [HideInInspector]
+    public GamePage Current = GamePage.Home;
+    [HideInInspector]
+    public BetterList<MenuPanel.MenuState> MenuBuffer;
+
+    /// <summary>
+    /// Pages the player went through, the latest last.
+    /// </summary>
+    private List<GamePage> History = new List<GamePage>();
+    private bool isOverRideUnitBuffer = true;
+
+    void Awake()
+    {
+        instance = this;
+    }
+
+    /// <summary>
+    /// Records a step inside the current page.
+    /// </summary>
+    public void GoTo()
+    {
+        History.Add(Current);
+    }
+
+    public void GoTo(GamePage page)
+    {
+        // Coming back to the unit page keeps its steps unless they are to be overridden.
+        if (page == GamePage.Unit && Current == GamePage.Unit && !isOverRideUnitBuffer)
+        {
+            isOverRideUnitBuffer = true;
+            return;
+        }
+        if (page != Current)
+        {
+            History.Add(Current);
+        }
+        Current = page;
+    }
+
+    public void OverRideUnitBuffer(bool isOverRide)
+    {
+        isOverRideUnitBuffer = isOverRide;
+    }
+
+    public void setLabel()
+    {
+        setLabel(NavText());
+    }
+
+    public void setLabel(string text)
+    {
+        Label.text = text;
+    }
+
+    private string NavText()
+    {
+        switch (Current)
+        {
+            case GamePage.Quest:
+                return QuestPanel.instance ? QuestPanel.instance.NavText : string.Empty;
+            case GamePage.Unit:
+                return UnitPanel.instance ? UnitPanel.instance.NavText : string.Empty;
+            case GamePage.Summon:
+                return SummonPanel.instance ? SummonPanel.instance.NavText : string.Empty;
+            case GamePage.Shop:
+                return ShopPanel.instance ? ShopPanel.instance.NavText : string.Empty;
+            case GamePage.Menu:
+                return MenuPanel.instance ? MenuPanel.instance.NavText : string.Empty;
+            case GamePage.Gift:
+                return GiftPanel.instance ? GiftPanel.instance.NavText : string.Empty;
+            case GamePage.Friend:
+                return FriendPanel.instance ? FriendPanel.instance.NavText : string.Empty;
+            case GamePage.Vortex:
+                return VortexPanel.instance ? VortexPanel.instance.NavText : string.Empty;
+            default:
+                return Localization.Get(Current.ToString().ToLower());
+        }
+    }
+
+    public void Show()
+    {
+        Utils.Show(Container);
+        TweenAlpha.Begin(Container, 0f, 1f);
+    }
+
+    public void Hide()
+    {
+        Utils.Hide(Container);
+    }
+
+    /// <summary>
+    /// Shows the bar above a panel drawn at the given depth.
+    /// </summary>
+    public void ShowOver(int depth)
+    {
+        panel.depth = depth + 1;
+        Show();
+    }
+
+    /// <summary>
+    /// Keeps the bar drawn in front of a newly opened page.
+    /// </summary>
+    public void BringToFront(UIPanel page)
+    {
+        panel.depth = Mathf.Max(panel.depth, page.depth + 1);
+    }
+
+    /// <summary>
+    /// The back button: the page's own handler where it has one, else one recorded step back,
+    /// else the page closes.
+    /// </summary>
+    public void BackButton()
+    {
+        SoundManager.SFX.Play(SoundManager.SFX.Cancel, false);
+        switch (Current)
+        {
+            case GamePage.Quest:
+                if (QuestPanel.instance)
+                {
+                    QuestPanel.instance.NavBackButton(this);
+                    return;
+                }
+                break;
+            case GamePage.Vortex:
+                if (VortexPanel.instance)
+                {
+                    VortexPanel.instance.NavBackButton();
+                    return;
+                }
+                break;
+            case GamePage.Menu:
+                if (MenuPanel.instance)
+                {
+                    MenuPanel.instance.NavBackButton();
+                    return;
+                }
+                break;
+        }
+        if (History.Count > 0)
+        {
+            Current = History[History.Count - 1];
+            History.RemoveAt(History.Count - 1);
+            setLabel();
+        }
+        else
+        {
+            CloseButton();
+        }
+    }
+
+    /// <summary>
+    /// Leaves the current page for the home page.
+    /// </summary>
+    public void CloseButton()
+    {
+        History.Clear();
+        MenuBuffer = null;
+        Current = GamePage.Home;
+        Hide();
+        GameManager.instance.LoadHomePanel();
+    }
+
+    [Obsolete("Use BackButton or CloseButton")]
+    public void Close(bool isBack)
+    {
+        if (isBack)
+        {
+            BackButton();
+        }
+        else
+        {
+            CloseButton();
+        }
+    }
+
+    void OnDestroy()
+    {
+        instance = null;
+    }
+}

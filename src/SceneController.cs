@@ -1,0 +1,114 @@
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Loads scenes behind the black cover. On entering "Main" it opens the page the player comes
+/// back to: the quest map after a quest, the vortex after an event, the arena after an arena
+/// fight, the home page otherwise.
+/// </summary>
+public class SceneController : MonoBehaviour
+{
+    public static SceneController instance;
+
+    private int pauseCount = 0;
+
+    public bool isPaused
+    {
+        get { return pauseCount > 0; }
+    }
+
+    void Awake()
+    {
+        if (instance != null && instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        instance = this;
+        DontDestroyOnLoad(gameObject);
+    }
+
+    public void LoadLevel(string name)
+    {
+        LoadLevel(name, null);
+    }
+
+    public void LoadLevel(string name, string from)
+    {
+        StartCoroutine(_loadLevel(name, from));
+    }
+
+    private IEnumerator _loadLevel(string name, string from)
+    {
+        if (LoadingPanel.instance)
+        {
+            LoadingPanel.instance.ShowBlackBlock();
+        }
+        pauseCount = 0;
+        AsyncOperation async = Application.LoadLevelAsync(name);
+        while (!async.isDone)
+        {
+            yield return null;
+        }
+        // One frame lets the new scene's objects wake and start.
+        yield return null;
+
+        if (name == "Main")
+        {
+            OpenMainPage(from);
+        }
+        else if (LoadingPanel.instance)
+        {
+            LoadingPanel.instance.Hide();
+        }
+    }
+
+    private void OpenMainPage(string from)
+    {
+        switch (from == null ? string.Empty : from.ToLower())
+        {
+            case "quest":
+            case "unit_quest":
+                GameManager.instance.LoadQuestPanel();
+                break;
+            case "event":
+            case "event_sp":
+            case "event_damage_contest":
+                GameManager.instance.LoadVortextPanel();
+                break;
+            case "arena":
+                GameManager.instance.LoadArenaPanel();
+                break;
+            default:
+                GameManager.instance.LoadHomePanel();
+                break;
+        }
+    }
+
+    public string CurrentSceneNameGet()
+    {
+        return Application.loadedLevelName;
+    }
+
+    /// <summary>
+    /// Marks the scene paused while a full-screen panel (level up, new unit) covers it; each Pause
+    /// needs its Resume.
+    /// </summary>
+    public void Pause()
+    {
+        pauseCount++;
+    }
+
+    public void Resume()
+    {
+        pauseCount = Mathf.Max(0, pauseCount - 1);
+    }
+
+    void OnDestroy()
+    {
+        if (instance == this)
+        {
+            instance = null;
+        }
+    }
+}

@@ -1,0 +1,62 @@
+// Stand-in for Unity's engine: Debug, one line on standard output for each message, with its level;
+// Application.logMessageReceived hears each.
+using System;
+
+namespace UnityEngine
+{
+	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+	public static class Debug
+	{
+		static readonly object sLock = new object();
+
+		public static bool isDebugBuild { get { return true; } }
+		public static bool developerConsoleVisible { get; set; }
+
+		internal static void Write(LogType type, string message, string stackTrace)
+		{
+			string line = (message ?? "Null").Replace("\r\n", "\n").Replace("\n", "\\n");
+			lock (sLock)
+			{
+				Console.Out.WriteLine("[" + type + "] " + line);
+				Console.Out.Flush();
+			}
+			Application.Raise(message ?? "Null", stackTrace ?? string.Empty, type);
+		}
+
+		// The stack is only taken where someone listens: it is slow to take.
+		static string Trace() { return Application.HasLogHandlers ? Environment.StackTrace : string.Empty; }
+
+		static string Str(object message) { return message == null ? "Null" : message.ToString(); }
+
+		public static void Log(object message) { Write(LogType.Log, Str(message), Trace()); }
+		public static void Log(object message, Object context) { Log(message); }
+		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+		public static void LogFormat(Object context, string format, params object[] args) { Log(string.Format(format, args)); }
+		public static void LogWarning(object message) { Write(LogType.Warning, Str(message), Trace()); }
+		public static void LogWarning(object message, Object context) { LogWarning(message); }
+		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+		public static void LogError(object message) { Write(LogType.Error, Str(message), Trace()); }
+		public static void LogError(object message, Object context) { LogError(message); }
+		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+		public static void LogException(Exception exception) { LogException(exception, null); }
+
+		public static void LogException(Exception exception, Object context)
+		{
+			if (exception == null) { Write(LogType.Exception, "NullReferenceException", string.Empty); return; }
+			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
+		}
+
+		public static void LogAssertion(object message) { Write(LogType.Assert, Str(message), Trace()); }
+
+		public static void Assert(bool condition) { if (!condition) LogAssertion("Assertion failed"); }
+		public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
+
+		public static void Break() { }
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+		public static void DrawRay(Vector3 start, Vector3 dir) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+	}
+}

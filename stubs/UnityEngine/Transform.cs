@@ -1,0 +1,222 @@
+// Stand-in for Unity's engine: Transform, the hierarchy (parent, ordered children, Find by path) and
+// local/world position, rotation and scale computed for real.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum Space { World = 0, Self = 1 }
+
+	public class Transform : Component, IEnumerable
+	{
+		internal Transform mParent;
+		internal readonly List<Transform> mChildren = new List<Transform>();
+
+		Vector3 mLocalPosition = Vector3.zero;
+		Quaternion mLocalRotation = Quaternion.identity;
+		Vector3 mLocalScale = Vector3.one;
+
+		public bool hasChanged;
+
+		internal Transform() { }
+
+		public Vector3 localPosition { get { return mLocalPosition; } set { mLocalPosition = value; hasChanged = true; } }
+		public Quaternion localRotation { get { return mLocalRotation; } set { mLocalRotation = value; hasChanged = true; } }
+		public Vector3 localScale { get { return mLocalScale; } set { mLocalScale = value; hasChanged = true; } }
+		public Vector3 localEulerAngles { get { return mLocalRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
+
+		public Vector3 position
+		{
+			get { return mParent == null ? mLocalPosition : mParent.TransformPoint(mLocalPosition); }
+			set { localPosition = mParent == null ? value : mParent.InverseTransformPoint(value); }
+		}
+
+		public Quaternion rotation
+		{
+			get { return mParent == null ? mLocalRotation : mParent.rotation * mLocalRotation; }
+			set { localRotation = mParent == null ? value : Quaternion.Inverse(mParent.rotation) * value; }
+		}
+
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+
+		public Vector3 lossyScale
+		{
+			get { return mParent == null ? mLocalScale : Vector3.Scale(mParent.lossyScale, mLocalScale); }
+		}
+
+		public Vector3 right { get { return rotation * Vector3.right; } }
+		public Vector3 up { get { return rotation * Vector3.up; } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
+
+		public Vector3 TransformPoint(Vector3 p)
+		{
+			Vector3 local = mLocalPosition + mLocalRotation * Vector3.Scale(mLocalScale, p);
+			return mParent == null ? local : mParent.TransformPoint(local);
+		}
+
+		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
+
+		public Vector3 InverseTransformPoint(Vector3 p)
+		{
+			Vector3 local = mParent == null ? p : mParent.InverseTransformPoint(p);
+			Vector3 v = Quaternion.Inverse(mLocalRotation) * (local - mLocalPosition);
+			return new Vector3(Div(v.x, mLocalScale.x), Div(v.y, mLocalScale.y), Div(v.z, mLocalScale.z));
+		}
+
+		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
+
+		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+
+		public Vector3 TransformVector(Vector3 v)
+		{
+			Vector3 local = mLocalRotation * Vector3.Scale(mLocalScale, v);
+			return mParent == null ? local : mParent.TransformVector(local);
+		}
+
+		public Vector3 InverseTransformVector(Vector3 v)
+		{
+			Vector3 local = mParent == null ? v : mParent.InverseTransformVector(v);
+			Vector3 r = Quaternion.Inverse(mLocalRotation) * local;
+			return new Vector3(Div(r.x, mLocalScale.x), Div(r.y, mLocalScale.y), Div(r.z, mLocalScale.z));
+		}
+
+		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
+
+		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
+		public void Translate(Vector3 translation, Space relativeTo)
+		{
+			if (relativeTo == Space.World) position += translation;
+			else position += TransformDirection(translation);
+		}
+		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
+		public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
+
+		public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
+		public void Rotate(Vector3 eulers, Space relativeTo)
+		{
+			Quaternion q = Quaternion.Euler(eulers);
+			if (relativeTo == Space.Self) localRotation = mLocalRotation * q;
+			else rotation = q * rotation;
+		}
+		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+		public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
+		public void Rotate(Vector3 axis, float angle) { localRotation = mLocalRotation * Quaternion.AngleAxis(angle, axis); }
+
+		// Hierarchy
+
+		public Transform parent
+		{
+			get { return mParent; }
+			set { SetParent(value, true); }
+		}
+
+		public Transform root
+		{
+			get { Transform t = this; while (t.mParent != null) t = t.mParent; return t; }
+		}
+
+		public int childCount { get { return mChildren.Count; } }
+
+		public Transform GetChild(int index) { return mChildren[index]; }
+
+		public IEnumerator GetEnumerator() { return new List<Transform>(mChildren).GetEnumerator(); }
+
+		public void SetParent(Transform p) { SetParent(p, true); }
+
+		public void SetParent(Transform p, bool worldPositionStays)
+		{
+			if (ReferenceEquals(p, mParent)) return;
+			for (Transform t = p; t != null; t = t.mParent)
+				if (ReferenceEquals(t, this)) return;
+			Vector3 wp = position;
+			Quaternion wr = rotation;
+			Vector3 ws = lossyScale;
+			Lifecycle.Reparent(this, p);
+			if (worldPositionStays)
+			{
+				position = wp;
+				rotation = wr;
+				Vector3 ps = mParent == null ? Vector3.one : mParent.lossyScale;
+				localScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
+			}
+		}
+
+		internal void RemoveChildLink(Transform child) { mChildren.Remove(child); }
+
+		public int GetSiblingIndex()
+		{
+			if (mParent != null) return mParent.mChildren.IndexOf(this);
+			return EngineHost.sRoots.IndexOf(mGameObject);
+		}
+
+		public void SetSiblingIndex(int index)
+		{
+			if (mParent != null) Move(mParent.mChildren, this, index);
+			else if (EngineHost.sRoots.Contains(mGameObject)) Move(EngineHost.sRoots, mGameObject, index);
+		}
+
+		static void Move<T>(List<T> list, T item, int index)
+		{
+			list.Remove(item);
+			if (index < 0) index = 0;
+			if (index > list.Count) index = list.Count;
+			list.Insert(index, item);
+		}
+
+		public void SetAsFirstSibling() { SetSiblingIndex(0); }
+		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+
+		public void DetachChildren()
+		{
+			foreach (Transform c in new List<Transform>(mChildren)) c.SetParent(null);
+		}
+
+		public bool IsChildOf(Transform p)
+		{
+			for (Transform t = this; t != null; t = t.mParent)
+				if (ReferenceEquals(t, p)) return true;
+			return false;
+		}
+
+		// A child by path ("a/b/c"), inactive ones included.
+		public Transform Find(string path)
+		{
+			if (path == null) return null;
+			Transform cur = this;
+			foreach (string part in path.Split('/'))
+			{
+				if (part.Length == 0) continue;
+				Transform next = null;
+				foreach (Transform c in cur.mChildren)
+					if (!c.mGameObject.mDestroyed && c.mGameObject.name == part) { next = c; break; }
+				if (next == null) return null;
+				cur = next;
+			}
+			return cur;
+		}
+
+		public Transform FindChild(string path) { return Find(path); }
+
+		public void LookAt(Transform target) { if (target != null) LookAt(target.position); }
+		public void LookAt(Vector3 worldPosition)
+		{
+			Vector3 d = (worldPosition - position).normalized;
+			if (d == Vector3.zero) return;
+			float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
+			float pitch = -Mathf.Asin(d.y) * Mathf.Rad2Deg;
+			rotation = Quaternion.Euler(pitch, yaw, 0f);
+		}
+	}
+
+	public class RectTransform : Transform
+	{
+		public Vector2 anchoredPosition;
+		public Vector2 sizeDelta;
+		public Vector2 anchorMin;
+		public Vector2 anchorMax;
+		public Vector2 pivot = new Vector2(0.5f, 0.5f);
+		public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
+	}
+}

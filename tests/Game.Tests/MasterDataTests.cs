@@ -1,0 +1,237 @@
+using System;
+using System.IO;
+using System.Linq;
+using GlobalEnum;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The master tables of the game-server stand-in's data (stubs/GameServer/data), parsed into the
+	// structs GameManager._initDB and InitLoad build, and the rules those structs and their callers
+	// hold.
+	public class MasterDataTests
+	{
+		static string DataDir()
+		{
+			DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+			while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "stubs", "GameServer", "data")))
+			{
+				dir = dir.Parent;
+			}
+			Assert.NotNull(dir);
+			return Path.Combine(dir.FullName, "stubs", "GameServer", "data");
+		}
+
+		static JSONNode Table(string name)
+		{
+			return JSON.Parse(File.ReadAllText(Path.Combine(DataDir(), name + ".json")));
+		}
+
+		// A GameManager holding every table, as _initDB and InitLoad leave it. Its object stays
+		// inactive so that Awake (push notifications, DontDestroyOnLoad) does not run.
+		static GameManager Load()
+		{
+			GameObject go = new GameObject("GameManager");
+			go.SetActive(false);
+			GameManager gm = go.AddComponent<GameManager>();
+			GameManager.instance = gm;
+			gm.QuestMode = QuestMode.NORMAL;
+			gm.ActData = new ActStruct(Table("act"));
+			gm.BossData = new BossStruct(Table("boss"));
+			gm.FamilyData = new FamilyStruct(Table("family"));
+			gm.UnitData = new UnitStruct(Table("unit"));
+			gm.ItemData = new ItemStruct(Table("item"));
+			gm.JobData = new JobStruct(Table("job"));
+			gm.RaceData = new RaceStruct(Table("race"));
+			gm.FairyData = new FairyStruct(Table("fairy"));
+			gm.FairyGiftData = new FairyGiftStruct(Table("fairygift"));
+			gm.DungeonData = new DungeonStruct(Table("dungeon"));
+			gm.ShopData = new ShopStruct(Table("shop"));
+			gm.PearlShopData = new PearlShopStruct(Table("pearl_shop"));
+			gm.DungeonGroupData = new DungeonGroupStruct(Table("dungeon_group"));
+			gm.EventGroupData = new EventGroupStruct(Table("event_group"), Table("lunar_event"));
+			gm.FreeGiftData = new FreeGiftStruct(Table("freegift"));
+			gm.ArenaShopData = new ArenaShopStruct(Table("arena_shop"));
+			gm.GameData = new GameStruct(Table("config"));
+			return gm;
+		}
+
+		[Fact]
+		public void DungeonStructGet_InHardModeTakesTheGroupsHardEntryWithTheHardPartners()
+		{
+			GameManager gm = Load();
+			gm.QuestMode = QuestMode.HARD;
+
+			DungeonData hard = gm.DungeonData.get(1);
+			Assert.Equal(6, hard.AP);
+			Assert.Equal(1, hard.DungeonGroupID);
+			Assert.Equal(20, hard.NPC[0].Level);
+
+			DungeonData forced = gm.DungeonData.get(1, true);
+			Assert.Equal(3, forced.AP);
+			Assert.Equal(5, forced.NPC[0].Level);
+
+			Assert.Throws<UnityException>(() => gm.DungeonData.get(99));
+		}
+
+		[Fact]
+		public void DungeonGroup_LeavesOutThePlaceholderRows()
+		{
+			DungeonGroupData group = Load().DungeonGroupData.get(1);
+			Assert.False(group.DungeonData.ContainsKey("4"));
+			Assert.Equal(1, group.firstDungeonID);
+			Assert.Equal(3, group.lastDungeonID);
+		}
+
+		[Fact]
+		public void BossData_RefDataIsTheUnitOfTheBoss()
+		{
+			BossData boss = Load().BossData.get(1);
+			Assert.Equal("Golem", boss.RefData.Name);
+			Assert.Equal(Element.NATURE, boss.RefData.Element);
+			Assert.Equal(UnitHeight.L, boss.Height);
+		}
+
+		[Fact]
+		public void Family_GivesTheEvolutionOfAUnit()
+		{
+			GameManager gm = Load();
+			Assert.Equal(1, gm.FamilyData.getID("ROLLO"));
+			Assert.Equal(1, gm.UnitData.get(2).Family.FirstForm.ID);
+			Assert.Equal(2, gm.UnitData.get(1).EvolveTo);
+			// The last form and a unit without a family do not evolve.
+			Assert.Null(gm.UnitData.get(2).EvolveTo);
+			Assert.Null(gm.UnitData.get(4).EvolveTo);
+		}
+
+		[Fact]
+		public void TotalEvoMaterial_AddsUpTheMaterialsNamingTheSameUnit()
+		{
+			GameManager gm = Load();
+			UnitData rollo = gm.UnitData.get(1);
+			Assert.Equal(2, rollo.TotalEvoMaterial[4]);
+			Assert.Equal(1, rollo.TotalEvoMaterial[3]);
+			Assert.Null(gm.UnitData.get(2).EvolveMaterial);
+
+			JobData swordman = gm.JobData.get(2);
+			Assert.Equal(2, swordman.TotalEvoMaterial[4]);
+			Assert.Equal(MaterialType.UNIT, swordman.Unlock[0].Type);
+			Assert.Equal("Enhancer", ((UnitData)swordman.Unlock[0].Data).Name);
+		}
+
+		[Fact]
+		public void StatCal_GrowsFromTheBaseToTheMaxInEqualStepsRoundedDown()
+		{
+			GameManager gm = Load();
+			UnitData rollo = gm.UnitData.get(1);
+			Assert.Equal(300, rollo.StatCal("hp", 1));
+			Assert.Equal(900, rollo.StatCal("hp", 30));
+			Assert.Equal(300 + 600 * 14 / 29, rollo.StatCal("hp", 15));
+
+			// A job adds the config's enhance bonus (5% a level): 300 at +2 gives 330.
+			JobData novice = gm.JobData.get(1);
+			Assert.Equal(330, novice.StatCal("atk", 1, 2));
+		}
+
+		[Fact]
+		public void ActiveSkillDescription_FillsTheValueAtTheSkillLevel()
+		{
+			UnitData rollo = Load().UnitData.get(1);
+			Assert.Equal("Deals 120% damage to one enemy", rollo.ActiveSkillDescription());
+			Assert.Equal("Deals 140% damage to one enemy", rollo.ActiveSkillDescription(3));
+			Assert.Equal("None", Load().UnitData.get(2).BondUnitSkill.Description);
+		}
+
+		[Fact]
+		public void Bonds_ResolveTheBondedFamilyAndWeapon()
+		{
+			GameManager gm = Load();
+			UnitData rollo = gm.UnitData.get(1);
+			Assert.True(rollo.BondUnit.HasValue);
+			Assert.Equal("Golem", rollo.BondUnit.Value.Name);
+			Assert.Equal("bronze_sword", rollo.BondWeapon.Codename);
+			Assert.False(gm.UnitData.get(3).BondUnit.HasValue);
+			Assert.Null(gm.UnitData.get(3).BondWeapon);
+		}
+
+		[Fact]
+		public void ItemStat_AddsTheEnhanceBonusOfTheTownConfig()
+		{
+			Load();
+			Item sword = new Item(JSON.Parse("{\"storage_id\":1,\"id\":3,\"name\":\"bronze sword\",\"type\":\"weapon\",\"count\":1,\"enhance_level\":1}"));
+			Assert.Equal(55, sword.Stat);
+			Item plain = new Item(JSON.Parse("{\"storage_id\":2,\"id\":3,\"name\":\"bronze sword\",\"type\":\"weapon\",\"count\":1,\"enhance_level\":0}"));
+			Assert.Equal(50, plain.Stat);
+			Assert.Equal("items_0.unity3d", sword.Data.BundleName);
+		}
+
+		[Fact]
+		public void TownConfig_KeysEnhanceSlotsByTheirPlaceInTheList()
+		{
+			ConfigTown town = Load().GameData.Town;
+			Assert.Equal(new[] { "2", "3", "4" }, town.EquipmentEnhanceConfig.Keys.ToArray());
+			Assert.Equal(new System.Collections.Generic.List<int> { 0, 10, 20, 35 }, town.EquipmentEnhanceBonusStat);
+			Assert.Equal(3, town.UpgradeCost.TownHall.Length);
+			Assert.Equal(1800, town.getRefillTime(2));
+		}
+
+		[Fact]
+		public void GameConfig_ExperienceArenaRanksAndQuestCosts()
+		{
+			GameManager gm = Load();
+			Assert.Equal(100, gm.GameData.ExpMaxGet(1));
+			Assert.Equal(4000, gm.GameData.ExpMaxGet(gm.GameData.ExpMaxLength));
+			Assert.Equal(1, gm.GameData.Arena.GetMMRrank(999));
+			Assert.Equal(3, gm.GameData.Arena.GetMMRrank(1500));
+			Assert.Equal("rank_border_0", gm.GameData.Arena.GetRankBorderSpriteName(9));
+			Assert.Equal(6, gm.GameData.Unit.UnitQuest["2"].AP);
+			Assert.Equal(30, gm.GameData.Unit.GetUnitQuestRestrict("2")["limit_cost"].AsInt);
+			Assert.Equal(0, gm.GameData.Unit.GetUnitQuestRestrict("1").Count);
+		}
+
+		[Fact]
+		public void Jobs_UnlockCostComesFromTheConfigByRarity()
+		{
+			GameManager gm = Load();
+			JobData swordman = gm.JobData.get(2);
+			Assert.Equal(5000, swordman.UnlockCost);
+			Assert.Equal("Swordwoman", swordman.JobName(Gender.FEMALE));
+			Assert.Equal("swordman_female", swordman.GetSpriteName(Gender.FEMALE));
+			Assert.Equal(1, swordman.Require[0].ID);
+			Assert.Null(gm.JobData.get(1).Require);
+		}
+
+		[Fact]
+		public void EventGroup_GivesTheNPCPartnersOfAnEvent()
+		{
+			EventGroupStruct events = Load().EventGroupData;
+			DungeonData.NPCPartner[] npc = events.getNPC(1, "sp", "102");
+			Assert.Equal(3, npc[0].ID);
+			Assert.True(npc[0].ForceNPC);
+			Assert.False(events.getNPC(1, "sp", "101")[0].ForceNPC);
+			Assert.Equal("Weekend Event", events.FindEventName(101));
+		}
+
+		[Fact]
+		public void Acts_AreKeyedByEpisodeAndChainToTheNext()
+		{
+			ActStruct acts = Load().ActData;
+			Assert.Equal("1-2", acts.ByID["1-1"].NextEpisode);
+			Assert.Equal(string.Empty, acts.ByID["1-2"].NextEpisode);
+			Assert.Equal(3, acts.ByID["1-2"].MinDungeonID);
+		}
+
+		[Fact]
+		public void Shops_ListTheirRowsInTheServersOrder()
+		{
+			GameManager gm = Load();
+			Assert.Equal(new[] { 1, 2, 3 }, gm.ShopData.List.Select(s => s.ID).ToArray());
+			PearlShopData ticket = gm.PearlShopData.List[1];
+			Assert.Equal("Summon Ticket", ticket.Name);
+			Assert.Equal(6, ticket.aReward["id"].AsInt);
+			Assert.Equal(GlobalEnum.ItemType.WEAPON, gm.ItemData.ByType(GlobalEnum.ItemType.WEAPON).Single().Type);
+		}
+	}
+}

@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GlobalEnum;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The new player of the game-server stand-in (stubs/GameServer/data/player.json) read into User
+	// as InitLoad does, and the rules the player's classes hold, seen through the first commit's
+	// callers (Profile's OUnit, ItemSet, the GlobalEnum extensions, GameManager's updates).
+	public class PlayerDataTests
+	{
+		static string DataDir()
+		{
+			DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+			while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "stubs", "GameServer", "data")))
+			{
+				dir = dir.Parent;
+			}
+			Assert.NotNull(dir);
+			return Path.Combine(dir.FullName, "stubs", "GameServer", "data");
+		}
+
+		static JSONNode Table(string name)
+		{
+			return JSON.Parse(File.ReadAllText(Path.Combine(DataDir(), name + ".json")));
+		}
+
+		// A GameManager with the master tables and the new player, on an inactive object so that
+		// Awake does not run.
+		static GameManager Load()
+		{
+			GameObject go = new GameObject("GameManager");
+			go.SetActive(false);
+			GameManager gm = go.AddComponent<GameManager>();
+			GameManager.instance = gm;
+			gm.QuestMode = QuestMode.NORMAL;
+			gm.FamilyData = new FamilyStruct(Table("family"));
+			gm.UnitData = new UnitStruct(Table("unit"));
+			gm.ItemData = new ItemStruct(Table("item"));
+			gm.JobData = new JobStruct(Table("job"));
+			gm.RaceData = new RaceStruct(Table("race"));
+			gm.DungeonData = new DungeonStruct(Table("dungeon"));
+			gm.DungeonGroupData = new DungeonGroupStruct(Table("dungeon_group"));
+			gm.EventGroupData = new EventGroupStruct(Table("event_group"), Table("lunar_event"));
+			gm.FreeGiftData = new FreeGiftStruct(Table("freegift"));
+			gm.GameData = new GameStruct(Table("config"));
+			gm.UserObj = new User(Table("player"));
+			return gm;
+		}
+
+		static JSONNode Update(string key, JSONNode value)
+		{
+			return new JSONArray() { new JSONClass() { { "key", key }, { "value", value } } };
+		}
+
+		[Fact]
+		public void CurrencyCountReadsThePlayersStardustAndZeny()
+		{
+			Load();
+
+			Assert.Equal(300, Currency.STARDUST.Count());
+			Assert.Equal(5000, Currency.ZENY.Count());
+		}
+
+		[Fact]
+		public void TeamCostAddsTheUnitsCostsAndChecksTheUsersMaxCost()
+		{
+			GameManager gm = Load();
+			OUnit units = gm.UserObj.OUnit;
+
+			// Team 1 holds Rollo (3), Golem (9) and Rollo King (6); the hero costs nothing.
+			Assert.Equal(18, units.CostOfTeam(1));
+			Assert.Equal("18", units.CurrentTeam.LabelCost);
+			Assert.False(units.HasOverCostTeam);
+
+			gm.UserObj.MaxCost = 17;
+			Assert.True(units.HasOverCostTeam);
+		}
+
+		[Fact]
+		public void TeamSlotsKeepTheirEmptyPlacesAndTheHero()
+		{
+			GameManager gm = Load();
+			OUnit units = gm.UserObj.OUnit;
+
+			Unit[] team = units.getTeamUnits(1);
+			Assert.Equal(7, team.Length);
+			Assert.Null(team[0]);
+			Assert.Equal(new[] { 1, 2, 3 }, team.Skip(1).Take(3).Select(u => u.StorageID).ToArray());
+			Assert.Equal(0, units.CurrentTeam.CharacterPosition);
+			// The hero leads team 1, so the leader skill is the current job's.
+			Assert.Equal(gm.JobData.get(2).LeaderSkill.Description, units.CurrentTeam.LeaderSkill);
+
+			Assert.Equal(new List<int> { 1, 2, 3 }, units.UnitsMounted);
+			Assert.True(units.mountedToTeam(3));
+			Assert.False(units.mountedToTeam(4));
+		}
+
+		[Fact]
+		public void UnitStatsAtLevelAddTheEnhanceBonus()
+		{
+			GameManager gm = Load();
+			Unit rollo = gm.UserObj.OUnit.Unit(1);
+
+			// +2 with a 5% step: the level 12 stat times 110%, rounded down.
+			int atk = Mathf.FloorToInt(gm.UnitData.get(1).StatCal("atk", 12) * 110f / 100f);
+			Assert.Equal(atk, rollo.ATK);
+			Assert.Equal("ATK: " + atk, rollo.LabelATK);
+			Assert.Equal(rollo.StatCal("hp", 13, 3) - rollo.HP, rollo.StatDiff("hp", 12, 2, 13, 3));
+			Assert.False(rollo.LevelMax);
+
+			List<Unit> byLevel = gm.UserObj.OUnit.SortBy(UnitSort.LEVEL);
+			Assert.Equal(new[] { 1, 2, 3, 4 }, byLevel.Select(u => u.StorageID).ToArray());
+		}
+
+		[Fact]
+		public void BagSlotTakesTheOwnedCountUpToTheItemsMaxEquip()
+		{
+			Load();
+
+			// Potions are held in two stacks, 5 and 2; a bag slot holds at most 3.
+			Assert.Equal(7, new UsableSlot(1).CountByID);
+			Assert.Equal(3, new UsableSlot(1).Count);
+			Assert.Equal(0, new UsableSlot(2).Count);
+		}
+
+		[Fact]
+		public void EquippedListStartsWithTheHerosWeaponAndArmor()
+		{
+			GameManager gm = Load();
+
+			Assert.Equal(new List<int> { 3, 4 }, gm.UserObj.OUnit.EquipedList);
+
+			gm.UserObj.Character.UnEquip(ItemType.WEAPON);
+			Assert.Equal(new List<int> { 4 }, gm.UserObj.OUnit.EquipedList);
+		}
+
+		[Fact]
+		public void CharacterUpdateReplacesTheJobsAndTheCurrentJob()
+		{
+			GameManager gm = Load();
+			Assert.Equal(8, gm.UserObj.Character.CurrentJob.Level);
+			Assert.Equal("swordman_male", gm.UserObj.Character.CodeName);
+
+			gm.UpdateGameData(Update("character", new JSONClass() {
+				{ "job_id", new JSONData(1) },
+				{ "job", JSON.Parse("{\"1\":{\"id\":1,\"level\":10,\"exp\":900,\"exp_max\":900,\"last_exp_max\":800,\"status\":\"unlocked\"}}") }
+			}), "test");
+
+			Character hero = gm.UserObj.Character;
+			Assert.Equal(1, hero.CurrentJobID);
+			Assert.Equal(10, hero.CurrentJob.Level);
+			Assert.True(hero.ReachLevelMax);
+			Assert.Equal("novice_male", hero.CodeName);
+			Assert.False(hero.Jobs.ContainsKey(2));
+		}
+
+		[Fact]
+		public void CraftNeedsEnoughOfEveryGivenItem()
+		{
+			GameManager gm = Load();
+			gm.TownObj = new Town(JSON.Parse("{\"town_hall\":{\"level\":1},\"a_formula\":[" +
+				"{\"id\":1,\"cost\":10,\"get\":{\"type\":\"item\",\"id\":3,\"count\":1},\"give\":[{\"type\":\"item\",\"id\":2,\"count\":12}]}," +
+				"{\"id\":2,\"cost\":10,\"get\":{\"type\":\"item\",\"id\":3,\"count\":1},\"give\":[{\"type\":\"item\",\"id\":2,\"count\":13}]}]}"));
+
+			Assert.True(gm.CanCraft(1));
+			Assert.False(gm.CanCraft(2));
+		}
+
+		[Fact]
+		public void ApFullTimeCountsTheRefillsStillToCome()
+		{
+			GameManager gm = Load();
+
+			gm.UpdateAp(20);
+			gm.UpdateApRefillTime((int)Utils.Timestamp() - 100);
+
+			// Five points missing at 300 s each, the next one 200 s away: 200 + 4 * 300.
+			Assert.InRange(gm.UserObj.Ap.FullTime, 1399, 1401);
+
+			gm.UpdateAp(25);
+			Assert.Equal(0, gm.UserObj.Ap.FullTime);
+		}
+
+		[Fact]
+		public void VipLevelIsTheHighestTierReached()
+		{
+			GameManager gm = Load();
+
+			Assert.Equal(1, gm.UserObj.VIPLevel);
+			Assert.Equal(0.05f, gm.UserObj.VIPEffect("alchemist_blacksmith_discount"));
+
+			gm.UpdateGameData(Update("vip_point", new JSONData(500)), "test");
+			Assert.Equal(2, gm.UserObj.VIPLevel);
+		}
+
+		[Fact]
+		public void DropSuggestionNamesTheUnlockedQuestsThatDropTheUnit()
+		{
+			GameManager gm = Load();
+
+			// Rollo drops in quests 1-3, of which 1 and 2 are unlocked.
+			string[] quests = gm.UserObj.SuggestDungeonDropUnit(gm.UnitData.get(1)).Split('\n');
+			Assert.Equal(new[] { gm.DungeonData.get(1).Name, gm.DungeonData.get(2).Name }, quests);
+			Assert.Equal(string.Empty, gm.UserObj.SuggestDungeonDropUnit(gm.UnitData.get(5)));
+		}
+
+		[Fact]
+		public void NewPlayerHasFinishedTheTutorial()
+		{
+			GameManager gm = Load();
+			User user = gm.UserObj;
+
+			Assert.Equal(TutorialType.New, user.tutorialType);
+			Assert.All(new[] { 1, 2, 3, 4 }, id => Assert.Contains(id, user.CompleteCutscene));
+			Assert.Equal(1, user.ActiveTeamID);
+			Assert.Equal(1, user.ActiveBagID);
+			Assert.True(user.OFriend.Friends.ContainsKey("100900"));
+			Assert.False(user.OFriend.hasInvited(100901));
+		}
+	}
+}
