@@ -158,11 +158,11 @@ public partial class BattleManager : MonoBehaviour
                                         if (aDrop["type"].AsString == "item")
                                         {
                                             if(showDropItem)
-                                                DropItems.Add(new Item(0, aDrop["id"].AsInt));
+                                                DropItems.Add(new Item(0, aDrop["id"].AsInt, 1));
                                             // Every dropped item needs an image even when drops
                                             // are not displayed, so the image list gets it
                                             // whatever showDropItem is.
-                                            ImageDownloadItems.Add(new Item(0, aDrop["id"].AsInt));
+                                            ImageDownloadItems.Add(new Item(0, aDrop["id"].AsInt, 1));
                                         }
                                     }
                                 }
@@ -177,8 +177,8 @@ public partial class BattleManager : MonoBehaviour
                     if (aTreasure["type"] != null && aTreasure["type"].AsString == "item")
                     {
                         if(showDropItem)
-                            DropItems.Add(new Item(0, aTreasure["data"].AsInt));
-                        ImageDownloadItems.Add(new Item(0, aTreasure["data"].AsInt));
+                            DropItems.Add(new Item(0, aTreasure["data"].AsInt, 1));
+                        ImageDownloadItems.Add(new Item(0, aTreasure["data"].AsInt, 1));
                     }
                 }
             }
@@ -608,13 +608,14 @@ public partial class BattleManager : MonoBehaviour
 						Utils.LogAndSendErrorToServer("Battle_Bundle", data.Key, www.error, "",  null, GameManager.instance.UserObj);
 						
 						// Setting stamina to 0 makes a restarted app report the lost stamina.
-						GameManager.instance.UserObj.Current.Stamina = 0f; // Set stamina to 0. If player restart the app, he'll get the popup about loss stamina.
+						GameManager.instance.UserObj.Ap.Current = 0; // Set stamina to 0. If player restart the app, he'll get the popup about loss stamina.
 						GameManager.instance.IsBattle = false;
 						
-						GameManager.instance.ShowOKPopup(
+						MessageBoxPanel.instance.Show(
 							"Loading Error", // Hard-code
 							Localization.Get("err_bundle_1"),
-							GameManager.instance.GetToQuestList
+							MessageBoxPanel.Type.OK,
+							GetToQuestList
 						);
 					}
 				}
@@ -697,7 +698,7 @@ public partial class BattleManager : MonoBehaviour
 					Debug.Log("WWW error (final) : " + data.Key);
 					Debug.Log(www.error);
 					
-					GameManager.instance.ShowMessage("Can't load resource_next");
+					MessageBoxPanel.instance.Show("Can't load resource_next");
 
 					string additional_data = "";
 					foreach(KeyValuePair<string, List<string>> kv in aURL)

@@ -8,7 +8,7 @@ public partial class BattleManager : MonoBehaviour
 {
     public enum TurnState
     {
-        READY = 0, WAIT
+        READY = 0, WAIT, PLAYERINPUT = READY, atk = READY
     };
 
     public struct LabelTheme
@@ -340,7 +340,7 @@ public partial class BattleManager : MonoBehaviour
     /// Records only the children that were active, so the matching ShowChildsByName call never
     /// reveals panels that were already hidden. Each call replaces the previous record.
     /// </summary>
-    public void HideChildsByName(string[] names)
+    public void HideChildsByName(params string[] names)
     {
         HiddenNames = new List<string>();
         Transform t = ScreenContainer.transform;
@@ -359,7 +359,7 @@ public partial class BattleManager : MonoBehaviour
     /// Must follow HideChildsByName; the record is cleared afterwards, so a second call shows
     /// nothing.
     /// </summary>
-    public void ShowChildsByName(string[] names)
+    public void ShowChildsByName(params string[] names)
     {
         Transform t = ScreenContainer.transform;
         foreach (string _name in names)

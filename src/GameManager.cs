@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System;
 using System.Collections.Generic;
-using Battle;
 
 /// <summary>
 /// Single persistent controller; Awake sets the static instance and keeps it across scene loads.
@@ -70,6 +69,9 @@ public class GameManager : MonoBehaviour {
 	[HideInInspector] public Friend.Accepted lastFriendFight;
 	[HideInInspector] public JSONNode lastUserInfoData;
 	[HideInInspector] public string lastSummonType;
+	[HideInInspector] public int TeamNumber;
+	[HideInInspector] public bool AllowTeamMoveNextTime = true;
+	public Navigation.GamePage PreviousPage { get { return Navigation.instance.PreviousPage; } }
 
 	[HideInInspector] public bool IsShowGcoin { get { return true; } }
 	[HideInInspector] public bool IsShowNews = false;
@@ -1977,6 +1979,8 @@ public class GameManager : MonoBehaviour {
 	private BattleIOProxy BattleProxy;
 	private JSONNode BattleInitUpdateData;
 	private bool isBattleLoading;
+	[HideInInspector]
+	public bool IsBattle;
 
 	/// <summary>
 	/// The battle scene loads only after the proxy's callback supplies the initial data.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using SimpleJSON;
+using GlobalEnum;
 
 public class JobIcon : MonoBehaviour 
 {

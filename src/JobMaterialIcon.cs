@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using GlobalEnum;
 
 public class JobMaterialIcon : MonoBehaviour 
 {

@@ -8,7 +8,7 @@ public static class Log
 
     public static void Error(string message)
     {
-        if (ConfigGame.instance.LogLevel >= ConfigGame.LogEnum.ERROR)
+        if (ConfigGame.instance.LogLevel >= ConfigGame.LOGLEVEL.Error)
         {
             Debug.LogError(message);
         }
@@ -16,7 +16,7 @@ public static class Log
 
     public static void Warning(string message)
     {
-        if (ConfigGame.instance.LogLevel >= ConfigGame.LogEnum.WARNING)
+        if (ConfigGame.instance.LogLevel >= ConfigGame.LOGLEVEL.Warning)
         {
             Debug.LogWarning(message);
         }
@@ -24,7 +24,7 @@ public static class Log
 
     public static void Info(string message)
     {
-        if (ConfigGame.instance.LogLevel >= ConfigGame.LogEnum.INFO)
+        if (ConfigGame.instance.LogLevel >= ConfigGame.LOGLEVEL.Info)
         {
             // Info and Test both use Debug.Log, so the prefix tells them apart.
             Debug.Log("Info: " + message);
@@ -33,7 +33,7 @@ public static class Log
 
     public static void Test(string message)
     {
-        if(ConfigGame.instance.LogLevel >= ConfigGame.LogEnum.TEST)
+        if(ConfigGame.instance.LogLevel >= ConfigGame.LOGLEVEL.Verbose)
         {
             Debug.Log("Test: " + message);
         }

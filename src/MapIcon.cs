@@ -57,7 +57,7 @@ public class MapIcon : MonoBehaviour {
         }
         GameManager.instance.UserObj.CurrentDungeonID = ID;
         // Normal mode clears the selected group, so preparation runs as a plain quest.
-        if (QuestPanel.instance.currentState == GlobalEnum.QuestMode.NORMAL) {
+        if (QuestPanel.instance.questController.CurrentMode == GlobalEnum.QuestMode.NORMAL) {
           QuestPanel.instance.DungeonGroupID = 0;
           GameManager.instance.QuestMode = GlobalEnum.QuestMode.NORMAL;
         }

@@ -70,6 +70,14 @@ public class Navigation : MonoBehaviour
         Current = page;
     }
 
+    /// <summary>
+    /// The page before the current one, or the current one when there is no history.
+    /// </summary>
+    public GamePage PreviousPage
+    {
+        get { return History.Count > 0 ? History[History.Count - 1] : Current; }
+    }
+
     public void OverRideUnitBuffer(bool isOverRide)
     {
         isOverRideUnitBuffer = isOverRide;

@@ -1,4 +1,3 @@
-using GameEnum;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -10,6 +10,7 @@ public struct PaymentData
     public string Name;
     public int Gem;
     public string Price;
+    public string ProductID;
 
     public PaymentData(JSONNode data)
     {
@@ -18,5 +19,6 @@ public struct PaymentData
         Name = data["name"].AsString;
         Gem = data["gem"].AsInt;
         Price = data["price"].AsString;
+        ProductID = data["product_id"].AsString;
     }
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using SimpleJSON;
-using MiniJSON;
 
 public class PreparePanel : MonoBehaviour
 {

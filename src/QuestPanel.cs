@@ -16,6 +16,7 @@ public class QuestPanel : MonoBehaviour {
 	[HideInInspector]
 	public QuestStage currentState;
 	public int? currentDungeonID;
+	public static int LoadedTeamIndex;
 	public enum QuestStage {
 		Map,
 		QuestSelect,

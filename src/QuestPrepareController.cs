@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
+using GlobalEnum;
 
 public partial class QuestPrepareController : MonoBehaviour
 {

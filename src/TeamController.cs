@@ -164,9 +164,9 @@ public class TeamController : MonoBehaviour
 			// Despite the name, this keeps the TeamData enumeration order and does no sorting. The
 			// child index of each team follows that order.
 			Dictionary<string, Team> sortedTeam = new Dictionary<string, Team>();
-			foreach(string TeamID in GameManager.instance.TeamData.Keys)
+			foreach(string TeamID in GameManager.instance.UserObj.OUnit.Teams.Keys)
 			{
-				sortedTeam.Add(TeamID, GameManager.instance.TeamData[TeamID]);
+				sortedTeam.Add(TeamID, GameManager.instance.UserObj.OUnit.Teams[TeamID]);
 			}
 			
 			// Keys are copied first because removing from a dictionary while enumerating it
@@ -196,11 +196,11 @@ public class TeamController : MonoBehaviour
 			int Count = 0;
 			int NumberDisplay = -1;	
 			if(GameManager.instance.PreviousPage == Navigation.GamePage.Quest &&
-			   GameManager.instance.user_data.unit.useTeamIds() &&
+			   GameManager.instance.UserObj.OUnit.Teams.ContainsKey(GameManager.instance.UserObj.ActiveTeamID.ToString()) &&
 			   NavigationHelper.GetCurrentPageState(Navigation.GamePage.Unit) == UnitPanel.UnitStage.TEAM_MANAGE_QUEST){
-				NumberDisplay = QuestPanel.LoadedTeamIndex;
+				NumberDisplay = GameManager.instance.UserObj.ActiveTeamID;
 			} else {
-				NumberDisplay = GameManager.instance.user_data.unit.active_team_num;
+				NumberDisplay = GameManager.instance.UserObj.ActiveTeamID;
 			}
 
 			// With a single team, the displayed number is mapped to child 0 whatever that team's
@@ -337,7 +337,7 @@ public class TeamController : MonoBehaviour
 					}
 					((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).CenterOn(TeamGrid.transform.GetChild(KeyMapper[NumberDisplay]));
 					// The displayed team is saved as the active team number.
-					GameManager.instance.user_data.unit.active_team_num = NumberDisplay;
+					GameManager.instance.UserObj.ActiveTeamID = NumberDisplay;
 					isFirstTime = false;
 					break;
 				case (UnitPanel.UnitStage.QUEST_LIST):
@@ -350,7 +350,7 @@ public class TeamController : MonoBehaviour
 					((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).enabled = true;
 					((UIScrollView)TeamScrollView.GetComponent<UIScrollView>()).enabled = false;
 					((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).CenterOn(TeamGrid.transform.GetChild(KeyMapper[NumberDisplay]));
-					GameManager.instance.user_data.unit.active_team_num = NumberDisplay;
+					GameManager.instance.UserObj.ActiveTeamID = NumberDisplay;
 					isFirstTime = false;
 					break;
 				default:
@@ -367,9 +367,9 @@ public class TeamController : MonoBehaviour
 
 			// When returning from a quest that uses team ids, the strip centers on the loaded team
 			// and the later loop is skipped.
-			if (GameManager.instance.PreviousPage == Navigation.GamePage.Quest && GameManager.instance.user_data.unit.useTeamIds()) {
-				Debug.Log("Load Team Num is " + QuestPanel.LoadedTeamIndex);
-				((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).CenterOn(TeamGrid.transform.GetChild(KeyMapper[QuestPanel.LoadedTeamIndex]));
+			if (GameManager.instance.PreviousPage == Navigation.GamePage.Quest && GameManager.instance.UserObj.OUnit.Teams.ContainsKey(GameManager.instance.UserObj.ActiveTeamID.ToString())) {
+				Debug.Log("Load Team Num is " + GameManager.instance.UserObj.ActiveTeamID);
+				((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).CenterOn(TeamGrid.transform.GetChild(KeyMapper[GameManager.instance.UserObj.ActiveTeamID]));
 				Navigation.instance.setLabel(Localization.Get("manage_team"));
 				cb();
 				yield break;

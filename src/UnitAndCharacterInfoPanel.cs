@@ -446,7 +446,7 @@ public class UnitAndCharacterInfoPanel : MonoBehaviour
             HideCallback();
         else if (isFromEditRaceJob && (jobChanged || raceChanged))
             GameManager.instance.StartCoroutine(PreparePanel.instance.Prepare.Render(HideCallback));
-        else if (UnitPanel.instance != null && UnitPanel.instance.currentState == UnitPanel.UnitPanelState.UnitInfo)
+        else if (UnitPanel.instance != null && UnitPanel.instance.currentState == UnitPanel.UnitStage.NORMAL)
             UnitPanel.instance.UnitController.Render(HideCallback);
         else
         {

@@ -576,7 +576,7 @@ public class UnitInfoController : MonoBehaviour
 		}
 		else
 		{
-			focusLabel.text = Localization.Get("unit_type") + ": " + mJSONData["focus"].AsString.Label();
+			focusLabel.text = Localization.Get("unit_type") + ": " + UnitStatExtensions.Label(mJSONData["focus"].AsString);
 		}
 		hpLabel.text = "HP: " + mJSONData["hp"].AsInt;
 		atkLabel.text = "ATK: " + mJSONData["atk"].AsInt;

@@ -53,7 +53,13 @@ public class UnitPanel : MonoBehaviour {
         UNIT_LEVELUP_SKILL_BASE,
         UNIT_LEVELUP_SKILL_SUB,
         UNIT_LEVELUP_SKILL_PREPARE,
-        UNIT_SELL
+        UNIT_SELL,
+        TEAM_MANAGE_QUEST,
+        COMPOSE_SELECT_MATERIAL,
+        LIST_CHANGE,
+        ENHANCE_SELECT_MATERIAL,
+        GROWTH_SELECT_MATERIAL,
+        QUEST_LIST
     }
 
     [HideInInspector]

@@ -10,18 +10,22 @@ using UnityEngine;
 /// Shared helpers. Delayed calls and loads run on a hidden object that survives scene loads.
 /// Times follow the server clock: local seconds from 1970-01-01 07:00 plus GameManager.DiffTime.
 /// </summary>
-public class Utils : MonoBehaviour
+public static class Utils
 {
-    private static Utils _runner;
-    private static Utils runner
+    private class Runner : MonoBehaviour
+    {
+    }
+
+    private static Runner _runner;
+    private static Runner runner
     {
         get
         {
             if (_runner == null)
             {
                 GameObject obj = new GameObject("Utils");
-                DontDestroyOnLoad(obj);
-                _runner = obj.AddComponent<Utils>();
+                UnityEngine.Object.DontDestroyOnLoad(obj);
+                _runner = obj.AddComponent<Runner>();
             }
             return _runner;
         }
@@ -117,7 +121,7 @@ public class Utils : MonoBehaviour
             }
             if (isDestroy)
             {
-                Destroy(obj);
+                UnityEngine.Object.Destroy(obj);
             }
             else
             {
@@ -163,11 +167,11 @@ public class Utils : MonoBehaviour
             child.transform.parent = null;
             if (isImmediate)
             {
-                DestroyImmediate(child);
+                UnityEngine.Object.DestroyImmediate(child);
             }
             else
             {
-                Destroy(child);
+                UnityEngine.Object.Destroy(child);
             }
         }
     }
@@ -192,12 +196,16 @@ public class Utils : MonoBehaviour
         scrollView.ResetPosition();
     }
 
-    public static void setPosition(Transform t, float x, float y, float z)
+    /// <summary>
+    /// Sets the local position; a component left out keeps its current value.
+    /// </summary>
+    public static void setPosition(this Transform t, float? x = null, float? y = null, float? z = null)
     {
-        t.localPosition = new Vector3(x, y, z);
+        Vector3 position = t.localPosition;
+        t.localPosition = new Vector3(x ?? position.x, y ?? position.y, z ?? position.z);
     }
 
-    public static void setPosition(GameObject obj, float x, float y, float z)
+    public static void setPosition(this GameObject obj, float? x = null, float? y = null, float? z = null)
     {
         setPosition(obj.transform, x, y, z);
     }
@@ -222,7 +230,7 @@ public class Utils : MonoBehaviour
     /// <summary>
     /// Loads the prefab at path and adds a copy of it under parent.
     /// </summary>
-    public static void InstantiateEasy(GameObject parent, string path, Action<GameObject> callback)
+    public static void InstantiateEasy(this GameObject parent, string path, Action<GameObject> callback)
     {
         LoadAsync(path, (GameObject prefab) =>
         {
@@ -584,15 +592,16 @@ public class Utils : MonoBehaviour
     }
 
     /// <summary>
-    /// Appends b to a and returns a.
+    /// A new list of a's items followed by b's; a and b are left as they are.
     /// </summary>
-    public static List<T> Merge<T>(List<T> a, List<T> b)
+    public static List<T> Merge<T>(this List<T> a, List<T> b)
     {
+        List<T> result = a != null ? new List<T>(a) : new List<T>();
         if (b != null)
         {
-            a.AddRange(b);
+            result.AddRange(b);
         }
-        return a;
+        return result;
     }
 
     public static Dictionary<K, V> Merge<K, V>(Dictionary<K, V> a, Dictionary<K, V> b)
@@ -622,12 +631,23 @@ public class Utils : MonoBehaviour
         return result;
     }
 
-    public static void AddIfNotExist<K, V>(Dictionary<K, V> dict, K key)
+    public static void AddIfNotExist<T>(this List<T> list, T item)
+    {
+        if (!list.Contains(item))
+        {
+            list.Add(item);
+        }
+    }
+
+    public static void AddIfNotExist<K, V>(this Dictionary<K, V> dict, K key)
     {
         AddIfNotExist(dict, key, default(V));
     }
 
-    public static void AddIfNotExist<K, V>(Dictionary<K, V> dict, K key, V value)
+    /// <summary>
+    /// An existing entry is left as it is.
+    /// </summary>
+    public static void AddIfNotExist<K, V>(this Dictionary<K, V> dict, K key, V value)
     {
         if (!dict.ContainsKey(key))
         {

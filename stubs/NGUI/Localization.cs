@@ -2,7 +2,7 @@
 // Written from the game's calls; not NGUI's code. The table is a CSV: its first row is `KEY` then the
 // language names, each other row a key then its text in each language. Until the game loads one, the
 // table comes from Resources ("Localization", src/Resources/Localization.txt). Get gives the key itself
-// where the table has no text for it.
+// where the table has no text for it; Get with arguments puts them in the text's {0}, {1}, ...
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -78,6 +78,14 @@ public static class Localization
 			if (!string.IsNullOrEmpty(v)) return v;
 		}
 		return key;
+	}
+
+	// The text's {0}, {1}, ... take the arguments in order ("var_days_left" with the days).
+	public static string Get(string key, params object[] args)
+	{
+		string text = Get(key);
+		if (text == null || args == null || args.Length == 0) return text;
+		return string.Format(text, args);
 	}
 
 	public static bool Exists(string key)

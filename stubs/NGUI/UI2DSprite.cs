@@ -29,4 +29,11 @@ public class UI2DSprite : UIWidget
 		int h = Mathf.RoundToInt(r.height);
 		if (w > 0 && h > 0) SetDimensions(w, h);
 	}
+
+	// The game passes false where it wants the sprite's size only and places and scales the sprite
+	// itself; the size is all that MakePixelPerfect sets here.
+	public void MakePixelPerfect(bool adjustTransform)
+	{
+		MakePixelPerfect();
+	}
 }

@@ -38,11 +38,11 @@ namespace SimpleJSON
 			case JsonValueKind.String:
 				return new JSONData(e.GetString());
 			case JsonValueKind.Number:
-				return JSONData.Bare(e.GetRawText());
+				return new JSONData(e.GetRawText());
 			case JsonValueKind.True:
-				return JSONData.Bare("true");
+				return new JSONData("true");
 			case JsonValueKind.False:
-				return JSONData.Bare("false");
+				return new JSONData("false");
 			default:
 				return new JSONData(null);
 			}

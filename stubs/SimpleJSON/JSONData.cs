@@ -7,8 +7,6 @@ namespace SimpleJSON
 	public class JSONData : JSONNode
 	{
 		string data;
-		// Numbers and true/false are written bare, everything else as a quoted string.
-		bool bare;
 
 		public JSONData()
 		{
@@ -31,13 +29,6 @@ namespace SimpleJSON
 			AsBool = aData;
 		}
 
-		internal static JSONData Bare(string aText)
-		{
-			JSONData d = new JSONData(aText);
-			d.bare = true;
-			return d;
-		}
-
 		public override string Value
 		{
 			get { return data; }
@@ -46,15 +37,13 @@ namespace SimpleJSON
 		internal override void SetBare(string aText)
 		{
 			data = aText;
-			bare = true;
 		}
 
+		// Numbers and true/false are written as quoted strings too, as BattleManager's
+		// JsonToLuaObject expects of every value.
 		internal override void WriteTo(StringBuilder sb)
 		{
-			if (bare)
-				sb.Append(data);
-			else
-				WriteString(sb, data);
+			WriteString(sb, data);
 		}
 	}
 }

@@ -65,9 +65,11 @@ encode = function(v)
   local kind = type(v)
   if kind == "nil" then return "null" end
   if kind == "boolean" then return v and "true" or "false" end
+  -- Numbers go out as strings, as the client's JSON keeps them: BattleManager turns a JSON
+  -- string that holds a whole number back into a Lua number, and a bare JSON number into nil.
   if kind == "number" then
-    if v == math.floor(v) then return string.format("%d", v) end
-    return string.format("%.14g", v)
+    if v == math.floor(v) then return '"' .. string.format("%d", v) .. '"' end
+    return '"' .. string.format("%.14g", v) .. '"'
   end
   if kind == "string" then return encodeString(v) end
   if kind ~= "table" then return "null" end
@@ -127,7 +129,7 @@ local function act(sideName, side, foeName, foe, guarding, log)
     local position = k - 1
     local unit = side.army[k]
     local action = actionAt(side, position)
-    if alive(unit) and action.action ~= "guard" then
+    if alive(unit) and action.action ~= "defend" then
       local target = pickTarget(foe, action.target)
       if target == nil then return end
       local victim = unitAt(foe, target)
@@ -185,7 +187,7 @@ function commence(input)
   local log = array()
   local guarding = {}
   for k = 1, lastIndex(p1.army) do
-    if actionAt(p1, k - 1).action == "guard" then guarding["p1" .. (k - 1)] = true end
+    if actionAt(p1, k - 1).action == "defend" then guarding["p1" .. (k - 1)] = true end
   end
 
   local winner = nil

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Runs onClick when the object is clicked, handing Parameters to the called method in order.
+/// </summary>
+public class UIOnClick : MonoBehaviour
+{
+	public EventDelegate onClick = new EventDelegate();
+	public Object[] Parameters = new Object[0];
+
+	void OnClick()
+	{
+		EventDelegate.Parameter[] parameters = onClick.parameters;
+		for (int i = 0; i < parameters.Length && i < Parameters.Length; i++)
+		{
+			parameters[i].obj = Parameters[i];
+		}
+		onClick.Execute();
+	}
+}
