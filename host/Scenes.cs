@@ -24,12 +24,43 @@ namespace Host
 			// The scene with GameStart: the kept services, then the logos' fade into "Splash Screen".
 			[First] = new[] {
 				new Root("ConfigGame", null, "ConfigGame") { Setup = go => Set(go, "ConfigGame", "AppVersion", "1.0.0") },
-				new Root("GameManager", null, "GameManager"),
+				new Root("GameManager", null, "GameManager", "InAppPurchaseManager", "WTFNotification"),
 				new Root("SoundManager", null, "SoundManager"),
 				new Root("MessengerHelper", null, "MessengerHelper"),
+				new Root("SceneController", null, "SceneController"),
+				UIRoot(),
 				new Root("GameStart", null, "GameStart"),
 			},
+			// The login: a returning player logs in at once, a new one picks guest.
+			["Splash Screen"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				new Root("LoginPanel", null, "LoginPanel"),
+			},
+			// The touch to start, file_check, the bundles and init_load.
+			["LoadAssetBundle"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				SizeReference(),
+				new Root("LoadAssetBundlePanel", null, "UIPanel", "AssetBundleManager"),
+				new Root("GamePopupFull", null, "GamePopupFull"),
+			},
+			// The home screen and the panels its header and menu reach.
+			["Main"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				SizeReference(),
+				new Root("NavigationPanelBackground", "NavigationPanelBackground"),
+				new Root("MenuBarContainerBackground", "MenuBarContainerBackground"),
+				new Root("StatusBarBackground", "StatusBarBackground"),
+				Panel("Navigation"), Panel("PageController"), Panel("IconManager"), Panel("OverCapPanel"),
+				Panel("MenuPanel"), Panel("ShopPanel"), Panel("GiftPanel"), Panel("FriendPanel"),
+				Panel("HeaderFooterPanel"),
+			},
 		};
+
+		static Root UIRoot() { return new Root("UI Root", "UIRoot", "UIRoot"); }
+
+		static Root SizeReference() { return new Root("SizeReference", "SizeReference"); }
+
+		static Root Panel(string component) { return new Root(component, null, component); }
 
 		public static void Register()
 		{
@@ -55,7 +86,7 @@ namespace Host
 
 		static Type GameType(string name)
 		{
-			return Assembly.Load("Game").GetType(name);
+			return Assembly.Load("Game").GetType(name) ?? typeof(UIRoot).Assembly.GetType(name);
 		}
 
 		static void Set(GameObject go, string component, string field, object value)

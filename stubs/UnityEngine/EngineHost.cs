@@ -214,7 +214,7 @@ namespace UnityEngine
 			{
 				if (go.name != parts[0] || !go.activeInHierarchy) continue;
 				if (rest.Length == 0) return go;
-				Transform t = go.mTransform.Find(rest);
+				Transform t = go.mTransform.FindExisting(rest);
 				if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
 			}
 			return null;

@@ -119,7 +119,20 @@ namespace UnityEngine
 
 		public int childCount { get { return mChildren.Count; } }
 
-		public Transform GetChild(int index) { return mChildren[index]; }
+		// A child that the missing prefab would have held is made blank when it is asked for.
+		public Transform GetChild(int index)
+		{
+			while (index >= mChildren.Count && index >= 0) BlankChild("Child" + mChildren.Count);
+			return mChildren[index];
+		}
+
+		Transform BlankChild(string name)
+		{
+			GameObject child = new GameObject(name, mGameObject.mIsAsset);
+			child.mBlankDepth = mGameObject.mBlankDepth + 1;
+			Lifecycle.Reparent(child.mTransform, this);
+			return child.mTransform;
+		}
 
 		public IEnumerator GetEnumerator() { return new List<Transform>(mChildren).GetEnumerator(); }
 
@@ -182,6 +195,16 @@ namespace UnityEngine
 
 		// A child by path ("a/b/c"), inactive ones included.
 		public Transform Find(string path)
+		{
+			Transform found = FindExisting(path);
+			if (found != null || path == null) return found;
+			Transform cur = this;
+			foreach (string part in path.Split('/'))
+				if (part.Length > 0) cur = cur.FindExisting(part) ?? cur.BlankChild(part);
+			return cur;
+		}
+
+		internal Transform FindExisting(string path)
 		{
 			if (path == null) return null;
 			Transform cur = this;
