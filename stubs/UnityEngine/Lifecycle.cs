@@ -103,6 +103,12 @@ namespace UnityEngine
 		// of type GameObject or of a component type, declared by the project's own scripts.
 		internal static IEnumerable<FieldInfo> InspectorObjectFields(Type type)
 		{
+			foreach (FieldInfo f in InspectorFields(type))
+				if (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)) yield return f;
+		}
+
+		internal static IEnumerable<FieldInfo> InspectorFields(Type type)
+		{
 			Assembly engine = typeof(GameObject).Assembly;
 			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 			{
@@ -112,8 +118,6 @@ namespace UnityEngine
 					if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
 					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
 					if (f.IsDefined(typeof(HideInInspector), true)) continue;
-					Type ft = f.FieldType;
-					if (ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)) continue;
 					yield return f;
 				}
 			}
@@ -121,6 +125,15 @@ namespace UnityEngine
 
 		static void FillBlankFields(Component c, GameObject go)
 		{
+			// Serialized arrays, lists and strings are never null: they come empty.
+			foreach (FieldInfo f in InspectorFields(c.GetType()))
+			{
+				if (!ReferenceEquals(f.GetValue(c), null)) continue;
+				Type ft = f.FieldType;
+				if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+				else if (ft == typeof(string)) f.SetValue(c, string.Empty);
+			}
 			foreach (FieldInfo f in InspectorObjectFields(c.GetType()))
 			{
 				if (!ReferenceEquals(f.GetValue(c), null)) continue;

@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// From the first scene to the home screen, through GameStart, the login, file_check,
+	// the bundles and init_load, against the game-server stand-in.
+	public class HomePathTests
+	{
+		[Fact]
+		public void NewPlayerReachesHomeWithTheServersData()
+		{
+			GameRun.NewPlayerToHome("Tester");
+
+			Assert.Equal("Main", Application.loadedLevelName);
+			JSONNode player = JSON.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "player.json")));
+			JSONNode units = JSON.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "unit.json")));
+			Assert.Equal(units.Count, GameManager.instance.UnitData.ByID.Count);
+			string statusBar = Host.Program.Tree(GameObject.Find("HeaderFooterPanel/StatusBar"));
+			Assert.Contains("NameLabel \"Tester\"", statusBar);
+			Assert.Contains("LevelLabel \"Lv." + player["level"].AsInt + "\"", statusBar);
+			Assert.Contains("ZenyLabel \"" + player["money"].AsInt.ToString("n0") + "\"", statusBar);
+			Assert.Matches("ApLabel \"[0-9]+/" + player["ap_max"].AsInt + "\"", statusBar);
+			Assert.Equal(0, EngineHost.ExceptionCount);
+		}
+
+		[Fact]
+		public void HomeMenuButtonOpensTheMenu()
+		{
+			GameRun.NewPlayerToHome("Tester");
+
+			GameRun.Run("click UI Root/HomePanel(Clone)/MenuButton", "wait 1");
+
+			Assert.Equal(Navigation.GamePage.Menu, Navigation.instance.Current);
+			Assert.True(MenuPanel.instance.gameObject.activeInHierarchy);
+		}
+
+		[Fact]
+		public void ReturningPlayerLogsInWithoutChoosingALoginAgain()
+		{
+			string prefs = GameRun.NewPrefsFile();
+			GameRun.Start(prefs);
+			GameRun.Run("wait 8", "send LoginPanel GuestButton", "wait 3");
+			string userID = GameManager.instance.UserID;
+			Assert.Equal("LoadAssetBundle", Application.loadedLevelName);
+
+			GameRun.Start(prefs);
+			GameRun.Run("wait 11");
+
+			Assert.Equal("LoadAssetBundle", Application.loadedLevelName);
+			Assert.Equal(userID, GameManager.instance.UserID);
+			Assert.DoesNotMatch("main/register/.*/0 ", GameRun.Server.Log[GameRun.Server.Log.FindLastIndex(l => l.Contains("main/register/"))]);
+		}
+
+		[Fact]
+		public void ServerErrorShowsTheGamesMessageBox()
+		{
+			GameRun.Start(GameRun.NewPrefsFile());
+			GameRun.Run("wait 8");
+			bool called = false;
+
+			RequestHelper.sendRequest("no/such/route", data => called = true);
+			GameRun.Run("frames 3");
+
+			Assert.False(called);
+			Assert.True(MessageBoxPanel.instance.Container.activeInHierarchy);
+			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
+		}
+	}
+}
