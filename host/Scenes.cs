@@ -36,12 +36,13 @@ namespace Host
 				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
 				new Root("LoginPanel", null, "LoginPanel"),
 			},
-			// The touch to start, file_check, the bundles and init_load.
+			// The touch to start, file_check, the bundles and init_load. The popup comes first, so
+			// that AssetBundleManager's gamePopup is this one and not a blank second popup.
 			["LoadAssetBundle"] = new[] {
 				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
 				SizeReference(),
-				new Root("LoadAssetBundlePanel", null, "UIPanel", "AssetBundleManager"),
 				new Root("GamePopupFull", null, "GamePopupFull"),
+				new Root("LoadAssetBundlePanel", null, "UIPanel", "AssetBundleManager"),
 			},
 			// The home screen and the panels its header and menu reach.
 			["Main"] = new[] {

@@ -158,10 +158,10 @@ public class RequestHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Downloads a file (an asset bundle, an image, a page). A path not starting with "http" is
-    /// read under the device's image folder. With isCache the downloaded version, or else its crc, is
-    /// recorded under "bundle:" + url. A failed download is tried again up to
-    /// retry times; the callback gets the last WWW either way.
+    /// Downloads a file (an asset bundle, an image, a page). A path not starting with "http" is a
+    /// cached asset bundle under the device's image folder with isCache, else a page of the site.
+    /// With isCache the downloaded version, or else its crc, is recorded under "bundle:" + url. A
+    /// failed download is tried again up to retry times; the callback gets the last WWW either way.
     /// </summary>
     public static Coroutine SimpleWWW(string url, Action<WWW> callback, bool isCache = false, int version = -1, string crc = "0", int retry = 0)
     {
@@ -170,7 +170,7 @@ public class RequestHelper : MonoBehaviour
 
     private static IEnumerator _SimpleWWW(string url, Action<WWW> callback, bool isCache, int version, string crc, int retry)
     {
-        string fullUrl = url.StartsWith("http") ? url : ConfigGame.ImageUrl + url;
+        string fullUrl = url.StartsWith("http") ? url : (isCache ? ConfigGame.ImageUrl : ConfigGame.SiteUrl) + url;
         WWW www = null;
         for (int i = 0; i <= Mathf.Max(0, retry); i++)
         {

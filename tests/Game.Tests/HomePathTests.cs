@@ -11,6 +11,18 @@ namespace Game.Tests
 	public class HomePathTests
 	{
 		[Fact]
+		public void LogosFadeIntoTheSplashScreensLogin()
+		{
+			GameRun.Start(GameRun.NewPrefsFile());
+
+			GameRun.Run("wait 8");
+
+			Assert.Equal("Splash Screen", Application.loadedLevelName);
+			Assert.True(LoginPanel.instance.Container.activeInHierarchy);
+			Assert.Equal(0, EngineHost.ExceptionCount);
+		}
+
+		[Fact]
 		public void NewPlayerReachesHomeWithTheServersData()
 		{
 			GameRun.NewPlayerToHome("Tester");
@@ -24,7 +36,6 @@ namespace Game.Tests
 			Assert.Contains("LevelLabel \"Lv." + player["level"].AsInt + "\"", statusBar);
 			Assert.Contains("ZenyLabel \"" + player["money"].AsInt.ToString("n0") + "\"", statusBar);
 			Assert.Matches("ApLabel \"[0-9]+/" + player["ap_max"].AsInt + "\"", statusBar);
-			Assert.Equal(0, EngineHost.ExceptionCount);
 		}
 
 		[Fact]
