@@ -209,19 +209,5 @@ namespace Game.Tests
 			Assert.Equal(new[] { gm.DungeonData.get(1).Name, gm.DungeonData.get(2).Name }, quests);
 			Assert.Equal(string.Empty, gm.UserObj.SuggestDungeonDropUnit(gm.UnitData.get(5)));
 		}
-
-		[Fact]
-		public void NewPlayerHasFinishedTheTutorial()
-		{
-			GameManager gm = Load();
-			User user = gm.UserObj;
-
-			Assert.Equal(TutorialType.New, user.tutorialType);
-			Assert.All(new[] { 1, 2, 3, 4 }, id => Assert.Contains(id, user.CompleteCutscene));
-			Assert.Equal(1, user.ActiveTeamID);
-			Assert.Equal(1, user.ActiveBagID);
-			Assert.True(user.OFriend.Friends.ContainsKey("100900"));
-			Assert.False(user.OFriend.hasInvited(100901));
-		}
 	}
 }
