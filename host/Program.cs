@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -58,15 +59,15 @@ namespace Host
 				EngineHost.Frame();
 				break;
 			case "send": {
-				string[] parts = rest.Split(' ', 3);
+				string[] parts = SplitPath(rest, 3);
 				Send(parts[0], parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : null, output);
 				EngineHost.Frame();
 				break;
 			}
 			case "type": {
-				int space = rest.IndexOf(' ');
-				GameObject go = Find(space < 0 ? rest : rest.Substring(0, space), output);
-				if (go != null) go.GetComponent<UIInput>().value = space < 0 ? "" : rest.Substring(space + 1);
+				string[] parts = SplitPath(rest, 2);
+				GameObject go = Find(parts[0], output);
+				if (go != null) go.GetComponent<UIInput>().value = parts.Length > 1 ? parts[1] : "";
 				EngineHost.Frame();
 				break;
 			}
@@ -80,6 +81,22 @@ namespace Host
 				break;
 			}
 			return true;
+		}
+
+		/// The path and the words after it: the path is the longest run of leading words that names
+		/// an object, so that a path may hold spaces ("UI Root/...").
+		static string[] SplitPath(string rest, int count)
+		{
+			string[] words = rest.Split(' ');
+			for (int n = words.Length; n > 1; n--) {
+				string path = string.Join(" ", words, 0, n);
+				if (GameObject.Find(path) != null) {
+					string tail = string.Join(" ", words, n, words.Length - n);
+					if (tail.Length == 0) return new[] { path };
+					return count == 2 ? new[] { path, tail } : new[] { path }.Concat(tail.Split(' ', 2)).ToArray();
+				}
+			}
+			return rest.Split(' ', count);
 		}
 
 		static GameObject Find(string path, TextWriter output)

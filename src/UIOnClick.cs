@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Runs onClick when the object is clicked, handing Parameters to the called method in order.
+/// Runs onClick when the object is clicked, handing Parameters to the called method in order;
+/// a parameter with no value given is the clicked object.
 /// </summary>
 public class UIOnClick : MonoBehaviour
 {
@@ -11,9 +12,9 @@ public class UIOnClick : MonoBehaviour
 	void OnClick()
 	{
 		EventDelegate.Parameter[] parameters = onClick.parameters;
-		for (int i = 0; i < parameters.Length && i < Parameters.Length; i++)
+		for (int i = 0; i < parameters.Length; i++)
 		{
-			parameters[i].obj = Parameters[i];
+			parameters[i].obj = i < Parameters.Length ? Parameters[i] : gameObject;
 		}
 		onClick.Execute();
 	}
