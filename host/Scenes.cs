@@ -55,7 +55,55 @@ namespace Host
 				Panel("MenuPanel"), Panel("ShopPanel"), Panel("GiftPanel"), Panel("FriendPanel"),
 				Panel("HeaderFooterPanel"),
 			},
+			// The battle: the services and panels the battle finds by instance, the battle field,
+			// and BattleLauncher, which hands the entered battle to BattleManager.
+			["Battle"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				Panel("MyObjectPool"), Panel("CutScene"), Panel("ItemContainer"), Panel("BattleMenuPanel"),
+				Panel("ResultPanel"), Panel("ResultPanelBackground"), Panel("GameOverPanel"),
+				new Root("BattleManager", null, "BattleManager") { Setup = BattleField },
+				Panel("BattleLauncher"),
+			},
 		};
+
+		// The battle field's six places a side, which the editor filled into BattleManager's lists:
+		// the party's cards (each two levels below a "...N" place, as DragableUnit reads its
+		// position), the allies (each with its card, and its target image in a holder that
+		// AllyUnit shows and hides) and enemies on the field, and the enemies' HP bars.
+		static void BattleField(GameObject go)
+		{
+			Type manager = GameType("BattleManager");
+			Transform screen = ((Component)manager.GetField("ScreenContainer").GetValue(go.GetComponent(manager))).transform;
+			Transform field = ((Component)manager.GetField("UnitContainer").GetValue(go.GetComponent(manager))).transform;
+			Transform hp = ((GameObject)manager.GetField("EnemyHPContainer").GetValue(go.GetComponent(manager))).transform;
+			Transform cards = Child(screen, "DragableUnitContainer");
+			for (int i = 1; i <= 6; i++) {
+				Component dragable = Child(Child(Child(cards, "Unit" + i), "Card"), "DragableUnit").gameObject.AddComponent(GameType("DragableUnit"));
+				AddTo(go, "DragableUnits", dragable);
+				Component ally = Child(field, "Ally" + i).gameObject.AddComponent(GameType("AllyUnit"));
+				Transform target = ((Component)ally.GetType().GetField("TargetImage").GetValue(ally)).transform;
+				target.SetParent(Child(ally.transform, "Target"), false);
+				FieldInfo card = ally.GetType().GetField("DragUnit");
+				UnityEngine.Object.DestroyImmediate(((Component)card.GetValue(ally)).gameObject);
+				card.SetValue(ally, dragable);
+				AddTo(go, "AllyUnits", ally);
+				AddTo(go, "EnemyUnits", Child(field, "Enemy" + i).gameObject.AddComponent(GameType("EnemyUnit")));
+				AddTo(go, "EnemyHP", Child(hp, "EnemyHP" + i).gameObject);
+			}
+		}
+
+		static Transform Child(Transform parent, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.transform.SetParent(parent, false);
+			return child.transform;
+		}
+
+		static void AddTo(GameObject go, string list, object item)
+		{
+			Type manager = GameType("BattleManager");
+			((System.Collections.IList)manager.GetField(list).GetValue(go.GetComponent(manager))).Add(item);
+		}
 
 		static Root UIRoot() { return new Root("UI Root", "UIRoot", "UIRoot"); }
 

@@ -4,5 +4,6 @@ public class BattleLauncher : MonoBehaviour
 {
     void Start()
     {
+        GameManager.instance.AfterLoadSceneBattle();
     }
 }

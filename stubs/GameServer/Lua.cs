@@ -18,7 +18,7 @@ namespace GameServer
         }
 
         /// <summary>A version that changes with the script, never 0 (0 means "keep the stored script").</summary>
-        private static int Version(string script)
+        internal static int Version(string script)
         {
             int hash = 17;
             foreach (char c in script) hash = unchecked(hash * 31 + c);

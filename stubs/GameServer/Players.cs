@@ -40,6 +40,48 @@ namespace GameServer
 
     internal class Players
     {
+        /// <summary>
+        /// The template's times are left to the server's clock: the other players in the friend
+        /// lists were last seen a little before registration (the first friend a minute before,
+        /// so online), requests were made then, and gifts without an end arrive then and last a week.
+        /// </summary>
+        private static void Stamp(JsonObject state, long now)
+        {
+            JsonObject friend = state["friend"] as JsonObject;
+            foreach (string key in new[] { "a_friend", "a_random" })
+            {
+                JsonArray list = friend?[key] as JsonArray;
+                if (list == null) continue;
+                for (int i = 0; i < list.Count; i++)
+                {
+                    if (list[i] is JsonObject other && (other["last_access"]?.GetValue<long>() ?? 0) == 0)
+                    {
+                        other["last_access"] = i == 0 && key == "a_friend" ? now - 60 : now - 3600 * (i + 2);
+                    }
+                }
+            }
+            foreach (string key in new[] { "a_request", "a_invite" })
+            {
+                foreach (JsonNode request in friend?[key] as JsonArray ?? new JsonArray())
+                {
+                    if (request is JsonObject r && string.IsNullOrEmpty(r["invite"]?.ToString())) r["invite"] = ClockText(now - 1800);
+                }
+            }
+            foreach (JsonNode gift in state["gift"] as JsonArray ?? new JsonArray())
+            {
+                if (!(gift is JsonObject g)) continue;
+                if (!string.IsNullOrEmpty(g["expired_at"]?.ToString())) continue;
+                g["created_at"] = ClockText(now);
+                g["expired_at"] = ClockText(now + 7 * 86400);
+            }
+        }
+
+        /// <summary>A time as the server's clock (UTC+7) writes it.</summary>
+        private static string ClockText(long unixSeconds)
+        {
+            return DateTimeOffset.FromUnixTimeSeconds(unixSeconds).ToOffset(TimeSpan.FromHours(7)).ToString("yyyy-MM-dd HH:mm:ss");
+        }
+
         private readonly Data data;
         private readonly Dictionary<string, Player> byUserID = new Dictionary<string, Player>();
         private readonly Dictionary<string, Player> byDeviceID = new Dictionary<string, Player>();
@@ -78,6 +120,29 @@ namespace GameServer
             }
         }
 
+        /// <summary>The player of a user id, or null.</summary>
+        public Player Get(string userID)
+        {
+            lock (this)
+            {
+                Player player;
+                return userID != null && byUserID.TryGetValue(userID, out player) ? player : null;
+            }
+        }
+
+        /// <summary>The player whose own redeem code of the type (state redeem_code) is the code, or null.</summary>
+        public Player WithRedeemCode(string type, string code)
+        {
+            lock (this)
+            {
+                foreach (Player player in byUserID.Values)
+                {
+                    if (player.State["redeem_code"]?[type]?.ToString() == code) return player;
+                }
+                return null;
+            }
+        }
+
         private string NextUserID()
         {
             while (byUserID.ContainsKey(nextUserID.ToString())) nextUserID++;
@@ -94,6 +159,7 @@ namespace GameServer
                 State = data.Table("player") as JsonObject ?? new JsonObject(),
             };
             player.State[PlayerKeys.UserID] = userID;
+            Stamp(player.State, player.RegisterTime);
             byUserID[userID] = player;
             if (!string.IsNullOrEmpty(deviceID)) byDeviceID[deviceID] = player;
             return player;

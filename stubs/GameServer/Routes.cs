@@ -9,7 +9,7 @@ using System.Text.Json.Nodes;
 
 namespace GameServer
 {
-    internal static class Routes
+    internal static partial class Routes
     {
         /// <summary>The tables that GameManager._initDB stores, under the keys it reads; each comes from data/KEY.json.</summary>
         private static readonly string[] Tables =
@@ -32,6 +32,10 @@ namespace GameServer
             routes["user/badge_progress"] = BadgeProgress;
             routes["main/unity_log"] = UnityLog;
             routes["main/get_lua"] = Lua.GetLua;
+            routes["dungeon/enter"] = BattleRoutes.Enter;
+            routes["dungeon/win"] = BattleRoutes.Win;
+            routes["dungeon/lose"] = BattleRoutes.Lose;
+            routes["dungeon/revive"] = BattleRoutes.Revive;
             routes["unit/update"] = UnitUpdate;
             routes["unit/upgrade"] = UnitUpgrade;
             routes["character/upgrade"] = CharacterUpgrade;
@@ -53,6 +57,38 @@ namespace GameServer
             routes["shop/buy_pearl_item"] = ShopBuyPearlItem;
             routes["item/sell"] = ItemSell;
             routes["item/enhance"] = ItemEnhance;
+            routes["user/get_rare_summon_bg"] = RareSummonBg;
+            routes["unit/summon_honor"] = SummonHonor;
+            routes["unit/summon_honor_many"] = SummonHonorMany;
+            routes["unit/summon_rare"] = SummonRare;
+            routes["unit/summon_rare_many"] = SummonRareMany;
+            routes["user/mobile_prepare"] = MobilePrepare;
+            routes["character/change_gender"] = ChangeGender;
+            routes["character/change_race_job"] = ChangeRaceJob;
+            routes["character/unlock_job"] = UnlockJob;
+            routes["character/upskill"] = CharacterUpSkill;
+            routes["unit/levelup_skill"] = UnitLevelUpSkill;
+            routes["unit/evolve"] = UnitEvolve;
+            routes["friend/info"] = FriendInfo;
+            routes["friend/remove"] = FriendRemove;
+            routes["friend/accept"] = FriendAccept;
+            routes["friend/cancel_invite"] = FriendCancelInvite;
+            routes["friend/invite"] = FriendInvite;
+            routes["friend/favorite"] = FriendFavorite;
+            routes["user/search"] = UserSearch;
+            routes["friend/gift_send"] = FriendGiftSend;
+            routes["friend/gift_accept"] = FriendGiftAccept;
+            routes["friend/set_wish_list"] = FriendSetWishList;
+            routes["user/gift_get"] = GiftGet;
+            routes["user/set_info"] = SetInfo;
+            routes["user/bug_report"] = BugReport;
+            routes["user/get_redeem_code"] = GetRedeemCode;
+            routes["user/use_redeem_code"] = UseRedeemCode;
+            routes["dungeon/get_cutscene"] = GetCutscene;
+            routes["arena/enter_tournament"] = ArenaEnterTournament;
+            routes["arena/ranking"] = ArenaRanking;
+            routes["event/event_list"] = EventList;
+            routes["event_sp/ranking"] = EventSPRanking;
         }
 
         private static long Now
@@ -521,7 +557,13 @@ namespace GameServer
                     break;
                 case "point":
                 case "pearl":
+                case "ticket":
+                case "honor_point":
                     Earn(call, type, Int(reward["count"]));
+                    break;
+                case "unit":
+                    for (int n = 0; n < Math.Max(1, Int(reward["count"])); n++) AddUnit(call, Int(reward["id"]), false);
+                    NewUnitsUpdated(call);
                     break;
                 default:
                     throw new ServerError(400, "This stand-in gives no " + type + " reward.");

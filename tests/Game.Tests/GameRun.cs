@@ -4,8 +4,8 @@ using UnityEngine;
 
 namespace Game.Tests
 {
-	// The game as the host starts it: the game-server stand-in on loopback (one for the whole
-	// run), the host's scene table and its commands, on a fresh engine.
+	// The game as the host starts it: the game-server stand-in on loopback, the host's scene
+	// table and its commands, on a fresh engine.
 	static class GameRun
 	{
 		static GameServer.Server server;
@@ -17,10 +17,12 @@ namespace Game.Tests
 			return Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".json");
 		}
 
-		public static void Start(string prefsFile)
+		// A new server each time, unless the start comes back to the players of the last one.
+		public static void Start(string prefsFile, bool sameServer = false)
 		{
-			if (server == null)
+			if (server == null || !sameServer)
 			{
+				server?.Dispose();
 				server = new GameServer.Server();
 				Environment.SetEnvironmentVariable("WWW_PROXY", server.Start());
 			}

@@ -58,7 +58,7 @@ namespace Game.Tests
 			string userID = GameManager.instance.UserID;
 			Assert.Equal("LoadAssetBundle", Application.loadedLevelName);
 
-			GameRun.Start(prefs);
+			GameRun.Start(prefs, true);
 			GameRun.Run("wait 11");
 
 			Assert.Equal("LoadAssetBundle", Application.loadedLevelName);

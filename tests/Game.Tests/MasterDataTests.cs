@@ -33,6 +33,7 @@ namespace Game.Tests
 		// inactive so that Awake (push notifications, DontDestroyOnLoad) does not run.
 		static GameManager Load()
 		{
+			EngineHost.Reset();
 			GameObject go = new GameObject("GameManager");
 			go.SetActive(false);
 			GameManager gm = go.AddComponent<GameManager>();

@@ -34,6 +34,7 @@ namespace Game.Tests
 		// Awake does not run.
 		static GameManager Load()
 		{
+			EngineHost.Reset();
 			GameObject go = new GameObject("GameManager");
 			go.SetActive(false);
 			GameManager gm = go.AddComponent<GameManager>();

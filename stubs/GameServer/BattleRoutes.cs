@@ -1,0 +1,417 @@
+// Stand-in for the game's server, not the real one: the quest battle's routes. dungeon/enter makes
+// the battle from the player's team and the dungeon's waves (data/dungeon.json, data/boss.json),
+// dungeon/win gives what the kills dropped and records the dungeon as completed, dungeon/lose and
+// dungeon/revive answer the client's loss and revival.
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    internal static class BattleRoutes
+    {
+        /// <summary>The battle each player has entered and not yet ended: its enter id, dungeon, waves and rewards.</summary>
+        private static readonly ConditionalWeakTable<Player, JsonObject> Entered = new ConditionalWeakTable<Player, JsonObject>();
+
+        private static int nextEnterID = 1;
+
+        private static int Int(JsonNode node)
+        {
+            int value;
+            return node != null && int.TryParse(node.ToString(), out value) ? value : 0;
+        }
+
+        /// <summary>The posted data's "json" field, parsed; an empty object when there is none.</summary>
+        private static JsonObject PostedJson(Call call)
+        {
+            string text = call.Data["json"]?.ToString() ?? string.Empty;
+            return (text == string.Empty ? null : JsonNode.Parse(text) as JsonObject) ?? new JsonObject();
+        }
+
+        /// <summary>A stat at a level: the level-1 value rising evenly to the *_max value at level_max.</summary>
+        private static int Stat(JsonNode master, string name, int level)
+        {
+            int low = Int(master[name]);
+            int high = Int(master[name + "_max"]);
+            int levelMax = Math.Max(2, Int(master["level_max"]));
+            return low + (high - low) * (Math.Min(level, levelMax) - 1) / (levelMax - 1);
+        }
+
+        /// <summary>The battle stats that BattleManager.AttachUnitData expands into {max, current}.</summary>
+        private static void Stats(JsonObject fighter, JsonNode master, int level)
+        {
+            fighter["atk"] = Stat(master, "atk", level);
+            fighter["def"] = Stat(master, "def", level);
+            fighter["rec"] = Stat(master, "rec", level);
+            fighter["hp"] = Stat(master, "hp", level);
+            fighter["crt"] = 5;
+            fighter["hate"] = 50;
+            fighter["hate_skill"] = 300;
+            fighter["mp_max"] = 100;
+        }
+
+        private static JsonObject UnitFighter(Call call, int unitID, int level)
+        {
+            JsonNode master = call.Server.Data.Table("unit")[unitID.ToString()];
+            if (master == null)
+            {
+                throw new ServerError(400, "Unknown unit: " + unitID);
+            }
+            var fighter = new JsonObject
+            {
+                ["unit_id"] = unitID,
+                ["name"] = master["name"]?.ToString(),
+                ["level"] = level,
+                ["element"] = master["element"]?.ToString(),
+                ["rarity"] = Int(master["rarity"]),
+                ["height"] = Int(master["height"]),
+                ["shadow"] = master["shadow"]?.ToString(),
+                ["size"] = 1,
+            };
+            Stats(fighter, master, level);
+            return fighter;
+        }
+
+        /// <summary>The player's character, with its current job at that job's level.</summary>
+        private static JsonObject CharacterFighter(Call call)
+        {
+            JsonNode character = call.Player.State["character"];
+            int jobID = Int(character["job_id"]);
+            JsonNode job = call.Server.Data.Table("job")[jobID.ToString()];
+            if (job == null)
+            {
+                throw new ServerError(400, "Unknown job: " + jobID);
+            }
+            string gender = character["gender"]?.ToString() ?? "male";
+            int level = Math.Max(1, Int(character["job"]?[jobID.ToString()]?["level"]));
+            var fighter = new JsonObject
+            {
+                ["job_id"] = jobID,
+                ["race_id"] = Int(character["race_id"]),
+                ["gender"] = gender,
+                ["name"] = call.Player.State["name"]?.ToString(),
+                ["level"] = level,
+                ["element"] = "none",
+                ["rarity"] = Int(job["rarity"]),
+                ["height"] = Int(job[gender == "male" ? "m_height" : "f_height"]),
+                ["shadow"] = "mid",
+            };
+            Stats(fighter, job, level);
+            return fighter;
+        }
+
+        /// <summary>The team's six places: the character on its position, the team's units on theirs, empty places as [].</summary>
+        private static JsonObject Team(Call call, int teamID)
+        {
+            JsonNode team = call.Player.State["unit"]?["o_team"]?[teamID.ToString()]?["team_data"];
+            if (team == null)
+            {
+                throw new ServerError(400, "Unknown team: " + teamID);
+            }
+            int characterPosition = Int(team["character_position"]);
+            JsonArray slots = team["team_unit_storage_id"] as JsonArray ?? new JsonArray();
+            JsonNode units = call.Player.State["unit"]?["o_unit"];
+            var army = new JsonArray();
+            for (int i = 0; i < 6; i++)
+            {
+                JsonNode owned = i < slots.Count && slots[i] != null ? units?[slots[i].ToString()] : null;
+                if (i == characterPosition) army.Add(CharacterFighter(call));
+                else if (owned != null) army.Add(UnitFighter(call, Int(owned["id"]), Int(owned["level"])));
+                else army.Add(new JsonArray());
+            }
+            return new JsonObject
+            {
+                ["character_position"] = characterPosition.ToString(),
+                ["army"] = army,
+                ["reserve"] = new JsonArray(new JsonArray(), new JsonArray()),
+            };
+        }
+
+        /// <summary>An enemy's drops in each kind of kill (BattleManager.p2dead reads drop[normal|overkill|megakill]).</summary>
+        private static JsonObject Drops(JsonNode drop)
+        {
+            var drops = new JsonObject();
+            foreach (string phase in new[] { "normal", "overkill", "megakill" })
+            {
+                drops[phase] = drop?.DeepClone() ?? new JsonArray();
+            }
+            return drops;
+        }
+
+        /// <summary>A wave of data/dungeon.json: its enemies on their positions, or the boss of data/boss.json on its position.</summary>
+        private static JsonObject Wave(Call call, JsonNode wave)
+        {
+            var army = new JsonArray();
+            for (int i = 0; i < 6; i++) army.Add(new JsonArray());
+            int bossIndex = -1;
+            if (wave["boss_id"] != null)
+            {
+                JsonNode boss = call.Server.Data.Table("boss")[Int(wave["boss_id"]).ToString()];
+                if (boss == null)
+                {
+                    throw new ServerError(400, "Unknown boss: " + wave["boss_id"]);
+                }
+                bossIndex = Int(boss["position"]);
+                JsonObject fighter = UnitFighter(call, Int(boss["ref_id"]), Int(wave["level"]));
+                fighter["element"] = boss["element"]?.ToString();
+                fighter["size"] = boss["size"]?.DeepClone();
+                fighter["drop"] = Drops(wave["drop"]);
+                army[bossIndex] = fighter;
+            }
+            foreach (JsonNode enemy in wave["army"] as JsonArray ?? new JsonArray())
+            {
+                JsonObject fighter = UnitFighter(call, Int(enemy["unit_id"]), Int(enemy["level"]));
+                fighter["drop"] = Drops(enemy["drop"]);
+                army[Int(enemy["position"])] = fighter;
+            }
+            return new JsonObject
+            {
+                ["boss_index"] = bossIndex.ToString(),
+                ["army"] = army,
+                ["reserve"] = new JsonArray(),
+            };
+        }
+
+        /// <summary>
+        /// dungeon/enter/LUA_VERSION, data {json: {dungeon_id, team_id, friend_id, bag_id, mode}}:
+        /// the battle that BattleManager.BattleInitUpdate sets up, for the dungeon's AP. The rules
+        /// come along only when the client's version of them is not the server's.
+        /// </summary>
+        public static JsonNode Enter(Call call)
+        {
+            JsonObject posted = PostedJson(call);
+            string dungeonID = Int(posted["dungeon_id"]).ToString();
+            JsonNode dungeon = call.Server.Data.Table("dungeon")[dungeonID];
+            if (dungeon == null)
+            {
+                throw new ServerError(400, "Unknown dungeon: " + dungeonID);
+            }
+            JsonArray unlocked = call.Player.State["dungeon"]?["a_unlocked"] as JsonArray ?? new JsonArray();
+            if (!Has(unlocked, Int(dungeonID)))
+            {
+                throw new ServerError(400, "This quest is locked.");
+            }
+            int ap = Int(call.Player.State["ap"]);
+            if (ap < Int(dungeon["ap"]))
+            {
+                throw new ServerError(400, "Not enough AP.");
+            }
+            call.Player.State["ap"] = ap - Int(dungeon["ap"]);
+            call.Updated("ap");
+
+            var waves = new JsonArray();
+            foreach (JsonNode wave in dungeon["wave"] as JsonArray ?? new JsonArray()) waves.Add(Wave(call, wave));
+
+            var inventory = new JsonArray();
+            foreach (KeyValuePair<string, JsonNode> stack in call.Player.State["item"]?["o_user_item"] as JsonObject ?? new JsonObject())
+            {
+                if (stack.Value["type"]?.ToString() == "usable") inventory.Add(new JsonObject { ["id"] = stack.Value["id"]?.ToString(), ["count"] = stack.Value["count"]?.ToString() });
+            }
+
+            string script = call.Server.Data.Text("battle.lua");
+            int luaVersion = Lua.Version(script);
+            bool sendScript = call.Arg(0) != luaVersion.ToString();
+            string enterID = (nextEnterID++).ToString();
+
+            var answer = new JsonObject
+            {
+                ["dungeon_enter_id"] = enterID,
+                ["team_id"] = Int(posted["team_id"]),
+                ["p1"] = Team(call, Int(posted["team_id"])),
+                ["background"] = dungeon["background"]?.ToString() ?? "village",
+                ["exp"] = Int(dungeon["exp"]),
+                ["money"] = dungeon["money"]?.DeepClone() ?? new JsonObject(),
+                ["star_dust"] = dungeon["star_dust"]?.DeepClone() ?? new JsonObject(),
+                ["wave"] = waves,
+                ["inventory"] = inventory,
+                ["lua_version"] = sendScript ? luaVersion : 0,
+                ["lua_string"] = sendScript ? script : string.Empty,
+            };
+            Entered.AddOrUpdate(call.Player, new JsonObject
+            {
+                ["dungeon_enter_id"] = enterID,
+                ["dungeon_id"] = Int(dungeonID),
+                ["exp"] = Int(dungeon["exp"]),
+                ["wave"] = waves.DeepClone(),
+            });
+            return answer;
+        }
+
+        /// <summary>The player's open battle under the posted enter key; an error when the id is not that battle's.</summary>
+        private static JsonObject Battle(Call call, JsonObject posted, string enterKey)
+        {
+            JsonObject battle;
+            if (!Entered.TryGetValue(call.Player, out battle) || battle["dungeon_enter_id"].ToString() != posted[enterKey]?.ToString())
+            {
+                throw new ServerError(400, "This battle has already ended.");
+            }
+            return battle;
+        }
+
+        /// <summary>
+        /// dungeon/win, data {json: {dungeon_enter_id, a_drop: {WAVE_INDEX: {POSITION: KILL}}, ...}}:
+        /// the drops of the enemies killed (each in the kind of kill given), the dungeon's exp, the
+        /// dungeon recorded as completed and the next one unlocked (told to the client in the keys
+        /// that GameManager.UpdateDungeon knows).
+        /// </summary>
+        public static JsonNode Win(Call call)
+        {
+            JsonObject posted = PostedJson(call);
+            JsonObject battle = Battle(call, posted, "dungeon_enter_id");
+            Entered.Remove(call.Player);
+
+            JsonArray waves = battle["wave"].AsArray();
+            foreach (KeyValuePair<string, JsonNode> wave in posted["a_drop"] as JsonObject ?? new JsonObject())
+            {
+                int waveIndex;
+                if (!int.TryParse(wave.Key, out waveIndex) || waveIndex < 0 || waveIndex >= waves.Count) continue;
+                foreach (KeyValuePair<string, JsonNode> kill in wave.Value as JsonObject ?? new JsonObject())
+                {
+                    int position;
+                    if (!int.TryParse(kill.Key, out position) || position < 0 || position >= 6) continue;
+                    JsonNode enemy = waves[waveIndex]["army"][position];
+                    foreach (JsonNode drop in enemy?["drop"]?[kill.Value?.ToString() ?? "normal"] as JsonArray ?? new JsonArray()) Give(call, drop);
+                }
+            }
+            GainExp(call, Int(battle["exp"]));
+
+            int dungeonID = Int(battle["dungeon_id"]);
+            JsonObject dungeon = call.Player.State["dungeon"] as JsonObject;
+            AddOnce(dungeon, "a_completed", dungeonID);
+            int next = dungeonID + 1;
+            if (call.Server.Data.Table("dungeon")[next.ToString()] != null)
+            {
+                AddOnce(dungeon, "a_unlocked", next);
+                if (Int(dungeon["max_dungeon_id"]) < next) dungeon["max_dungeon_id"] = next;
+            }
+            call.Update.Add(new JsonObject
+            {
+                ["key"] = "dungeon",
+                ["value"] = new JsonObject
+                {
+                    ["a_unlocked"] = dungeon["a_unlocked"].DeepClone(),
+                    ["a_completed"] = dungeon["a_completed"].DeepClone(),
+                    ["max_dungeon_id"] = Int(dungeon["max_dungeon_id"]),
+                },
+            });
+            return new JsonObject();
+        }
+
+        private static void AddOnce(JsonObject owner, string key, int id)
+        {
+            JsonArray list = owner[key] as JsonArray;
+            if (list == null)
+            {
+                list = new JsonArray();
+                owner[key] = list;
+            }
+            if (!Has(list, id)) list.Add(id);
+        }
+
+        private static bool Has(JsonArray list, int id)
+        {
+            foreach (JsonNode item in list)
+            {
+                if (Int(item) == id) return true;
+            }
+            return false;
+        }
+
+        /// <summary>A drop: money and stardust to the purse, an item to the inventory (into a stack of its kind, else a new one).</summary>
+        private static void Give(Call call, JsonNode drop)
+        {
+            switch (drop["type"]?.ToString())
+            {
+                case "money":
+                    Earn(call, "money", Int(drop["count"]));
+                    break;
+                case "star_dust":
+                    Earn(call, "karma", Int(drop["count"]));
+                    break;
+                case "item":
+                    JsonObject items = call.Player.State["item"]["o_user_item"] as JsonObject;
+                    int id = Int(drop["id"]);
+                    int storageID = 1;
+                    foreach (KeyValuePair<string, JsonNode> stack in items)
+                    {
+                        if (Int(stack.Value["id"]) == id)
+                        {
+                            stack.Value["count"] = Int(stack.Value["count"]) + Int(drop["count"]);
+                            call.Update.Add(new JsonObject { ["key"] = "o_user_item", ["value"] = items.DeepClone() });
+                            return;
+                        }
+                        storageID = Math.Max(storageID, Int(stack.Value["storage_id"]) + 1);
+                    }
+                    JsonNode master = call.Server.Data.Table("item")[id.ToString()];
+                    items[storageID.ToString()] = new JsonObject
+                    {
+                        ["storage_id"] = storageID,
+                        ["id"] = id,
+                        ["name"] = master?["name"]?.ToString() ?? string.Empty,
+                        ["type"] = master?["type"]?.ToString() ?? string.Empty,
+                        ["count"] = Int(drop["count"]),
+                        ["acquired"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                    };
+                    call.Update.Add(new JsonObject { ["key"] = "o_user_item", ["value"] = items.DeepClone() });
+                    break;
+            }
+        }
+
+        private static void Earn(Call call, string currency, int amount)
+        {
+            call.Player.State[currency] = Int(call.Player.State[currency]) + amount;
+            call.Updated(currency);
+        }
+
+        /// <summary>The player's exp; each cap of config exp_max (the total at which a level ends) that it reaches is a level up.</summary>
+        private static void GainExp(Call call, int exp)
+        {
+            JsonObject state = call.Player.State;
+            JsonArray caps = call.Server.Data.Table("config")["exp_max"] as JsonArray ?? new JsonArray();
+            int level = Int(state["level"]);
+            int current = Int(state["exp"]) + exp;
+            while (level < caps.Count && current >= Int(caps[level - 1]))
+            {
+                level++;
+            }
+            state["exp"] = current;
+            state["level"] = level;
+            state["exp_max"] = level - 1 < caps.Count ? Int(caps[level - 1]) : current;
+            state["last_exp_max"] = level > 1 ? Int(caps[level - 2]) : 0;
+            foreach (string key in new[] { "exp", "level", "exp_max", "last_exp_max" }) call.Updated(key);
+        }
+
+        /// <summary>
+        /// dungeon/lose, data {json: {dungeon_enter_id, a_bag, wave_id, ...}}: the battle stays open
+        /// for a revival; BattleIOProxy hands the answer and "dungeon_lose_id" to GameOverPanel.
+        /// </summary>
+        public static JsonNode Lose(Call call)
+        {
+            JsonObject posted = PostedJson(call);
+            JsonObject battle = Battle(call, posted, "dungeon_enter_id");
+            battle["dungeon_lose_id"] = battle["dungeon_enter_id"].ToString();
+            return new JsonObject { ["dungeon_lose_id"] = battle["dungeon_lose_id"].ToString() };
+        }
+
+        /// <summary>dungeon/revive/LOSE_ID: the lost battle goes on for 10 gems, the price GameOverPanel asks.</summary>
+        public static JsonNode Revive(Call call)
+        {
+            JsonObject battle;
+            if (!Entered.TryGetValue(call.Player, out battle) || battle["dungeon_lose_id"]?.ToString() != call.Arg(0))
+            {
+                throw new ServerError(400, "There is no lost battle to revive.");
+            }
+            const int price = 10;
+            int gems = Int(call.Player.State["point"]);
+            if (gems < price)
+            {
+                throw new ServerError(400, "Not enough gems.");
+            }
+            call.Player.State["point"] = gems - price;
+            call.Updated("point");
+            battle.Remove("dungeon_lose_id");
+            return new JsonObject();
+        }
+    }
+}

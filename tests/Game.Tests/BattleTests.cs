@@ -1,0 +1,75 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// A quest battle from the home screen: dungeon/enter, the Battle scene, turns run by the Lua
+	// rules that the server stand-in sends, dungeon/win, the result screen and the way back to Main.
+	public class BattleTests
+	{
+		static bool Requested(int from, string line)
+		{
+			return GameRun.Server.Log.GetRange(from, GameRun.Server.Log.Count - from).Exists(l => l.Contains(line));
+		}
+
+		static void EnterQuestBattle()
+		{
+			GameRun.Run("send GameManager LoadBattle", "wait 5");
+			Assert.Equal("Battle", Application.loadedLevelName);
+		}
+
+		// The attack button's turns, each played out, until the battle ends (at most ten).
+		static void AttackUntilTheEnd()
+		{
+			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent && !GameOverPanel.instance.isShowing; turn++)
+			{
+				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+			}
+		}
+
+		[Fact]
+		public void QuestBattleIsWonAndTheResultLeadsBackToMain()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int dungeon = GameManager.instance.UserObj.CurrentDungeonID;
+			int money = GameManager.instance.UserObj.Money.Zeny;
+			Assert.False(GameManager.instance.UserObj.Dungeon.isComplete(dungeon));
+
+			int requests = GameRun.Server.Log.Count;
+			EnterQuestBattle();
+			AttackUntilTheEnd();
+
+			Assert.True(Requested(requests, "dungeon/win/ -> ok"));
+			Assert.Equal("Zeny +" + BattleManager.instance.CurrentMoney, ResultPanel.instance.ZenyLabel.text);
+			Assert.True(BattleManager.instance.CurrentMoney > 0);
+			Assert.Equal("XP +" + BattleManager.instance.ExpDrop, ResultPanel.instance.XpLabel.text);
+
+			GameRun.Run("click ResultPanelBackground", "wait 5");
+
+			Assert.Equal("Main", Application.loadedLevelName);
+			Assert.True(GameManager.instance.UserObj.Dungeon.isComplete(dungeon));
+			Assert.True(GameManager.instance.UserObj.Money.Zeny > money);
+		}
+
+		[Fact]
+		public void SecondBattleRunsOnTheStoredRulesWhenTheServerSendsNone()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			EnterQuestBattle();
+			AttackUntilTheEnd();
+			GameRun.Run("click ResultPanelBackground", "wait 5");
+			int version = PlayerPrefs.GetInt("lua_version");
+			Assert.NotEqual(0, version);
+
+			int requests = GameRun.Server.Log.Count;
+			EnterQuestBattle();
+			Assert.True(Requested(requests, "dungeon/enter/" + version + " -> ok"));
+			Assert.Equal(0, BattleManager.instance.CurrentTurn);
+			AttackUntilTheEnd();
+
+			Assert.True(BattleManager.instance.CurrentTurn > 0);
+			Assert.True(ResultPanel.instance.Container.activeSelf);
+		}
+	}
+}
