@@ -10,8 +10,6 @@ using UnityEngine;
 /// </summary>
 public partial class BattleIOProxyFake
 {
-	public GlobalEnum.BattleTestModeType BattleTestMode;
-
 	public int LuaVersion { get; set; }
 	public string LuaString { get; set; }
 	public LuaSvr Lua { get; set; }
@@ -25,7 +23,6 @@ public partial class BattleIOProxyFake
 	/// </summary>
 	public BattleIOProxyFake(GlobalEnum.BattleTestModeType battleTestMode, Action<JSONNode, bool> BattleInitUpdate)
 	{
-		BattleTestMode = battleTestMode;
 		GameManager.instance.StartCoroutine(BattleStart(BattleInitUpdate));
 	}
 

@@ -30,11 +30,6 @@ public class ImageHelper : MonoBehaviour
         RequestHelper.SimpleWWW(url, www => Done(www, new List<string>() { name }, null, callback), true, version);
     }
 
-    public void Load(string url, List<string> names, Action<Dictionary<string, Sprite>> callback)
-    {
-        Load(url, names, null, callback);
-    }
-
     public void Load(string url, List<string> names, GameObject target, Action<Dictionary<string, Sprite>> callback)
     {
         RequestHelper.SimpleWWW(url, www => Done(www, names, target, callback), true);

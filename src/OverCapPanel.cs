@@ -17,9 +17,6 @@ public class OverCapPanel : MonoBehaviour
     public GameObject Container;
     public UILabel MessageLabel;
 
-    [HideInInspector]
-    public Type CurrentType;
-
     void Awake()
     {
         instance = this;
@@ -28,7 +25,6 @@ public class OverCapPanel : MonoBehaviour
 
     public void Show(Type type)
     {
-        CurrentType = type;
         MessageLabel.text = Localization.Get(type == Type.UNIT ? "over_cap_unit" : "over_cap_item");
         Utils.Show(Container);
         LoadingPanel.instance.Hide();

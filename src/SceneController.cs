@@ -10,13 +10,6 @@ public class SceneController : MonoBehaviour
 {
     public static SceneController instance;
 
-    private int pauseCount = 0;
-
-    public bool isPaused
-    {
-        get { return pauseCount > 0; }
-    }
-
     void Awake()
     {
         if (instance != null && instance != this)
@@ -44,7 +37,6 @@ public class SceneController : MonoBehaviour
         {
             LoadingPanel.instance.ShowBlackBlock();
         }
-        pauseCount = 0;
         AsyncOperation async = Application.LoadLevelAsync(name);
         while (!async.isDone)
         {
@@ -91,17 +83,15 @@ public class SceneController : MonoBehaviour
     }
 
     /// <summary>
-    /// Marks the scene paused while a full-screen panel (level up, new unit) covers it; each Pause
-    /// needs its Resume.
+    /// Called while a full-screen panel (level up, new unit) covers the scene, Resume when it
+    /// closes; nothing in the scene waits on the pause.
     /// </summary>
     public void Pause()
     {
-        pauseCount++;
     }
 
     public void Resume()
     {
-        pauseCount = Mathf.Max(0, pauseCount - 1);
     }
 
     void OnDestroy()

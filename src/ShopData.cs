@@ -8,13 +8,11 @@ public struct ShopData
     public int ID;
     public string Name;
     public int Price;
-    public JSONNode Data;
 
     public ShopData(JSONNode data)
     {
         ID = data["id"].AsInt;
         Name = Localization.Exists("data_shop_name_" + ID) ? Localization.Get("data_shop_name_" + ID) : data["name"].AsString;
         Price = data["price"].AsInt;
-        Data = data;
     }
 }

@@ -137,11 +137,6 @@ public class SpriteHelper : MonoBehaviour
         setAction(action, new AudioClip[0]);
     }
 
-    public void setAction(string action, List<AudioClip> hitClips)
-    {
-        setAction(action, hitClips.ToArray());
-    }
-
     /// <summary>
     /// A hit plays its clips and the figure's damage sound with a white flash; death plays the
     /// dead sound.

@@ -6,14 +6,12 @@ using SimpleJSON;
 /// </summary>
 public class UnitQuestProgress
 {
-	public int ID;
 	public int Current;
 	public int Max;
 	public int CurrentTier;
 
 	public UnitQuestProgress(JSONNode data)
 	{
-		ID = data["id"].AsInt;
 		Current = data["current"].AsInt;
 		Max = data["max"].AsInt;
 		CurrentTier = data["current_tier"].AsInt;

@@ -6,14 +6,12 @@ using SimpleJSON;
 /// </summary>
 public class UnitUnlock
 {
-	public int ID;
 	public bool IsShared;
 	public bool IsUnlockSkill;
 	public bool ShowDoQuest;
 
 	public UnitUnlock(JSONNode data)
 	{
-		ID = data["id"].AsInt;
 		IsShared = data["is_shared"].AsBool;
 		IsUnlockSkill = data["is_unlock_skill"].AsBool;
 		ShowDoQuest = data["show_do_quest"].AsBool;
@@ -21,7 +19,6 @@ public class UnitUnlock
 
 	public UnitUnlock(int id, bool isShared, bool isUnlockSkill, bool showDoQuest)
 	{
-		ID = id;
 		IsShared = isShared;
 		IsUnlockSkill = isUnlockSkill;
 		ShowDoQuest = showDoQuest;

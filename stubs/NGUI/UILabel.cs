@@ -7,8 +7,6 @@ public class UILabel : UIWidget
 	public enum Effect
 	{
 		None,
-		Shadow,
-		Outline,
 		Outline8,
 	}
 

@@ -71,7 +71,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void SetOnFinished(EventDelegate.Callback del) { EventDelegate.Set(onFinished, del); }
-	public void SetOnFinished(EventDelegate del) { EventDelegate.Set(onFinished, del); }
 
 	internal void Sample(float factor, bool isFinished)
 	{

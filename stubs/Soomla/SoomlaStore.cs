@@ -1,7 +1,7 @@
 // Stand-in for Soomla Store's SoomlaStore, StoreInventory and StoreEvents (Soomla.Store): the
 // billing service. It keeps the catalogue it is initialised with; a purchase waits for the market,
 // and the market here answers unpaid: on the next frame every waiting purchase is reported
-// cancelled. Only a test's own call (SoomlaStore.CompletePendingPurchase) records a purchase.
+// cancelled.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -37,20 +37,6 @@ namespace Soomla.Store
 			}
 			Initialized = true;
 			Debug.Log("SoomlaStore: initialised with " + items.Count + " goods (version " + storeAssets.GetVersion() + ")");
-			return true;
-		}
-
-		// Test only: the market accepts the oldest waiting purchase and reports it bought.
-		public static bool CompletePendingPurchase()
-		{
-			if (pending.Count == 0)
-			{
-				return false;
-			}
-			Purchase purchase = pending[0];
-			pending.RemoveAt(0);
-			Debug.Log("SoomlaStore: market purchase of " + purchase.Item.ItemId + " completed by a test");
-			StoreEvents.OnMarketPurchase(purchase.Item, purchase.Payload, new Dictionary<string, string>());
 			return true;
 		}
 

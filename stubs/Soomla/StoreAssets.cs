@@ -5,10 +5,7 @@ namespace Soomla.Store
 	public interface IStoreAssets
 	{
 		int GetVersion();
-		VirtualCurrency[] GetCurrencies();
 		VirtualGood[] GetGoods();
-		VirtualCurrencyPack[] GetCurrencyPacks();
-		VirtualCategory[] GetCategories();
 	}
 
 	public abstract class VirtualItem

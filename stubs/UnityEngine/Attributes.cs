@@ -14,118 +14,20 @@ namespace UnityEngine
 		public Type m_Type1;
 		public Type m_Type2;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ExecuteInEditMode : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class DisallowMultipleComponent : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class AddComponentMenu : Attribute
 	{
 		public AddComponentMenu(string menuName) { componentMenu = menuName; }
-		public AddComponentMenu(string menuName, int order) { componentMenu = menuName; componentOrder = order; }
 		public string componentMenu { get; private set; }
-		public int componentOrder { get; private set; }
 	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class HelpURLAttribute : Attribute
-	{
-		public HelpURLAttribute(string url) { URL = url; }
-		public string URL { get; private set; }
-	}
-
-	public abstract class PropertyAttribute : Attribute
-	{
-		public int order { get; set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class RangeAttribute : PropertyAttribute
-	{
-		public readonly float min;
-		public readonly float max;
-		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-	public class HeaderAttribute : PropertyAttribute
-	{
-		public readonly string header;
-		public HeaderAttribute(string header) { this.header = header; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public class TooltipAttribute : PropertyAttribute
-	{
-		public readonly string tooltip;
-		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public class TextAreaAttribute : PropertyAttribute
-	{
-		public readonly int minLines;
-		public readonly int maxLines;
-		public TextAreaAttribute() { minLines = 3; maxLines = 3; }
-		public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public class MultilineAttribute : PropertyAttribute
-	{
-		public readonly int lines;
-		public MultilineAttribute() { lines = 3; }
-		public MultilineAttribute(int lines) { this.lines = lines; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-	public class SpaceAttribute : PropertyAttribute
-	{
-		public readonly float height;
-		public SpaceAttribute() { height = 8f; }
-		public SpaceAttribute(float height) { this.height = height; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class ContextMenuItemAttribute : PropertyAttribute
-	{
-		public readonly string name;
-		public readonly string function;
-		public ContextMenuItemAttribute(string name, string function) { this.name = name; this.function = function; }
-	}
-
-	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-	public sealed class ContextMenu : Attribute
-	{
-		public readonly string menuItem;
-		public ContextMenu(string itemName) { menuItem = itemName; }
-	}
-
-	[AttributeUsage(AttributeTargets.Method)]
-	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
 
 	public class UnityException : Exception
 	{
-		public UnityException() : base() { }
 		public UnityException(string message) : base(message) { }
-		public UnityException(string message, Exception innerException) : base(message, innerException) { }
-	}
-
-	public class MissingReferenceException : Exception
-	{
-		public MissingReferenceException() { }
-		public MissingReferenceException(string message) : base(message) { }
-	}
-
-	public class MissingComponentException : Exception
-	{
-		public MissingComponentException() { }
-		public MissingComponentException(string message) : base(message) { }
 	}
 }

@@ -47,8 +47,6 @@ namespace UnityEngine
 		}
 
 		internal static int SceneIndex(string name) { return sSceneOrder.IndexOf(name); }
-		internal static string SceneName(int index) { return index >= 0 && index < sSceneOrder.Count ? sSceneOrder[index] : null; }
-		internal static int SceneCount { get { return sSceneOrder.Count; } }
 
 		public static void LoadScene(string name)
 		{

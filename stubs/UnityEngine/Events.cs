@@ -4,27 +4,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
 	[Serializable]
 	public abstract class UnityEventBase
 	{
-		public abstract int GetListenerCount();
-	}
-
-	[Serializable]
-	public class UnityEvent : UnityEventBase
-	{
-		[NonSerialized] readonly List<UnityAction> mCalls = new List<UnityAction>();
-		public void AddListener(UnityAction call) { mCalls.Add(call); }
-		public void RemoveListener(UnityAction call) { mCalls.Remove(call); }
-		public void RemoveAllListeners() { mCalls.Clear(); }
-		public override int GetListenerCount() { return mCalls.Count; }
-		public void Invoke() { foreach (UnityAction a in mCalls.ToArray()) a(); }
 	}
 
 	[Serializable]
@@ -32,20 +18,12 @@ namespace UnityEngine.Events
 	{
 		[NonSerialized] readonly List<UnityAction<T0>> mCalls = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { mCalls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { mCalls.Remove(call); }
-		public void RemoveAllListeners() { mCalls.Clear(); }
-		public override int GetListenerCount() { return mCalls.Count; }
-		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in mCalls.ToArray()) a(arg0); }
 	}
 
 	[Serializable]
 	public abstract class UnityEvent<T0, T1> : UnityEventBase
 	{
 		[NonSerialized] readonly List<UnityAction<T0, T1>> mCalls = new List<UnityAction<T0, T1>>();
-		public void AddListener(UnityAction<T0, T1> call) { mCalls.Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { mCalls.Remove(call); }
-		public void RemoveAllListeners() { mCalls.Clear(); }
-		public override int GetListenerCount() { return mCalls.Count; }
 		public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> a in mCalls.ToArray()) a(arg0, arg1); }
 	}
 
@@ -53,10 +31,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
 	{
 		[NonSerialized] readonly List<UnityAction<T0, T1, T2>> mCalls = new List<UnityAction<T0, T1, T2>>();
-		public void AddListener(UnityAction<T0, T1, T2> call) { mCalls.Add(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2> call) { mCalls.Remove(call); }
-		public void RemoveAllListeners() { mCalls.Clear(); }
-		public override int GetListenerCount() { return mCalls.Count; }
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> a in mCalls.ToArray()) a(arg0, arg1, arg2); }
 	}
 }

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
 
 	public sealed class GameObject : Object
 	{
@@ -25,11 +24,6 @@ namespace UnityEngine
 		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name) : this(name, EngineHost.sCreatingAsset) { }
-
-		public GameObject(string name, params Type[] components) : this(name, EngineHost.sCreatingAsset)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 
 		internal GameObject(string name, bool asset)
 		{
@@ -50,10 +44,7 @@ namespace UnityEngine
 			set { mTag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
 		}
 
-		public bool CompareTag(string t) { return mTag == t; }
-
 		public bool activeSelf { get { return mActiveSelf; } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
 		public bool activeInHierarchy
 		{
@@ -78,23 +69,11 @@ namespace UnityEngine
 			Lifecycle.ApplyActiveChange(subtree, before);
 		}
 
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform t in mTransform) t.gameObject.SetActiveRecursively(state);
-			SetActive(state);
-		}
-
 		// Components
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
 		public Component AddComponent(Type type) { return Lifecycle.AddComponent(this, type); }
-
-		public Component AddComponent(string className)
-		{
-			Type t = EngineHost.FindType(className);
-			return t == null ? null : AddComponent(t);
-		}
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
@@ -135,15 +114,7 @@ namespace UnityEngine
 			return l.ToArray();
 		}
 
-		public void GetComponents<T>(List<T> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponents<T>());
-		}
-
 		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
@@ -154,7 +125,6 @@ namespace UnityEngine
 
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Lifecycle.Cast<T>(GetComponentsInChildren(typeof(T), includeInactive)); }
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
 
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
 		{
@@ -163,39 +133,8 @@ namespace UnityEngine
 			return l.ToArray();
 		}
 
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponentsInChildren<T>(includeInactive));
-		}
-
-		public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren<T>(false, results); }
-
-		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-
-		public Component GetComponentInParent(Type type)
-		{
-			for (Transform t = mTransform; t != null; t = t.mParent)
-			{
-				Component c = t.mGameObject.FindOwn(type);
-				if (c != null) return c;
-			}
-			return null;
-		}
-
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<Component> l = new List<Component>();
-			for (Transform t = mTransform; t != null; t = t.mParent)
-				if (includeInactive || t.mGameObject.activeInHierarchy) t.mGameObject.CollectOwn(typeof(T), l);
-			return Lifecycle.Cast<T>(l.ToArray());
-		}
-
 		// Messages
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
@@ -206,21 +145,6 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool received = false;
-			for (Transform t = mTransform; t != null; t = t.mParent)
-				received |= Messages.SendToObject(t.mGameObject, methodName, value, value != null);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
@@ -243,17 +167,5 @@ namespace UnityEngine
 				if (go.mTag == tag && go.activeInHierarchy) return go;
 			return null;
 		}
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> l = new List<GameObject>();
-			foreach (GameObject go in EngineHost.AllObjects())
-				if (go.mTag == tag && go.activeInHierarchy) l.Add(go);
-			return l.ToArray();
-		}
-
-		public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
 	}
 }

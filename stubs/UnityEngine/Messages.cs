@@ -40,8 +40,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static bool Has(Component c, string name) { return Find(c.GetType(), name) != null; }
-
 		static MethodInfo Pick(MethodInfo[] methods, object value, bool hasValue)
 		{
 			MethodInfo zero = null, one = null;

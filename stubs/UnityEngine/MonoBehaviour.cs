@@ -8,8 +8,6 @@ namespace UnityEngine
 	{
 		internal bool mStarted;
 
-		public bool useGUILayout = true;
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null) return null;
@@ -36,20 +34,8 @@ namespace UnityEngine
 			return Scheduler.Start(this, e, methodName);
 		}
 
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-
-		public void StopCoroutine(IEnumerator routine) { Scheduler.Stop(this, routine); }
 		public void StopCoroutine(Coroutine routine) { Scheduler.Stop(this, routine); }
 		public void StopCoroutine(string methodName) { Scheduler.Stop(this, methodName); }
 		public void StopAllCoroutines() { Scheduler.StopAll(this); }
-
-		public void Invoke(string methodName, float time) { Scheduler.AddInvoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Scheduler.AddInvoke(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { Scheduler.CancelInvoke(this, null); }
-		public void CancelInvoke(string methodName) { Scheduler.CancelInvoke(this, methodName); }
-		public bool IsInvoking() { return Scheduler.IsInvoking(this, null); }
-		public bool IsInvoking(string methodName) { return Scheduler.IsInvoking(this, methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

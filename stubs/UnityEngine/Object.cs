@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+	public enum HideFlags { }
 
 	public class Object
 	{
@@ -24,8 +24,6 @@ namespace UnityEngine
 			get { return mName ?? string.Empty; }
 			set { mName = value; }
 		}
-
-		public int GetInstanceID() { return mInstanceId; }
 
 		internal static bool IsAlive(Object o) { return !ReferenceEquals(o, null) && !o.mDestroyed; }
 
@@ -55,15 +53,8 @@ namespace UnityEngine
 
 		// Instantiate
 		public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Instantiate(original, null, position, rotation); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Cloner.Instantiate(original, parent, position, rotation); }
-		public static Object Instantiate(Object original, Transform parent) { return Cloner.Instantiate(original, parent, null, null); }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Cloner.Instantiate(original, parent, null, null); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original, null, null, null); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Cloner.Instantiate(original, null, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Cloner.Instantiate(original, parent, position, rotation); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Instantiate(original, parent, null, null); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Cloner.Instantiate(original, parent, null, null); }
 
 		// Destroy
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
@@ -78,8 +69,6 @@ namespace UnityEngine
 			if (!IsAlive(obj)) return;
 			EngineHost.DestroyNow(obj, true);
 		}
-		public static void DestroyObject(Object obj) { Destroy(obj); }
-		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -96,7 +85,6 @@ namespace UnityEngine
 			return null;
 		}
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static Object[] FindObjectsOfType(Type type) { return EngineHost.AllLive(type).ToArray(); }
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			List<Object> all = EngineHost.AllLive(typeof(T));

@@ -8,11 +8,6 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-	public class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error) { }
-	}
-
 	public static class PlayerPrefs
 	{
 		static Dictionary<string, string[]> sValues;   // key -> { "int" | "float" | "string", value }
@@ -88,7 +83,6 @@ namespace UnityEngine
 			return v != null && v[0] == "int" ? int.Parse(v[1], CultureInfo.InvariantCulture) : defaultValue;
 		}
 
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 		public static float GetFloat(string key, float defaultValue)
 		{
 			string[] v = Get(key);

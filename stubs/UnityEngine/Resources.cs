@@ -87,7 +87,6 @@ namespace UnityEngine
 			return go;
 		}
 
-		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
 
 		public static ResourceRequest LoadAsync(string path, Type type)
@@ -98,39 +97,11 @@ namespace UnityEngine
 			return r;
 		}
 
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			Object[] all = LoadAll(path, typeof(T));
-			T[] r = new T[all.Length];
-			for (int i = 0; i < all.Length; i++) r[i] = (T)all[i];
-			return r;
-		}
-
-		public static Object[] LoadAll(string path, Type type)
-		{
-			List<Object> l = new List<Object>();
-			if (type != typeof(Object) && type != typeof(TextAsset)) return l.ToArray();
-			string dir = Path.Combine(Root, (path ?? string.Empty).Trim('/'));
-			if (!Directory.Exists(dir)) return l.ToArray();
-			foreach (string f in Directory.GetFiles(dir))
-			{
-				if (Array.IndexOf(sTextExtensions, Path.GetExtension(f)) < 0) continue;
-				string rel = (path.Trim('/') + "/" + Path.GetFileNameWithoutExtension(f)).Trim('/');
-				Object o = Load(rel, typeof(TextAsset));
-				if (o != null) l.Add(o);
-			}
-			return l.ToArray();
-		}
-
 		public static AsyncOperation UnloadUnusedAssets()
 		{
 			AsyncOperation op = new AsyncOperation();
 			op.Finish();
 			return op;
 		}
-
-		public static void UnloadAsset(Object assetToUnload) { }
 	}
 }

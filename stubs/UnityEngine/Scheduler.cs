@@ -129,13 +129,6 @@ namespace UnityEngine
 				if (!co.mDone && co.mWaitFor is WaitForEndOfFrame && co.mReadyFrame <= Time.frameCount) Step(co);
 		}
 
-		internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-		{
-			if (routine == null) return;
-			foreach (Coroutine co in sRunning.ToArray())
-				if (ReferenceEquals(co.mOwner, owner) && ReferenceEquals(co.mRoot, routine)) Finish(co);
-		}
-
 		internal static void Stop(MonoBehaviour owner, Coroutine routine)
 		{
 			if (routine == null) return;
@@ -156,29 +149,11 @@ namespace UnityEngine
 
 		// Invoke
 
-		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-		{
-			if (repeat == 0f) repeat = -1f;
-			InvokeEntry e = new InvokeEntry();
-			e.owner = owner;
-			e.method = method;
-			e.due = Time.time + Math.Max(0f, time);
-			e.repeat = repeat;
-			sInvokes.Add(e);
-		}
-
 		internal static void CancelInvoke(MonoBehaviour owner, string method)
 		{
 			foreach (InvokeEntry e in sInvokes)
 				if (ReferenceEquals(e.owner, owner) && (method == null || e.method == method)) e.cancelled = true;
 			sInvokes.RemoveAll(x => x.cancelled);
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			foreach (InvokeEntry e in sInvokes)
-				if (!e.cancelled && ReferenceEquals(e.owner, owner) && (method == null || e.method == method)) return true;
-			return false;
 		}
 
 		internal static void RunInvokes()

@@ -12,17 +12,10 @@ namespace UnityEngine
 
 		public static float time { get { return sTime; } }
 		public static float deltaTime { get { return sDeltaTime; } }
-		public static float smoothDeltaTime { get { return sDeltaTime; } }
 		public static float unscaledTime { get { return sUnscaledTime; } }
 		public static float unscaledDeltaTime { get { return EngineHost.FrameTime; } }
 		public static float realtimeSinceStartup { get { return sRealtime; } }
-		public static float timeSinceLevelLoad { get { return sTime - EngineHost.sLevelLoadTime; } }
-		public static float fixedTime { get { return sTime; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static int frameCount { get { return sFrameCount; } }
-		public static int renderedFrameCount { get { return sFrameCount; } }
-		public static int captureFramerate { get; set; }
 
 		public static float timeScale
 		{

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World = 0, Self = 1 }
+	public enum Space { Self = 1 }
 
 	public class Transform : Component, IEnumerable
 	{
@@ -24,7 +24,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return mLocalPosition; } set { mLocalPosition = value; hasChanged = true; } }
 		public Quaternion localRotation { get { return mLocalRotation; } set { mLocalRotation = value; hasChanged = true; } }
 		public Vector3 localScale { get { return mLocalScale; } set { mLocalScale = value; hasChanged = true; } }
-		public Vector3 localEulerAngles { get { return mLocalRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
 		public Vector3 position
 		{
@@ -38,24 +37,16 @@ namespace UnityEngine
 			set { localRotation = mParent == null ? value : Quaternion.Inverse(mParent.rotation) * value; }
 		}
 
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-
 		public Vector3 lossyScale
 		{
 			get { return mParent == null ? mLocalScale : Vector3.Scale(mParent.lossyScale, mLocalScale); }
 		}
-
-		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 local = mLocalPosition + mLocalRotation * Vector3.Scale(mLocalScale, p);
 			return mParent == null ? local : mParent.TransformPoint(local);
 		}
-
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
@@ -64,34 +55,7 @@ namespace UnityEngine
 			return new Vector3(Div(v.x, mLocalScale.x), Div(v.y, mLocalScale.y), Div(v.z, mLocalScale.z));
 		}
 
-		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-		public Vector3 TransformVector(Vector3 v)
-		{
-			Vector3 local = mLocalRotation * Vector3.Scale(mLocalScale, v);
-			return mParent == null ? local : mParent.TransformVector(local);
-		}
-
-		public Vector3 InverseTransformVector(Vector3 v)
-		{
-			Vector3 local = mParent == null ? v : mParent.InverseTransformVector(v);
-			Vector3 r = Quaternion.Inverse(mLocalRotation) * local;
-			return new Vector3(Div(r.x, mLocalScale.x), Div(r.y, mLocalScale.y), Div(r.z, mLocalScale.z));
-		}
-
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
-
-		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			if (relativeTo == Space.World) position += translation;
-			else position += TransformDirection(translation);
-		}
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
-		public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
 
 		public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
 		public void Rotate(Vector3 eulers, Space relativeTo)
@@ -101,8 +65,6 @@ namespace UnityEngine
 			else rotation = q * rotation;
 		}
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-		public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
-		public void Rotate(Vector3 axis, float angle) { localRotation = mLocalRotation * Quaternion.AngleAxis(angle, axis); }
 
 		// Hierarchy
 
@@ -164,33 +126,9 @@ namespace UnityEngine
 			return EngineHost.sRoots.IndexOf(mGameObject);
 		}
 
-		public void SetSiblingIndex(int index)
-		{
-			if (mParent != null) Move(mParent.mChildren, this, index);
-			else if (EngineHost.sRoots.Contains(mGameObject)) Move(EngineHost.sRoots, mGameObject, index);
-		}
-
-		static void Move<T>(List<T> list, T item, int index)
-		{
-			list.Remove(item);
-			if (index < 0) index = 0;
-			if (index > list.Count) index = list.Count;
-			list.Insert(index, item);
-		}
-
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
 		public void DetachChildren()
 		{
 			foreach (Transform c in new List<Transform>(mChildren)) c.SetParent(null);
-		}
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.mParent)
-				if (ReferenceEquals(t, p)) return true;
-			return false;
 		}
 
 		// A child by path ("a/b/c"), inactive ones included.
@@ -221,25 +159,5 @@ namespace UnityEngine
 		}
 
 		public Transform FindChild(string path) { return Find(path); }
-
-		public void LookAt(Transform target) { if (target != null) LookAt(target.position); }
-		public void LookAt(Vector3 worldPosition)
-		{
-			Vector3 d = (worldPosition - position).normalized;
-			if (d == Vector3.zero) return;
-			float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
-			float pitch = -Mathf.Asin(d.y) * Mathf.Rad2Deg;
-			rotation = Quaternion.Euler(pitch, yaw, 0f);
-		}
-	}
-
-	public class RectTransform : Transform
-	{
-		public Vector2 anchoredPosition;
-		public Vector2 sizeDelta;
-		public Vector2 anchorMin;
-		public Vector2 anchorMax;
-		public Vector2 pivot = new Vector2(0.5f, 0.5f);
-		public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
 	}
 }

@@ -38,8 +38,6 @@ namespace UnityEngine
 
 		public WWW(string url, WWWForm form) : this(url, form == null ? null : form.data, form == null ? null : form.headers) { }
 
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			mUrl = url;
@@ -72,9 +70,6 @@ namespace UnityEngine
 			mTask = Task.Run(() => Send(request, token));
 			lock (sPending) sPending.Add(this);
 		}
-
-		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-		public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url); }
 
 		// The address the request really goes to: WWW_PROXY's base with the url's path and query.
 		internal static Uri Route(string url)
@@ -156,13 +151,7 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return !mDone; } }
 
 		public string url { get { return mUrl; } }
-		public bool isDone { get { return mDone; } }
-		public float progress { get { return mDone ? 1f : 0f; } }
-		public float uploadProgress { get { return mDone ? 1f : 0f; } }
-		public int bytesDownloaded { get { return mBytes.Length; } }
 		public string error { get { return mError; } }
-		public byte[] bytes { get { return mBytes; } }
-		public Dictionary<string, string> responseHeaders { get { return mHeaders; } }
 
 		public string text
 		{
@@ -183,8 +172,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Texture2D textureNonReadable { get { return texture; } }
-
 		public AssetBundle assetBundle
 		{
 			get
@@ -195,17 +182,12 @@ namespace UnityEngine
 			}
 		}
 
-		public AudioClip GetAudioClip(bool threeD) { return new AudioClip(Path.GetFileNameWithoutExtension(new Uri(mUrl).AbsolutePath)); }
-
-		public void LoadImageIntoTexture(Texture2D tex) { }
-
 		public void Dispose()
 		{
 			if (!mDone) mCancel.Cancel();
 		}
 
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? string.Empty).Replace("%20", "+"); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? string.Empty).Replace("+", " ")); }
 	}
 
 	public class WWWForm
@@ -225,20 +207,6 @@ namespace UnityEngine
 			mValues.Add(e.GetBytes(value ?? string.Empty));
 			mFileNames.Add(null);
 			mTypes.Add("text/plain; charset=\"utf-8\"");
-		}
-
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-
-		public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, null, null); }
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName) { AddBinaryData(fieldName, contents, fileName, null); }
-
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-		{
-			mMultipart = true;
-			mNames.Add(fieldName);
-			mValues.Add(contents ?? new byte[0]);
-			mFileNames.Add(fileName ?? fieldName + ".dat");
-			mTypes.Add(mimeType ?? "application/octet-stream");
 		}
 
 		public Dictionary<string, string> headers

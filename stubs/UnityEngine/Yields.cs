@@ -13,16 +13,7 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { mSeconds = seconds; }
 	}
 
-	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float mUntil;
-		public WaitForSecondsRealtime(float time) { mUntil = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < mUntil; } }
-	}
-
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -30,20 +21,6 @@ namespace UnityEngine
 		public object Current { get { return null; } }
 		public bool MoveNext() { return keepWaiting; }
 		public virtual void Reset() { }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> mPredicate;
-		public WaitUntil(Func<bool> predicate) { mPredicate = predicate; }
-		public override bool keepWaiting { get { return !mPredicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> mPredicate;
-		public WaitWhile(Func<bool> predicate) { mPredicate = predicate; }
-		public override bool keepWaiting { get { return mPredicate(); } }
 	}
 
 	// A running coroutine: a stack of iterators (a yielded IEnumerator runs inside its parent).
@@ -66,9 +43,6 @@ namespace UnityEngine
 		internal bool mIsDone;
 		internal float mProgress;
 		public bool isDone { get { return mIsDone; } }
-		public float progress { get { return mIsDone ? 1f : mProgress; } }
-		public int priority;
-		public bool allowSceneActivation = true;
 		public event Action<AsyncOperation> completed;
 
 		internal void Finish()
