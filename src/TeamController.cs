@@ -198,7 +198,7 @@ public class TeamController : MonoBehaviour
 			if(GameManager.instance.PreviousPage == Navigation.GamePage.Quest &&
 			   GameManager.instance.UserObj.OUnit.Teams.ContainsKey(GameManager.instance.UserObj.ActiveTeamID.ToString()) &&
 			   NavigationHelper.GetCurrentPageState(Navigation.GamePage.Unit) == UnitPanel.UnitStage.TEAM_MANAGE_QUEST){
-				NumberDisplay = GameManager.instance.UserObj.ActiveTeamID;
+				NumberDisplay = QuestPanel.LoadedTeamIndex;
 			} else {
 				NumberDisplay = GameManager.instance.UserObj.ActiveTeamID;
 			}
@@ -368,8 +368,8 @@ public class TeamController : MonoBehaviour
 			// When returning from a quest that uses team ids, the strip centers on the loaded team
 			// and the later loop is skipped.
 			if (GameManager.instance.PreviousPage == Navigation.GamePage.Quest && GameManager.instance.UserObj.OUnit.Teams.ContainsKey(GameManager.instance.UserObj.ActiveTeamID.ToString())) {
-				Debug.Log("Load Team Num is " + GameManager.instance.UserObj.ActiveTeamID);
-				((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).CenterOn(TeamGrid.transform.GetChild(KeyMapper[GameManager.instance.UserObj.ActiveTeamID]));
+				Debug.Log("Load Team Num is " + QuestPanel.LoadedTeamIndex);
+				((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).CenterOn(TeamGrid.transform.GetChild(KeyMapper[QuestPanel.LoadedTeamIndex]));
 				Navigation.instance.setLabel(Localization.Get("manage_team"));
 				cb();
 				yield break;
