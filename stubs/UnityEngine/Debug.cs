@@ -4,14 +4,13 @@ using System;
 
 namespace UnityEngine
 {
-	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+	public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
 	public static class Debug
 	{
 		static readonly object sLock = new object();
 
 		public static bool isDebugBuild { get { return true; } }
-		public static bool developerConsoleVisible { get; set; }
 
 		internal static void Write(LogType type, string message, string stackTrace)
 		{
@@ -30,15 +29,8 @@ namespace UnityEngine
 		static string Str(object message) { return message == null ? "Null" : message.ToString(); }
 
 		public static void Log(object message) { Write(LogType.Log, Str(message), Trace()); }
-		public static void Log(object message, Object context) { Log(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogFormat(Object context, string format, params object[] args) { Log(string.Format(format, args)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, Str(message), Trace()); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
 		public static void LogError(object message) { Write(LogType.Error, Str(message), Trace()); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void LogException(Exception exception) { LogException(exception, null); }
 
 		public static void LogException(Exception exception, Object context)
@@ -47,16 +39,6 @@ namespace UnityEngine
 			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
 		}
 
-		public static void LogAssertion(object message) { Write(LogType.Assert, Str(message), Trace()); }
-
-		public static void Assert(bool condition) { if (!condition) LogAssertion("Assertion failed"); }
-		public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
-
 		public static void Break() { }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 	}
 }
