@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -28,8 +26,8 @@ namespace Game.Tests
 			GameRun.NewPlayerToHome("Tester");
 
 			Assert.Equal("Main", Application.loadedLevelName);
-			JSONNode player = JSON.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "player.json")));
-			JSONNode units = JSON.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "unit.json")));
+			JSONNode player = ServerData.Table("player");
+			JSONNode units = ServerData.Table("unit");
 			Assert.Equal(units.Count, GameManager.instance.UnitData.ByID.Count);
 			string statusBar = Host.Program.Tree(GameObject.Find("HeaderFooterPanel/StatusBar"));
 			Assert.Contains("NameLabel \"Tester\"", statusBar);

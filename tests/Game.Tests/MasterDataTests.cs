@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using GlobalEnum;
 using SimpleJSON;
@@ -13,56 +12,11 @@ namespace Game.Tests
 	// hold.
 	public class MasterDataTests
 	{
-		static string DataDir()
-		{
-			DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-			while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "stubs", "GameServer", "data")))
-			{
-				dir = dir.Parent;
-			}
-			Assert.NotNull(dir);
-			return Path.Combine(dir.FullName, "stubs", "GameServer", "data");
-		}
-
-		static JSONNode Table(string name)
-		{
-			return JSON.Parse(File.ReadAllText(Path.Combine(DataDir(), name + ".json")));
-		}
-
-		// A GameManager holding every table, as _initDB and InitLoad leave it. Its object stays
-		// inactive so that Awake (push notifications, DontDestroyOnLoad) does not run.
-		static GameManager Load()
-		{
-			EngineHost.Reset();
-			GameObject go = new GameObject("GameManager");
-			go.SetActive(false);
-			GameManager gm = go.AddComponent<GameManager>();
-			GameManager.instance = gm;
-			gm.QuestMode = QuestMode.NORMAL;
-			gm.ActData = new ActStruct(Table("act"));
-			gm.BossData = new BossStruct(Table("boss"));
-			gm.FamilyData = new FamilyStruct(Table("family"));
-			gm.UnitData = new UnitStruct(Table("unit"));
-			gm.ItemData = new ItemStruct(Table("item"));
-			gm.JobData = new JobStruct(Table("job"));
-			gm.RaceData = new RaceStruct(Table("race"));
-			gm.FairyData = new FairyStruct(Table("fairy"));
-			gm.FairyGiftData = new FairyGiftStruct(Table("fairygift"));
-			gm.DungeonData = new DungeonStruct(Table("dungeon"));
-			gm.ShopData = new ShopStruct(Table("shop"));
-			gm.PearlShopData = new PearlShopStruct(Table("pearl_shop"));
-			gm.DungeonGroupData = new DungeonGroupStruct(Table("dungeon_group"));
-			gm.EventGroupData = new EventGroupStruct(Table("event_group"), Table("lunar_event"));
-			gm.FreeGiftData = new FreeGiftStruct(Table("freegift"));
-			gm.ArenaShopData = new ArenaShopStruct(Table("arena_shop"));
-			gm.GameData = new GameStruct(Table("config"));
-			return gm;
-		}
 
 		[Fact]
 		public void DungeonStructGet_InHardModeTakesTheGroupsHardEntryWithTheHardPartners()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			gm.QuestMode = QuestMode.HARD;
 
 			DungeonData hard = gm.DungeonData.get(1);
@@ -80,7 +34,7 @@ namespace Game.Tests
 		[Fact]
 		public void DungeonGroup_LeavesOutThePlaceholderRows()
 		{
-			DungeonGroupData group = Load().DungeonGroupData.get(1);
+			DungeonGroupData group = ServerData.Load().DungeonGroupData.get(1);
 			Assert.False(group.DungeonData.ContainsKey("4"));
 			Assert.Equal(1, group.firstDungeonID);
 			Assert.Equal(3, group.lastDungeonID);
@@ -89,7 +43,7 @@ namespace Game.Tests
 		[Fact]
 		public void BossData_RefDataIsTheUnitOfTheBoss()
 		{
-			BossData boss = Load().BossData.get(1);
+			BossData boss = ServerData.Load().BossData.get(1);
 			Assert.Equal("Golem", boss.RefData.Name);
 			Assert.Equal(Element.NATURE, boss.RefData.Element);
 			Assert.Equal(UnitHeight.L, boss.Height);
@@ -98,7 +52,7 @@ namespace Game.Tests
 		[Fact]
 		public void Family_GivesTheEvolutionOfAUnit()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			Assert.Equal(1, gm.FamilyData.getID("ROLLO"));
 			Assert.Equal(1, gm.UnitData.get(2).Family.FirstForm.ID);
 			Assert.Equal(2, gm.UnitData.get(1).EvolveTo);
@@ -110,7 +64,7 @@ namespace Game.Tests
 		[Fact]
 		public void TotalEvoMaterial_AddsUpTheMaterialsNamingTheSameUnit()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			UnitData rollo = gm.UnitData.get(1);
 			Assert.Equal(2, rollo.TotalEvoMaterial[4]);
 			Assert.Equal(1, rollo.TotalEvoMaterial[3]);
@@ -125,7 +79,7 @@ namespace Game.Tests
 		[Fact]
 		public void StatCal_GrowsFromTheBaseToTheMaxInEqualStepsRoundedDown()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			UnitData rollo = gm.UnitData.get(1);
 			Assert.Equal(300, rollo.StatCal("hp", 1));
 			Assert.Equal(900, rollo.StatCal("hp", 30));
@@ -139,16 +93,16 @@ namespace Game.Tests
 		[Fact]
 		public void ActiveSkillDescription_FillsTheValueAtTheSkillLevel()
 		{
-			UnitData rollo = Load().UnitData.get(1);
+			UnitData rollo = ServerData.Load().UnitData.get(1);
 			Assert.Equal("Deals 120% damage to one enemy", rollo.ActiveSkillDescription());
 			Assert.Equal("Deals 140% damage to one enemy", rollo.ActiveSkillDescription(3));
-			Assert.Equal("None", Load().UnitData.get(2).BondUnitSkill.Description);
+			Assert.Equal("None", ServerData.Load().UnitData.get(2).BondUnitSkill.Description);
 		}
 
 		[Fact]
 		public void Bonds_ResolveTheBondedFamilyAndWeapon()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			UnitData rollo = gm.UnitData.get(1);
 			Assert.True(rollo.BondUnit.HasValue);
 			Assert.Equal("Golem", rollo.BondUnit.Value.Name);
@@ -160,7 +114,7 @@ namespace Game.Tests
 		[Fact]
 		public void ItemStat_AddsTheEnhanceBonusOfTheTownConfig()
 		{
-			Load();
+			ServerData.Load();
 			Item sword = new Item(JSON.Parse("{\"storage_id\":1,\"id\":3,\"name\":\"bronze sword\",\"type\":\"weapon\",\"count\":1,\"enhance_level\":1}"));
 			Assert.Equal(55, sword.Stat);
 			Item plain = new Item(JSON.Parse("{\"storage_id\":2,\"id\":3,\"name\":\"bronze sword\",\"type\":\"weapon\",\"count\":1,\"enhance_level\":0}"));
@@ -171,7 +125,7 @@ namespace Game.Tests
 		[Fact]
 		public void TownConfig_KeysEnhanceSlotsByTheirPlaceInTheList()
 		{
-			ConfigTown town = Load().GameData.Town;
+			ConfigTown town = ServerData.Load().GameData.Town;
 			Assert.Equal(new[] { "2", "3", "4" }, town.EquipmentEnhanceConfig.Keys.ToArray());
 			Assert.Equal(new System.Collections.Generic.List<int> { 0, 10, 20, 35 }, town.EquipmentEnhanceBonusStat);
 			Assert.Equal(3, town.UpgradeCost.TownHall.Length);
@@ -181,7 +135,7 @@ namespace Game.Tests
 		[Fact]
 		public void GameConfig_ExperienceArenaRanksAndQuestCosts()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			Assert.Equal(100, gm.GameData.ExpMaxGet(1));
 			Assert.Equal(4000, gm.GameData.ExpMaxGet(gm.GameData.ExpMaxLength));
 			Assert.Equal(1, gm.GameData.Arena.GetMMRrank(999));
@@ -195,7 +149,7 @@ namespace Game.Tests
 		[Fact]
 		public void Jobs_UnlockCostComesFromTheConfigByRarity()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			JobData swordman = gm.JobData.get(2);
 			Assert.Equal(5000, swordman.UnlockCost);
 			Assert.Equal("Swordwoman", swordman.JobName(Gender.FEMALE));
@@ -207,7 +161,7 @@ namespace Game.Tests
 		[Fact]
 		public void EventGroup_GivesTheNPCPartnersOfAnEvent()
 		{
-			EventGroupStruct events = Load().EventGroupData;
+			EventGroupStruct events = ServerData.Load().EventGroupData;
 			DungeonData.NPCPartner[] npc = events.getNPC(1, "sp", "102");
 			Assert.Equal(3, npc[0].ID);
 			Assert.True(npc[0].ForceNPC);
@@ -218,7 +172,7 @@ namespace Game.Tests
 		[Fact]
 		public void Acts_AreKeyedByEpisodeAndChainToTheNext()
 		{
-			ActStruct acts = Load().ActData;
+			ActStruct acts = ServerData.Load().ActData;
 			Assert.Equal("1-2", acts.ByID["1-1"].NextEpisode);
 			Assert.Equal(string.Empty, acts.ByID["1-2"].NextEpisode);
 			Assert.Equal(3, acts.ByID["1-2"].MinDungeonID);
@@ -227,7 +181,7 @@ namespace Game.Tests
 		[Fact]
 		public void Shops_ListTheirRowsInTheServersOrder()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			Assert.Equal(new[] { 1, 2, 3 }, gm.ShopData.List.Select(s => s.ID).ToArray());
 			PearlShopData ticket = gm.PearlShopData.List[1];
 			Assert.Equal("Summon Ticket", ticket.Name);

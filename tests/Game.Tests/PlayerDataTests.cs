@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GlobalEnum;
 using SimpleJSON;
@@ -14,45 +13,6 @@ namespace Game.Tests
 	// callers (Profile's OUnit, ItemSet, the GlobalEnum extensions, GameManager's updates).
 	public class PlayerDataTests
 	{
-		static string DataDir()
-		{
-			DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-			while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "stubs", "GameServer", "data")))
-			{
-				dir = dir.Parent;
-			}
-			Assert.NotNull(dir);
-			return Path.Combine(dir.FullName, "stubs", "GameServer", "data");
-		}
-
-		static JSONNode Table(string name)
-		{
-			return JSON.Parse(File.ReadAllText(Path.Combine(DataDir(), name + ".json")));
-		}
-
-		// A GameManager with the master tables and the new player, on an inactive object so that
-		// Awake does not run.
-		static GameManager Load()
-		{
-			EngineHost.Reset();
-			GameObject go = new GameObject("GameManager");
-			go.SetActive(false);
-			GameManager gm = go.AddComponent<GameManager>();
-			GameManager.instance = gm;
-			gm.QuestMode = QuestMode.NORMAL;
-			gm.FamilyData = new FamilyStruct(Table("family"));
-			gm.UnitData = new UnitStruct(Table("unit"));
-			gm.ItemData = new ItemStruct(Table("item"));
-			gm.JobData = new JobStruct(Table("job"));
-			gm.RaceData = new RaceStruct(Table("race"));
-			gm.DungeonData = new DungeonStruct(Table("dungeon"));
-			gm.DungeonGroupData = new DungeonGroupStruct(Table("dungeon_group"));
-			gm.EventGroupData = new EventGroupStruct(Table("event_group"), Table("lunar_event"));
-			gm.FreeGiftData = new FreeGiftStruct(Table("freegift"));
-			gm.GameData = new GameStruct(Table("config"));
-			gm.UserObj = new User(Table("player"));
-			return gm;
-		}
 
 		static JSONNode Update(string key, JSONNode value)
 		{
@@ -62,7 +22,7 @@ namespace Game.Tests
 		[Fact]
 		public void CurrencyCountReadsThePlayersStardustAndZeny()
 		{
-			Load();
+			ServerData.Load();
 
 			Assert.Equal(300, Currency.STARDUST.Count());
 			Assert.Equal(5000, Currency.ZENY.Count());
@@ -71,7 +31,7 @@ namespace Game.Tests
 		[Fact]
 		public void TeamCostAddsTheUnitsCostsAndChecksTheUsersMaxCost()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			OUnit units = gm.UserObj.OUnit;
 
 			// Team 1 holds Rollo (3), Golem (9) and Rollo King (6); the hero costs nothing.
@@ -86,7 +46,7 @@ namespace Game.Tests
 		[Fact]
 		public void TeamSlotsKeepTheirEmptyPlacesAndTheHero()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			OUnit units = gm.UserObj.OUnit;
 
 			Unit[] team = units.getTeamUnits(1);
@@ -105,7 +65,7 @@ namespace Game.Tests
 		[Fact]
 		public void UnitStatsAtLevelAddTheEnhanceBonus()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			Unit rollo = gm.UserObj.OUnit.Unit(1);
 
 			// +2 with a 5% step: the level 12 stat times 110%, rounded down.
@@ -122,7 +82,7 @@ namespace Game.Tests
 		[Fact]
 		public void BagSlotTakesTheOwnedCountUpToTheItemsMaxEquip()
 		{
-			Load();
+			ServerData.Load();
 
 			// Potions are held in two stacks, 5 and 2; a bag slot holds at most 3.
 			Assert.Equal(7, new UsableSlot(1).CountByID);
@@ -133,7 +93,7 @@ namespace Game.Tests
 		[Fact]
 		public void EquippedListStartsWithTheHerosWeaponAndArmor()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 
 			Assert.Equal(new List<int> { 3, 4 }, gm.UserObj.OUnit.EquipedList);
 
@@ -144,7 +104,7 @@ namespace Game.Tests
 		[Fact]
 		public void CharacterUpdateReplacesTheJobsAndTheCurrentJob()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			Assert.Equal(8, gm.UserObj.Character.CurrentJob.Level);
 			Assert.Equal("swordman_male", gm.UserObj.Character.CodeName);
 
@@ -164,7 +124,7 @@ namespace Game.Tests
 		[Fact]
 		public void CraftNeedsEnoughOfEveryGivenItem()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 			gm.TownObj = new Town(JSON.Parse("{\"town_hall\":{\"level\":1},\"a_formula\":[" +
 				"{\"id\":1,\"cost\":10,\"get\":{\"type\":\"item\",\"id\":3,\"count\":1},\"give\":[{\"type\":\"item\",\"id\":2,\"count\":12}]}," +
 				"{\"id\":2,\"cost\":10,\"get\":{\"type\":\"item\",\"id\":3,\"count\":1},\"give\":[{\"type\":\"item\",\"id\":2,\"count\":13}]}]}"));
@@ -176,7 +136,7 @@ namespace Game.Tests
 		[Fact]
 		public void ApFullTimeCountsTheRefillsStillToCome()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 
 			gm.UpdateAp(20);
 			gm.UpdateApRefillTime((int)Utils.Timestamp() - 100);
@@ -191,7 +151,7 @@ namespace Game.Tests
 		[Fact]
 		public void VipLevelIsTheHighestTierReached()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 
 			Assert.Equal(1, gm.UserObj.VIPLevel);
 			Assert.Equal(0.05f, gm.UserObj.VIPEffect("alchemist_blacksmith_discount"));
@@ -203,7 +163,7 @@ namespace Game.Tests
 		[Fact]
 		public void DropSuggestionNamesTheUnlockedQuestsThatDropTheUnit()
 		{
-			GameManager gm = Load();
+			GameManager gm = ServerData.Load();
 
 			// Rollo drops in quests 1-3, of which 1 and 2 are unlocked.
 			string[] quests = gm.UserObj.SuggestDungeonDropUnit(gm.UnitData.get(1)).Split('\n');
