@@ -3,7 +3,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 
@@ -37,6 +39,7 @@ namespace Host
 				Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "playerprefs-" + Environment.ProcessId + ".json"));
 			}
 			Scenes.Register();
+			Prefabs.Register();
 			EngineHost.LoadScene(Scenes.First);
 		}
 
@@ -55,7 +58,7 @@ namespace Host
 				EngineHost.Seconds(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
 				break;
 			case "click":
-				Send(rest, "OnClick", null, output);
+				Click(rest, output);
 				EngineHost.Frame();
 				break;
 			case "send": {
@@ -90,7 +93,7 @@ namespace Host
 			string[] words = rest.Split(' ');
 			for (int n = words.Length; n > 1; n--) {
 				string path = string.Join(" ", words, 0, n);
-				if (GameObject.Find(path) != null) {
+				if (Resolve(path) != null) {
 					string tail = string.Join(" ", words, n, words.Length - n);
 					if (tail.Length == 0) return new[] { path };
 					return count == 2 ? new[] { path, tail } : new[] { path }.Concat(tail.Split(' ', 2)).ToArray();
@@ -101,17 +104,127 @@ namespace Host
 
 		static GameObject Find(string path, TextWriter output)
 		{
-			GameObject go = GameObject.Find(path);
+			GameObject go = Resolve(path);
 			if (go == null) output.WriteLine("not found: " + path);
 			return go;
 		}
 
-		static void Send(string path, string method, string arg, TextWriter output)
+		/// An active object by path, as GameObject.Find takes it, where NAME#N picks the Nth (from 1)
+		/// of several objects with that name.
+		public static GameObject Resolve(string path)
+		{
+			if (!path.Contains('#')) return GameObject.Find(path);
+			string[] parts = path.Trim('/').Split('/');
+			int first;
+			string name = Numbered(parts[0], out first);
+			IEnumerable<GameObject> candidates = path.StartsWith("/") ? EngineHost.Roots : EngineHost.Roots.SelectMany(Subtree);
+			foreach (GameObject start in candidates.Where(go => go.name == name && go.activeInHierarchy).Skip(first - 1).Take(first > 1 ? 1 : int.MaxValue)) {
+				Transform t = start.transform;
+				for (int i = 1; i < parts.Length && t != null; i++) {
+					int n;
+					string child = Numbered(parts[i], out n);
+					t = Enumerable.Range(0, t.childCount).Select(t.GetChild)
+						.Where(c => c.name == child && c.gameObject.activeInHierarchy).Skip(n - 1).FirstOrDefault();
+				}
+				if (t != null) return t.gameObject;
+			}
+			return null;
+		}
+
+		static string Numbered(string part, out int n)
+		{
+			int hash = part.LastIndexOf('#');
+			n = 1;
+			if (hash < 0 || !int.TryParse(part.Substring(hash + 1), out n)) return part;
+			return part.Substring(0, hash);
+		}
+
+		static IEnumerable<GameObject> Subtree(GameObject go)
+		{
+			yield return go;
+			for (int i = 0; i < go.transform.childCount; i++)
+				foreach (GameObject c in Subtree(go.transform.GetChild(i).gameObject)) yield return c;
+		}
+
+		/// NGUI's OnClick, as a touch sends it: a button whose isEnabled is false takes no touch.
+		static void Click(string path, TextWriter output)
 		{
 			GameObject go = Find(path, output);
 			if (go == null) return;
-			if (arg == null) go.SendMessage(method, SendMessageOptions.DontRequireReceiver);
-			else go.SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
+			if (go.GetComponents<UIButton>().Any(b => !b.isEnabled)) {
+				output.WriteLine("disabled: " + path);
+				return;
+			}
+			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		}
+
+		/// Calls the method on each script of the object that has one taking these arguments, each
+		/// read as the parameter's type: a number, true/false, an enum member, text, or a PATH for a
+		/// GameObject or a component.
+		static void Send(string path, string method, string args, TextWriter output)
+		{
+			GameObject go = Find(path, output);
+			if (go == null) return;
+			string[] words = string.IsNullOrEmpty(args) ? new string[0] : args.Split(' ');
+			foreach (MonoBehaviour script in go.GetComponents<MonoBehaviour>()) {
+				for (Type type = script.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType) {
+					object[] values = null;
+					MethodInfo m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+						.FirstOrDefault(c => c.Name == method && !c.IsGenericMethodDefinition && (values = Arguments(c.GetParameters(), words)) != null);
+					if (m == null) continue;
+					EngineHost.Call(script, m, values);
+					break;
+				}
+			}
+		}
+
+		/// The words read as the parameters' values, a missing optional one its default; the last
+		/// parameter takes the rest of the words. Null where they don't fit.
+		static object[] Arguments(ParameterInfo[] ps, string[] words)
+		{
+			if (words.Length > ps.Length && ps.Length == 0) return null;
+			object[] values = new object[ps.Length];
+			for (int i = 0; i < ps.Length; i++) {
+				if (i >= words.Length) {
+					if (!ps[i].IsOptional) return null;
+					values[i] = ps[i].DefaultValue;
+					continue;
+				}
+				string word = i == ps.Length - 1 ? string.Join(" ", words, i, words.Length - i) : words[i];
+				if (!Argument(ps[i].ParameterType, word, out values[i])) return null;
+			}
+			return values;
+		}
+
+		static bool Argument(Type type, string word, out object value)
+		{
+			value = null;
+			CultureInfo inv = CultureInfo.InvariantCulture;
+			if (type == typeof(string)) { value = word; return true; }
+			if (type == typeof(bool)) {
+				bool b;
+				if (!bool.TryParse(word, out b)) return false;
+				value = b;
+				return true;
+			}
+			if (type.IsEnum) {
+				if (!Enum.IsDefined(type, word)) return false;
+				value = Enum.Parse(type, word);
+				return true;
+			}
+			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) {
+				GameObject go = Resolve(word);
+				if (go == null) return false;
+				value = type == typeof(GameObject) ? go : go.GetComponent(type);
+				return value != null;
+			}
+			if (type.IsPrimitive || type == typeof(decimal)) {
+				double d;
+				if (!double.TryParse(word, NumberStyles.Float, inv, out d)) return false;
+				try { value = Convert.ChangeType(d, type, inv); } catch (OverflowException) { return false; }
+				return true;
+			}
+			return false;
 		}
 
 		/// The active hierarchy with each label's text and each button's state.

@@ -92,7 +92,7 @@ namespace Host
 			}
 		}
 
-		static Transform Child(Transform parent, string name)
+		internal static Transform Child(Transform parent, string name)
 		{
 			GameObject child = new GameObject(name);
 			child.transform.SetParent(parent, false);
@@ -133,12 +133,12 @@ namespace Host
 			}
 		}
 
-		static Type GameType(string name)
+		internal static Type GameType(string name)
 		{
 			return Assembly.Load("Game").GetType(name) ?? typeof(UIRoot).Assembly.GetType(name);
 		}
 
-		static void Set(GameObject go, string component, string field, object value)
+		internal static void Set(GameObject go, string component, string field, object value)
 		{
 			Type type = GameType(component);
 			if (type == null) return;

@@ -38,6 +38,11 @@ public class BetterList<T> : IEnumerable<T>
 		return item;
 	}
 
-	public IEnumerator<T> GetEnumerator() { return mList.GetEnumerator(); }
-	IEnumerator IEnumerable.GetEnumerator() { return mList.GetEnumerator(); }
+	// Walks by index, so the list may change while it is walked.
+	public IEnumerator<T> GetEnumerator()
+	{
+		for (int i = 0; i < mList.Count; i++) yield return mList[i];
+	}
+
+	IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 }

@@ -1,5 +1,6 @@
 // Stand-in for SimpleJSON (the JSON library for Unity): JSON.Parse, which reads JSON text into a
 // node tree. The reading itself is handed on to System.Text.Json.
+using System.Text;
 using System.Text.Json;
 
 namespace SimpleJSON
@@ -15,10 +16,44 @@ namespace SimpleJSON
 			options.AllowTrailingCommas = true;
 			options.CommentHandling = JsonCommentHandling.Skip;
 			options.MaxDepth = 256;
-			using (JsonDocument doc = JsonDocument.Parse(aJSON, options))
+			using (JsonDocument doc = JsonDocument.Parse(QuoteInnerQuotes(aJSON), options))
 			{
 				return Build(doc.RootElement);
 			}
+		}
+
+		// A quote inside a text that is not followed by what may come after a text (a comma, a colon,
+		// a closing bracket or the end) belongs to the text, as in the game's own literals.
+		static string QuoteInnerQuotes(string text)
+		{
+			StringBuilder sb = new StringBuilder(text.Length);
+			bool inText = false;
+			for (int i = 0; i < text.Length; i++)
+			{
+				char c = text[i];
+				if (inText && c == '\\' && i + 1 < text.Length)
+				{
+					sb.Append(c).Append(text[++i]);
+					continue;
+				}
+				if (c == '"')
+				{
+					if (!inText) inText = true;
+					else
+					{
+						int next = i + 1;
+						while (next < text.Length && char.IsWhiteSpace(text[next])) next++;
+						if (next < text.Length && ",:}]".IndexOf(text[next]) < 0)
+						{
+							sb.Append("\\\"");
+							continue;
+						}
+						inText = false;
+					}
+				}
+				sb.Append(c);
+			}
+			return sb.ToString();
 		}
 
 		static JSONNode Build(JsonElement e)

@@ -110,6 +110,12 @@ namespace SimpleJSON
 
 		internal override void WriteTo(StringBuilder sb)
 		{
+			// An empty one prints with two spaces inside, as the game compares it.
+			if (list.Count == 0)
+			{
+				sb.Append('[').Append("  ").Append(']');
+				return;
+			}
 			sb.Append('[');
 			for (int i = 0; i < list.Count; i++)
 			{

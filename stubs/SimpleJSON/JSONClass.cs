@@ -108,6 +108,12 @@ namespace SimpleJSON
 
 		internal override void WriteTo(StringBuilder sb)
 		{
+			// An empty one prints with two spaces inside, as the game compares it.
+			if (order.Count == 0)
+			{
+				sb.Append('{').Append("  ").Append('}');
+				return;
+			}
 			sb.Append('{');
 			for (int i = 0; i < order.Count; i++)
 			{

@@ -36,7 +36,9 @@ namespace UnityEngine
 		public static void LogException(Exception exception, Object context)
 		{
 			if (exception == null) { Write(LogType.Exception, "NullReferenceException", string.Empty); return; }
-			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
+			// Where LOG_STACKTRACE is set, the line also carries the stack, as the engine's console shows it.
+			string trace = Environment.GetEnvironmentVariable("LOG_STACKTRACE") != null ? " " + exception.StackTrace : "";
+			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + trace, exception.StackTrace);
 		}
 
 		public static void Break() { }

@@ -48,24 +48,41 @@ namespace UnityEngine
 
 		internal static int SceneIndex(string name) { return sSceneOrder.IndexOf(name); }
 
+		// The host's layouts of the prefabs that Resources.Load makes, by path.
+		internal static readonly Dictionary<string, Action<GameObject>> sPrefabs = new Dictionary<string, Action<GameObject>>();
+
+		public static void RegisterPrefab(string path, Action<GameObject> layout)
+		{
+			sPrefabs[path.Trim('/')] = layout;
+		}
+
+		// A method that a prefab's wiring would call, with its arguments: exceptions are logged and
+		// counted, an IEnumerator runs as a coroutine.
+		public static void Call(MonoBehaviour target, MethodInfo method, object[] args)
+		{
+			object r;
+			try { r = method.Invoke(target, args); }
+			catch (TargetInvocationException e) { ReportException(e.InnerException ?? e, target); return; }
+			System.Collections.IEnumerator routine = r as System.Collections.IEnumerator;
+			if (routine != null) Scheduler.Start(target, routine, null);
+		}
+
+		// A scene that the table doesn't hold is not loaded: the current one stays, as the engine keeps it.
 		public static void LoadScene(string name)
 		{
 			Action build;
 			if (name == null || !sScenes.TryGetValue(name, out build))
 			{
 				Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
-				build = null;
+				return;
 			}
 			foreach (GameObject go in sRoots.ToArray())
 				if (!go.mKeepOnLoad && !go.mDestroyed) DestroyNow(go, true);
 			sLoadedLevelName = name ?? string.Empty;
 			sLoadedLevel = SceneIndex(name);
 			sLevelLoadTime = Time.sTime;
-			if (build != null)
-			{
-				try { build(); }
-				catch (Exception e) { ReportException(e, null); }
-			}
+			try { build(); }
+			catch (Exception e) { ReportException(e, null); }
 			foreach (MonoBehaviour mb in ActiveBehaviours())
 				Messages.Send(mb, "OnLevelWasLoaded", sLoadedLevel, true);
 			UnityEngine.SceneManagement.SceneManager.RaiseLoaded(sLoadedLevelName, sLoadedLevel);

@@ -84,6 +84,12 @@ namespace UnityEngine
 			GameObject go = new GameObject(name, true);
 			Type t = EngineHost.FindType(name);
 			if (t != null && typeof(MonoBehaviour).IsAssignableFrom(t)) go.AddComponent(t);
+			Action<GameObject> layout;
+			if (EngineHost.sPrefabs.TryGetValue(path, out layout))
+			{
+				try { layout(go); }
+				catch (Exception e) { EngineHost.ReportException(e, go); }
+			}
 			return go;
 		}
 
