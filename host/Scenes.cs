@@ -53,7 +53,7 @@ namespace Host
 				new Root("StatusBarBackground", "StatusBarBackground"),
 				Panel("Navigation"), Panel("PageController"), Panel("IconManager"), Panel("OverCapPanel"),
 				Panel("MenuPanel"), Panel("ShopPanel"), Panel("GiftPanel"), Panel("FriendPanel"),
-				Panel("HeaderFooterPanel"),
+				new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
 			},
 			// The battle: the services and panels the battle finds by instance, the battle field,
 			// and BattleLauncher, which hands the entered battle to BattleManager.
@@ -65,6 +65,18 @@ namespace Host
 				Panel("BattleLauncher"),
 			},
 		};
+
+		// The footer: the menu bar's buttons, each a MenuBarButton that its name points at a page.
+		static void Footer(GameObject go)
+		{
+			Transform bar = ((Component)GameType("HeaderFooterPanel").GetField("MenuBar").GetValue(go.GetComponent(GameType("HeaderFooterPanel")))).transform;
+			Transform container = bar.Find("Container");
+			foreach (string page in new[] { "Home", "Quest", "Town", "Unit", "Summon", "Shop", "Arena", "Vortex" }) {
+				Transform button = Child(container, page);
+				button.gameObject.AddComponent<UIButton>();
+				button.gameObject.AddComponent(GameType("MenuBarButton"));
+			}
+		}
 
 		// The battle field's six places a side, which the editor filled into BattleManager's lists:
 		// the party's cards (each two levels below a "...N" place, as DragableUnit reads its
