@@ -33,34 +33,35 @@ namespace Host
 			},
 			// The login: a returning player logs in at once, a new one picks guest.
 			["Splash Screen"] = new[] {
-				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				UIRoot(), Panel("LoadingPanel"), MessageBox(),
 				new Root("LoginPanel", null, "LoginPanel"),
 			},
 			// The touch to start, file_check, the bundles and init_load. The popup comes first, so
 			// that AssetBundleManager's gamePopup is this one and not a blank second popup.
 			["LoadAssetBundle"] = new[] {
-				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				UIRoot(), Panel("LoadingPanel"), MessageBox(),
 				SizeReference(),
-				new Root("GamePopupFull", null, "GamePopupFull"),
+				new Root("GamePopupFull", null, "GamePopupFull") { Setup = Prefabs.PopupFull },
 				new Root("LoadAssetBundlePanel", null, "UIPanel", "AssetBundleManager"),
 			},
 			// The home screen and the panels its header and menu reach.
 			["Main"] = new[] {
-				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
-				SizeReference(),
+				UIRoot(), Panel("LoadingPanel"), MessageBox(),
+				SizeReference(), Tagged("SizeReferenceContainer"), Tagged("ContainerExcludeMenu"), Tagged("ContainerExcludeMenuAndNavigate"),
 				new Root("NavigationPanelBackground", "NavigationPanelBackground"),
 				new Root("MenuBarContainerBackground", "MenuBarContainerBackground"),
 				new Root("StatusBarBackground", "StatusBarBackground"),
 				Panel("Navigation"), Panel("PageController"), Panel("IconManager"), Panel("OverCapPanel"),
-				Panel("MenuPanel"), Panel("ShopPanel"), Panel("GiftPanel"), Panel("FriendPanel"),
+				new Root("MenuPanel", null) { Setup = Prefabs.Menu }, Panel("ShopPanel"), Panel("GiftPanel"), Panel("FriendPanel"),
 				new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
 			},
 			// The battle: the services and panels the battle finds by instance, the battle field,
 			// and BattleLauncher, which hands the entered battle to BattleManager.
 			["Battle"] = new[] {
-				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				UIRoot(), Panel("LoadingPanel"), MessageBox(),
 				Panel("MyObjectPool"), Panel("CutScene"), Panel("ItemContainer"), Panel("BattleMenuPanel"),
-				Panel("ResultPanel"), Panel("ResultPanelBackground"), Panel("GameOverPanel"),
+				Tagged("SizeReferenceContainer"),
+				new Root("ResultPanel", null, "ResultPanel") { Setup = Prefabs.Result }, Panel("ResultPanelBackground"), Panel("GameOverPanel"),
 				new Root("BattleManager", null, "BattleManager") { Setup = BattleField },
 				Panel("BattleLauncher"),
 			},
@@ -120,6 +121,10 @@ namespace Host
 		static Root UIRoot() { return new Root("UI Root", "UIRoot", "UIRoot"); }
 
 		static Root SizeReference() { return new Root("SizeReference", "SizeReference"); }
+
+		static Root Tagged(string tag) { return new Root(tag, tag); }
+
+		static Root MessageBox() { return new Root("MessageBoxPanel", null, "MessageBoxPanel") { Setup = Prefabs.MessageBox }; }
 
 		static Root Panel(string component) { return new Root(component, null, component); }
 

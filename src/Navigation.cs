@@ -52,6 +52,10 @@ public class Navigation : MonoBehaviour
     /// </summary>
     public void GoTo()
     {
+        if (Current == GamePage.Menu && MenuPanel.instance)
+        {
+            MenuPanel.instance.AddBuffer();
+        }
         History.Add(Current);
     }
 
@@ -174,6 +178,12 @@ public class Navigation : MonoBehaviour
                 {
                     MenuPanel.instance.NavBackButton();
                     return;
+                }
+                break;
+            case GamePage.UserInfo:
+                if (UserInfoPanel.instance)
+                {
+                    UserInfoPanel.instance.Hide();
                 }
                 break;
         }

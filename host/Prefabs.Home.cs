@@ -1,0 +1,98 @@
+// The home screen and its menus: the layouts of their prefabs and scene roots.
+using GlobalEnum;
+using UnityEngine;
+
+namespace Host
+{
+	public static partial class Prefabs
+	{
+		// The team on the home screen: one slot a fighting place of the team, each with its shadow
+		// (child 0), the figure that SpriteHelper draws and HomeUnitSprite taking the tap.
+		[Prefab("Main/HomePanel")]
+		static void Home(GameObject go)
+		{
+			HomePanel home = go.GetComponent<HomePanel>();
+			Transform container = Scenes.Child(home.Container.transform, "UnitContainer");
+			home.UnitContainer = new GameObject[5];
+			for (int i = 0; i < home.UnitContainer.Length; i++) {
+				GameObject slot = Scenes.Child(container, "Unit" + (i + 1)).gameObject;
+				Scenes.Child(slot.transform, "Shadow").gameObject.AddComponent<UISprite>();
+				slot.AddComponent<SpriteHelper>();
+				slot.AddComponent<HomeUnitSprite>();
+				home.UnitContainer[i] = slot;
+			}
+		}
+
+		// The menu's pages under its Container, named as MenuPanel.getState maps them and inactive
+		// until the menu shows them: each page of a field, the settings' own two pages (the language
+		// rows, each with its check mark) and the redeem page, which is its own Container beside
+		// its inner page. The group buttons start under their pages. The scene's root is laid out
+		// before it wakes, so no page starts before the menu shows it.
+		internal static void Menu(GameObject go)
+		{
+			go.SetActive(false);
+			MenuPanel menu = go.AddComponent<MenuPanel>();
+			Transform container = menu.Container.transform;
+			menu.Container.SetActive(false);
+			Page(menu.MenuController.gameObject, container, "MenuScrollView");
+			Page(menu.PlayerInfoController.gameObject, container, "PlayerInfoContainer");
+			Page(menu.RecordController.gameObject, container, "RecordContainer");
+			Page(menu.NewsController.gameObject, container, "NewsContainer");
+			Page(menu.UnitCollectionController.gameObject, container, "UnitCollectionContainer");
+			Page(menu.GalleryController.gameObject, container, "GalleryContainer");
+			Page(menu.KomaController.gameObject, container, "KomaContainer");
+			Page(menu.StoryController.gameObject, container, "StoryContainer");
+			Page(menu.Story2Controller.gameObject, container, "Story2Container");
+			Page(menu.SettingController.gameObject, container, "SettingContainer");
+			Page(menu.FaqsController.gameObject, container, "FAQsAndTipsContainer");
+			Page(menu.BugReportController.gameObject, container, "BugReportContainer");
+			Page(menu.CreditController.gameObject, container, "CreditContainer");
+			menu.BugReportController.type = GamePopupFullState.SUPPORT;
+			menu.PlayerInfoGroupButton.SetParent(menu.PlayerInfoController.transform, false);
+			menu.RecordGroupButton.SetParent(menu.RecordController.transform, false);
+			menu.PlayerInfoController.ChangeNameContainer.SetActive(false);
+			menu.PlayerInfoController.ChangeFlagContainer.SetActive(false);
+
+			RedeemCodeContainer redeem = menu.RedeemController;
+			Object.DestroyImmediate(redeem.Container);
+			redeem.Container = Page(redeem.gameObject, container, "RedeemCodeContainer");
+			Page(redeem.InnerContainer, container, "RedeemCodeInnerContainer");
+
+			GameObject language = Page(new GameObject(), container, "SettingLanguageContainer");
+			Transform grid = language.AddComponent<SettingLanguageContainer>().Grid.transform;
+			foreach (string name in new[] { "en", "th", "mm" }) Scenes.Child(Scenes.Child(grid, name), "Check");
+			Page(new GameObject(), container, "SettingParticleContainer");
+			go.SetActive(true);
+		}
+
+		// The full-screen popup's web view waits for the page that Show gives it.
+		[Prefab("Main/GamePopupFull")]
+		internal static void PopupFull(GameObject go)
+		{
+			go.GetComponent<GamePopupFull>().WebView.gameObject.SetActive(false);
+		}
+
+		// The message box: OK and No close it, Yes runs its callback.
+		internal static void MessageBox(GameObject go)
+		{
+			MessageBoxPanel box = go.GetComponent<MessageBoxPanel>();
+			box.OkButton.AddComponent<CloseButton>();
+			box.NoButton.AddComponent<CloseButton>();
+			box.YesButton.AddComponent<YesButton>();
+		}
+
+		// The battle's result: the guest's friend request waits until the result shows it.
+		internal static void Result(GameObject go)
+		{
+			go.GetComponent<ResultPanel>().GuestAdd.gameObject.SetActive(false);
+		}
+
+		static GameObject Page(GameObject page, Transform parent, string name)
+		{
+			page.name = name;
+			page.transform.SetParent(parent, false);
+			page.SetActive(false);
+			return page;
+		}
+	}
+}
