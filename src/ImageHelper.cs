@@ -117,13 +117,21 @@ public class ImageHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads named assets of another type (map prefabs) from a bundle.
+    /// Loads named assets of another type (map prefabs) from a bundle; a prefab is put under this
+    /// object.
     /// </summary>
     public IEnumerator DownloadAndCache<T>(string url, string name, Action<Dictionary<string, T>> callback) where T : UnityEngine.Object
     {
         yield return RequestHelper.SimpleWWW(url, www =>
         {
             Dictionary<string, T> assets = LoadAssets<T>(www, new List<string>() { name });
+            foreach (T asset in assets.Values)
+            {
+                if (asset is GameObject)
+                {
+                    NGUITools.AddChild(gameObject, asset as GameObject);
+                }
+            }
             if (callback != null)
             {
                 callback(assets);

@@ -78,19 +78,25 @@ namespace GameServer
         {
             JsonNode character = call.Player.State["character"];
             int jobID = Int(character["job_id"]);
+            return AvatarFighter(call, character, call.Player.State["name"]?.ToString(), Math.Max(1, Int(character["job"]?[jobID.ToString()]?["level"])));
+        }
+
+        /// <summary>A player's avatar (job_id, race_id, gender) with its job at a level.</summary>
+        private static JsonObject AvatarFighter(Call call, JsonNode avatar, string name, int level)
+        {
+            int jobID = Int(avatar["job_id"]);
             JsonNode job = call.Server.Data.Table("job")[jobID.ToString()];
             if (job == null)
             {
                 throw new ServerError(400, "Unknown job: " + jobID);
             }
-            string gender = character["gender"]?.ToString() ?? "male";
-            int level = Math.Max(1, Int(character["job"]?[jobID.ToString()]?["level"]));
+            string gender = avatar["gender"]?.ToString() ?? "male";
             var fighter = new JsonObject
             {
                 ["job_id"] = jobID,
-                ["race_id"] = Int(character["race_id"]),
+                ["race_id"] = Int(avatar["race_id"]),
                 ["gender"] = gender,
-                ["name"] = call.Player.State["name"]?.ToString(),
+                ["name"] = name,
                 ["level"] = level,
                 ["element"] = "none",
                 ["rarity"] = Int(job["rarity"]),
@@ -101,8 +107,36 @@ namespace GameServer
             return fighter;
         }
 
-        /// <summary>The team's six places: the character on its position, the team's units on theirs, empty places as [].</summary>
-        private static JsonObject Team(Call call, int teamID)
+        /// <summary>
+        /// The partner that friend_id names: a friend or guest of the player data by id, else the
+        /// dungeon's NPC at that index of its list for the mode; none for "force_no".
+        /// </summary>
+        private static JsonNode Partner(Call call, string friendID, JsonNode dungeon, bool hard)
+        {
+            foreach (string list in new[] { "a_friend", "a_random" })
+            {
+                foreach (JsonNode friend in call.Player.State["friend"]?[list] as JsonArray ?? new JsonArray())
+                {
+                    if (friend["id"]?.ToString() == friendID) return AvatarFighter(call, friend["avatar"], friend["nick"]?.ToString(), Int(friend["avatar"]["level"]));
+                }
+            }
+            JsonArray npcs = dungeon[hard ? "npc_hard" : "npc"] as JsonArray ?? new JsonArray();
+            int index;
+            if (int.TryParse(friendID, out index) && index >= 0 && index < npcs.Count) return UnitFighter(call, Int(npcs[index]["id"]), Int(npcs[index]["level"]));
+            return new JsonArray();
+        }
+
+        /// <summary>A place of the team: the character on its position, a unit of the team, else [].</summary>
+        private static JsonNode Place(Call call, JsonArray slots, int characterPosition, int i)
+        {
+            JsonNode owned = i < slots.Count && slots[i] != null ? call.Player.State["unit"]?["o_unit"]?[slots[i].ToString()] : null;
+            if (i == characterPosition) return CharacterFighter(call);
+            if (owned != null) return UnitFighter(call, Int(owned["id"]), Int(owned["level"]));
+            return new JsonArray();
+        }
+
+        /// <summary>The team's five places and the partner on place 5; the team's places 5 and 6 are the reserve.</summary>
+        private static JsonObject Team(Call call, int teamID, JsonNode partner)
         {
             JsonNode team = call.Player.State["unit"]?["o_team"]?[teamID.ToString()]?["team_data"];
             if (team == null)
@@ -111,20 +145,14 @@ namespace GameServer
             }
             int characterPosition = Int(team["character_position"]);
             JsonArray slots = team["team_unit_storage_id"] as JsonArray ?? new JsonArray();
-            JsonNode units = call.Player.State["unit"]?["o_unit"];
             var army = new JsonArray();
-            for (int i = 0; i < 6; i++)
-            {
-                JsonNode owned = i < slots.Count && slots[i] != null ? units?[slots[i].ToString()] : null;
-                if (i == characterPosition) army.Add(CharacterFighter(call));
-                else if (owned != null) army.Add(UnitFighter(call, Int(owned["id"]), Int(owned["level"])));
-                else army.Add(new JsonArray());
-            }
+            for (int i = 0; i < 5; i++) army.Add(Place(call, slots, characterPosition, i));
+            army.Add(partner);
             return new JsonObject
             {
                 ["character_position"] = characterPosition.ToString(),
                 ["army"] = army,
-                ["reserve"] = new JsonArray(new JsonArray(), new JsonArray()),
+                ["reserve"] = new JsonArray(Place(call, slots, characterPosition, 5), Place(call, slots, characterPosition, 6)),
             };
         }
 
@@ -175,8 +203,9 @@ namespace GameServer
 
         /// <summary>
         /// dungeon/enter/LUA_VERSION, data {json: {dungeon_id, team_id, friend_id, bag_id, mode}}:
-        /// the battle that BattleManager.BattleInitUpdate sets up, for the dungeon's AP. The rules
-        /// come along only when the client's version of them is not the server's.
+        /// the battle that BattleManager.BattleInitUpdate sets up, for the dungeon's AP in that
+        /// mode, with the partner and the bag's contents. The rules come along only when the
+        /// client's version of them is not the server's.
         /// </summary>
         public static JsonNode Enter(Call call)
         {
@@ -187,26 +216,29 @@ namespace GameServer
             {
                 throw new ServerError(400, "Unknown dungeon: " + dungeonID);
             }
-            JsonArray unlocked = call.Player.State["dungeon"]?["a_unlocked"] as JsonArray ?? new JsonArray();
+            bool hard = posted["mode"]?.ToString() == "hard";
+            JsonNode progress = call.Player.State["dungeon"];
+            JsonArray unlocked = (hard ? progress?["mode"]?["hard"] : progress)?["a_unlocked"] as JsonArray ?? new JsonArray();
             if (!Has(unlocked, Int(dungeonID)))
             {
                 throw new ServerError(400, "This quest is locked.");
             }
+            int cost = hard ? Int(call.Server.Data.Table("dungeon_group")[Int(dungeon["dungeon_group_id"]).ToString()]?["hard"]?[dungeonID]?["ap"]) : Int(dungeon["ap"]);
             int ap = Int(call.Player.State["ap"]);
-            if (ap < Int(dungeon["ap"]))
+            if (ap < cost)
             {
                 throw new ServerError(400, "Not enough AP.");
             }
-            call.Player.State["ap"] = ap - Int(dungeon["ap"]);
+            call.Player.State["ap"] = ap - cost;
             call.Updated("ap");
 
             var waves = new JsonArray();
             foreach (JsonNode wave in dungeon["wave"] as JsonArray ?? new JsonArray()) waves.Add(Wave(call, wave));
 
             var inventory = new JsonArray();
-            foreach (KeyValuePair<string, JsonNode> stack in call.Player.State["item"]?["o_user_item"] as JsonObject ?? new JsonObject())
+            foreach (JsonNode slot in call.Player.State["item"]?["a_set"]?[Int(posted["bag_id"]).ToString()] as JsonArray ?? new JsonArray())
             {
-                if (stack.Value["type"]?.ToString() == "usable") inventory.Add(new JsonObject { ["id"] = stack.Value["id"]?.ToString(), ["count"] = stack.Value["count"]?.ToString() });
+                inventory.Add(new JsonObject { ["id"] = slot["id"]?.ToString(), ["count"] = slot["count"]?.ToString() });
             }
 
             string script = call.Server.Data.Text("battle.lua");
@@ -218,7 +250,7 @@ namespace GameServer
             {
                 ["dungeon_enter_id"] = enterID,
                 ["team_id"] = Int(posted["team_id"]),
-                ["p1"] = Team(call, Int(posted["team_id"])),
+                ["p1"] = Team(call, Int(posted["team_id"]), Partner(call, posted["friend_id"]?.ToString(), dungeon, hard)),
                 ["background"] = dungeon["background"]?.ToString() ?? "village",
                 ["exp"] = Int(dungeon["exp"]),
                 ["money"] = dungeon["money"]?.DeepClone() ?? new JsonObject(),

@@ -1,0 +1,76 @@
+// The quest map's and battle preparation's prefab layouts.
+using System.Linq;
+using UnityEngine;
+
+namespace Host
+{
+	public static partial class Prefabs
+	{
+		// The quest panel: its map is the MapController on container/MapContainer that GameManager
+		// loads the map on, whose scroll view holds the ImageHelper that puts the map under it.
+		[Prefab("Main/QuestPanel")]
+		static void Quest(GameObject go)
+		{
+			global::QuestPanel panel = go.GetComponent<global::QuestPanel>();
+			Transform map = panel.container.transform.Find("MapContainer");
+			Object.DestroyImmediate(panel.mapController.gameObject);
+			panel.mapController = map.gameObject.AddComponent<MapController>();
+			Object.DestroyImmediate(panel.mapController.SV.gameObject);
+			Object.DestroyImmediate(panel.mapController.imageHelper.gameObject);
+			Transform view = map.Find("Scroll View");
+			panel.mapController.SV = view.GetComponent<UIScrollView>();
+			panel.mapController.imageHelper = view.gameObject.AddComponent<ImageHelper>();
+		}
+
+		// A map of the story: its clouds' three layers, an icon for each dungeon group and each
+		// dungeon of its act in the loaded master data, the next chapter's button and the village.
+		[Prefab("map_1-1")]
+		static void Map(GameObject go)
+		{
+			ActData act = GameManager.instance.ActData.ByID[go.name.Split('_')[1]];
+			Transform clouds = Scenes.Child(go.transform, "SpriteContainer");
+			for (int i = 0; i < 3; i++) Scenes.Child(clouds, "Clouds" + i);
+			Transform groups = Scenes.Child(go.transform, "BigButtonContainer");
+			Transform dungeons = Scenes.Child(go.transform, "SmallButtonContainer");
+			foreach (DungeonGroupData group in GameManager.instance.DungeonGroupData.ByID.Values) {
+				int[] ids = group.DungeonData.Keys.Select(int.Parse).Where(id => id >= act.MinDungeonID && id <= act.MaxDungeonID).ToArray();
+				if (ids.Length == 0) continue;
+				MapIcon icon = Scenes.Child(groups, group.GroupID.ToString()).gameObject.AddComponent<MapIcon>();
+				icon.DungeonType = MapIcon.Type.DungeonGroup;
+				foreach (int id in ids) {
+					icon = Scenes.Child(dungeons, id.ToString()).gameObject.AddComponent<MapIcon>();
+					icon.DungeonType = MapIcon.Type.Dungeon;
+					Object.DestroyImmediate(icon.Cost.gameObject);
+					icon.Cost = null;
+					Scenes.Child(icon.transform, "LabelCost");
+				}
+			}
+			Scenes.Child(go.transform, "NextChapterButton");
+			Scenes.Child(go.transform, "Village");
+		}
+
+		[Prefab("map_1-2")]
+		static void Map2(GameObject go) { Map(go); }
+
+		// A team of the prepare screen's strip: its five fighting places' icons on children 0-4.
+		[Prefab("Main/Team")]
+		static void Team(GameObject go)
+		{
+			TeamInfo team = go.GetComponent<TeamInfo>();
+			team.Units = new UnitIcon[5];
+			for (int i = 0; i < team.Units.Length; i++) team.Units[i] = Scenes.Child(go.transform, "Unit" + (i + 1)).gameObject.AddComponent<UnitIcon>();
+		}
+
+		// The prepare screen: the team and bag strips, each a grid in its scroll view that centres
+		// on a child, and the team's two reserves.
+		[Prefab("Main/PreparePanel")]
+		static void Prepare(GameObject go)
+		{
+			QuestPrepareController prepare = go.GetComponent<PreparePanel>().Prepare;
+			prepare.TeamGrid.transform.SetParent(prepare.TeamScrollView.transform, false);
+			prepare.BagGrid.transform.SetParent(prepare.BagScrollView.transform, false);
+			prepare.Reserves = new UnitReserve[2];
+			for (int i = 0; i < prepare.Reserves.Length; i++) prepare.Reserves[i] = Scenes.Child(prepare.transform, "Reserve" + (i + 1)).gameObject.AddComponent<UnitReserve>();
+		}
+	}
+}

@@ -1,0 +1,71 @@
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The quest map from the footer's Quest button, and battle preparation from a dungeon's icon to
+	// dungeon/enter: the partner, the team, the bag, and what the server stand-in makes of them.
+	public class QuestTests
+	{
+		const string Map = "UI Root/QuestPanel(Clone)/container/MapContainer/Scroll View/map_1-1(Clone)/";
+		const string Prepare = "UI Root/PreparePanel(Clone)/Prepare";
+
+		static void OpenMap()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Quest", "wait 3");
+		}
+
+		// A dungeon's icon, then a tap (press and release) on the partner bar.
+		static void Choose(int dungeonID, string partner)
+		{
+			GameRun.Run("click " + Map + "SmallButtonContainer/" + dungeonID, "wait 3",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/" + partner + " OnPress true",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/" + partner + " OnPress false", "wait 3");
+		}
+
+		[Fact]
+		public void QuestOpensTheMapWithAnIconForEachDungeonOfTheActAndADungeonOpensThePrepareScreen()
+		{
+			OpenMap();
+			int exceptions = EngineHost.ExceptionCount;
+
+			JSONNode act = ServerData.Table("act")["1-1"];
+			Transform dungeons = GameObject.Find(Map + "SmallButtonContainer").transform;
+			Assert.Equal(act["max_dungeon_id"].AsInt - act["min_dungeon_id"].AsInt + 1, dungeons.childCount);
+			Assert.True(GameObject.Find(Map + "BigButtonContainer/1").activeInHierarchy);
+			Assert.Equal("AP_" + ServerData.Table("dungeon")["2"]["ap"].AsInt, dungeons.Find("2/LabelCost").GetComponent<UISprite>().spriteName);
+
+			Choose(2, "Friend(Clone)");
+
+			Assert.Equal(PreparePanel.PrepareState.Prepare, PreparePanel.instance.CurrentState);
+			Assert.Equal(2, GameManager.instance.UserObj.CurrentDungeonID);
+			Assert.Contains("FriendSkill \"Friend Skill : ", Host.Program.Tree(GameObject.Find(Prepare)));
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+
+		[Fact]
+		public void StartEntersTheBattleWithTheChosenPartnerTeamAndBag()
+		{
+			OpenMap();
+			Choose(1, "Friend(Clone)");
+			int exceptions = EngineHost.ExceptionCount;
+
+			GameRun.Run("send " + Prepare + " TeamButtonRightClick", "send " + Prepare + " BagButtonRightClick", "send " + Prepare + " BagButtonLeftClick", "wait 1");
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+			Assert.Contains("LabelTeam \"team 2\"", Host.Program.Tree(GameObject.Find(Prepare)));
+			GameRun.Run("send " + Prepare + " Begin", "wait 5");
+
+			Assert.Equal("Battle", Application.loadedLevelName);
+			JSONNode friend = ServerData.Table("player")["friend"]["a_friend"][0];
+			JSONClass team = BattleManager.instance.playerDataFirstTime;
+			Assert.Equal(friend["nick"].AsString, team["army"][5]["name"].AsString);
+			Assert.Equal(friend["avatar"]["job_id"].AsInt, team["army"][5]["job_id"].AsInt);
+			JSONNode bag = ServerData.Table("player")["item"]["a_set"]["1"];
+			Assert.Equal(bag.Count, BattleManager.instance.Inventory.Count);
+			Assert.Equal(bag[0]["count"].AsInt, BattleManager.instance.Inventory[0]["count"].AsInt);
+			Assert.Equal(ServerData.Table("player")["unit"]["o_team"]["2"]["team_data"]["character_position"].AsInt, team["character_position"].AsInt);
+		}
+	}
+}
