@@ -123,6 +123,12 @@ public class BagSelectItemContainer : MonoBehaviour {
 		if (OnDone != null) {
 			OnDone();
 		}
+		// In battle preparation the bag steps back to the prepare view as the navigation's back
+		// does there, and that step hides this container.
+		if (PreparePanel.instance != null && PreparePanel.instance.CurrentState == PreparePanel.PrepareState.ManageBag) {
+			Navigation.instance.BackButton();
+			return;
+		}
 		Hide();
 	}
 

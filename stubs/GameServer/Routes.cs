@@ -57,6 +57,7 @@ namespace GameServer
             routes["shop/buy_pearl_item"] = ShopBuyPearlItem;
             routes["item/sell"] = ItemSell;
             routes["item/enhance"] = ItemEnhance;
+            routes["item/manage"] = ItemManage;
             routes["user/get_rare_summon_bg"] = RareSummonBg;
             routes["unit/summon_honor"] = SummonHonor;
             routes["unit/summon_honor_many"] = SummonHonorMany;

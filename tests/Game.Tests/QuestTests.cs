@@ -67,5 +67,27 @@ namespace Game.Tests
 			Assert.Equal(bag[0]["count"].AsInt, BattleManager.instance.Inventory[0]["count"].AsInt);
 			Assert.Equal(ServerData.Table("player")["unit"]["o_team"]["2"]["team_data"]["character_position"].AsInt, team["character_position"].AsInt);
 		}
+
+		[Fact]
+		public void ManagedBagStepsBackToThePrepareViewAndTheBattleTakesItAsKept()
+		{
+			OpenMap();
+			Choose(1, "NPC(Clone)");
+			const string Bag = "UI Root/PreparePanel(Clone)/BagSelectItemContainer(Clone)";
+
+			GameRun.Run("send " + Prepare + " ManageBag", "wait 2", "click " + Bag + "/Grid/1", "send " + Bag + " Done", "wait 2");
+
+			Assert.Equal(PreparePanel.PrepareState.Prepare, PreparePanel.instance.CurrentState);
+			Assert.True(PreparePanel.instance.Prepare.gameObject.activeInHierarchy);
+			Assert.Null(BagSelectItemContainer.instance);
+			Assert.Empty(GameManager.instance.UserObj.OItem.Sets["1"].Slot);
+
+			GameRun.Run("send " + Prepare + " Begin", "wait 5");
+
+			Assert.Contains(GameRun.Server.Log, l => l.Contains("item/manage -> ok"));
+			Assert.Equal(0, BattleManager.instance.Inventory.Count);
+			JSONNode npc = ServerData.Table("dungeon")["1"]["npc"][0];
+			Assert.Equal(npc["id"].AsInt, BattleManager.instance.playerDataFirstTime["army"][5]["unit_id"].AsInt);
+		}
 	}
 }
