@@ -1,0 +1,109 @@
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The home screen and its menus: the team's slots, the menu's pages and the way back, the
+	// message box's buttons and the footer's pages.
+	public class HomeScreenTests
+	{
+		const string Slots = "UI Root/HomePanel(Clone)/Container/UnitContainer/Unit";
+
+		static bool yes, no;
+
+		static void ShowBox(MessageBoxPanel.Type type)
+		{
+			yes = no = false;
+			MessageBoxPanel.instance.Show("", "Sure?", type, () => yes = true, () => no = true);
+			GameRun.Run("wait 1");
+			Assert.True(MessageBoxPanel.instance.Container.activeInHierarchy);
+		}
+
+		[Fact]
+		public void HomeOpensTheUnitInfoTheMenusPagesTheMessageBoxAndTheFootersPages()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			Assert.True(PageController.instance.PageLoaded);
+			Assert.Null(GameObject.Find("UI Root/GamePopupFull(Clone)"));
+			int exceptions = EngineHost.ExceptionCount;
+
+			Team team = GameManager.instance.UserObj.OUnit.CurrentTeam;
+			int slot = team.TeamUnitStorageID.FindIndex(id => id.HasValue);
+			GameRun.Run("click " + Slots + (slot + 1), "wait 2");
+			string name = GameManager.instance.UserObj.OUnit.Unit(team.TeamUnitStorageID[slot].Value).Data.Name;
+			Assert.Equal(Utils.UpperCaseFirst(name), UnitAndCharacterInfoPanel.instance.unitInfoController.nameLabel.text);
+
+			GameRun.Run("click UI Root/HomePanel(Clone)/MenuButton", "wait 1",
+				"send MenuPanel Show SettingContainer", "wait 1", "send MenuPanel Show SettingLanguageContainer", "wait 1");
+			Assert.True(GameObject.Find("MenuPanel/Container/SettingLanguageContainer").activeInHierarchy);
+			GameRun.Run("send Navigation BackButton", "wait 1");
+			Assert.Equal(MenuPanel.MenuState.SETTING, MenuPanel.instance.CurrentState);
+			Assert.True(MenuPanel.instance.SettingController.gameObject.activeInHierarchy);
+			GameRun.Run("send Navigation BackButton", "wait 1");
+			Assert.Equal(MenuPanel.MenuState.MENU, MenuPanel.instance.CurrentState);
+
+			ShowBox(MessageBoxPanel.Type.YesNo);
+			GameRun.Run("click MessageBoxPanel/YesButton", "wait 1");
+			Assert.True(yes);
+			Assert.False(MessageBoxPanel.instance.Container.activeInHierarchy);
+			ShowBox(MessageBoxPanel.Type.OK);
+			GameRun.Run("click MessageBoxPanel/OkButton", "wait 1");
+			Assert.False(MessageBoxPanel.instance.Container.activeInHierarchy);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+
+			foreach (Navigation.GamePage page in new[] { Navigation.GamePage.Quest, Navigation.GamePage.Town, Navigation.GamePage.Unit,
+				Navigation.GamePage.Summon, Navigation.GamePage.Shop, Navigation.GamePage.Arena, Navigation.GamePage.Vortex, Navigation.GamePage.Home })
+			{
+				GameRun.Run("click HeaderFooterPanel/MenuBar/Container/" + page, "wait 3");
+				Assert.Equal(page, Navigation.instance.Current);
+			}
+			Assert.NotNull(HomePanel.instance);
+		}
+
+		[Fact]
+		public void HomeSlotsHideEmptyPlacesAndTheHerosSlotOpensTheHerosInfo()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			Team team = GameManager.instance.UserObj.OUnit.CurrentTeam;
+
+			for (int i = 0; i < HomePanel.instance.UnitContainer.Length; i++)
+			{
+				bool filled = team.TeamUnitStorageID[i].HasValue || i == team.CharacterPosition;
+				Assert.Equal(filled, HomePanel.instance.UnitContainer[i].activeSelf);
+			}
+			GameRun.Run("click " + Slots + (team.CharacterPosition + 1), "wait 2");
+
+			Assert.True(UnitAndCharacterInfoPanel.instance.characterInfoController.gameObject.activeInHierarchy);
+			Assert.NotEqual(string.Empty, UnitAndCharacterInfoPanel.instance.characterInfoController.JobName.text);
+		}
+
+		[Fact]
+		public void MessageBoxNoRunsItsOwnCallbackAndNotYes()
+		{
+			GameRun.NewPlayerToHome("Tester");
+
+			ShowBox(MessageBoxPanel.Type.YesNo);
+			GameRun.Run("click MessageBoxPanel/NoButton", "wait 1");
+
+			Assert.True(no);
+			Assert.False(yes);
+			Assert.False(MessageBoxPanel.instance.Container.activeInHierarchy);
+		}
+
+		[Fact]
+		public void BackFromAFriendsProfileClosesItAndReturnsToTheFriendPage()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			Navigation.instance.GoTo(Navigation.GamePage.Friend);
+			GameManager.instance.LoadUserInfoPanel(100002, "th", 9, "Friend", "", true, true, false, new JSONArray(), 0);
+			GameRun.Run("wait 1");
+			Assert.Equal(Navigation.GamePage.UserInfo, Navigation.instance.Current);
+
+			GameRun.Run("send Navigation BackButton", "wait 1");
+
+			Assert.Null(UserInfoPanel.instance);
+			Assert.Equal(Navigation.GamePage.Friend, Navigation.instance.Current);
+		}
+	}
+}
