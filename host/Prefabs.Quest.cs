@@ -7,7 +7,8 @@ namespace Host
 	public static partial class Prefabs
 	{
 		// The quest panel: its map is the MapController on container/MapContainer that GameManager
-		// loads the map on, whose scroll view holds the ImageHelper that puts the map under it.
+		// loads the map on, whose scroll view holds the ImageHelper that puts the map under it; the
+		// chapter list's grid, inactive until the chapter button shows it.
 		[Prefab("Main/QuestPanel")]
 		static void Quest(GameObject go)
 		{
@@ -20,6 +21,9 @@ namespace Host
 			Transform view = map.Find("Scroll View");
 			panel.mapController.SV = view.GetComponent<UIScrollView>();
 			panel.mapController.imageHelper = view.gameObject.AddComponent<ImageHelper>();
+			ChapterController chapter = panel.mapController.Chapter;
+			chapter.gameObject.SetActive(false);
+			chapter.Grid = Scenes.Child(chapter.transform, "Grid").gameObject.AddComponent<UIGrid>();
 		}
 
 		// A map of the story: its clouds' three layers, an icon for each dungeon group and each

@@ -54,7 +54,7 @@ namespace Game.Tests
 
 			GameRun.Run("send " + Prepare + " TeamButtonRightClick", "send " + Prepare + " BagButtonRightClick", "send " + Prepare + " BagButtonLeftClick", "wait 1");
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
-			Assert.Contains("LabelTeam \"team 2\"", Host.Program.Tree(GameObject.Find(Prepare)));
+			Assert.Equal(Localization.Get("team") + " 2", PreparePanel.instance.Prepare.LabelTeam.text);
 			GameRun.Run("send " + Prepare + " Begin", "wait 5");
 
 			Assert.Equal("Battle", Application.loadedLevelName);
@@ -88,6 +88,45 @@ namespace Game.Tests
 			Assert.Equal(0, BattleManager.instance.Inventory.Count);
 			JSONNode npc = ServerData.Table("dungeon")["1"]["npc"][0];
 			Assert.Equal(npc["id"].AsInt, BattleManager.instance.playerDataFirstTime["army"][5]["unit_id"].AsInt);
+		}
+
+		[Fact]
+		public void GroupIconListsItsUnlockedQuestsWithHardModeLockedAndAQuestOpensThePrepareScreen()
+		{
+			OpenMap();
+			int exceptions = EngineHost.ExceptionCount;
+
+			GameRun.Run("click " + Map + "BigButtonContainer/1", "wait 3");
+
+			QuestController quests = QuestPanel.instance.questController;
+			Assert.Equal(QuestPanel.QuestStage.QuestSelect, QuestPanel.instance.currentState);
+			JSONArray unlocked = ServerData.Table("player")["dungeon"]["a_unlocked"].AsArray;
+			foreach (JSONNode id in unlocked)
+			{
+				Assert.Equal(ServerData.Table("dungeon")[id.AsString]["quest_name"].AsString, quests.QuestTable.transform.Find(id.AsString).GetComponent<QuestBarGlobal>().NameLabel.text);
+			}
+			Assert.Equal(unlocked.Count + 1, quests.QuestTable.transform.childCount);
+			Assert.False(quests.BtnHardMode.enabled);
+
+			GameRun.Run("click UI Root/QuestPanel(Clone)/questController/QuestTable/1", "wait 3");
+
+			Assert.Equal(PreparePanel.PrepareState.PartnerSelect, PreparePanel.instance.CurrentState);
+			Assert.Equal(1, GameManager.instance.UserObj.CurrentDungeonID);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+
+		[Fact]
+		public void ChapterListShowsEachActAndUnlocksThoseThePlayerReached()
+		{
+			OpenMap();
+
+			GameRun.Run("send UI Root/QuestPanel(Clone)/container/MapContainer ChapterButton", "wait 2");
+
+			string chapters = Host.Program.Tree(GameObject.Find("UI Root/QuestPanel(Clone)/container/MapContainer/Chapter/Grid"));
+			JSONNode acts = ServerData.Table("act");
+			Assert.Contains("ActName \"" + acts["1-1"]["name"].AsString + "\"", chapters);
+			Assert.DoesNotContain(acts["1-2"]["name"].AsString, chapters);
+			Assert.Contains("Unknown", chapters);
 		}
 	}
 }
