@@ -77,24 +77,24 @@ namespace GameServer
         private static JsonObject CharacterFighter(Call call)
         {
             JsonNode character = call.Player.State["character"];
-            int jobID = Int(character["job_id"]);
-            return AvatarFighter(call, character, call.Player.State["name"]?.ToString(), Math.Max(1, Int(character["job"]?[jobID.ToString()]?["level"])));
+            int level = Math.Max(1, Int(character["job"]?[Int(character["job_id"]).ToString()]?["level"]));
+            return JobFighter(call, character, level, call.Player.State["name"]?.ToString());
         }
 
-        /// <summary>A player's avatar (job_id, race_id, gender) with its job at a level.</summary>
-        private static JsonObject AvatarFighter(Call call, JsonNode avatar, string name, int level)
+        /// <summary>A character {gender, race_id, job_id} in its job at a level.</summary>
+        internal static JsonObject JobFighter(Call call, JsonNode character, int level, string name)
         {
-            int jobID = Int(avatar["job_id"]);
+            int jobID = Int(character["job_id"]);
             JsonNode job = call.Server.Data.Table("job")[jobID.ToString()];
             if (job == null)
             {
                 throw new ServerError(400, "Unknown job: " + jobID);
             }
-            string gender = avatar["gender"]?.ToString() ?? "male";
+            string gender = character["gender"]?.ToString() ?? "male";
             var fighter = new JsonObject
             {
                 ["job_id"] = jobID,
-                ["race_id"] = Int(avatar["race_id"]),
+                ["race_id"] = Int(character["race_id"]),
                 ["gender"] = gender,
                 ["name"] = name,
                 ["level"] = level,
@@ -111,13 +111,13 @@ namespace GameServer
         /// The partner that friend_id names: a friend or guest of the player data by id, else the
         /// dungeon's NPC at that index of its list for the mode; none for "force_no".
         /// </summary>
-        private static JsonNode Partner(Call call, string friendID, JsonNode dungeon, bool hard)
+        private static JsonNode PartnerFighter(Call call, string friendID, JsonNode dungeon, bool hard)
         {
             foreach (string list in new[] { "a_friend", "a_random" })
             {
                 foreach (JsonNode friend in call.Player.State["friend"]?[list] as JsonArray ?? new JsonArray())
                 {
-                    if (friend["id"]?.ToString() == friendID) return AvatarFighter(call, friend["avatar"], friend["nick"]?.ToString(), Int(friend["avatar"]["level"]));
+                    if (friend["id"]?.ToString() == friendID) return JobFighter(call, friend["avatar"], Int(friend["avatar"]["level"]), friend["nick"]?.ToString());
                 }
             }
             JsonArray npcs = dungeon[hard ? "npc_hard" : "npc"] as JsonArray ?? new JsonArray();
@@ -135,8 +135,8 @@ namespace GameServer
             return new JsonArray();
         }
 
-        /// <summary>The team's five places and the partner on place 5; the team's places 5 and 6 are the reserve.</summary>
-        private static JsonObject Team(Call call, int teamID, JsonNode partner)
+        /// <summary>The team's five fighting places; its places 5 and 6 are the reserve.</summary>
+        private static JsonObject Team(Call call, int teamID)
         {
             JsonNode team = call.Player.State["unit"]?["o_team"]?[teamID.ToString()]?["team_data"];
             if (team == null)
@@ -147,7 +147,6 @@ namespace GameServer
             JsonArray slots = team["team_unit_storage_id"] as JsonArray ?? new JsonArray();
             var army = new JsonArray();
             for (int i = 0; i < 5; i++) army.Add(Place(call, slots, characterPosition, i));
-            army.Add(partner);
             return new JsonObject
             {
                 ["character_position"] = characterPosition.ToString(),
@@ -241,6 +240,9 @@ namespace GameServer
                 inventory.Add(new JsonObject { ["id"] = slot["id"]?.ToString(), ["count"] = slot["count"]?.ToString() });
             }
 
+            JsonObject team = Team(call, Int(posted["team_id"]));
+            team["army"].AsArray().Add(PartnerFighter(call, posted["friend_id"]?.ToString(), dungeon, hard));
+
             string script = call.Server.Data.Text("battle.lua");
             int luaVersion = Lua.Version(script);
             bool sendScript = call.Arg(0) != luaVersion.ToString();
@@ -250,7 +252,7 @@ namespace GameServer
             {
                 ["dungeon_enter_id"] = enterID,
                 ["team_id"] = Int(posted["team_id"]),
-                ["p1"] = Team(call, Int(posted["team_id"]), Partner(call, posted["friend_id"]?.ToString(), dungeon, hard)),
+                ["p1"] = team,
                 ["background"] = dungeon["background"]?.ToString() ?? "village",
                 ["exp"] = Int(dungeon["exp"]),
                 ["money"] = dungeon["money"]?.DeepClone() ?? new JsonObject(),
