@@ -56,6 +56,14 @@ namespace Host
 		[Prefab("map_1-2")]
 		static void Map2(GameObject go) { Map(go); }
 
+		// A quest row: a unit quest's tiers, named by their numbers, each with its done mark.
+		[Prefab("Quest/QuestBarGlobal")]
+		static void QuestBar(GameObject go)
+		{
+			Transform tiers = go.GetComponent<QuestBarGlobal>().Tier;
+			for (int i = 1; i <= 3; i++) Scenes.Child(Scenes.Child(tiers, i.ToString()), "Done");
+		}
+
 		// A team of the prepare screen's strip: its five fighting places' icons on children 0-4.
 		[Prefab("Main/Team")]
 		static void Team(GameObject go)

@@ -94,6 +94,7 @@ namespace GameServer
             list["server_time"] = ServerTimeText(Now);
             list["complete"] = state["event"]?["complete"]?.DeepClone() ?? new JsonArray();
             list["unlock"] = state["event"]?["unlock"]?.DeepClone() ?? new JsonArray();
+            list["unit_duel"] = UnitDuel(call);
             foreach (string part in new[] { "dmg_contest", "unit_duel", "period_event" })
             {
                 if (!list.ContainsKey(part)) list[part] = null;

@@ -223,6 +223,15 @@ namespace GameServer
                 throw new ServerError(400, "This quest is locked.");
             }
             int cost = hard ? Int(call.Server.Data.Table("dungeon_group")[Int(dungeon["dungeon_group_id"]).ToString()]?["hard"]?[dungeonID]?["ap"]) : Int(dungeon["ap"]);
+            return EnterBattle(call, posted, dungeon, Int(dungeonID), cost, hard, "dungeon_enter_id");
+        }
+
+        /// <summary>
+        /// The battle of the posted team, partner (for the mode) and bag against the dungeon's
+        /// waves, for its AP, kept open under the battle mode's enter key.
+        /// </summary>
+        internal static JsonObject EnterBattle(Call call, JsonObject posted, JsonNode dungeon, int dungeonID, int cost, bool hard, string enterKey)
+        {
             int ap = Int(call.Player.State["ap"]);
             if (ap < cost)
             {
@@ -250,7 +259,7 @@ namespace GameServer
 
             var answer = new JsonObject
             {
-                ["dungeon_enter_id"] = enterID,
+                [enterKey] = enterID,
                 ["team_id"] = Int(posted["team_id"]),
                 ["p1"] = team,
                 ["background"] = dungeon["background"]?.ToString() ?? "village",
@@ -265,7 +274,7 @@ namespace GameServer
             Entered.AddOrUpdate(call.Player, new JsonObject
             {
                 ["dungeon_enter_id"] = enterID,
-                ["dungeon_id"] = Int(dungeonID),
+                ["dungeon_id"] = dungeonID,
                 ["exp"] = Int(dungeon["exp"]),
                 ["wave"] = waves.DeepClone(),
             });
@@ -291,26 +300,7 @@ namespace GameServer
         /// </summary>
         public static JsonNode Win(Call call)
         {
-            JsonObject posted = PostedJson(call);
-            JsonObject battle = Battle(call, posted, "dungeon_enter_id");
-            Entered.Remove(call.Player);
-
-            JsonArray waves = battle["wave"].AsArray();
-            foreach (KeyValuePair<string, JsonNode> wave in posted["a_drop"] as JsonObject ?? new JsonObject())
-            {
-                int waveIndex;
-                if (!int.TryParse(wave.Key, out waveIndex) || waveIndex < 0 || waveIndex >= waves.Count) continue;
-                foreach (KeyValuePair<string, JsonNode> kill in wave.Value as JsonObject ?? new JsonObject())
-                {
-                    int position;
-                    if (!int.TryParse(kill.Key, out position) || position < 0 || position >= 6) continue;
-                    JsonNode enemy = waves[waveIndex]["army"][position];
-                    foreach (JsonNode drop in enemy?["drop"]?[kill.Value?.ToString() ?? "normal"] as JsonArray ?? new JsonArray()) Give(call, drop);
-                }
-            }
-            GainExp(call, Int(battle["exp"]));
-
-            int dungeonID = Int(battle["dungeon_id"]);
+            int dungeonID = WinBattle(call, "dungeon_enter_id");
             JsonObject dungeon = call.Player.State["dungeon"] as JsonObject;
             AddOnce(dungeon, "a_completed", dungeonID);
             int next = dungeonID + 1;
@@ -330,6 +320,30 @@ namespace GameServer
                 },
             });
             return new JsonObject();
+        }
+
+        /// <summary>Ends the open battle under the enter key, won: the kills' drops and its exp; gives the id it was entered for.</summary>
+        internal static int WinBattle(Call call, string enterKey)
+        {
+            JsonObject posted = PostedJson(call);
+            JsonObject battle = Battle(call, posted, enterKey);
+            Entered.Remove(call.Player);
+
+            JsonArray waves = battle["wave"].AsArray();
+            foreach (KeyValuePair<string, JsonNode> wave in posted["a_drop"] as JsonObject ?? new JsonObject())
+            {
+                int waveIndex;
+                if (!int.TryParse(wave.Key, out waveIndex) || waveIndex < 0 || waveIndex >= waves.Count) continue;
+                foreach (KeyValuePair<string, JsonNode> kill in wave.Value as JsonObject ?? new JsonObject())
+                {
+                    int position;
+                    if (!int.TryParse(kill.Key, out position) || position < 0 || position >= 6) continue;
+                    JsonNode enemy = waves[waveIndex]["army"][position];
+                    foreach (JsonNode drop in enemy?["drop"]?[kill.Value?.ToString() ?? "normal"] as JsonArray ?? new JsonArray()) Give(call, drop);
+                }
+            }
+            GainExp(call, Int(battle["exp"]));
+            return Int(battle["dungeon_id"]);
         }
 
         private static void AddOnce(JsonObject owner, string key, int id)
@@ -353,7 +367,7 @@ namespace GameServer
         }
 
         /// <summary>A drop: money and stardust to the purse, an item to the inventory (into a stack of its kind, else a new one).</summary>
-        private static void Give(Call call, JsonNode drop)
+        internal static void Give(Call call, JsonNode drop)
         {
             switch (drop["type"]?.ToString())
             {
@@ -422,10 +436,16 @@ namespace GameServer
         /// </summary>
         public static JsonNode Lose(Call call)
         {
+            return Lose(call, "dungeon");
+        }
+
+        /// <summary>The loss of the battle mode's (dungeon, tier) open battle, answered under the mode's lose key.</summary>
+        internal static JsonNode Lose(Call call, string mode)
+        {
             JsonObject posted = PostedJson(call);
-            JsonObject battle = Battle(call, posted, "dungeon_enter_id");
+            JsonObject battle = Battle(call, posted, mode + "_enter_id");
             battle["dungeon_lose_id"] = battle["dungeon_enter_id"].ToString();
-            return new JsonObject { ["dungeon_lose_id"] = battle["dungeon_lose_id"].ToString() };
+            return new JsonObject { [mode + "_lose_id"] = battle["dungeon_lose_id"].ToString() };
         }
 
         /// <summary>dungeon/revive/LOSE_ID: the lost battle goes on for 10 gems, the price GameOverPanel asks.</summary>

@@ -36,6 +36,10 @@ namespace GameServer
             routes["dungeon/win"] = BattleRoutes.Win;
             routes["dungeon/lose"] = BattleRoutes.Lose;
             routes["dungeon/revive"] = BattleRoutes.Revive;
+            routes["dungeon/tier_enter"] = TierEnter;
+            routes["dungeon/tier_win"] = TierWin;
+            routes["dungeon/tier_lose"] = call => BattleRoutes.Lose(call, "tier");
+            routes["dungeon/tier_revive"] = BattleRoutes.Revive;
             routes["unit/update"] = UnitUpdate;
             routes["unit/upgrade"] = UnitUpgrade;
             routes["character/upgrade"] = CharacterUpgrade;

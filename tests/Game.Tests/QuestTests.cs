@@ -128,5 +128,33 @@ namespace Game.Tests
 			Assert.DoesNotContain(acts["1-2"]["name"].AsString, chapters);
 			Assert.Contains("Unknown", chapters);
 		}
+
+		[Fact]
+		public void UnitQuestFromTheUnitsInfoIsEnteredAndItsWinClearsTheQuestsStep()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Unit", "wait 3", "click UI Root/UnitPanel(Clone)/UnitController/UnitGrid/1", "wait 3",
+				"send UI Root/UnitAndCharacterInfoPanel(Clone)/unitInfoController OnClickButtonDoQuest", "wait 4");
+			JSONNode quest = ServerData.Table("player")["unit"]["o_quest"]["1"];
+			Assert.Equal(quest["current"].AsInt, GameManager.instance.UserObj.OUnit.Quests["1"].Current);
+
+			GameRun.Run("click UI Root/VortexPanel(Clone)/vortexQuestContainer/QuestTable/QuestBarGlobal(Clone)", "wait 3",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/Guest(Clone) OnPress true",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/Guest(Clone) OnPress false", "wait 3",
+				"send " + Prepare + " Begin", "wait 5");
+
+			Assert.Equal("Battle", Application.loadedLevelName);
+			Assert.Equal("tier_enter_id", BattleManager.instance.DungeonEnterKey);
+			Assert.Equal(ServerData.Table("player")["friend"]["a_random"][0]["nick"].AsString, BattleManager.instance.playerDataFirstTime["army"][5]["name"].AsString);
+			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
+			{
+				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+			}
+
+			Assert.Contains(GameRun.Server.Log, l => l.Contains("dungeon/tier_win/ -> ok"));
+			Assert.Equal(quest["current"].AsInt + 1, GameManager.instance.UserObj.OUnit.Quests["1"].Current);
+			Assert.Equal(0, GameManager.instance.UserObj.OUnit.Quests["1"].CurrentTier);
+			Assert.NotNull(UnitQuestClearPanel.instance);
+		}
 	}
 }
