@@ -156,5 +156,38 @@ namespace Game.Tests
 			Assert.Equal(0, GameManager.instance.UserObj.OUnit.Quests["1"].CurrentTier);
 			Assert.NotNull(UnitQuestClearPanel.instance);
 		}
+
+		[Fact]
+		public void BeginWithoutTheDungeonsAPOpensTheAPWarningAndEntersNoBattle()
+		{
+			OpenMap();
+			Choose(2, "NPC(Clone)");
+			GameManager.instance.UserObj.Ap.Current = GameManager.instance.DungeonData.get(2).AP - 1;
+			int requests = GameRun.Server.Log.Count;
+
+			GameRun.Run("send " + Prepare + " Begin", "wait 2");
+
+			Assert.NotNull(GameObject.Find("UI Root/ApWarningPanel(Clone)"));
+			Assert.Equal("Main", Application.loadedLevelName);
+			Assert.DoesNotContain(GameRun.Server.Log.GetRange(requests, GameRun.Server.Log.Count - requests), l => l.Contains("dungeon/enter"));
+			Assert.True(PreparePanel.instance.Prepare.BeginButton.isEnabled);
+		}
+
+		[Fact]
+		public void HardModeEnterOfADungeonNotUnlockedInHardIsRefused()
+		{
+			OpenMap();
+			int ap = GameManager.instance.UserObj.Ap.Current;
+			bool entered = false;
+
+			RequestHelper.sendRequest(ConfigUrl.enter(PreparePanel.DungeonType.QUEST, 0), data => entered = true, new JSONClass {
+				{ "json", new JSONClass { { "dungeon_id", "1" }, { "team_id", "1" }, { "friend_id", "force_no" }, { "bag_id", "1" }, { "mode", "hard" } }.ToString() }
+			});
+			GameRun.Run("wait 1");
+
+			Assert.False(entered);
+			Assert.Equal("This quest is locked.", MessageBoxPanel.instance.Message.text);
+			Assert.Equal(ap, GameManager.instance.UserObj.Ap.Current);
+		}
 	}
 }
