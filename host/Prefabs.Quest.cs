@@ -39,15 +39,8 @@ namespace Host
 			foreach (DungeonGroupData group in GameManager.instance.DungeonGroupData.ByID.Values) {
 				int[] ids = group.DungeonData.Keys.Select(int.Parse).Where(id => id >= act.MinDungeonID && id <= act.MaxDungeonID).ToArray();
 				if (ids.Length == 0) continue;
-				MapIcon icon = Scenes.Child(groups, group.GroupID.ToString()).gameObject.AddComponent<MapIcon>();
-				icon.DungeonType = MapIcon.Type.DungeonGroup;
-				foreach (int id in ids) {
-					icon = Scenes.Child(dungeons, id.ToString()).gameObject.AddComponent<MapIcon>();
-					icon.DungeonType = MapIcon.Type.Dungeon;
-					Object.DestroyImmediate(icon.Cost.gameObject);
-					icon.Cost = null;
-					Scenes.Child(icon.transform, "LabelCost");
-				}
+				Icon(groups, group.GroupID, MapIcon.Type.DungeonGroup);
+				foreach (int id in ids) Scenes.Child(Icon(dungeons, id, MapIcon.Type.Dungeon).transform, "LabelCost");
 			}
 			Scenes.Child(go.transform, "NextChapterButton");
 			Scenes.Child(go.transform, "Village");
@@ -55,6 +48,16 @@ namespace Host
 
 		[Prefab("map_1-2")]
 		static void Map2(GameObject go) { Map(go); }
+
+		// An icon named by its id; a dungeon's cost sprite is made on its LabelCost when first shown.
+		static MapIcon Icon(Transform parent, int id, MapIcon.Type type)
+		{
+			MapIcon icon = Scenes.Child(parent, id.ToString()).gameObject.AddComponent<MapIcon>();
+			icon.DungeonType = type;
+			Object.DestroyImmediate(icon.Cost.gameObject);
+			icon.Cost = null;
+			return icon;
+		}
 
 		// A quest row: a unit quest's tiers, named by their numbers, each with its done mark.
 		[Prefab("Quest/QuestBarGlobal")]

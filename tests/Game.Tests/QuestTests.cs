@@ -116,17 +116,34 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ChapterListShowsEachActAndUnlocksThoseThePlayerReached()
+		public void ChapterListOpensTheActsThePlayerReachedAndOneSwitchesTheMap()
 		{
 			OpenMap();
-
-			GameRun.Run("send UI Root/QuestPanel(Clone)/container/MapContainer ChapterButton", "wait 2");
-
-			string chapters = Host.Program.Tree(GameObject.Find("UI Root/QuestPanel(Clone)/container/MapContainer/Chapter/Grid"));
+			const string MapContainer = "UI Root/QuestPanel(Clone)/container/MapContainer";
 			JSONNode acts = ServerData.Table("act");
+			GameRun.Run("send " + MapContainer + " ChapterButton", "wait 2");
+			string chapters = Host.Program.Tree(GameObject.Find(MapContainer + "/Chapter/Grid"));
 			Assert.Contains("ActName \"" + acts["1-1"]["name"].AsString + "\"", chapters);
 			Assert.DoesNotContain(acts["1-2"]["name"].AsString, chapters);
-			Assert.Contains("Unknown", chapters);
+			GameRun.Run("send " + MapContainer + " ChapterButton");
+
+			// Dungeon 2 won, the way back from the battle opens the map again.
+			Choose(2, "NPC(Clone)");
+			GameRun.Run("send " + Prepare + " Begin", "wait 5");
+			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
+			{
+				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+			}
+			GameRun.Run("click ResultPanelBackground", "wait 8", "send " + MapContainer + " ChapterButton", "wait 2");
+			Assert.Contains("ActName \"" + acts["1-2"]["name"].AsString + "\"", Host.Program.Tree(GameObject.Find(MapContainer + "/Chapter/Grid")));
+
+			GameRun.Run("click " + MapContainer + "/Chapter/Grid/ActBar(Clone)#2", "wait 3");
+
+			Assert.Equal("map_1-2", GameManager.instance.UserObj.CurrentMapName);
+			Assert.False(QuestPanel.instance.mapController.Chapter.gameObject.activeSelf);
+			Transform dungeons = GameObject.Find(MapContainer + "/Scroll View/map_1-2(Clone)/SmallButtonContainer").transform;
+			Assert.Equal("3", dungeons.GetChild(0).name);
+			Assert.True(dungeons.GetChild(0).Find("NextIcon").gameObject.activeSelf);
 		}
 
 		[Fact]
