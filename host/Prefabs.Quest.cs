@@ -59,11 +59,13 @@ namespace Host
 			return icon;
 		}
 
-		// A quest row: a unit quest's tiers, named by their numbers, each with its done mark.
+		// A quest row: a unit quest's tiers, named by their numbers, each with its done mark,
+		// inactive until a unit quest's row shows them.
 		[Prefab("Quest/QuestBarGlobal")]
 		static void QuestBar(GameObject go)
 		{
 			Transform tiers = go.GetComponent<QuestBarGlobal>().Tier;
+			tiers.gameObject.SetActive(false);
 			for (int i = 1; i <= 3; i++) Scenes.Child(Scenes.Child(tiers, i.ToString()), "Done");
 		}
 

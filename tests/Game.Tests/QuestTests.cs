@@ -85,9 +85,16 @@ namespace Game.Tests
 			GameRun.Run("send " + Prepare + " Begin", "wait 5");
 
 			Assert.Contains(GameRun.Server.Log, l => l.Contains("item/manage -> ok"));
-			Assert.Equal(0, BattleManager.instance.Inventory.Count);
 			JSONNode npc = ServerData.Table("dungeon")["1"]["npc"][0];
 			Assert.Equal(npc["id"].AsInt, BattleManager.instance.playerDataFirstTime["army"][5]["unit_id"].AsInt);
+			// The server kept the bag: a battle entered with it now carries nothing.
+			JSONNode entered = null;
+			RequestHelper.sendRequest(ConfigUrl.enter(PreparePanel.DungeonType.QUEST, 0), data => entered = data, new JSONClass {
+				{ "json", new JSONClass { { "dungeon_id", "1" }, { "team_id", "1" }, { "friend_id", "0" }, { "bag_id", "1" }, { "mode", "normal" } }.ToString() }
+			});
+			GameRun.Run("wait 1");
+			Assert.Equal(0, entered["inventory"].Count);
+			Assert.Equal(npc["id"].AsInt, entered["p1"]["army"][5]["unit_id"].AsInt);
 		}
 
 		[Fact]
