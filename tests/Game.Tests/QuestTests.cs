@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -212,6 +214,21 @@ namespace Game.Tests
 			Assert.False(entered);
 			Assert.Equal("This quest is locked.", MessageBoxPanel.instance.Message.text);
 			Assert.Equal(ap, GameManager.instance.UserObj.Ap.Current);
+		}
+
+		[Fact]
+		public void UnitStoryPageShowsTheUnitsStoryFromTheServersTexts()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Unit", "wait 3", "click UI Root/UnitPanel(Clone)/UnitController/UnitGrid/1", "wait 3",
+				"send UI Root/UnitAndCharacterInfoPanel(Clone)/unitInfoController OnClickButtonStory", "wait 3");
+
+			UnitStoryPanel story = GameObject.Find("UI Root/UnitAndCharacterInfoPanel(Clone)/unitInfoController/UnitStoryPanel(Clone)").GetComponent<UnitStoryPanel>();
+			string line = Array.Find(File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "data", "lang.csv")), l => l.StartsWith("data_unit_story_1,"));
+			Assert.Equal(line.Substring("data_unit_story_1,".Length), story.TextBox.text);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 	}
 }
