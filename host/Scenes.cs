@@ -81,7 +81,8 @@ namespace Host
 		// The battle field's six places a side, which the editor filled into BattleManager's lists:
 		// the party's cards (each two levels below a "...N" place, as DragableUnit reads its
 		// position), the allies (each with its card, and its target image in a holder that
-		// AllyUnit shows and hides) and enemies on the field, and the enemies' HP bars.
+		// AllyUnit shows and hides) and enemies on the field (each with its place, which a tap
+		// targets), and the enemies' HP bars.
 		static void BattleField(GameObject go)
 		{
 			Type manager = GameType("BattleManager");
@@ -99,7 +100,9 @@ namespace Host
 				UnityEngine.Object.DestroyImmediate(((Component)card.GetValue(ally)).gameObject);
 				card.SetValue(ally, dragable);
 				AddTo(go, "AllyUnits", ally);
-				AddTo(go, "EnemyUnits", Child(field, "Enemy" + i).gameObject.AddComponent(GameType("EnemyUnit")));
+				Component enemy = Child(field, "Enemy" + i).gameObject.AddComponent(GameType("EnemyUnit"));
+				enemy.GetType().GetField("MyPosition").SetValue(enemy, i - 1);
+				AddTo(go, "EnemyUnits", enemy);
 				AddTo(go, "EnemyHP", Child(hp, "EnemyHP" + i).gameObject);
 			}
 		}

@@ -537,7 +537,7 @@ public partial class BattleManager : MonoBehaviour {
 			AutoButton.spriteName = "battle_button_auto_off";
 		} else {
 			// Auto mode can start only while waiting for input; it then begins the turn at once.
-			if (CurrentTurnState == TurnState.WAIT && !isInAutoMode) {
+			if (CurrentTurnState == TurnState.PLAYERINPUT && !isInAutoMode) {
 				SoundManager.SFX.Play(SoundManager.SFX.OK);
 
 				AttackButton.Hide();
@@ -601,6 +601,7 @@ public partial class BattleManager : MonoBehaviour {
 		float DashTime = Time.time;
 
 		if (!Treasure) {
+			NextWaveSet();
 			yield return StartCoroutine(initNextWave(false));
 		}
 

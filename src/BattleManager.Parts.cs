@@ -106,6 +106,25 @@ public partial class BattleManager : MonoBehaviour
         return unit["unitType"].AsString + "/" + unit["codename"].AsString + ".unity3d";
     }
 
+    /// <summary>
+    /// The wave that the label has moved on to ("2/2") takes the field: its enemies come from the
+    /// server's wave list, the enemy figures and HP bars start anew (their bundles load in
+    /// initNextWave), and the battle script starts the wave.
+    /// </summary>
+    void NextWaveSet()
+    {
+        CurrentWave = wave["current"].AsInt;
+        enemyData = aWaveData[CurrentWave - 1].AsObject;
+        BossIndex = enemyData["boss_index"].AsInt;
+        isBundleLoaded = false;
+        foreach (EnemyUnit enemy in EnemyUnits)
+        {
+            enemy.spriteHelper.Clear(true, false);
+        }
+        ResetAllEnemyHP();
+        CallLuaInitWave();
+    }
+
     IEnumerator _callLuaInit()
     {
         yield return StartCoroutine(_callLuaInit(true, false));

@@ -51,6 +51,12 @@ namespace GameServer
             fighter["mp_max"] = 100;
         }
 
+        /// <summary>The effects of a unit's or job's active skill, as the battle rules and the client read them ([] without one).</summary>
+        private static JsonNode ActiveSkill(JsonNode master)
+        {
+            return (master["active_skill"] as JsonObject)?["effect"]?.DeepClone() ?? new JsonArray();
+        }
+
         private static JsonObject UnitFighter(Call call, int unitID, int level)
         {
             JsonNode master = call.Server.Data.Table("unit")[unitID.ToString()];
@@ -68,6 +74,7 @@ namespace GameServer
                 ["height"] = Int(master["height"]),
                 ["shadow"] = master["shadow"]?.ToString(),
                 ["size"] = 1,
+                ["active_skill"] = ActiveSkill(master),
             };
             Stats(fighter, master, level);
             return fighter;
@@ -96,12 +103,13 @@ namespace GameServer
                 ["rarity"] = Int(job["rarity"]),
                 ["height"] = Int(job[gender == "male" ? "m_height" : "f_height"]),
                 ["shadow"] = "mid",
+                ["active_skill"] = ActiveSkill(job),
             };
             Stats(fighter, job, level);
             return fighter;
         }
 
-        /// <summary>The team's six places: the character on its position, the team's units on theirs, empty places as [].</summary>
+        /// <summary>The team's five places (the character on its position, the team's units on theirs, empty places as []), the partner's sixth place, and places 5 and 6 as the reserve.</summary>
         private static JsonObject Team(Call call, int teamID)
         {
             JsonNode team = call.Player.State["unit"]?["o_team"]?[teamID.ToString()]?["team_data"];
@@ -113,18 +121,21 @@ namespace GameServer
             JsonArray slots = team["team_unit_storage_id"] as JsonArray ?? new JsonArray();
             JsonNode units = call.Player.State["unit"]?["o_unit"];
             var army = new JsonArray();
-            for (int i = 0; i < 6; i++)
+            var reserve = new JsonArray();
+            for (int i = 0; i < 7; i++)
             {
                 JsonNode owned = i < slots.Count && slots[i] != null ? units?[slots[i].ToString()] : null;
-                if (i == characterPosition) army.Add(CharacterFighter(call));
-                else if (owned != null) army.Add(UnitFighter(call, Int(owned["id"]), Int(owned["level"])));
-                else army.Add(new JsonArray());
+                JsonArray side = i < 5 ? army : reserve;
+                if (i == characterPosition) side.Add(CharacterFighter(call));
+                else if (owned != null) side.Add(UnitFighter(call, Int(owned["id"]), Int(owned["level"])));
+                else side.Add(new JsonArray());
             }
+            army.Add(new JsonArray());
             return new JsonObject
             {
                 ["character_position"] = characterPosition.ToString(),
                 ["army"] = army,
-                ["reserve"] = new JsonArray(new JsonArray(), new JsonArray()),
+                ["reserve"] = reserve,
             };
         }
 
@@ -156,6 +167,7 @@ namespace GameServer
                 JsonObject fighter = UnitFighter(call, Int(boss["ref_id"]), Int(wave["level"]));
                 fighter["element"] = boss["element"]?.ToString();
                 fighter["size"] = boss["size"]?.DeepClone();
+                fighter["active_skill"] = ActiveSkill(boss);
                 fighter["drop"] = Drops(wave["drop"]);
                 army[bossIndex] = fighter;
             }
@@ -364,12 +376,17 @@ namespace GameServer
             call.Updated(currency);
         }
 
-        /// <summary>The player's exp; each cap of config exp_max (the total at which a level ends) that it reaches is a level up.</summary>
+        /// <summary>
+        /// The player's exp; each cap of config exp_max (the total at which a level ends) that it
+        /// reaches is a level up, told by an a_alert "levelup" [before, after, unlock text] (LevelUpPanel),
+        /// which fills the AP and the arena orbs as the panel says.
+        /// </summary>
         private static void GainExp(Call call, int exp)
         {
             JsonObject state = call.Player.State;
             JsonArray caps = call.Server.Data.Table("config")["exp_max"] as JsonArray ?? new JsonArray();
-            int level = Int(state["level"]);
+            int before = Int(state["level"]);
+            int level = before;
             int current = Int(state["exp"]) + exp;
             while (level < caps.Count && current >= Int(caps[level - 1]))
             {
@@ -380,6 +397,14 @@ namespace GameServer
             state["exp_max"] = level - 1 < caps.Count ? Int(caps[level - 1]) : current;
             state["last_exp_max"] = level > 1 ? Int(caps[level - 2]) : 0;
             foreach (string key in new[] { "exp", "level", "exp_max", "last_exp_max" }) call.Updated(key);
+            if (level > before)
+            {
+                state["ap"] = Int(state["ap_max"]);
+                state["arena_orb"] = Int(state["arena_orb_max"]);
+                call.Updated("ap");
+                call.Updated("arena_orb");
+                call.Alert.Add(new JsonObject { ["name"] = "levelup", ["a_param"] = new JsonArray(before, level, string.Empty) });
+            }
         }
 
         /// <summary>

@@ -123,7 +123,35 @@ local function gainMp(unit)
   unit.mp.current = math.min(max, num(unit.mp.current) + math.ceil(max / 4))
 end
 
--- One side's turn: each standing unit carries out its action on the other side.
+-- A hit's damage: attack against half the victim's defence, at least 1; a critical hit does half
+-- again, a guarded one half.
+local function strike(unit, victim, percent, guarded)
+  local damage = math.max(1, math.floor((stat(unit, "atk") - math.floor(stat(victim, "def") / 2)) * percent / 100))
+  local criticalType = "normal"
+  if math.random(100) <= stat(unit, "crt") then
+    criticalType = "critical"
+    damage = math.floor(damage * 3 / 2)
+  end
+  if guarded then
+    damage = math.max(1, math.floor(damage / 2))
+  end
+  victim.hp.current = math.max(0, num(victim.hp.current) - damage)
+  return { position = nil, hit = 1, damage = damage, criticalType = criticalType, advantageType = "normal" }
+end
+
+-- The first damage effect (id 1) of the unit's active skill: its percent and its target ("all" or
+-- one foe).
+local function skillEffect(unit)
+  if type(unit.active_skill) ~= "table" then return nil end
+  for k = 1, lastIndex(unit.active_skill) do
+    local effect = unit.active_skill[k]
+    if type(effect) == "table" and num(effect.id) == 1 then return effect end
+  end
+  return nil
+end
+
+-- One side's turn: each standing unit carries out its action on the other side. A skill at full
+-- MP strikes with its effect's damage_percent, on its target or on every standing foe.
 local function act(sideName, side, foeName, foe, guarding, log)
   for k = 1, lastIndex(side.army) do
     local position = k - 1
@@ -132,37 +160,53 @@ local function act(sideName, side, foeName, foe, guarding, log)
     if alive(unit) and action.action ~= "defend" then
       local target = pickTarget(foe, action.target)
       if target == nil then return end
-      local victim = unitAt(foe, target)
 
-      local damage = math.max(1, stat(unit, "atk") - math.floor(stat(victim, "def") / 2))
-      local useSkill = action.action == "skill" and type(unit.mp) == "table"
-        and num(unit.mp.max) > 0 and num(unit.mp.current) >= num(unit.mp.max)
-      if useSkill then
-        damage = damage * 2
+      local effect = nil
+      if action.action == "skill" and type(unit.mp) == "table" and num(unit.mp.max) > 0
+        and num(unit.mp.current) >= num(unit.mp.max) then
+        effect = skillEffect(unit)
+      end
+      local targets = { target }
+      local percent = 100
+      if effect then
         unit.mp.current = 0
+        percent = num(effect.damage_percent)
+        if effect.target == "all" then targets = positions(foe) end
       else
         gainMp(unit)
       end
-      local criticalType = "normal"
-      if math.random(100) <= stat(unit, "crt") then
-        criticalType = "critical"
-        damage = math.floor(damage * 3 / 2)
-      end
-      if guarding[foeName .. target] then
-        damage = math.max(1, math.floor(damage / 2))
-      end
 
-      victim.hp.current = math.max(0, num(victim.hp.current) - damage)
-      log[#log + 1] = {
-        type = "attack", player = sideName, position = position,
-        aAction = array({ { position = target, hit = 1, damage = damage,
-          criticalType = criticalType, advantageType = "normal" } }),
-      }
-      if not alive(victim) then
-        log[#log + 1] = { type = "dead", player = foeName, position = position,
-          aAction = array({ { position = target } }) }
+      local hits, fallen = array(), array()
+      for _, at in ipairs(targets) do
+        local victim = unitAt(foe, at)
+        local hit = strike(unit, victim, percent, guarding[foeName .. at])
+        hit.position = at
+        hits[#hits + 1] = hit
+        if not alive(victim) then fallen[#fallen + 1] = { position = at } end
+      end
+      log[#log + 1] = { type = effect and "skill" or "attack", player = sideName, position = position, aAction = hits }
+      if #fallen > 0 then
+        log[#log + 1] = { type = "dead", player = foeName, position = position, aAction = fallen }
       end
       if #positions(foe) == 0 then return end
+    end
+  end
+end
+
+-- Each fallen place of the side takes the next reserve that stands, which leaves the reserve.
+local function bringReserves(sideName, side, log)
+  if type(side.reserve) ~= "table" then return end
+  for k = 1, lastIndex(side.army) do
+    if isUnit(side.army[k]) and not alive(side.army[k]) then
+      for r = 1, lastIndex(side.reserve) do
+        if alive(side.reserve[r]) then
+          side.army[k] = side.reserve[r]
+          side.reserve[r] = {}
+          log[#log + 1] = { type = "reserve", player = sideName, position = k - 1,
+            aAction = array({ { reservePosition = r - 1 } }) }
+          break
+        end
+      end
     end
   end
 end
@@ -181,7 +225,8 @@ function initWave(input)
   return result(input, num(input.turn), array(), nil, "init")
 end
 
--- One turn: the player's units act, then the enemy's; a side with no standing unit has lost.
+-- One turn: the player's units act, then the enemy's; a side's fallen places take its reserves,
+-- and a side with no standing unit then has lost.
 function commence(input)
   local p1, p2 = input.p1 or {}, input.p2 or {}
   local log = array()
@@ -192,10 +237,12 @@ function commence(input)
 
   local winner = nil
   act("p1", p1, "p2", p2, guarding, log)
+  bringReserves("p2", p2, log)
   if #positions(p2) == 0 then
     winner = "p1"
   else
     act("p2", p2, "p1", p1, guarding, log)
+    bringReserves("p1", p1, log)
     if #positions(p1) == 0 then winner = "p2" end
   end
   log[#log + 1] = { type = "endTurn", player = "p2" }
