@@ -3,6 +3,7 @@
 // can't run without one.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -64,6 +65,8 @@ namespace Host
 				new Root("BattleManager", null, "BattleManager") { Setup = BattleField },
 				Panel("BattleLauncher"),
 			},
+			// The cut scene test: the plot panel pages through the stories by number.
+			["CutSceneTest"] = new[] { UIRoot(), Panel("LoadingPanel"), Panel("CutSceneTestPanel") },
 		};
 
 		// The footer: the menu bar's buttons, each a MenuBarButton that its name points at a page.
@@ -128,6 +131,10 @@ namespace Host
 
 		public static void Register()
 		{
+			// The battle test: the Battle scene with BattleLauncherFake in place of BattleLauncher,
+			// the BattleTest root (its Center takes the particles) and the integration tests' runner.
+			table["BattleTest"] = Array.ConvertAll(table["Battle"], r => r.Name == "BattleLauncher" ? Panel("BattleLauncherFake") : r)
+				.Concat(new[] { Panel("BattleTest"), new Root("TestRunner", null, "UnityTest.TestRunner") { Setup = Prefabs.BattleTests } }).ToArray();
 			foreach (var scene in table) {
 				Root[] roots = scene.Value;
 				EngineHost.RegisterScene(scene.Key, () => Build(roots));

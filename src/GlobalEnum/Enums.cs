@@ -26,6 +26,7 @@ namespace GlobalEnum
 
 	public enum BattleTestModeType
 	{
+		QUEST
 	}
 
 	public enum Currency
