@@ -59,5 +59,59 @@ namespace Game.Tests
 			GameRun.Run("click ResultPanelBackground", "wait 5");
 			Assert.Equal("Main", Application.loadedLevelName);
 		}
+
+		// Attacks, each played out, until the battle is lost (at most ten turns).
+		static void AttackUntilLost()
+		{
+			for (int turn = 0; turn < 10 && !GameOverPanel.instance.isShowing; turn++)
+			{
+				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+			}
+			Assert.True(GameOverPanel.instance.isShowing);
+		}
+
+		[Fact]
+		public void LosableQuestBringsTheReserveRevivesForGemsFiresASkillAndGivesUp()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			EnterQuestBattle();
+			GameRun.Run("send BattleManager AutoButtonToggle");
+			for (int i = 0; i < 10 && !BattleManager.instance.RequestSent; i++) GameRun.Run("wait 5");
+			GameRun.Run("click ResultPanelBackground", "wait 5");
+			int gems = GameManager.instance.UserObj.Money.Gem;
+			int exceptions = EngineHost.ExceptionCount;
+			int requests = GameRun.Server.Log.Count;
+			// The next dungeon, unlocked by that win, as the quest map's icon chooses it (QuestBarGlobal).
+			GameManager.instance.UserObj.CurrentDungeonID = 3;
+			EnterQuestBattle();
+			bool reserveJoined = false;
+			Messenger.AddListener<int>("P1ReserveJoined", position => reserveJoined = true);
+
+			AttackUntilLost();
+			Assert.True(reserveJoined);
+			GameRun.Run("wait 2");
+			Assert.True(Requested(requests, "dungeon/lose/ -> ok"));
+
+			requests = GameRun.Server.Log.Count;
+			GameRun.Run("send GameOverPanel Yes", "wait 3");
+			Assert.True(Requested(requests, "dungeon/revive/"));
+			Assert.False(GameOverPanel.instance.isShowing);
+			Assert.Equal(gems - 10, GameManager.instance.UserObj.Money.Gem);
+
+			WaitForInput();
+			GameRun.Run("send " + string.Format(Card, 1) + " OnPress false");
+			Assert.Equal(GlobalEnum.BattleState.SKILL, BattleManager.instance.DragableUnits[0].battleState);
+			GameRun.Run("send BattleManager/AttackButton Attack", "frames 20");
+			Assert.Equal("skill", BattleManager.instance.log[0]["type"].AsString);
+			Assert.Equal(0, BattleManager.instance.log[0]["position"].AsInt);
+
+			GameRun.Run("wait 8");
+			AttackUntilLost();
+			GameRun.Run("wait 2");
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+			GameRun.Run("send GameOverPanel No", "wait 5");
+			Assert.Equal("Main", Application.loadedLevelName);
+			Assert.Equal("lose", GameManager.instance.LastBattleResult);
+		}
 	}
 }
