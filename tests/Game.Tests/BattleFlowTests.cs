@@ -113,5 +113,42 @@ namespace Game.Tests
 			Assert.Equal("Main", Application.loadedLevelName);
 			Assert.Equal("lose", GameManager.instance.LastBattleResult);
 		}
+
+		[Fact]
+		public void BattleTestSceneRunsItsStepsAndCountsThePasses()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int passes = IntegrationTest.PassCount, failures = IntegrationTest.FailCount;
+
+			GameRun.Run("send UI Root/HomePanel(Clone) BattleTestLoad", "wait 60");
+
+			Assert.Equal("BattleTest", Application.loadedLevelName);
+			Assert.Equal(5, IntegrationTest.PassCount - passes);
+			Assert.Equal(failures, IntegrationTest.FailCount);
+		}
+
+		// Stories without lines (2-4 in data/cutscene.json) end at once and the panel goes on to the next.
+		[Fact]
+		public void CutSceneTestScenePagesThroughTheStories()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int requests = GameRun.Server.Log.Count;
+
+			GameRun.Run("send UI Root/HomePanel(Clone) CutSceneTestLoad", "wait 3");
+			Assert.Equal("CutSceneTest", Application.loadedLevelName);
+			Assert.True(Requested(requests, "dungeon/get_cutscene/1 "));
+			Assert.False(CutSceneTestPanel.instance.PrevButton.isEnabled);
+
+			GameRun.Run("send CutSceneTestPanel Next", "wait 2");
+			Assert.True(Requested(requests, "dungeon/get_cutscene/2 "));
+			Assert.Equal("5", CutSceneTestPanel.instance.Input.value);
+			Assert.True(PlotPanel.instance != null);
+
+			requests = GameRun.Server.Log.Count;
+			GameRun.Run("type CutSceneTestPanel/Input 1", "send CutSceneTestPanel LoadByInput", "wait 2");
+			Assert.True(Requested(requests, "dungeon/get_cutscene/1 "));
+			Assert.Equal("1", CutSceneTestPanel.instance.Input.value);
+			Assert.False(CutSceneTestPanel.instance.PrevButton.isEnabled);
+		}
 	}
 }
