@@ -1,12 +1,30 @@
-// The battle's layouts: the BattleTest scene's integration tests, each an inactive child of the
-// runner holding the BattleTest* steps that it runs, with the steps' inspector values.
+// The battle's layouts: the units got in the battle on the result and pause panels, and the
+// BattleTest scene's integration tests, each an inactive child of the runner holding the
+// BattleTest* steps that it runs, with the steps' inspector values.
 using System;
+using System.Reflection;
 using UnityEngine;
 
 namespace Host
 {
 	public static partial class Prefabs
 	{
+		// The units got in the battle, which UnitAcquiredContainer lists when it is shown: in the
+		// result panel's container (shown by Show) and in the pause panel's, opened by the menu's
+		// UnitAcquired button (OnMenuClick shows the child named after the button).
+		internal static void UnitsAcquired(GameObject panel)
+		{
+			Component component = panel.GetComponent(Scenes.GameType(panel.name));
+			GameObject container = (GameObject)component.GetType().GetField("Container").GetValue(component);
+			container.SetActive(false);
+			GameObject list = Scenes.Child(container.transform, "UnitAcquiredContainer").gameObject;
+			list.AddComponent(Scenes.GameType("UnitAcquiredContainer"));
+			FieldInfo menu = component.GetType().GetField("MenuContainer");
+			if (menu == null) return;
+			list.SetActive(false);
+			Scenes.Child(((GameObject)menu.GetValue(component)).transform, "UnitAcquired").gameObject.AddComponent<UIButton>();
+		}
+
 		// The tests in the order the runner starts them: an attack played to its end, the item
 		// bag opened, a guarding character and an all-guard turn, each played out, and a reset
 		// battle attacked again.

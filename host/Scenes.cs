@@ -60,8 +60,8 @@ namespace Host
 			// and BattleLauncher, which hands the entered battle to BattleManager.
 			["Battle"] = new[] {
 				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
-				Panel("MyObjectPool"), Panel("CutScene"), Panel("ItemContainer"), Panel("BattleMenuPanel"),
-				Panel("ResultPanel"), Panel("ResultPanelBackground"), Panel("GameOverPanel"),
+				Panel("MyObjectPool"), Panel("CutScene"), Panel("ItemContainer"), Panel("BattleMenuPanel", Prefabs.UnitsAcquired),
+				Panel("ResultPanel", Prefabs.UnitsAcquired), Panel("ResultPanelBackground"), Panel("GameOverPanel"),
 				new Root("BattleManager", null, "BattleManager") { Setup = BattleField },
 				Panel("BattleLauncher"),
 			},
@@ -127,7 +127,7 @@ namespace Host
 
 		static Root SizeReference() { return new Root("SizeReference", "SizeReference"); }
 
-		static Root Panel(string component) { return new Root(component, null, component); }
+		static Root Panel(string component, Action<GameObject> setup = null) { return new Root(component, null, component) { Setup = setup }; }
 
 		public static void Register()
 		{

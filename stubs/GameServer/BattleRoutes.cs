@@ -330,7 +330,7 @@ namespace GameServer
             return false;
         }
 
-        /// <summary>A drop: money and stardust to the purse, an item to the inventory (into a stack of its kind, else a new one).</summary>
+        /// <summary>A drop: money and stardust to the purse, an item to the inventory (into a stack of its kind, else a new one), a unit to the player's units.</summary>
         private static void Give(Call call, JsonNode drop)
         {
             switch (drop["type"]?.ToString())
@@ -340,6 +340,9 @@ namespace GameServer
                     break;
                 case "star_dust":
                     Earn(call, "karma", Int(drop["count"]));
+                    break;
+                case "unit":
+                    Routes.Reward(call, drop);
                     break;
                 case "item":
                     JsonObject items = call.Player.State["item"]["o_user_item"] as JsonObject;

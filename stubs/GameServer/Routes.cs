@@ -538,7 +538,7 @@ namespace GameServer
         }
 
         /// <summary>A shop's reward {type, id, count}: items go to the inventory, currencies to the player's purse.</summary>
-        private static void Reward(Call call, JsonNode reward)
+        internal static void Reward(Call call, JsonNode reward)
         {
             string type = reward?["type"]?.ToString() ?? string.Empty;
             switch (type)

@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The battle's actions and endings from the home screen: waves, a tapped target, auto turns
-	// and the level up of a won quest; reserves, a skill at full MP, revive and give-up in the
+	// The battle's actions and endings from the home screen: waves, a tapped target, a dropped
+	// unit in the pause and result panels, auto turns and the level up of a won quest; reserves, a skill at full MP, revive and give-up in the
 	// losable one; and the BattleTest and CutSceneTest scenes.
 	public class BattleFlowTests
 	{
@@ -23,14 +23,14 @@ namespace Game.Tests
 			Assert.Equal("Battle", Application.loadedLevelName);
 		}
 
-		// Until the attack button is back and takes a touch (at most 20 s).
+		// Until the attack button is back and takes a touch, or the battle is lost (at most 20 s).
 		static void WaitForInput()
 		{
-			for (int i = 0; i < 20 && !(BattleManager.instance.AttackButton.isShowing && BattleManager.instance.CurrentTurnState == BattleManager.TurnState.PLAYERINPUT); i++) GameRun.Run("wait 1");
+			for (int i = 0; i < 20 && !GameOverPanel.instance.isShowing && !(BattleManager.instance.AttackButton.isShowing && BattleManager.instance.CurrentTurnState == BattleManager.TurnState.PLAYERINPUT); i++) GameRun.Run("wait 1");
 		}
 
 		[Fact]
-		public void TwoWaveQuestHitsTheTappedEnemyMovesOnAutoAndLevelsUp()
+		public void TwoWaveQuestHitsTheTappedEnemyListsTheDroppedUnitMovesOnAutoAndLevelsUp()
 		{
 			GameRun.NewPlayerToHome("Tester");
 			int level = GameManager.instance.UserObj.Level;
@@ -46,11 +46,17 @@ namespace Game.Tests
 
 			WaitForInput();
 			Assert.Equal("2/2", BattleManager.instance.WaveLabel.text);
+			GameRun.Run("send BattleMenuPanel Show", "send BattleMenuPanel OnMenuClick BattleMenuPanel/MenuContainer/UnitAcquired");
+			Assert.Equal(1, GameObject.Find("BattleMenuPanel/Container/UnitAcquiredContainer/Grid").transform.childCount);
+			GameRun.Run("send BattleMenuPanel Hide");
+
 			GameRun.Run("send BattleManager AutoButtonToggle");
 			Assert.True(BattleManager.instance.isInAutoMode);
 			for (int i = 0; i < 10 && !BattleManager.instance.RequestSent; i++) GameRun.Run("wait 5");
 
 			Assert.Equal(2, BattleManager.instance.CurrentWave);
+			GameRun.Run("wait 4");
+			Assert.Equal(1, GameObject.Find("ResultPanel/Container/UnitAcquiredContainer/Grid").transform.childCount);
 			Assert.True(Requested(requests, "dungeon/win/ -> ok"));
 			Assert.Equal((level + 1).ToString(), LevelUpPanel.instance.LevelAfterLabel.text);
 			Assert.Equal(level + 1, GameManager.instance.UserObj.Level);
@@ -65,7 +71,8 @@ namespace Game.Tests
 		{
 			for (int turn = 0; turn < 10 && !GameOverPanel.instance.isShowing; turn++)
 			{
-				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+				GameRun.Run("send BattleManager/AttackButton Attack", "wait 1");
+				WaitForInput();
 			}
 			Assert.True(GameOverPanel.instance.isShowing);
 		}
@@ -81,8 +88,12 @@ namespace Game.Tests
 			int gems = GameManager.instance.UserObj.Money.Gem;
 			int exceptions = EngineHost.ExceptionCount;
 			int requests = GameRun.Server.Log.Count;
-			// The next dungeon, unlocked by that win, as the quest map's icon chooses it (QuestBarGlobal).
+			// The next dungeon, unlocked by that win, as the quest map's icon chooses it
+			// (QuestBarGlobal), with the unit of storage 4 at the team's reserve place 5, as the
+			// prepare screen posts it before the start (QuestPrepareController.Begin).
 			GameManager.instance.UserObj.CurrentDungeonID = 3;
+			GameManager.instance.UserObj.OUnit.Teams[GameManager.instance.UserObj.ActiveTeamID.ToString()].TeamUnitStorageID[5] = 4;
+			GameRun.Run("send GameManager PostUnitUpdate", "wait 1");
 			EnterQuestBattle();
 			bool reserveJoined = false;
 			Messenger.AddListener<int>("P1ReserveJoined", position => reserveJoined = true);
@@ -105,7 +116,7 @@ namespace Game.Tests
 			Assert.Equal("skill", BattleManager.instance.log[0]["type"].AsString);
 			Assert.Equal(0, BattleManager.instance.log[0]["position"].AsInt);
 
-			GameRun.Run("wait 8");
+			WaitForInput();
 			AttackUntilLost();
 			GameRun.Run("wait 2");
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
