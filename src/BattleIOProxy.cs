@@ -58,6 +58,12 @@ public class BattleIOProxy : IBattleIOProxy
 
 		Lua = new LuaSvr ();
 
+		// A battle whose data carries no script (the darklord's) and no script kept from an
+		// earlier one asks the server for the current one.
+		if (string.IsNullOrEmpty (LuaString)) {
+			yield return StartCoroutine (LuaScriptGet ());
+		}
+
 		do {
 			yield return null;
 		} while (string.IsNullOrEmpty (LuaString));

@@ -125,6 +125,23 @@ namespace Game.Tests
 			Assert.Equal("lose", GameManager.instance.LastBattleResult);
 		}
 
+		// The darklord's battle data comes with no rules: the client fetches them, and the
+		// darklord's win ends in its story.
+		[Fact]
+		public void DarklordBattleFetchesTheRulesAndEndsInItsStory()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+			int requests = GameRun.Server.Log.Count;
+
+			GameRun.Run("send UI Root/HomePanel(Clone) DarklordLoad", "wait 8");
+			Assert.True(Requested(requests, "main/get_lua -> ok"));
+			GameRun.Run("send BattleManager/AttackButton Attack", "wait 10");
+
+			Assert.True(Requested(requests, "dungeon/get_cutscene/4 "));
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+
 		[Fact]
 		public void BattleTestSceneRunsItsStepsAndCountsThePasses()
 		{
