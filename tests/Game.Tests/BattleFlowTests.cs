@@ -12,11 +12,6 @@ namespace Game.Tests
 	{
 		const string Card = "BattleManager/ScreenContainer/DragableUnitContainer/Unit{0}/Card/DragableUnit";
 
-		static bool Requested(int from, string line)
-		{
-			return GameRun.Server.Log.GetRange(from, GameRun.Server.Log.Count - from).Exists(l => l.Contains(line));
-		}
-
 		static void EnterQuestBattle()
 		{
 			GameRun.Run("send GameManager LoadBattle", "wait 5");
@@ -57,7 +52,7 @@ namespace Game.Tests
 			Assert.Equal(2, BattleManager.instance.CurrentWave);
 			GameRun.Run("wait 4");
 			Assert.Equal(1, GameObject.Find("ResultPanel/Container/UnitAcquiredContainer/Grid").transform.childCount);
-			Assert.True(Requested(requests, "dungeon/win/ -> ok"));
+			Assert.True(GameRun.Requested(requests, "dungeon/win/ -> ok"));
 			Assert.Equal((level + 1).ToString(), LevelUpPanel.instance.LevelAfterLabel.text);
 			Assert.Equal(level + 1, GameManager.instance.UserObj.Level);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
@@ -101,11 +96,11 @@ namespace Game.Tests
 			AttackUntilLost();
 			Assert.True(reserveJoined);
 			GameRun.Run("wait 2");
-			Assert.True(Requested(requests, "dungeon/lose/ -> ok"));
+			Assert.True(GameRun.Requested(requests, "dungeon/lose/ -> ok"));
 
 			requests = GameRun.Server.Log.Count;
 			GameRun.Run("send GameOverPanel Yes", "wait 3");
-			Assert.True(Requested(requests, "dungeon/revive/"));
+			Assert.True(GameRun.Requested(requests, "dungeon/revive/"));
 			Assert.False(GameOverPanel.instance.isShowing);
 			Assert.Equal(gems - 10, GameManager.instance.UserObj.Money.Gem);
 
@@ -135,10 +130,10 @@ namespace Game.Tests
 			int requests = GameRun.Server.Log.Count;
 
 			GameRun.Run("send UI Root/HomePanel(Clone) DarklordLoad", "wait 8");
-			Assert.True(Requested(requests, "main/get_lua -> ok"));
+			Assert.True(GameRun.Requested(requests, "main/get_lua -> ok"));
 			GameRun.Run("send BattleManager/AttackButton Attack", "wait 10");
 
-			Assert.True(Requested(requests, "dungeon/get_cutscene/4 "));
+			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/4 "));
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
@@ -164,17 +159,17 @@ namespace Game.Tests
 
 			GameRun.Run("send UI Root/HomePanel(Clone) CutSceneTestLoad", "wait 3");
 			Assert.Equal("CutSceneTest", Application.loadedLevelName);
-			Assert.True(Requested(requests, "dungeon/get_cutscene/1 "));
+			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/1 "));
 			Assert.False(CutSceneTestPanel.instance.PrevButton.isEnabled);
 
 			GameRun.Run("send CutSceneTestPanel Next", "wait 2");
-			Assert.True(Requested(requests, "dungeon/get_cutscene/2 "));
+			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/2 "));
 			Assert.Equal("5", CutSceneTestPanel.instance.Input.value);
 			Assert.True(PlotPanel.instance != null);
 
 			requests = GameRun.Server.Log.Count;
 			GameRun.Run("type CutSceneTestPanel/Input 1", "send CutSceneTestPanel LoadByInput", "wait 2");
-			Assert.True(Requested(requests, "dungeon/get_cutscene/1 "));
+			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/1 "));
 			Assert.Equal("1", CutSceneTestPanel.instance.Input.value);
 			Assert.False(CutSceneTestPanel.instance.PrevButton.isEnabled);
 		}

@@ -41,6 +41,12 @@ namespace Game.Tests
 			return output.ToString();
 		}
 
+		// Whether the server stand-in logged the line since its entry number from.
+		public static bool Requested(int from, string line)
+		{
+			return server.Log.GetRange(from, server.Log.Count - from).Exists(l => l.Contains(line));
+		}
+
 		// A new player: the logos, the guest login with a name, the touch that loads the data.
 		public static void NewPlayerToHome(string name)
 		{
