@@ -123,9 +123,9 @@ local function gainMp(unit)
   unit.mp.current = math.min(max, num(unit.mp.current) + math.ceil(max / 4))
 end
 
--- A hit's damage: attack against half the victim's defence, at least 1; a critical hit does half
--- again, a guarded one half.
-local function strike(unit, victim, percent, guarded)
+-- A hit on the victim at the foe's place: attack against half the victim's defence, times the
+-- percent, at least 1; a critical hit does half again, a guarded one half.
+local function strike(unit, victim, at, percent, guarded)
   local damage = math.max(1, math.floor((stat(unit, "atk") - math.floor(stat(victim, "def") / 2)) * percent / 100))
   local criticalType = "normal"
   if math.random(100) <= stat(unit, "crt") then
@@ -136,7 +136,7 @@ local function strike(unit, victim, percent, guarded)
     damage = math.max(1, math.floor(damage / 2))
   end
   victim.hp.current = math.max(0, num(victim.hp.current) - damage)
-  return { position = nil, hit = 1, damage = damage, criticalType = criticalType, advantageType = "normal" }
+  return { position = at, hit = 1, damage = damage, criticalType = criticalType, advantageType = "normal" }
 end
 
 -- The first damage effect (id 1) of the unit's active skill: its percent and its target ("all" or
@@ -179,9 +179,7 @@ local function act(sideName, side, foeName, foe, guarding, log)
       local hits, fallen = array(), array()
       for _, at in ipairs(targets) do
         local victim = unitAt(foe, at)
-        local hit = strike(unit, victim, percent, guarding[foeName .. at])
-        hit.position = at
-        hits[#hits + 1] = hit
+        hits[#hits + 1] = strike(unit, victim, at, percent, guarding[foeName .. at])
         if not alive(victim) then fallen[#fallen + 1] = { position = at } end
       end
       log[#log + 1] = { type = effect and "skill" or "attack", player = sideName, position = position, aAction = hits }
