@@ -11,7 +11,8 @@ namespace Host
 	{
 		// The units got in the battle, which UnitAcquiredContainer lists when it is shown: in the
 		// result panel's container (shown by Show) and in the pause panel's, opened by the menu's
-		// UnitAcquired button (OnMenuClick shows the child named after the button).
+		// UnitAcquired button (OnMenuClick shows the child named after the button); the menu's
+		// GiveUp button asks before giving the battle up.
 		internal static void UnitsAcquired(GameObject panel)
 		{
 			Component component = panel.GetComponent(Scenes.GameType(panel.name));
@@ -22,7 +23,9 @@ namespace Host
 			FieldInfo menu = component.GetType().GetField("MenuContainer");
 			if (menu == null) return;
 			list.SetActive(false);
-			Scenes.Child(((GameObject)menu.GetValue(component)).transform, "UnitAcquired").gameObject.AddComponent<UIButton>();
+			foreach (string button in new[] { "UnitAcquired", "GiveUp" }) {
+				Scenes.Child(((GameObject)menu.GetValue(component)).transform, button).gameObject.AddComponent<UIButton>();
+			}
 		}
 
 		// The tests in the order the runner starts them: an attack played to its end, the item
