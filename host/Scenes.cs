@@ -61,6 +61,7 @@ namespace Host
 				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
 				Panel("MyObjectPool"), Panel("CutScene"), Panel("ItemContainer"), Panel("BattleMenuPanel"),
 				Panel("ResultPanel"), Panel("ResultPanelBackground"), Panel("GameOverPanel"),
+				new Root("ArenaResultContainer", null, "ArenaResultContainer") { Setup = Prefabs.ArenaResult },
 				new Root("BattleManager", null, "BattleManager") { Setup = BattleField },
 				Panel("BattleLauncher"),
 			},

@@ -36,6 +36,21 @@ public class ArenaHomeContainer : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// An arena fight for an orb; without one the warning panel offers to refill them.
+	/// </summary>
+	public void Fight() {
+		SoundManager.SFX.Play(SoundManager.SFX.OK);
+		if (GameManager.instance.UserObj.ArenaOrb.Current > 0) {
+			LoadingPanel.instance.ShowSmall();
+			GameManager.instance.BattleMode = "arena";
+			GameManager.instance.LoadBattle();
+			GoogleAnalyticsV4.instance.LogEvent("Arena", "Battle", "ArenaBattle", 1);
+		} else {
+			GameManager.instance.LoadArenaWarningPanel(ArenaPanel.instance.gameObject);
+		}
+	}
+
 	IEnumerator OrbTimeTick() {
 		while (true) {
 			RefillPoint orb = GameManager.instance.UserObj.ArenaOrb;

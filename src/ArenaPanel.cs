@@ -1,15 +1,22 @@
 using System;
 using UnityEngine;
+using SimpleJSON;
 
 /// <summary>
 /// Root panel of the arena. GameManager fills the tournament and battle count reset times from the
-/// arena enter answer before ShowHome.
+/// arena enter answer before ShowHome. From the home page the ranking, the tournament's rewards and
+/// the exchange open as sub pages.
 /// </summary>
 public class ArenaPanel : MonoBehaviour
 {
 	public static ArenaPanel instance;
 	public GameObject Container;
 	public ArenaHomeContainer homeContainer;
+	public RankingContainer rankingContainer;
+	public GameObject rewardContainer;
+	public UIGrid rewardGrid;
+	public GameObject exchangeContainer;
+	public UIGrid exchangeGrid;
 	[HideInInspector]
 	public DateTime TournamentEndTime;
 	[HideInInspector]
@@ -26,6 +33,60 @@ public class ArenaPanel : MonoBehaviour
 		Navigation.instance.Show();
 		Navigation.instance.setLabel();
 		homeContainer.Render(TournamentEndTime, BattleCountResetTime);
+	}
+
+	public void ShowRanking() {
+		SoundManager.SFX.Play(SoundManager.SFX.Menu);
+		rankingContainer.Show();
+	}
+
+	public void ShowReward() {
+		SoundManager.SFX.Play(SoundManager.SFX.Menu);
+		Utils.Show(rewardContainer);
+		PageController.instance.AnimateSubPageForword(homeContainer.gameObject, rewardContainer);
+		Utils.LoadAsync("Main/Arena/ArenaRewardRow", delegate (GameObject rowPrototype) {
+			Utils.ClearGrid(rewardGrid);
+			ConfigArena config = GameManager.instance.GameData.Arena;
+			int point = GameManager.instance.UserObj.Arena.Point;
+			foreach (ArenaReward reward in config.PointReward) {
+				AddRow<ArenaRewardRow>(rewardGrid, rowPrototype).SetInfo(reward.RewardData, reward.Point, point, true);
+			}
+			foreach (ArenaReward reward in config.RankReward) {
+				AddRow<ArenaRewardRow>(rewardGrid, rowPrototype).SetRankInfo(reward.RewardData, reward.Rank, point);
+			}
+			rewardGrid.Reposition();
+		});
+	}
+
+	public void ShowExchange() {
+		SoundManager.SFX.Play(SoundManager.SFX.Menu);
+		Utils.Show(exchangeContainer);
+		PageController.instance.AnimateSubPageForword(homeContainer.gameObject, exchangeContainer);
+		Utils.LoadAsync("Main/Arena/ArenaExchangeRow", delegate (GameObject rowPrototype) {
+			Utils.ClearGrid(exchangeGrid);
+			foreach (ArenaShopData data in GameManager.instance.ArenaShopData.ByID.Values) {
+				AddRow<ArenaExchangeRow>(exchangeGrid, rowPrototype).SetInfo(data);
+			}
+			exchangeGrid.Reposition();
+		});
+	}
+
+	/// <summary>
+	/// Buys a row of the arena shop; the server checks its price and limit.
+	/// </summary>
+	public void Exchange(int ID) {
+		SoundManager.SFX.Play(SoundManager.SFX.OK);
+		LoadingPanel.instance.ShowSmall();
+		RequestHelper.sendRequest(ConfigUrl.ArenaExchange(ID), delegate (JSONNode data) {
+			LoadingPanel.instance.Hide();
+			GoogleAnalyticsV4.instance.LogEvent("Arena", "Exchange", ID.ToString(), 1);
+		});
+	}
+
+	T AddRow<T>(UIGrid grid, GameObject prototype) where T : Component {
+		GameObject row = (GameObject)Instantiate(prototype);
+		grid.AddChild(row.transform);
+		return row.GetComponent<T>();
 	}
 
 	public void Hide() { Hide(true); }

@@ -1,13 +1,15 @@
 using SimpleJSON;
 
 /// <summary>
-/// The game config's arena part: the mmr at which each rank starts and the border sprite of each
-/// ranking border.
+/// The game config's arena part: the mmr at which each rank starts, the border sprite of each
+/// ranking border and the tournament's rewards by points and by rank.
 /// </summary>
 public struct ConfigArena
 {
     public int[] MMRRank;
     public string[] RankBorder;
+    public ArenaReward[] PointReward;
+    public ArenaReward[] RankReward;
 
     public ConfigArena(JSONNode data)
     {
@@ -17,6 +19,18 @@ public struct ConfigArena
         {
             RankBorder[i] = data["rank_border"][i].AsString;
         }
+        PointReward = Rewards(data["point_reward"]);
+        RankReward = Rewards(data["rank_reward"]);
+    }
+
+    static ArenaReward[] Rewards(JSONNode data)
+    {
+        ArenaReward[] rewards = new ArenaReward[data.Count];
+        for (int i = 0; i < rewards.Length; i++)
+        {
+            rewards[i] = new ArenaReward(data[i]);
+        }
+        return rewards;
     }
 
     /// <summary>

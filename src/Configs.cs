@@ -557,8 +557,15 @@ public struct ArenaGemExchange
 
 public struct ArenaReward
 {
+  public int Point;
+  public int Rank;
+  public Reward RewardData;
+
   public ArenaReward (JSONNode data)
   {
+    Point = data ["point"].AsInt;
+    Rank = data ["rank"].AsInt;
+    RewardData = new Reward (data ["reward"]);
   }
 }
 

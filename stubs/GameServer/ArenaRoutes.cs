@@ -1,9 +1,11 @@
-// Stand-in for the game's server, not the real one: the arena's tournament times and rankings, the
-// vortex's event list (data/event_list.json) and the special event's ranking. Rankings rank the
-// player among its friends or among all the other players (data/people.json).
+// Stand-in for the game's server, not the real one: the arena's tournament times, rankings, fights
+// against the other players' teams (data/people.json), exchange (data/arena_shop.json) and orb
+// refill; the vortex's event list (data/event_list.json) and the special event's ranking. Rankings
+// rank the player among its friends or among all the other players.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -79,6 +81,143 @@ namespace GameServer
                 list.Add(RankingRow(person, ++rank, Int(person["arena"]?["point"])));
             }
             return list;
+        }
+
+        /// <summary>The arena fight each player has prepared and not yet finished: its enter id and opponent.</summary>
+        private static readonly ConditionalWeakTable<Player, JsonObject> ArenaFights = new ConditionalWeakTable<Player, JsonObject>();
+
+        private static int nextArenaEnterID = 1;
+
+        /// <summary>Another player's team in the battle's shape: its character and units on their places, empty places as [].</summary>
+        private static JsonObject OpponentTeam(Call call, JsonObject person)
+        {
+            JsonArray entries = person["army"] as JsonArray ?? new JsonArray();
+            var army = new JsonArray();
+            for (int i = 0; i < 6; i++)
+            {
+                JsonNode entry = i < entries.Count ? entries[i] : null;
+                if (entry?["unit_id"] != null) army.Add(BattleRoutes.UnitFighter(call, Int(entry["unit_id"]), Int(entry["level"])));
+                else if (entry?["job_id"] != null) army.Add(BattleRoutes.JobFighter(call, entry, Math.Max(1, Int(entry["level"])), person["nick"]?.ToString()));
+                else army.Add(new JsonArray());
+            }
+            return new JsonObject
+            {
+                ["id"] = Int(person["id"]),
+                ["nick"] = person["nick"]?.ToString() ?? string.Empty,
+                ["level"] = Int(person["level"]),
+                ["character_position"] = Int(person["character_position"]).ToString(),
+                ["army"] = army,
+                ["reserve"] = new JsonArray(new JsonArray(), new JsonArray()),
+            };
+        }
+
+        /// <summary>
+        /// arena/prepare_fight/LUA_VERSION: a fight of the player's active team against another
+        /// player's team (each in turn from the lowest MMR, by the player's battle count), for which
+        /// an orb must be left.
+        /// </summary>
+        private static JsonNode ArenaPrepareFight(Call call)
+        {
+            JsonObject state = call.Player.State;
+            if (Int(state["arena_orb"]) < 1)
+            {
+                throw new ServerError(400, "Not enough arena orb.");
+            }
+            List<JsonObject> rivals = Rivals(call, "world").Skip(1).OrderBy(p => Int(p["arena"]?["mmr"])).ToList();
+            if (rivals.Count == 0)
+            {
+                throw new ServerError(400, "No opponent.");
+            }
+            JsonObject opponent = rivals[Int(state["arena"]?["battle_count"]) % rivals.Count];
+            string enterID = (nextArenaEnterID++).ToString();
+            ArenaFights.AddOrUpdate(call.Player, new JsonObject { ["enter_id"] = enterID, ["opponent"] = Int(opponent["id"]) });
+            var answer = new JsonObject
+            {
+                ["enter_id"] = enterID,
+                ["p1"] = BattleRoutes.Team(call, Int(state["unit"]?["o_team"]?["active_team_id"])),
+                ["p2"] = OpponentTeam(call, opponent),
+            };
+            BattleRoutes.Rules(call, answer);
+            return answer;
+        }
+
+        /// <summary>
+        /// arena/finish_fight, data {json: {enter_id, result, log, lua_version}}: the fight takes an
+        /// orb (its refill starts when the orbs were full) and counts; a win gives config
+        /// arena.win_point tournament points and MMR, a loss takes the MMR.
+        /// </summary>
+        private static JsonNode ArenaFinishFight(Call call)
+        {
+            JsonObject posted = PostedJson(call) as JsonObject ?? new JsonObject();
+            JsonObject fight;
+            if (!ArenaFights.TryGetValue(call.Player, out fight) || fight["enter_id"].ToString() != posted["enter_id"]?.ToString())
+            {
+                throw new ServerError(400, "This battle has already ended.");
+            }
+            ArenaFights.Remove(call.Player);
+            JsonObject state = call.Player.State;
+            int orbs = Int(state["arena_orb"]);
+            if (orbs >= Int(state["arena_orb_max"]))
+            {
+                state["arena_orb_refill_time"] = Now;
+                call.Updated("arena_orb_refill_time");
+            }
+            state["arena_orb"] = orbs - 1;
+            call.Updated("arena_orb");
+            JsonObject arena = state["arena"] as JsonObject;
+            int point = Int(call.Server.Data.Table("config")["arena"]?["win_point"]);
+            bool win = posted["result"]?.ToString() == "win";
+            arena["battle_count"] = Int(arena["battle_count"]) + 1;
+            arena["point"] = Int(arena["point"]) + (win ? point : 0);
+            arena["mmr"] = Math.Max(0, Int(arena["mmr"]) + (win ? point : -point));
+            call.Updated("arena");
+            return new JsonObject();
+        }
+
+        /// <summary>
+        /// arena/exchange/ID: a row of data/arena_shop.json for its price in arena gems (state
+        /// arena.gem), at most limit_per_user times (state arena.exchange counts them).
+        /// </summary>
+        private static JsonNode ArenaExchange(Call call)
+        {
+            JsonNode row = call.Server.Data.Table("arena_shop")[call.Arg(0)];
+            if (row == null)
+            {
+                throw new ServerError(400, "Unknown exchange: " + call.Arg(0));
+            }
+            JsonObject arena = call.Player.State["arena"] as JsonObject;
+            JsonObject bought = arena["exchange"] as JsonObject ?? new JsonObject();
+            arena["exchange"] = bought;
+            if (Int(bought[call.Arg(0)]) >= Int(row["limit_per_user"]))
+            {
+                throw new ServerError(400, "You have reached the exchange limit.");
+            }
+            if (Int(arena["gem"]) < Int(row["price"]))
+            {
+                throw new ServerError(400, "Not enough arena gems.");
+            }
+            arena["gem"] = Int(arena["gem"]) - Int(row["price"]);
+            bought[call.Arg(0)] = Int(bought[call.Arg(0)]) + 1;
+            Reward(call, row["reward"]);
+            call.Updated("arena");
+            call.Update.Add(new JsonObject { ["key"] = "arena_shop_data", ["value"] = bought.DeepClone() });
+            return new JsonObject();
+        }
+
+        /// <summary>arena/use_mushroom: the item that config item.premium.arena_mushroom names fills the orbs.</summary>
+        private static JsonNode ArenaUseMushroom(Call call)
+        {
+            TakeItem(call, Int(call.Server.Data.Table("config")["item"]?["premium"]?["arena_mushroom"]), 1);
+            ItemsUpdated(call);
+            RefillArenaOrb(call);
+            return new JsonObject();
+        }
+
+        /// <summary>The orbs filled to their max.</summary>
+        private static void RefillArenaOrb(Call call)
+        {
+            call.Player.State["arena_orb"] = Int(call.Player.State["arena_orb_max"]);
+            call.Updated("arena_orb");
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace GameServer
             fighter["mp_max"] = 100;
         }
 
-        private static JsonObject UnitFighter(Call call, int unitID, int level)
+        internal static JsonObject UnitFighter(Call call, int unitID, int level)
         {
             JsonNode master = call.Server.Data.Table("unit")[unitID.ToString()];
             if (master == null)
@@ -77,6 +77,13 @@ namespace GameServer
         private static JsonObject CharacterFighter(Call call)
         {
             JsonNode character = call.Player.State["character"];
+            int level = Math.Max(1, Int(character["job"]?[Int(character["job_id"]).ToString()]?["level"]));
+            return JobFighter(call, character, level, call.Player.State["name"]?.ToString());
+        }
+
+        /// <summary>A character {gender, race_id, job_id} in its job at a level.</summary>
+        internal static JsonObject JobFighter(Call call, JsonNode character, int level, string name)
+        {
             int jobID = Int(character["job_id"]);
             JsonNode job = call.Server.Data.Table("job")[jobID.ToString()];
             if (job == null)
@@ -84,13 +91,12 @@ namespace GameServer
                 throw new ServerError(400, "Unknown job: " + jobID);
             }
             string gender = character["gender"]?.ToString() ?? "male";
-            int level = Math.Max(1, Int(character["job"]?[jobID.ToString()]?["level"]));
             var fighter = new JsonObject
             {
                 ["job_id"] = jobID,
                 ["race_id"] = Int(character["race_id"]),
                 ["gender"] = gender,
-                ["name"] = call.Player.State["name"]?.ToString(),
+                ["name"] = name,
                 ["level"] = level,
                 ["element"] = "none",
                 ["rarity"] = Int(job["rarity"]),
@@ -102,7 +108,7 @@ namespace GameServer
         }
 
         /// <summary>The team's six places: the character on its position, the team's units on theirs, empty places as [].</summary>
-        private static JsonObject Team(Call call, int teamID)
+        internal static JsonObject Team(Call call, int teamID)
         {
             JsonNode team = call.Player.State["unit"]?["o_team"]?[teamID.ToString()]?["team_data"];
             if (team == null)
@@ -209,9 +215,6 @@ namespace GameServer
                 if (stack.Value["type"]?.ToString() == "usable") inventory.Add(new JsonObject { ["id"] = stack.Value["id"]?.ToString(), ["count"] = stack.Value["count"]?.ToString() });
             }
 
-            string script = call.Server.Data.Text("battle.lua");
-            int luaVersion = Lua.Version(script);
-            bool sendScript = call.Arg(0) != luaVersion.ToString();
             string enterID = (nextEnterID++).ToString();
 
             var answer = new JsonObject
@@ -225,9 +228,8 @@ namespace GameServer
                 ["star_dust"] = dungeon["star_dust"]?.DeepClone() ?? new JsonObject(),
                 ["wave"] = waves,
                 ["inventory"] = inventory,
-                ["lua_version"] = sendScript ? luaVersion : 0,
-                ["lua_string"] = sendScript ? script : string.Empty,
             };
+            Rules(call, answer);
             Entered.AddOrUpdate(call.Player, new JsonObject
             {
                 ["dungeon_enter_id"] = enterID,
@@ -236,6 +238,16 @@ namespace GameServer
                 ["wave"] = waves.DeepClone(),
             });
             return answer;
+        }
+
+        /// <summary>The battle's rules, lua_version and lua_string, sent only when the client's version of them (the route's argument) is not the server's.</summary>
+        internal static void Rules(Call call, JsonObject answer)
+        {
+            string script = call.Server.Data.Text("battle.lua");
+            int luaVersion = Lua.Version(script);
+            bool sendScript = call.Arg(0) != luaVersion.ToString();
+            answer["lua_version"] = sendScript ? luaVersion : 0;
+            answer["lua_string"] = sendScript ? script : string.Empty;
         }
 
         /// <summary>The player's open battle under the posted enter key; an error when the id is not that battle's.</summary>

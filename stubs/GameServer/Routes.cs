@@ -87,6 +87,10 @@ namespace GameServer
             routes["dungeon/get_cutscene"] = GetCutscene;
             routes["arena/enter_tournament"] = ArenaEnterTournament;
             routes["arena/ranking"] = ArenaRanking;
+            routes["arena/prepare_fight"] = ArenaPrepareFight;
+            routes["arena/finish_fight"] = ArenaFinishFight;
+            routes["arena/exchange"] = ArenaExchange;
+            routes["arena/use_mushroom"] = ArenaUseMushroom;
             routes["event/event_list"] = EventList;
             routes["event_sp/ranking"] = EventSPRanking;
         }
@@ -976,7 +980,7 @@ namespace GameServer
 
         /// <summary>
         /// shop/buy/ID: the other shop's offer (data/shop.json) for its gems: refill_ap fills the
-        /// AP, unit_slot and item_slot add count slots.
+        /// AP, refill_arena_orb the arena orbs, unit_slot and item_slot add count slots.
         /// </summary>
         private static JsonNode ShopBuy(Call call)
         {
@@ -1000,6 +1004,9 @@ namespace GameServer
                 case "item_slot":
                     state["item"]["i_slot_max"] = Int(state["item"]["i_slot_max"]) + Int(offer["count"]);
                     call.Update.Add(new JsonObject { ["key"] = "item_capacity", ["value"] = Int(state["item"]["i_slot_max"]) });
+                    break;
+                case "refill_arena_orb":
+                    RefillArenaOrb(call);
                     break;
                 default:
                     throw new ServerError(400, "Unknown offer type: " + offer["type"]);

@@ -182,7 +182,7 @@ namespace Game.Tests
 		public void Shops_ListTheirRowsInTheServersOrder()
 		{
 			GameManager gm = ServerData.Load();
-			Assert.Equal(new[] { 1, 2, 3 }, gm.ShopData.List.Select(s => s.ID).ToArray());
+			Assert.Equal(new[] { 1, 2, 3, 4 }, gm.ShopData.List.Select(s => s.ID).ToArray());
 			PearlShopData ticket = gm.PearlShopData.List[1];
 			Assert.Equal("Summon Ticket", ticket.Name);
 			Assert.Equal(6, ticket.aReward["id"].AsInt);
