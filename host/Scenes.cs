@@ -62,6 +62,7 @@ namespace Host
 				Panel("MyObjectPool"), Panel("CutScene"), Panel("ItemContainer"), Panel("BattleMenuPanel"),
 				Panel("ResultPanel"), Panel("ResultPanelBackground"), Panel("GameOverPanel"),
 				new Root("ArenaResultContainer", null, "ArenaResultContainer") { Setup = Prefabs.ArenaResult },
+				Panel("SpecialEventResultPanel"),
 				new Root("BattleManager", null, "BattleManager") { Setup = BattleField },
 				Panel("BattleLauncher"),
 			},

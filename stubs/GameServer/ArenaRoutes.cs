@@ -222,8 +222,10 @@ namespace GameServer
 
         /// <summary>
         /// event/event_list: the vortex as data/event_list.json sets it (daily group, lunar event,
-        /// metal gate, special event, ...), with the server's time and the player's event progress;
-        /// VortexContainer.show reads it. Parts the file leaves out are sent as null, which the
+        /// metal gate, special event, damage contest, ...), with the server's time and the player's
+        /// event progress (the special event's and the damage contest's quests unlocked and completed
+        /// as comma lists, the metal gate "close" or its seconds left open); VortexContainer.show
+        /// reads it. Parts the file leaves out are sent as null, which the
         /// client skips; a missing special event is the text "null", as it checks.
         /// </summary>
         private static JsonNode EventList(Call call)
@@ -237,10 +239,31 @@ namespace GameServer
             {
                 if (!list.ContainsKey(part)) list[part] = null;
             }
+            long gateClose = (long)Int(state["event"]?["metal_gate_close"]);
+            list["metal_gate"] = gateClose > Now ? (gateClose - Now).ToString() : "close";
             if (list["special_event"] is JsonObject special)
             {
-                special["complete"] = state["event_sp"]?["complete"]?.DeepClone() ?? new JsonArray();
-                special["user_data"] = new JsonObject { ["score"] = Int(state["event_sp"]?["score"]) };
+                JsonArray complete = state["event_sp"]?["complete"] as JsonArray ?? new JsonArray();
+                special["complete"] = complete.DeepClone();
+                special["user_data"] = new JsonObject
+                {
+                    ["score"] = Int(state["event_sp"]?["score"]),
+                    ["unlock"] = string.Join(",", (special["dungeon"]?["data"] as JsonObject ?? new JsonObject()).Select(d => d.Key)),
+                    ["complete"] = string.Join(",", complete.Select(c => c.ToString())),
+                };
+            }
+            if (list["dmg_contest"] is JsonObject contest)
+            {
+                JsonObject progress = DamageContestState(call);
+                contest["user_data"] = new JsonObject
+                {
+                    ["dungeon"] = new JsonObject
+                    {
+                        ["unlock"] = string.Join(",", (contest["dungeon"]?["data"] as JsonObject ?? new JsonObject()).Select(d => d.Key)),
+                        ["complete"] = progress["complete"].ToString(),
+                        ["data"] = progress["data"].DeepClone(),
+                    },
+                };
             }
             else
             {

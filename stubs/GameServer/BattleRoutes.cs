@@ -198,6 +198,15 @@ namespace GameServer
             {
                 throw new ServerError(400, "This quest is locked.");
             }
+            return Enter(call, dungeon, Int(dungeonID), Int(posted["team_id"]), "dungeon_enter_id");
+        }
+
+        /// <summary>
+        /// A battle of the player's team against the dungeon's waves, for its AP; the answer
+        /// carries its enter id under the battle mode's key.
+        /// </summary>
+        internal static JsonObject Enter(Call call, JsonNode dungeon, int dungeonID, int teamID, string enterKey)
+        {
             int ap = Int(call.Player.State["ap"]);
             if (ap < Int(dungeon["ap"]))
             {
@@ -219,9 +228,9 @@ namespace GameServer
 
             var answer = new JsonObject
             {
-                ["dungeon_enter_id"] = enterID,
-                ["team_id"] = Int(posted["team_id"]),
-                ["p1"] = Team(call, Int(posted["team_id"])),
+                [enterKey] = enterID,
+                ["team_id"] = teamID,
+                ["p1"] = Team(call, teamID),
                 ["background"] = dungeon["background"]?.ToString() ?? "village",
                 ["exp"] = Int(dungeon["exp"]),
                 ["money"] = dungeon["money"]?.DeepClone() ?? new JsonObject(),
@@ -233,7 +242,7 @@ namespace GameServer
             Entered.AddOrUpdate(call.Player, new JsonObject
             {
                 ["dungeon_enter_id"] = enterID,
-                ["dungeon_id"] = Int(dungeonID),
+                ["dungeon_id"] = dungeonID,
                 ["exp"] = Int(dungeon["exp"]),
                 ["wave"] = waves.DeepClone(),
             });
@@ -269,24 +278,7 @@ namespace GameServer
         /// </summary>
         public static JsonNode Win(Call call)
         {
-            JsonObject posted = PostedJson(call);
-            JsonObject battle = Battle(call, posted, "dungeon_enter_id");
-            Entered.Remove(call.Player);
-
-            JsonArray waves = battle["wave"].AsArray();
-            foreach (KeyValuePair<string, JsonNode> wave in posted["a_drop"] as JsonObject ?? new JsonObject())
-            {
-                int waveIndex;
-                if (!int.TryParse(wave.Key, out waveIndex) || waveIndex < 0 || waveIndex >= waves.Count) continue;
-                foreach (KeyValuePair<string, JsonNode> kill in wave.Value as JsonObject ?? new JsonObject())
-                {
-                    int position;
-                    if (!int.TryParse(kill.Key, out position) || position < 0 || position >= 6) continue;
-                    JsonNode enemy = waves[waveIndex]["army"][position];
-                    foreach (JsonNode drop in enemy?["drop"]?[kill.Value?.ToString() ?? "normal"] as JsonArray ?? new JsonArray()) Give(call, drop);
-                }
-            }
-            GainExp(call, Int(battle["exp"]));
+            JsonObject battle = Won(call, "dungeon_enter_id");
 
             int dungeonID = Int(battle["dungeon_id"]);
             JsonObject dungeon = call.Player.State["dungeon"] as JsonObject;
@@ -308,6 +300,34 @@ namespace GameServer
                 },
             });
             return new JsonObject();
+        }
+
+        /// <summary>
+        /// The won battle under the posted enter key ended: the drops of the enemies killed (each in
+        /// the kind of kill given, data {json: {KEY, a_drop: {WAVE_INDEX: {POSITION: KILL}}, ...}})
+        /// and the dungeon's exp.
+        /// </summary>
+        internal static JsonObject Won(Call call, string enterKey)
+        {
+            JsonObject posted = PostedJson(call);
+            JsonObject battle = Battle(call, posted, enterKey);
+            Entered.Remove(call.Player);
+
+            JsonArray waves = battle["wave"].AsArray();
+            foreach (KeyValuePair<string, JsonNode> wave in posted["a_drop"] as JsonObject ?? new JsonObject())
+            {
+                int waveIndex;
+                if (!int.TryParse(wave.Key, out waveIndex) || waveIndex < 0 || waveIndex >= waves.Count) continue;
+                foreach (KeyValuePair<string, JsonNode> kill in wave.Value as JsonObject ?? new JsonObject())
+                {
+                    int position;
+                    if (!int.TryParse(kill.Key, out position) || position < 0 || position >= 6) continue;
+                    JsonNode enemy = waves[waveIndex]["army"][position];
+                    foreach (JsonNode drop in enemy?["drop"]?[kill.Value?.ToString() ?? "normal"] as JsonArray ?? new JsonArray()) Give(call, drop);
+                }
+            }
+            GainExp(call, Int(battle["exp"]));
+            return battle;
         }
 
         private static void AddOnce(JsonObject owner, string key, int id)
@@ -400,10 +420,16 @@ namespace GameServer
         /// </summary>
         public static JsonNode Lose(Call call)
         {
+            return Lose(call, "dungeon");
+        }
+
+        /// <summary>The lost battle of a mode (dungeon, event, sp) under its MODE_enter_id, answered with its MODE_lose_id.</summary>
+        internal static JsonNode Lose(Call call, string mode)
+        {
             JsonObject posted = PostedJson(call);
-            JsonObject battle = Battle(call, posted, "dungeon_enter_id");
+            JsonObject battle = Battle(call, posted, mode + "_enter_id");
             battle["dungeon_lose_id"] = battle["dungeon_enter_id"].ToString();
-            return new JsonObject { ["dungeon_lose_id"] = battle["dungeon_lose_id"].ToString() };
+            return new JsonObject { [mode + "_lose_id"] = battle["dungeon_lose_id"].ToString() };
         }
 
         /// <summary>dungeon/revive/LOSE_ID: the lost battle goes on for 10 gems, the price GameOverPanel asks.</summary>

@@ -93,6 +93,7 @@ namespace GameServer
             routes["arena/use_mushroom"] = ArenaUseMushroom;
             routes["event/event_list"] = EventList;
             routes["event_sp/ranking"] = EventSPRanking;
+            AddEventRoutes(routes);
         }
 
         private static long Now

@@ -144,5 +144,85 @@ namespace Game.Tests
 			Assert.Equal(units + 1, GameManager.instance.UserObj.OUnit.Units.Count);
 			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
 		}
+
+		const string VortexTable = "UI Root/VortexPanel(Clone)/vortexContainer/Table/";
+		const string QuestTable = "UI Root/VortexPanel(Clone)/vortexQuestContainer/QuestTable/";
+
+		static void OpenVortex()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Vortex", "wait 3");
+		}
+
+		// A quest bar through the prepare screen (an NPC partner) into its battle, attacked until it ends.
+		static void FightFromBar(string bar)
+		{
+			GameRun.Run("click " + QuestTable + bar, "wait 3",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) Click", "wait 2",
+				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 5");
+			Assert.Equal("Battle", Application.loadedLevelName);
+			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
+			{
+				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+			}
+		}
+
+		[Fact]
+		public void EventQuestIsEnteredFromItsBarFoughtAndRecorded()
+		{
+			OpenVortex();
+			int requests = GameRun.Server.Log.Count;
+
+			GameRun.Run("click " + VortexTable + "vortexItemPrototype(Clone)#2", "wait 3");
+			Assert.Contains("NameLabel \"" + Localization.Get("data_event_name_102") + "\"", Host.Program.Tree(GameObject.Find(QuestTable)));
+			FightFromBar("QuestBarGlobal(Clone)#1");
+
+			Assert.True(Requested(requests, "event/enter/"));
+			Assert.True(Requested(requests, "event/win/ -> ok"));
+			Assert.Equal("Zeny +" + BattleManager.instance.CurrentMoney, ResultPanel.instance.ZenyLabel.text);
+
+			GameRun.Run("click ResultPanelBackground", "wait 5", "click HeaderFooterPanel/MenuBar/Container/Vortex", "wait 3");
+
+			Assert.True(VortexPanel.instance.vortexContainer.Data["complete"].AsArray.Contain("102"));
+		}
+
+		[Fact]
+		public void SpecialEventListsItsQuestsAndOneIsWon()
+		{
+			OpenVortex();
+			int requests = GameRun.Server.Log.Count;
+
+			GameRun.Run("click " + VortexTable + "EventSPBanner(Clone)", "wait 3");
+
+			Assert.NotNull(GameObject.Find(QuestTable + "2"));
+			Assert.Contains(ServerData.Table("player")["event_sp"]["score"].AsString, VortexPanel.instance.vortexQuestContainer.SpecialEvent.Score.text);
+
+			FightFromBar("1");
+
+			Assert.True(Requested(requests, "event_sp/enter/"));
+			Assert.True(Requested(requests, "event_sp/win/ -> ok"));
+		}
+
+		[Fact]
+		public void LunarRowOpensItsListAndTheMetalGateOpensWithAKeyAndRefusesWithout()
+		{
+			OpenVortex();
+
+			GameRun.Run("click " + VortexTable + "vortexItemPrototype(Clone)#3", "wait 3");
+
+			Assert.Equal("lunar_event", GameManager.instance.lastEventType);
+			Assert.Contains("NameLabel \"" + Localization.Get("data_event_name_201") + "\"", Host.Program.Tree(GameObject.Find(QuestTable)));
+
+			GameRun.Run("send UI Root/VortexPanel(Clone) NavBackButton", "wait 2", "click " + VortexTable + "vortexItemPrototype(Clone)#4", "wait 1", "send MessageBoxPanel CallbackRun", "wait 3");
+
+			Assert.Contains("POST event/open_metal_gate -> ok", GameRun.Server.Log);
+			Assert.Equal(0, GameManager.instance.UserObj.OItem.CountByID(GameManager.instance.GameData.Item.ItemPremium["metal_key"].AsInt));
+			Assert.Contains("NameLabel \"" + Localization.Get("data_event_name_901") + "\"", Host.Program.Tree(GameObject.Find(QuestTable)));
+
+			RequestHelper.sendRequest(ConfigUrl.EventOpenMetalGate, data => { });
+			GameRun.Run("wait 1");
+
+			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
+		}
 	}
 }
