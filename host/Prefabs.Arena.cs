@@ -20,7 +20,7 @@ namespace Host
 		}
 
 		// A reward row: its states (the check, the points still to go) under RightContainer, which
-		// the row hides on waking and shows one by one.
+		// the row hides on waking and shows one by one; the arena icon hidden unless asked for.
 		[Prefab("Main/Arena/ArenaRewardRow")]
 		static void ArenaRewardRow(GameObject go)
 		{
@@ -29,6 +29,17 @@ namespace Host
 			Transform uncheck = Field<GameObject>(go, "ArenaRewardRow", "UncheckContainer").transform;
 			uncheck.SetParent(right, false);
 			Field<Component>(go, "ArenaRewardRow", "PointLabel").transform.SetParent(uncheck, false);
+			Field<GameObject>(go, "ArenaRewardRow", "ArenaIcon").SetActive(false);
+		}
+
+		// The vortex: the damage contest's reward and ranking grids inside their pages.
+		[Prefab("Main/VortexPanel")]
+		static void VortexPanel(GameObject go)
+		{
+			GameObject quest = Field<Component>(go, "VortexPanel", "vortexQuestContainer").gameObject;
+			GameObject contest = Field<Component>(quest, "VortexQuestContainer", "DamageContest").gameObject;
+			Nest(contest, "DamageContestController", "rewardContainer", "rewardGrid");
+			Nest(contest, "DamageContestController", "rankingContainer", "rankingGrid");
 		}
 
 		// The orb warning: the script's name is not the prefab's.
@@ -49,11 +60,18 @@ namespace Host
 		// field) inside it.
 		static void Page(GameObject go, string component, Transform container, string page, string grid)
 		{
+			GameObject pageObject = Nest(go, component, page, grid);
+			pageObject.transform.SetParent(container, false);
+			pageObject.SetActive(false);
+		}
+
+		// A page's grid (both inspector fields) inside the page; the page.
+		static GameObject Nest(GameObject go, string component, string page, string grid)
+		{
 			object value = Field<Object>(go, component, page);
 			GameObject pageObject = value is Component ? ((Component)value).gameObject : (GameObject)value;
-			pageObject.transform.SetParent(container, false);
 			if (grid != null) Field<Component>(go, component, grid).transform.SetParent(pageObject.transform, false);
-			pageObject.SetActive(false);
+			return pageObject;
 		}
 
 		static T Field<T>(GameObject go, string component, string field) where T : class

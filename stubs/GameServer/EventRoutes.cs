@@ -30,6 +30,7 @@ namespace GameServer
             routes["damage_contest/enter"] = call => EnterEvent(call, ListedQuest(call, "dmg_contest"), "event_enter_id");
             routes["damage_contest/win"] = DamageContestWin;
             routes["damage_contest/lose"] = call => BattleRoutes.Lose(call, "event");
+            routes["damage_contest/ranking"] = DamageContestRanking;
         }
 
         /// <summary>An event quest of data/event_group.json by its id, which the player must have unlocked.</summary>
@@ -97,6 +98,25 @@ namespace GameServer
                 call.Player.State["dmg_contest"] = contest;
             }
             return contest;
+        }
+
+        /// <summary>A player's damage contest score: the player's total of its quests' best totals; another player's dmg_contest_score.</summary>
+        private static int DamageContestScore(Call call, JsonObject person)
+        {
+            if (person["id"]?.ToString() != call.Player.UserID) return Int(person["dmg_contest_score"]);
+            return (DamageContestState(call)["data"] as JsonObject).Sum(quest => Int(quest.Value["total"]));
+        }
+
+        /// <summary>damage_contest/ranking: every player by damage contest score, best first (RankingRow reads rank and point).</summary>
+        private static JsonNode DamageContestRanking(Call call)
+        {
+            var list = new JsonArray();
+            int rank = 0;
+            foreach (JsonObject person in Rivals(call, "world").OrderByDescending(p => DamageContestScore(call, p)))
+            {
+                list.Add(RankingRow(person, ++rank, DamageContestScore(call, person)));
+            }
+            return list;
         }
 
         /// <summary>event/open_metal_gate: the key that config item.premium.metal_key names opens the gate for an hour.</summary>

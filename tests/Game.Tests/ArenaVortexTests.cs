@@ -154,11 +154,11 @@ namespace Game.Tests
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Vortex", "wait 3");
 		}
 
-		// A quest bar through the prepare screen (an NPC partner) into its battle, attacked until it ends.
-		static void FightFromBar(string bar)
+		// A quest bar through the prepare screen (a partner) into its battle, attacked until it ends.
+		static void FightFromBar(string bar, string partner = "NPC(Clone)")
 		{
 			GameRun.Run("click " + QuestTable + bar, "wait 3",
-				"send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) Click", "wait 2",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/" + partner + " Click", "wait 2",
 				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 5");
 			Assert.Equal("Battle", Application.loadedLevelName);
 			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
@@ -223,6 +223,36 @@ namespace Game.Tests
 			GameRun.Run("wait 1");
 
 			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
+		}
+
+		[Fact]
+		public void DamageContestShowsItsPagesAndItsQuestRecordsTheDamage()
+		{
+			OpenVortex();
+			int requests = GameRun.Server.Log.Count;
+			const string contest = "UI Root/VortexPanel(Clone)/vortexQuestContainer/DamageContest";
+
+			GameRun.Run("click " + VortexTable + "vortexItemPrototype(Clone)#1", "wait 3");
+			Assert.Equal(VortexPanel.VortexState.DamageContestHome, VortexPanel.instance.currentState);
+			Assert.NotNull(GameObject.Find(QuestTable + "1"));
+
+			GameRun.Run("send " + contest + " ButtonRewardClick", "wait 2");
+			DamageContestController controller = VortexPanel.instance.vortexQuestContainer.DamageContest;
+			Assert.Equal(ServerData.Table("event_list")["dmg_contest"]["reward"].Count, controller.rewardGrid.transform.childCount);
+			GameRun.Run("send " + contest + " ButtonRankingClick", "wait 2");
+			Assert.True(Requested(requests, "damage_contest/ranking/ -> ok"));
+
+			GameRun.Run("send UI Root/VortexPanel(Clone) NavBackButton", "wait 2");
+			FightFromBar("1", "Friend(Clone)");
+
+			Assert.True(Requested(requests, "damage_contest/enter/"));
+			Assert.True(Requested(requests, "damage_contest/win/ -> ok"));
+			int total = BattleManager.instance.TotalDamageToBoss;
+			Assert.True(total > 0);
+
+			GameRun.Run("click ResultPanelBackground", "wait 5", "click " + VortexTable + "vortexItemPrototype(Clone)#1", "wait 3");
+
+			Assert.Contains(total.ToString("n0"), GameObject.Find(QuestTable + "1").GetComponent<QuestBarGlobal>().DetailLabel.text);
 		}
 	}
 }
