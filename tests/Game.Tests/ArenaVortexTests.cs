@@ -204,6 +204,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void SpecialEventsCutscenePlaysBeforeItsQuestAndIsRecorded()
+		{
+			OpenVortex();
+			GameRun.Run("click " + VortexTable + "EventSPBanner(Clone)", "wait 3",
+				"click " + QuestTable + "2", "wait 3",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) Click", "wait 2",
+				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 3");
+
+			Assert.Equal("Main", Application.loadedLevelName);
+			Assert.Contains("POST event_sp/get_cutscene/5 -> ok", GameRun.Server.Log);
+			for (int line = 0; line < 5 && PlotPanel.instance != null; line++)
+			{
+				GameRun.Run("click UI Root/PlotPanel(Clone)", "wait 1");
+			}
+
+			Assert.Contains("POST event_sp/complete_cutscene/5 -> ok", GameRun.Server.Log);
+			Assert.Contains(5, GameManager.instance.UserObj.CompleteCutsceneEvent);
+		}
+
+		[Fact]
 		public void LunarRowOpensItsListAndTheMetalGateOpensWithAKeyAndRefusesWithout()
 		{
 			OpenVortex();
@@ -236,8 +256,12 @@ namespace Game.Tests
 			Assert.Equal(VortexPanel.VortexState.DamageContestHome, VortexPanel.instance.currentState);
 			Assert.NotNull(GameObject.Find(QuestTable + "1"));
 
-			GameRun.Run("send " + contest + " ButtonRewardClick", "wait 2");
 			DamageContestController controller = VortexPanel.instance.vortexQuestContainer.DamageContest;
+			GameRun.Run("send " + contest + " ButtonDetailClick", "wait 2");
+			Assert.True(controller.detailContainer.activeSelf);
+			Assert.False(controller.homeContainer.activeSelf);
+
+			GameRun.Run("send " + contest + " ButtonRewardClick", "wait 2");
 			Assert.Equal(ServerData.Table("event_list")["dmg_contest"]["reward"].Count, controller.rewardGrid.transform.childCount);
 			GameRun.Run("send " + contest + " ButtonRankingClick", "wait 2");
 			Assert.True(Requested(requests, "damage_contest/ranking/ -> ok"));
