@@ -41,11 +41,7 @@ public class ArenaPanel : MonoBehaviour
 	}
 
 	public void ShowReward() {
-		SoundManager.SFX.Play(SoundManager.SFX.Menu);
-		Utils.Show(rewardContainer);
-		PageController.instance.AnimateSubPageForword(homeContainer.gameObject, rewardContainer);
-		Utils.LoadAsync("Main/Arena/ArenaRewardRow", delegate (GameObject rowPrototype) {
-			Utils.ClearGrid(rewardGrid);
+		ShowPage(rewardContainer, rewardGrid, "Main/Arena/ArenaRewardRow", delegate (GameObject rowPrototype) {
 			ConfigArena config = GameManager.instance.GameData.Arena;
 			int point = GameManager.instance.UserObj.Arena.Point;
 			foreach (ArenaReward reward in config.PointReward) {
@@ -54,20 +50,28 @@ public class ArenaPanel : MonoBehaviour
 			foreach (ArenaReward reward in config.RankReward) {
 				AddRow<ArenaRewardRow>(rewardGrid, rowPrototype).SetRankInfo(reward.RewardData, reward.Rank, point);
 			}
-			rewardGrid.Reposition();
 		});
 	}
 
 	public void ShowExchange() {
-		SoundManager.SFX.Play(SoundManager.SFX.Menu);
-		Utils.Show(exchangeContainer);
-		PageController.instance.AnimateSubPageForword(homeContainer.gameObject, exchangeContainer);
-		Utils.LoadAsync("Main/Arena/ArenaExchangeRow", delegate (GameObject rowPrototype) {
-			Utils.ClearGrid(exchangeGrid);
+		ShowPage(exchangeContainer, exchangeGrid, "Main/Arena/ArenaExchangeRow", delegate (GameObject rowPrototype) {
 			foreach (ArenaShopData data in GameManager.instance.ArenaShopData.ByID.Values) {
 				AddRow<ArenaExchangeRow>(exchangeGrid, rowPrototype).SetInfo(data);
 			}
-			exchangeGrid.Reposition();
+		});
+	}
+
+	/// <summary>
+	/// A sub page slides in over the home page; its grid is refilled once the row prefab has loaded.
+	/// </summary>
+	void ShowPage(GameObject page, UIGrid grid, string rowPath, Action<GameObject> addRows) {
+		SoundManager.SFX.Play(SoundManager.SFX.Menu);
+		Utils.Show(page);
+		PageController.instance.AnimateSubPageForword(homeContainer.gameObject, page);
+		Utils.LoadAsync(rowPath, delegate (GameObject rowPrototype) {
+			Utils.ClearGrid(grid);
+			addRows(rowPrototype);
+			grid.Reposition();
 		});
 	}
 
