@@ -36,8 +36,12 @@ public class Team
 		return TeamUnitStorageID.Contains(StorageID);
 	}
 
+	/// <summary>
+	/// True when the hero or any unit stands in the team.
+	/// </summary>
 	public bool AnyUnit()
 	{
+		if (CharacterPosition >= 0 && CharacterPosition < TeamUnitStorageID.Count) return true;
 		foreach (int? id in TeamUnitStorageID)
 		{
 			if (id.HasValue) return true;

@@ -293,12 +293,18 @@ public class TeamController : MonoBehaviour
 				((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).enabled = false;
 				foreach(var item in sortedTeam)
 				{
+					// The shown team, built first, takes its place in the order instead of a copy.
+					if (Teams.ContainsKey(item.Key)) {
+						Teams[item.Key].transform.SetAsLastSibling();
+						continue;
+					}
 					TeamID2 = item.Key;
 					TeamInfo2 = item.Value;
 					obj = Instantiate(TeamPrototype, Vector3.zero, Quaternion.identity) as GameObject;
 					Utils.AddChild(TeamGrid.gameObject, obj);
 					obj.transform.localScale = new Vector3(0.9f, 0.9f, 1f);
 					obj.name = TeamID2;
+					obj.GetComponent<TeamInfo>().SetInfo(TeamInfo2);
 					Teams.Add(TeamID2, obj);
 				}
 				RenderTeam(obj, 0);
@@ -309,16 +315,22 @@ public class TeamController : MonoBehaviour
 				int nextPos = 0;
 				foreach(var item in sortedTeam)
 				{
+					// The shown team, built first, takes its place in the order instead of a copy.
+					if (Teams.ContainsKey(item.Key)) {
+						Teams[item.Key].transform.SetAsLastSibling();
+						continue;
+					}
 					TeamID2 = item.Key;
 					TeamInfo2 = item.Value;
 					obj = Instantiate(TeamPrototype, Vector3.zero, Quaternion.identity) as GameObject;
 					Utils.AddChild(TeamGrid.gameObject, obj);
 					obj.transform.localScale = new Vector3(0.9f, 0.9f, 1f);
 					obj.name = TeamID2;
+					obj.GetComponent<TeamInfo>().SetInfo(TeamInfo2);
 					Teams.Add(TeamID2, obj);
 				}
 				// Teams are rendered and centered only for the listed stages. Any other stage
-				// leaves them unrendered, leaves isFirstTime set and leaves centering off.
+				// leaves them unrendered and centering off.
 				switch (NavigationHelper.GetCurrentPageState(Navigation.GamePage.Unit)) {
 				case (UnitPanel.UnitStage.TEAM_MANAGE_DESTINATION):
 				case (UnitPanel.UnitStage.COMPOSE_SELECT_MATERIAL):
@@ -358,7 +370,9 @@ public class TeamController : MonoBehaviour
 				}
 			}
 
-			// On the first pass cb runs whether or not any stage case matched.
+			// On the first pass cb runs whether or not any stage case matched; later passes only
+			// centre.
+			isFirstTime = false;
 			cb();
 		}
 		else

@@ -67,6 +67,11 @@ public class TeamSelectController : MonoBehaviour {
 		} else {
 			team.TeamUnitStorageID[position] = null;
 		}
+		// The shown team's icons follow at once: the caller reads their units for the bonds next.
+		GameObject shown;
+		if (UnitPanel.instance.TeamController.Teams.TryGetValue(team.TeamID.ToString(), out shown)) {
+			shown.GetComponent<TeamInfo>().SetInfo(team);
+		}
 
 		GameManager.instance.TrySetTeamRefresh(true);
 	}

@@ -406,6 +406,7 @@ public class UnitPanel : MonoBehaviour {
             LoadingPanel.instance.ShowSmall();
             TeamRefresh = false;
             TeamController.Refresh(() => {
+                TeamController.Rendered = true;
                 LoadingPanel.instance.Hide();
                 TweenAlpha.Begin(TeamController.gameObject, PageController.instance.AnimationTime, 1f);
             });

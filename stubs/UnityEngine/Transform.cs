@@ -120,6 +120,13 @@ namespace UnityEngine
 
 		internal void RemoveChildLink(Transform child) { mChildren.Remove(child); }
 
+		public void SetAsLastSibling()
+		{
+			if (mParent == null) return;
+			mParent.mChildren.Remove(this);
+			mParent.mChildren.Add(this);
+		}
+
 		public int GetSiblingIndex()
 		{
 			if (mParent != null) return mParent.mChildren.IndexOf(this);

@@ -1,0 +1,58 @@
+// The prefab layouts of the unit page, the fuse pages, the character info and the summon.
+using UnityEngine;
+
+namespace Host
+{
+	public static partial class Prefabs
+	{
+		// The unit page: the menu bar's buttons, each a UnitMenuBarButton that acts by its name,
+		// with its label first; the sell bar's buttons wired to UnitSellController.
+		[Prefab("Main/UnitPanel")]
+		static void UnitPanel(GameObject go)
+		{
+			global::UnitPanel panel = go.GetComponent<global::UnitPanel>();
+			foreach (string name in new[] { "AllUnit", "TeamManage", "SortButton", "UpgradeButton", "EvolveButton", "LevelUpSkillButton", "SellButton" }) {
+				Transform button = Scenes.Child(go.transform, name);
+				button.gameObject.AddComponent<UIButton>();
+				button.gameObject.AddComponent<UnitMenuBarButton>();
+				Scenes.Child(button, "Label").gameObject.AddComponent<UILocalize>();
+			}
+			TeamController team = panel.TeamController;
+			team.Reserves = new UnitReserve[2];
+			for (int i = 0; i < 2; i++) team.Reserves[i] = Scenes.Child(team.transform, "Reserve" + (i + 1)).gameObject.AddComponent<UnitReserve>();
+			foreach (UIButton arrow in new[] { team.ButtonLeft, team.ButtonRight }) arrow.gameObject.AddComponent<UnitMenuBarButton>();
+			UnitSellController sell = panel.UnitSell;
+			sell.ButtonSell.onClick.Add(new EventDelegate(sell, "Commit"));
+			sell.ButtonClear.onClick.Add(new EventDelegate(sell, "Clear"));
+		}
+	
+		// A team of the strip: its five places, each a UnitIcon, in TeamInfo.Units.
+		[Prefab("Main/Team")]
+		static void Team(GameObject go)
+		{
+			TeamInfo info = go.GetComponent<TeamInfo>();
+			info.Units = new UnitIcon[5];
+			for (int i = 0; i < 5; i++) info.Units[i] = Scenes.Child(go.transform, i.ToString()).gameObject.AddComponent<UnitIcon>();
+		}
+
+		// The unit page's team strip builds its teams from the same layout.
+		[Prefab("Prefab/TeamPrototype")]
+		static void TeamPrototype(GameObject go)
+		{
+			Team(go);
+		}
+	
+		// The unit and character info: the container starts transparent, as the editor left it;
+		// the bond's image sits in a frame of its own, which the info hides and shows.
+		[Prefab("UnitAndCharacterInfoPanel")]
+		static void UnitAndCharacterInfoPanel(GameObject go)
+		{
+			global::UnitAndCharacterInfoPanel panel = go.GetComponent<global::UnitAndCharacterInfoPanel>();
+			panel.Container.alpha = 0f;
+			UnitInfoController info = panel.unitInfoController;
+			Transform frame = Scenes.Child(info.transform, "BondFrame");
+			frame.gameObject.AddComponent<UISprite>();
+			info.bondImageSprite.transform.SetParent(frame, false);
+		}
+	}
+}
