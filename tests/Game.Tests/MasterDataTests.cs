@@ -65,10 +65,10 @@ namespace Game.Tests
 		public void TotalEvoMaterial_AddsUpTheMaterialsNamingTheSameUnit()
 		{
 			GameManager gm = ServerData.Load();
-			UnitData rollo = gm.UnitData.get(1);
-			Assert.Equal(2, rollo.TotalEvoMaterial[4]);
-			Assert.Equal(1, rollo.TotalEvoMaterial[3]);
-			Assert.Null(gm.UnitData.get(2).EvolveMaterial);
+			UnitData rolloKing = gm.UnitData.get(2);
+			Assert.Equal(2, rolloKing.TotalEvoMaterial[4]);
+			Assert.Equal(1, rolloKing.TotalEvoMaterial[3]);
+			Assert.Null(gm.UnitData.get(1).EvolveMaterial);
 
 			JobData swordman = gm.JobData.get(2);
 			Assert.Equal(2, swordman.TotalEvoMaterial[4]);

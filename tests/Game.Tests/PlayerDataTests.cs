@@ -76,7 +76,7 @@ namespace Game.Tests
 			Assert.False(rollo.LevelMax);
 
 			List<Unit> byLevel = gm.UserObj.OUnit.SortBy(UnitSort.LEVEL);
-			Assert.Equal(new[] { 1, 2, 3, 4 }, byLevel.Select(u => u.StorageID).ToArray());
+			Assert.Equal(new[] { 5, 1, 2, 3, 8, 4, 6, 7 }, byLevel.Select(u => u.StorageID).ToArray());
 		}
 
 		[Fact]
