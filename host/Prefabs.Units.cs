@@ -24,6 +24,28 @@ namespace Host
 			UnitSellController sell = panel.UnitSell;
 			sell.ButtonSell.onClick.Add(new EventDelegate(sell, "Commit"));
 			sell.ButtonClear.onClick.Add(new EventDelegate(sell, "Clear"));
+			panel.UnitUpgrade.ButtonUpgrade.gameObject.AddComponent<ButtonUpgradePrepare>();
+			Fuse(panel.UnitFuse);
+			Evolve(panel.UnitEvolve);
+		}
+
+		// The evolve page: five material slots, each its image first; the evolve button prepares.
+		static void Evolve(EvolveController evolve)
+		{
+			evolve.MaterialList = new GameObject[5];
+			for (int i = 0; i < 5; i++) {
+				evolve.MaterialList[i] = Scenes.Child(evolve.transform, i.ToString()).gameObject;
+				evolve.MaterialList[i].AddComponent<MaterialIcon>();
+			}
+			evolve.ButtonEvo.onClick.Add(new EventDelegate(evolve, "Prepare"));
+		}
+
+		// The fuse page: Begin commits, and a touch on the result closes it.
+		static void Fuse(FuseController fuse)
+		{
+			Transform begin = Scenes.Child(fuse.ButtonContainer.transform, "Begin");
+			begin.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(fuse, "CommitButton"));
+			Scenes.Child(fuse.Result.transform, "ResultContainer").gameObject.AddComponent<UnitPanelButton>();
 		}
 	
 		// A team of the strip: its five places, each a UnitIcon, in TeamInfo.Units.

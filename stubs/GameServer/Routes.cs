@@ -829,7 +829,8 @@ namespace GameServer
         /// <summary>
         /// unit/upgrade/BASE_STORAGE_ID, data {json: [STORAGE_ID, ...]}: the materials are fused
         /// into the base: each gives 100 exp per level, and each of the base's own kind one enhance
-        /// level. FuseController reads result, exp, a_exp_max, enhance_level and quest_unlock.
+        /// level. FuseController reads result, exp, a_exp_max, enhance_level (the levels gained)
+        /// and quest_unlock.
         /// </summary>
         private static JsonNode UnitUpgrade(Call call)
         {
@@ -839,7 +840,8 @@ namespace GameServer
                 throw new ServerError(400, "Unknown unit: " + call.Arg(0));
             }
             int exp = 0;
-            int enhance = Int(baseUnit["enhance_level"]);
+            int enhanceBefore = Int(baseUnit["enhance_level"]);
+            int enhance = enhanceBefore;
             foreach (JsonObject material in TakeUnits(call, call.Arg(0)))
             {
                 exp += 100 * Int(material["level"]);
@@ -854,12 +856,12 @@ namespace GameServer
                 ["result"] = "normal",
                 ["exp"] = exp,
                 ["a_exp_max"] = levelCaps,
-                ["enhance_level"] = enhance,
+                ["enhance_level"] = enhance - enhanceBefore,
                 ["quest_unlock"] = false,
             };
         }
 
-        /// <summary>character/upgrade, data {json: [STORAGE_ID, ...]}: the materials are fused into the hero's current job, 100 exp per level each.</summary>
+        /// <summary>character/upgrade, data {json: [STORAGE_ID, ...]}: the materials are fused into the hero's current job, 100 exp per level each; no enhance level is gained.</summary>
         private static JsonNode CharacterUpgrade(Call call)
         {
             JsonObject character = call.Player.State["character"] as JsonObject;
@@ -882,7 +884,7 @@ namespace GameServer
                 ["result"] = "normal",
                 ["exp"] = exp,
                 ["a_exp_max"] = levelCaps,
-                ["enhance_level"] = Int(job["enhance_level"]),
+                ["enhance_level"] = 0,
             };
         }
 
