@@ -27,6 +27,31 @@ namespace Host
 			panel.UnitUpgrade.ButtonUpgrade.gameObject.AddComponent<ButtonUpgradePrepare>();
 			Fuse(panel.UnitFuse);
 			Evolve(panel.UnitEvolve);
+			LevelUpSkill(panel.UnitUpSkill);
+			JobUnlock(panel.JobUnlock);
+		}
+
+		// The job unlock page: five material slots named by their index; the button unlocks.
+		static void JobUnlock(JobUnlockController unlock)
+		{
+			unlock.MaterialUnits = new JobMaterialIcon[5];
+			for (int i = 0; i < 5; i++) unlock.MaterialUnits[i] = Scenes.Child(unlock.transform, i.ToString()).gameObject.AddComponent<JobMaterialIcon>();
+			unlock.ButtonUnlock.onClick.Add(new EventDelegate(unlock, "ButtonUnlockClick"));
+		}
+
+		// The skill page: five material slots with their image, count, overlay and border; the
+		// button prepares.
+		static void LevelUpSkill(LevelUpSkillController skill)
+		{
+			skill.Materials = new Transform[5];
+			for (int i = 0; i < 5; i++) {
+				skill.Materials[i] = Scenes.Child(skill.transform, i.ToString());
+				Scenes.Child(skill.Materials[i], "Image").gameObject.AddComponent<UI2DSprite>();
+				Scenes.Child(skill.Materials[i], "BottomText").gameObject.AddComponent<UILabel>();
+				Scenes.Child(skill.Materials[i], "Overlay");
+				Scenes.Child(skill.Materials[i], "Border");
+			}
+			skill.UpSkillButton.onClick.Add(new EventDelegate(skill, "Prepare"));
 		}
 
 		// The evolve page: five material slots, each its image first; the evolve button prepares.
@@ -75,6 +100,29 @@ namespace Host
 			Transform frame = Scenes.Child(info.transform, "BondFrame");
 			frame.gameObject.AddComponent<UISprite>();
 			info.bondImageSprite.transform.SetParent(frame, false);
+			info.weaponIcon.name = "Weapon";
+			info.armorIcon.name = "Armor";
+			CharacterInfoController character = panel.characterInfoController;
+			foreach (Component slot in new Component[] { info.weaponIcon, info.armorIcon, character.Weapon, character.Armor })
+				Call(slot.gameObject.AddComponent<UIButton>(), panel, "ShowEquipment", slot.gameObject);
+			character.ButtonMale.onClick.Add(new EventDelegate(character, "ButtonSetMale"));
+			character.ButtonFemale.onClick.Add(new EventDelegate(character, "ButtonSetFemale"));
+			character.jobRaceSelectButton.AddComponent<UIButton>().onClick.Add(new EventDelegate(panel, "ShowJobRaceSelect"));
+		}
+
+		// A row of the equipment list: a touch equips its item.
+		[Prefab("Equipment")]
+		static void Equipment(GameObject go)
+		{
+			Call(go.AddComponent<UIButton>(), go.AddComponent<EquipmentIcon>(), "ClickCall", go);
+		}
+
+		// The button calls the method with the object, as the editor wires a button's call.
+		static void Call(UIButton button, MonoBehaviour target, string method, GameObject argument)
+		{
+			EventDelegate call = new EventDelegate(target, method);
+			call.parameters[0].obj = argument;
+			button.onClick.Add(call);
 		}
 	}
 }

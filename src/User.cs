@@ -198,16 +198,26 @@ public class User
 	}
 
 	/// <summary>
-	/// The hero's equipment to save with the teams: storage ids, -1 for an empty slot.
+	/// The equipment to save with the teams: the hero's, and each unit's under "unit" by storage
+	/// id; storage ids, -1 for an empty slot.
 	/// </summary>
 	public JSONClass PostEquipment
 	{
 		get
 		{
+			JSONClass units = new JSONClass();
+			foreach (Unit unit in OUnit.Units.Values)
+			{
+				units.Add(unit.StorageID.ToString(), new JSONClass() {
+					{ "weapon_storage_id", new JSONData(unit.WeaponStorageID) },
+					{ "armor_storage_id", new JSONData(unit.ArmorStorageID) }
+				});
+			}
 			return new JSONClass() {
 				{ "weapon_storage_id", new JSONData(Character.WeaponStorageID ?? -1) },
 				{ "armor_storage_id", new JSONData(Character.ArmorStorageID ?? -1) },
-				{ "pet_storage_id", new JSONData(Character.PetStorageID ?? -1) }
+				{ "pet_storage_id", new JSONData(Character.PetStorageID ?? -1) },
+				{ "unit", units }
 			};
 		}
 	}

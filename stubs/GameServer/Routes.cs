@@ -920,8 +920,8 @@ namespace GameServer
         /// <summary>
         /// unit/update, data {json: {Team: {active_team_id, KEY: {team_id, character_position,
         /// team_unit_storage_id}}, Equipment: {weapon_storage_id, armor_storage_id,
-        /// pet_storage_id}}}: the teams (empty slots posted as "null") and the hero's equipment
-        /// are kept as posted.
+        /// pet_storage_id, unit: {STORAGE_ID: {weapon_storage_id, armor_storage_id}}}}}: the teams
+        /// (empty slots posted as "null"), the hero's and the units' equipment are kept as posted.
         /// </summary>
         private static JsonNode UnitUpdate(Call call)
         {
@@ -959,6 +959,17 @@ namespace GameServer
                 foreach (string key in new[] { "weapon_storage_id", "armor_storage_id", "pet_storage_id" })
                 {
                     if (equipment[key] != null) character[key] = Int(equipment[key]);
+                }
+            }
+            JsonObject unitEquipment = equipment?["unit"] as JsonObject;
+            if (unitEquipment != null)
+            {
+                JsonObject units = UserUnits(call);
+                foreach (KeyValuePair<string, JsonNode> held in unitEquipment)
+                {
+                    if (!(units[held.Key] is JsonObject unit)) continue;
+                    unit["weapon_storage_id"] = Int(held.Value["weapon_storage_id"]);
+                    unit["armor_storage_id"] = Int(held.Value["armor_storage_id"]);
                 }
             }
             return new JsonObject();
