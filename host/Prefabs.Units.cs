@@ -124,5 +124,45 @@ namespace Host
 			call.parameters[0].obj = argument;
 			button.onClick.Add(call);
 		}
+	
+		// The summon screen: its four pages in the scroll view's grid, which centres on them; the
+		// arrows page and each summon button summons.
+		[Prefab("Main/SummonPanel")]
+		static void SummonPanel(GameObject go)
+		{
+			global::SummonPanel panel = go.GetComponent<global::SummonPanel>();
+			panel.Grid.SetParent(panel.ScrollView.transform, false);
+			panel.Grid.gameObject.AddComponent<UIGrid>();
+			panel.Grid.gameObject.AddComponent<UICenterOnChild>();
+			foreach (string page in new[] { "HonorContainer", "RareContainer", "SRContainer", "SSRContainer" }) Scenes.Child(panel.Grid, page);
+			panel.ButtonLeft.onClick.Add(new EventDelegate(panel, "Prev"));
+			panel.ButtonRight.onClick.Add(new EventDelegate(panel, "Next"));
+			panel.ButtonHonorX1.AddComponent<UIButton>().onClick.Add(new EventDelegate(panel, "SummonHonor1"));
+			panel.ButtonHonorX10.AddComponent<UIButton>().onClick.Add(new EventDelegate(panel, "SummonHonor10"));
+			panel.ButtonRareX1.AddComponent<UIButton>().onClick.Add(new EventDelegate(panel, "SummonRare1"));
+			panel.ButtonRareX10.AddComponent<UIButton>().onClick.Add(new EventDelegate(panel, "SummonRare10"));
+			panel.ButtonSRX1.AddComponent<UIButton>().onClick.Add(new EventDelegate(panel, "SummonSR"));
+			panel.ButtonSSRX1.AddComponent<UIButton>().onClick.Add(new EventDelegate(panel, "SummonSSR"));
+		}
+
+		// The new unit's reveal: a background particle for each rarity, kept inactive as the
+		// prefabs that the panel copies.
+		[Prefab("NewUnitPanel")]
+		static void NewUnitPanel(GameObject go)
+		{
+			global::NewUnitPanel panel = go.GetComponent<global::NewUnitPanel>();
+			panel.BackgroundParticle = new GameObject[6];
+			for (int i = 0; i < 6; i++) {
+				panel.BackgroundParticle[i] = Scenes.Child(go.transform, "BackgroundParticle" + (i + 1)).gameObject;
+				panel.BackgroundParticle[i].SetActive(false);
+			}
+		}
+
+		// An item's icon: its selection mark starts hidden.
+		[Prefab("Item")]
+		static void Item(GameObject go)
+		{
+			go.AddComponent<ItemIcon>().Selected.SetActive(false);
+		}
 	}
 }

@@ -48,6 +48,7 @@ namespace Host
 			["Main"] = new[] {
 				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
 				SizeReference(),
+				new Root("SizeReferenceContainer", "SizeReferenceContainer"),
 				new Root("NavigationPanelBackground", "NavigationPanelBackground"),
 				new Root("MenuBarContainerBackground", "MenuBarContainerBackground"),
 				new Root("StatusBarBackground", "StatusBarBackground"),
