@@ -47,7 +47,7 @@ namespace Game.Tests
 
 			GameRun.Run("click " + Page + "/TeamManage", "wait 3", "click " + Page + "/TeamController/ButtonRight", "wait 2");
 			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
-			Assert.Equal("team 2", UnitPanel.instance.TeamController.LabelTeam.text);
+			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
 			// Team 2 holds Rollo on its first place; the hero stands on the third.
 			GameRun.Run("click " + Page + "/TeamController/TeamGrid/2/1", "wait 3",
 				"click " + Page + "/TeamSelectController/Grid/4", "wait 3");
@@ -79,6 +79,206 @@ namespace Game.Tests
 
 			Assert.True(info.gameObject.activeInHierarchy);
 			Assert.Equal("label_skill_bond", info.bottomSkillTypeSprite.spriteName);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+	
+		const string Fuse = Page + "/UnitFuse";
+
+		// Begin, the result's exp bar skipped, then the result closed.
+		static void BeginAndClose()
+		{
+			GameRun.Run("click " + Fuse + "/ButtonContainer/Begin", "wait 5",
+				"click " + Fuse + "/Result/ResultContainer", "click " + Fuse + "/Result/ResultContainer", "wait 2");
+		}
+
+		[Fact]
+		public void UpgradeWithTwoMaterialsShowsTheEnhanceLevelGained()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+			OpenUnitPage();
+
+			// Rollo (+2) takes a second Rollo, which adds one enhance level, and an Enhancer.
+			GameRun.Run("click " + Page + "/UpgradeButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/1", "wait 1",
+				"click " + Page + "/UnitController/UnitGrid/5", "click " + Page + "/UnitController/UnitGrid/4",
+				"click " + Page + "/UnitUpgrade/ButtonUpgrade", "wait 2",
+				"click " + Fuse + "/ButtonContainer/Begin", "wait 5");
+
+			Assert.Contains("POST unit/upgrade/1 -> ok", GameRun.Server.Log);
+			FuseFooterUpgrade footer = UnitPanel.instance.UnitFuse.FooterUpgrade;
+			Assert.Equal(Localization.Get("unit_enhance") + " +1", footer.Enhance.text);
+			Assert.Equal(Localization.Get("stat_bonus") + " +5%", footer.Bonus.text);
+			Unit rollo = GameManager.instance.UserObj.OUnit.Unit(1);
+			Assert.Equal(3, rollo.EnhanceLevel);
+			Assert.False(GameManager.instance.UserObj.OUnit.Units.ContainsKey("5"));
+			Assert.False(GameManager.instance.UserObj.OUnit.Units.ContainsKey("4"));
+
+			GameRun.Run("click " + Fuse + "/Result/ResultContainer", "click " + Fuse + "/Result/ResultContainer", "wait 2");
+			Assert.Equal(UnitPanel.UnitStage.NORMAL, UnitPanel.instance.currentState);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+
+		[Fact]
+		public void ARolloAtItsMaxLevelEvolvesIntoRolloKing()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+			OpenUnitPage();
+
+			GameRun.Run("click " + Page + "/EvolveButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/5", "wait 3");
+			Assert.True(UnitPanel.instance.UnitEvolve.ButtonEvo.isEnabled);
+			GameRun.Run("click " + Page + "/UnitEvolve/ButtonEvo", "wait 2");
+			BeginAndClose();
+
+			Assert.Contains("POST unit/evolve/5 -> ok", GameRun.Server.Log);
+			Assert.Equal("Rollo King", GameManager.instance.UserObj.OUnit.Unit(5).Data.Name);
+			// Two Enhancers and the Golem outside the teams went into it.
+			Assert.False(GameManager.instance.UserObj.OUnit.Units.ContainsKey("8"));
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+
+		[Fact]
+		public void ASkillLevelsUpForItsItemMaterial()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+			OpenUnitPage();
+
+			GameRun.Run("click " + Page + "/LevelUpSkillButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/1", "wait 3",
+				"click " + Page + "/UnitUpSkill/UpSkillButton", "wait 2");
+			BeginAndClose();
+
+			Assert.Contains("POST unit/levelup_skill/1 -> ok", GameRun.Server.Log);
+			Assert.Equal(2, GameManager.instance.UserObj.OUnit.Unit(1).SkillLevel);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+
+		const string Info = "UI Root/UnitAndCharacterInfoPanel(Clone)";
+
+		static void OpenCharacterInfo()
+		{
+			OpenUnitPage();
+			GameRun.Run("click " + Page + "/UnitController/UnitGrid/CharacterIcon(Clone)", "wait 3");
+			Assert.Equal(1f, UnitAndCharacterInfoPanel.instance.Container.alpha);
+		}
+
+		[Fact]
+		public void ALockedJobIsUnlockedFromTheJobListForItsMaterialAndZeny()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+			OpenCharacterInfo();
+
+			GameRun.Run("click " + Info + "/characterInfoController/jobRaceSelectButton", "wait 3",
+				"click " + Info + "/jobRaceSelectController/JobGrid/JobIcon(Clone)#3", "wait 3");
+			Assert.Equal(UnitPanel.UnitStage.CHARACTER_JOB_UNLOCK, UnitPanel.instance.currentState);
+			GameRun.Run("click " + Page + "/JobUnlock/ButtonUnlock", "wait 2");
+			BeginAndClose();
+
+			Assert.Contains("POST character/unlock_job/3 -> ok", GameRun.Server.Log);
+			Assert.Equal(GlobalEnum.JobStatus.UNLOCKED, GameManager.instance.UserObj.Character.Jobs[3].Status);
+			Assert.Equal(0, GameManager.instance.UserObj.Money.Zeny);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+
+		// A second start of the same player on the same server.
+		static void StartAgain(string prefs)
+		{
+			GameRun.Start(prefs, true);
+			GameRun.Run("wait 11", "send GameManager/LoadAssetBundlePanel Touch", "wait 10");
+		}
+
+		static string NewPlayerWithPrefs()
+		{
+			string prefs = GameRun.NewPrefsFile();
+			GameRun.Start(prefs);
+			GameRun.Run("wait 8", "type LoginPanel/GuestNameInput Tester", "send LoginPanel GuestButton", "wait 3",
+				"send GameManager/LoadAssetBundlePanel Touch", "wait 10");
+			return prefs;
+		}
+
+		[Fact]
+		public void TheHerosGenderRaceAndJobChangeFromCharacterInfoAndAreKept()
+		{
+			string prefs = NewPlayerWithPrefs();
+			int exceptions = EngineHost.ExceptionCount;
+			OpenCharacterInfo();
+
+			GameRun.Run("click " + Info + "/characterInfoController/ButtonFemale", "wait 3",
+				"click " + Info + "/characterInfoController/jobRaceSelectButton", "wait 3",
+				"click " + Info + "/jobRaceSelectController/RaceGrid/elf", "wait 2",
+				"click " + Info + "/jobRaceSelectController/JobGrid/JobIcon(Clone)#1", "wait 2",
+				"send " + Info + " Back", "wait 3", "send " + Info + " Back", "wait 3");
+
+			Assert.Contains("POST character/change_gender/female -> ok", GameRun.Server.Log);
+			Assert.Contains("POST character/change_race_job/2/1 -> ok", GameRun.Server.Log);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+			StartAgain(prefs);
+			Character hero = GameManager.instance.UserObj.Character;
+			Assert.Equal(GlobalEnum.Gender.FEMALE, hero.Gender);
+			Assert.Equal(2, hero.CurrentRaceID);
+			Assert.Equal(1, hero.CurrentJobID);
+		}
+
+		[Fact]
+		public void AUnitsWeaponAndTheHerosEmptiedSlotAreKeptAfterASecondStart()
+		{
+			string prefs = NewPlayerWithPrefs();
+			int exceptions = EngineHost.ExceptionCount;
+			OpenCharacterInfo();
+			// The hero's sword is taken off with the list's first row.
+			GameRun.Run("click " + Info + "/characterInfoController/Weapon", "wait 3",
+				"click " + Info + "/equipmentController/Grid/RemoveBar(Clone)", "wait 3", "send " + Info + " Back", "wait 3");
+			Assert.False(GameManager.instance.UserObj.Character.WeaponStorageID.HasValue);
+
+			// Rollo (the second one) takes the sword.
+			GameRun.Run("click " + Page + "/UnitController/UnitGrid/5", "wait 3",
+				"click " + Info + "/unitInfoController/Weapon", "wait 3",
+				"click " + Info + "/equipmentController/Grid/Equipment(Clone)", "wait 3", "send " + Info + " Back", "wait 3");
+			Assert.Equal(3, GameManager.instance.UserObj.OUnit.Unit(5).WeaponStorageID);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+
+			StartAgain(prefs);
+			Assert.Equal(3, GameManager.instance.UserObj.OUnit.Unit(5).WeaponStorageID);
+			Assert.False(GameManager.instance.UserObj.Character.WeaponStorageID.HasValue);
+		}
+
+		const string Summon = "UI Root/SummonPanel(Clone)";
+		const string Reveal = "UI Root/NewUnitPanel(Clone)";
+
+		// A summon button, the reveal skipped and, for ten, the summary closed.
+		static void SummonAndSkip(string button, bool ten)
+		{
+			GameRun.Run("click " + Summon + "/" + button, "wait 5", "send " + Reveal + " HideFromSkipButton", "wait 3");
+			if (ten)
+			{
+				Assert.Equal(10, NewUnitPanel.instance.SummaryGrid.transform.childCount);
+				GameRun.Run("send " + Reveal + " Hide", "wait 2");
+			}
+			Assert.Null(NewUnitPanel.instance);
+		}
+
+		[Fact]
+		public void HonorAndRareSummonsOfOneAndTenAddTheirUnitsUntilThePriceIsShort()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+			int units = GameManager.instance.UserObj.OUnit.Units.Count;
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Summon", "wait 3");
+
+			SummonAndSkip("ButtonHonorX10", true);
+			SummonAndSkip("ButtonHonorX1", false);
+			GameRun.Run("click " + Summon + "/ButtonHonorX1", "wait 1");
+			Assert.Equal(Localization.Get("error_not_enough_honor_point"), MessageBoxPanel.instance.Message.text);
+
+			GameRun.Run("send MessageBoxPanel Close", "click " + Summon + "/ButtonRight", "wait 2");
+			SummonAndSkip("ButtonRareX1", false);
+			SummonAndSkip("ButtonRareX10", true);
+			GameRun.Run("click " + Summon + "/ButtonRareX1", "wait 1");
+			Assert.Equal(Localization.Get("error_not_enough_gem"), MessageBoxPanel.instance.Message.text);
+
+			Assert.Equal(units + 22, GameManager.instance.UserObj.OUnit.Units.Count);
+			Assert.Equal(0, GameManager.instance.UserObj.Money.Gem);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 	}
