@@ -14,14 +14,22 @@ namespace Game.Tests
 			Assert.NotNull(UnitPanel.instance);
 		}
 
+		// A new player on the unit page; the count of the exceptions logged before it (by other
+		// screens' layouts), which the page must not add to.
+		static int NewPlayerOnUnitPage()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+			OpenUnitPage();
+			return exceptions;
+		}
+
 		[Fact]
 		public void TwoUnitsSoldFromTheSellBarLeaveForTheirPrice()
 		{
-			GameRun.NewPlayerToHome("Tester");
+			int exceptions = NewPlayerOnUnitPage();
 			int zeny = GameManager.instance.UserObj.Money.Zeny;
 			int price = GameManager.instance.UserObj.OUnit.Unit(4).Price + GameManager.instance.UserObj.OUnit.Unit(6).Price;
-			int exceptions = EngineHost.ExceptionCount;
-			OpenUnitPage();
 
 			GameRun.Run("click " + Page + "/SellButton", "wait 2",
 				"click " + Page + "/UnitController/UnitGrid/4", "click " + Page + "/UnitController/UnitGrid/6",
@@ -38,10 +46,7 @@ namespace Game.Tests
 		[Fact]
 		public void AUnitPutIntoTheNextTeamIsSavedWhenThePageCloses()
 		{
-			string prefs = GameRun.NewPrefsFile();
-			GameRun.Start(prefs);
-			GameRun.Run("wait 8", "type LoginPanel/GuestNameInput Tester", "send LoginPanel GuestButton", "wait 3",
-				"send GameManager/LoadAssetBundlePanel Touch", "wait 10");
+			string prefs = NewPlayerWithPrefs();
 			int exceptions = EngineHost.ExceptionCount;
 			OpenUnitPage();
 
@@ -58,17 +63,14 @@ namespace Game.Tests
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3");
 			Assert.Contains("POST unit/update -> ok", GameRun.Server.Log);
 
-			GameRun.Start(prefs, true);
-			GameRun.Run("wait 11", "send GameManager/LoadAssetBundlePanel Touch", "wait 10");
+			StartAgain(prefs);
 			Assert.Equal(4, GameManager.instance.UserObj.OUnit.Teams["2"].TeamUnitStorageID[1]);
 		}
 
 		[Fact]
 		public void NextSkillTurnsTheInfosBottomSkillAndKeepsThePageShown()
 		{
-			GameRun.NewPlayerToHome("Tester");
-			int exceptions = EngineHost.ExceptionCount;
-			OpenUnitPage();
+			int exceptions = NewPlayerOnUnitPage();
 			GameRun.Run("click " + Page + "/UnitController/UnitGrid/1", "wait 3");
 			UnitInfoController info = UnitAndCharacterInfoPanel.instance.unitInfoController;
 			Assert.Equal(GameManager.instance.UserObj.OUnit.Unit(1).Data.LeaderSkill.Description, info.bottomSkillDescriptionLabel.text);
@@ -94,9 +96,7 @@ namespace Game.Tests
 		[Fact]
 		public void UpgradeWithTwoMaterialsShowsTheEnhanceLevelGained()
 		{
-			GameRun.NewPlayerToHome("Tester");
-			int exceptions = EngineHost.ExceptionCount;
-			OpenUnitPage();
+			int exceptions = NewPlayerOnUnitPage();
 
 			// Rollo (+2) takes a second Rollo, which adds one enhance level, and an Enhancer.
 			GameRun.Run("click " + Page + "/UpgradeButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/1", "wait 1",
@@ -115,15 +115,21 @@ namespace Game.Tests
 
 			GameRun.Run("click " + Fuse + "/Result/ResultContainer", "click " + Fuse + "/Result/ResultContainer", "wait 2");
 			Assert.Equal(UnitPanel.UnitStage.NORMAL, UnitPanel.instance.currentState);
+
+			// The hero's job gains no enhance level from its two Enhancers.
+			GameRun.Run("click " + Page + "/UpgradeButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/CharacterIcon(Clone)", "wait 1",
+				"click " + Page + "/UnitController/UnitGrid/6", "click " + Page + "/UnitController/UnitGrid/7",
+				"click " + Page + "/UnitUpgrade/ButtonUpgrade", "wait 2");
+			BeginAndClose();
+			Assert.Contains("POST character/upgrade -> ok", GameRun.Server.Log);
+			Assert.Equal(string.Empty, footer.Enhance.text);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
 		[Fact]
 		public void ARolloAtItsMaxLevelEvolvesIntoRolloKing()
 		{
-			GameRun.NewPlayerToHome("Tester");
-			int exceptions = EngineHost.ExceptionCount;
-			OpenUnitPage();
+			int exceptions = NewPlayerOnUnitPage();
 
 			GameRun.Run("click " + Page + "/EvolveButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/5", "wait 3");
 			Assert.True(UnitPanel.instance.UnitEvolve.ButtonEvo.isEnabled);
@@ -140,9 +146,7 @@ namespace Game.Tests
 		[Fact]
 		public void ASkillLevelsUpForItsItemMaterial()
 		{
-			GameRun.NewPlayerToHome("Tester");
-			int exceptions = EngineHost.ExceptionCount;
-			OpenUnitPage();
+			int exceptions = NewPlayerOnUnitPage();
 
 			GameRun.Run("click " + Page + "/LevelUpSkillButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/1", "wait 3",
 				"click " + Page + "/UnitUpSkill/UpSkillButton", "wait 2");
@@ -157,7 +161,6 @@ namespace Game.Tests
 
 		static void OpenCharacterInfo()
 		{
-			OpenUnitPage();
 			GameRun.Run("click " + Page + "/UnitController/UnitGrid/CharacterIcon(Clone)", "wait 3");
 			Assert.Equal(1f, UnitAndCharacterInfoPanel.instance.Container.alpha);
 		}
@@ -165,8 +168,7 @@ namespace Game.Tests
 		[Fact]
 		public void ALockedJobIsUnlockedFromTheJobListForItsMaterialAndZeny()
 		{
-			GameRun.NewPlayerToHome("Tester");
-			int exceptions = EngineHost.ExceptionCount;
+			int exceptions = NewPlayerOnUnitPage();
 			OpenCharacterInfo();
 
 			GameRun.Run("click " + Info + "/characterInfoController/jobRaceSelectButton", "wait 3",
@@ -202,6 +204,7 @@ namespace Game.Tests
 		{
 			string prefs = NewPlayerWithPrefs();
 			int exceptions = EngineHost.ExceptionCount;
+			OpenUnitPage();
 			OpenCharacterInfo();
 
 			GameRun.Run("click " + Info + "/characterInfoController/ButtonFemale", "wait 3",
@@ -225,6 +228,7 @@ namespace Game.Tests
 		{
 			string prefs = NewPlayerWithPrefs();
 			int exceptions = EngineHost.ExceptionCount;
+			OpenUnitPage();
 			OpenCharacterInfo();
 			// The hero's sword is taken off with the list's first row.
 			GameRun.Run("click " + Info + "/characterInfoController/Weapon", "wait 3",
