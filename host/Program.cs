@@ -169,7 +169,9 @@ namespace Host
 			foreach (MonoBehaviour script in go.GetComponents<MonoBehaviour>()) {
 				for (Type type = script.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType) {
 					object[] values = null;
+					// The overload that takes as many arguments as there are words first.
 					MethodInfo m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+						.OrderBy(c => c.GetParameters().Length == words.Length ? 0 : 1).ThenByDescending(c => c.GetParameters().Length)
 						.FirstOrDefault(c => c.Name == method && !c.IsGenericMethodDefinition && (values = Arguments(c.GetParameters(), words)) != null);
 					if (m == null) continue;
 					EngineHost.Call(script, m, values);
