@@ -134,7 +134,10 @@ public class RequestHelper : MonoBehaviour
         }
 
         JSONNode data = result["data"];
-        KeepSession(data);
+        if (call.url.StartsWith(ConfigUrl.register) || call.url == ConfigUrl.auth)
+        {
+            KeepSession(data);
+        }
 
         if (call.useCache)
         {

@@ -3,6 +3,7 @@
 // dungeon/win gives what the kills dropped and records the dungeon as completed, dungeon/lose and
 // dungeon/revive answer the client's loss and revival.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
@@ -15,6 +16,15 @@ namespace GameServer
         private static readonly ConditionalWeakTable<Player, JsonObject> Entered = new ConditionalWeakTable<Player, JsonObject>();
 
         private static int nextEnterID = 1;
+
+        /// <summary>The partner of each battle entered ("USER_ID/ENTER_ID" -> friend_id), whom dungeon/add_guest asks to be a friend.</summary>
+        private static readonly ConcurrentDictionary<string, string> Partners = new ConcurrentDictionary<string, string>();
+
+        public static string Partner(Player player, string enterID)
+        {
+            string id;
+            return Partners.TryGetValue(player.UserID + "/" + enterID, out id) ? id : null;
+        }
 
         private static int Int(JsonNode node)
         {
@@ -213,6 +223,7 @@ namespace GameServer
             int luaVersion = Lua.Version(script);
             bool sendScript = call.Arg(0) != luaVersion.ToString();
             string enterID = (nextEnterID++).ToString();
+            Partners[call.Player.UserID + "/" + enterID] = posted["friend_id"]?.ToString() ?? string.Empty;
 
             var answer = new JsonObject
             {

@@ -19,11 +19,16 @@ namespace GameServer
 
         private static JsonObject FriendState(Call call)
         {
-            JsonObject friend = call.Player.State["friend"] as JsonObject;
+            return FriendState(call.Player);
+        }
+
+        private static JsonObject FriendState(Player player)
+        {
+            JsonObject friend = player.State["friend"] as JsonObject;
             if (friend == null)
             {
                 friend = new JsonObject();
-                call.Player.State["friend"] = friend;
+                player.State["friend"] = friend;
             }
             foreach (string key in new[] { "a_friend", "a_request", "a_invite", "a_gift" })
             {
@@ -40,6 +45,13 @@ namespace GameServer
         private static JsonObject FindByID(JsonArray list, string id)
         {
             return list.FirstOrDefault(entry => entry?["id"]?.ToString() == id) as JsonObject;
+        }
+
+        /// <summary>The entry of that id leaves the list, where it is there.</summary>
+        private static void RemoveByID(JsonArray list, string id)
+        {
+            JsonObject entry = FindByID(list, id);
+            if (entry != null) list.Remove(entry);
         }
 
         private static void FriendUpdated(Call call, params string[] keys)
@@ -133,24 +145,29 @@ namespace GameServer
             };
         }
 
-        /// <summary>friend/remove, data {json: [ID, ...]}: the friends, or the received requests, of those ids leave the lists.</summary>
+        /// <summary>
+        /// friend/remove, data {json: [ID, ...]}: the friends, or the received requests, of those
+        /// ids leave the lists; a player of this server loses the friend, or the sent request, too.
+        /// </summary>
         private static JsonNode FriendRemove(Call call)
         {
             JsonArray ids = PostedJson(call) as JsonArray ?? new JsonArray();
             foreach (JsonNode id in ids)
             {
-                foreach (string key in new[] { "a_friend", "a_request" })
+                RemoveByID(FriendList(call, "a_friend"), id?.ToString());
+                RemoveByID(FriendList(call, "a_request"), id?.ToString());
+                Player other = call.Server.Players.Get(id?.ToString());
+                if (other != null)
                 {
-                    JsonArray list = FriendList(call, key);
-                    JsonObject entry = FindByID(list, id?.ToString());
-                    if (entry != null) list.Remove(entry);
+                    RemoveByID(FriendState(other)["a_friend"].AsArray(), call.Player.UserID);
+                    RemoveByID(FriendState(other)["a_invite"].AsArray(), call.Player.UserID);
                 }
             }
             FriendUpdated(call, "a_friend", "a_request");
             return new JsonObject();
         }
 
-        /// <summary>friend/accept/ID: the received request becomes a friend, while a friend slot is free.</summary>
+        /// <summary>friend/accept/ID: the received request becomes a friend, while a friend slot is free; a player of this server who asked gets the accepter as a friend.</summary>
         private static JsonNode FriendAccept(Call call)
         {
             JsonArray requests = FriendList(call, "a_request");
@@ -165,23 +182,34 @@ namespace GameServer
                 throw new ServerError(400, "Your friend list is full.");
             }
             requests.Remove(request);
-            friends.Add(new JsonObject
+            Player other = call.Server.Players.Get(call.Arg(0));
+            friends.Add(FriendEntry(request, other?.State["wish_list"]));
+            if (other != null)
             {
-                ["id"] = Int(request["id"]),
-                ["nick"] = request["nick"]?.ToString() ?? string.Empty,
-                ["country"] = request["country"]?.ToString() ?? string.Empty,
-                ["level"] = Int(request["level"]),
+                RemoveByID(FriendState(other)["a_invite"].AsArray(), call.Player.UserID);
+                FriendState(other)["a_friend"].AsArray().Add(FriendEntry(Person(call, call.Player.UserID), call.Player.State["wish_list"]));
+            }
+            FriendUpdated(call, "a_friend", "a_request");
+            return new JsonObject();
+        }
+
+        private static JsonObject FriendEntry(JsonObject person, JsonNode wishList)
+        {
+            return new JsonObject
+            {
+                ["id"] = Int(person["id"]),
+                ["nick"] = person["nick"]?.ToString() ?? string.Empty,
+                ["country"] = person["country"]?.ToString() ?? string.Empty,
+                ["level"] = Int(person["level"]),
                 ["last_access"] = Now,
                 ["relation"] = 0,
                 ["favorite"] = false,
                 ["can_fight"] = true,
                 ["can_help"] = true,
                 ["can_gift"] = true,
-                ["wish_list"] = new JsonArray(),
-                ["avatar"] = request["avatar"]?.DeepClone() ?? new JsonObject(),
-            });
-            FriendUpdated(call, "a_friend", "a_request");
-            return new JsonObject();
+                ["wish_list"] = wishList?.DeepClone() ?? new JsonArray(),
+                ["avatar"] = person["avatar"]?.DeepClone() ?? new JsonObject(),
+            };
         }
 
         /// <summary>friend/cancel_invite/ID: the sent request is withdrawn.</summary>
@@ -208,7 +236,11 @@ namespace GameServer
         /// <summary>friend/invite/ID: a friend request to the player of that id, kept in a_invite (and in the other's a_request when it is a player of this server).</summary>
         private static JsonNode FriendInvite(Call call)
         {
-            string id = call.Arg(0);
+            return Invite(call, call.Arg(0));
+        }
+
+        private static JsonNode Invite(Call call, string id)
+        {
             JsonObject person = PersonOrError(call, id);
             if (id == call.Player.UserID || FindByID(FriendList(call, "a_friend"), id) != null || FindByID(FriendList(call, "a_invite"), id) != null)
             {
@@ -223,6 +255,17 @@ namespace GameServer
             }
             FriendUpdated(call, "a_invite");
             return new JsonObject();
+        }
+
+        /// <summary>dungeon/add_guest/ENTER_ID/MODE: the guest partner of that battle is asked to be a friend, as friend/invite asks.</summary>
+        private static JsonNode DungeonAddGuest(Call call)
+        {
+            string guest = BattleRoutes.Partner(call.Player, call.Arg(0));
+            if (string.IsNullOrEmpty(guest))
+            {
+                throw new ServerError(400, "No guest in battle " + call.Arg(0) + ".");
+            }
+            return Invite(call, guest);
         }
 
         private static JsonObject RequestEntry(JsonObject person, long time)
@@ -247,6 +290,7 @@ namespace GameServer
                 throw new ServerError(400, "Not a friend: " + call.Arg(0));
             }
             friend["favorite"] = friend["favorite"]?.GetValue<bool>() != true;
+            FriendUpdated(call, "a_friend");
             return new JsonObject();
         }
 

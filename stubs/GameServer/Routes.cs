@@ -79,6 +79,7 @@ namespace GameServer
             routes["friend/gift_send"] = FriendGiftSend;
             routes["friend/gift_accept"] = FriendGiftAccept;
             routes["friend/set_wish_list"] = FriendSetWishList;
+            routes["dungeon/add_guest"] = DungeonAddGuest;
             routes["user/gift_get"] = GiftGet;
             routes["user/set_info"] = SetInfo;
             routes["user/bug_report"] = BugReport;
