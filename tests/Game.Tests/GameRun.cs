@@ -42,9 +42,9 @@ namespace Game.Tests
 		}
 
 		// A new player: the logos, the guest login with a name, the touch that loads the data.
-		public static void NewPlayerToHome(string name)
+		public static void NewPlayerToHome(string name, bool sameServer = false)
 		{
-			Start(NewPrefsFile());
+			Start(NewPrefsFile(), sameServer);
 			Run("wait 8", "type LoginPanel/GuestNameInput " + name, "send LoginPanel GuestButton", "wait 3",
 				"send GameManager/LoadAssetBundlePanel Touch", "wait 10");
 		}

@@ -1,0 +1,180 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The friend screen's pages from the home screen: requests, the friend list and a friend's
+	// profile, search and add, free gifts between two players on one server with the wish list,
+	// and the guest partner of a battle asked to be a friend.
+	public class FriendGiftTests
+	{
+		const string Pages = "FriendPanel/Container/";
+
+		static OFriend Friends { get { return GameManager.instance.UserObj.OFriend; } }
+
+		static void OpenPage(string page)
+		{
+			GameRun.Run("send FriendPanel ShowChildByName " + page + " forword", "wait 2");
+		}
+
+		static void ShowMessageAndClose(string key, params object[] values)
+		{
+			Assert.True(MessageBoxPanel.instance.Container.activeInHierarchy);
+			Assert.Equal(Localization.Get(key, values), MessageBoxPanel.instance.Message.text);
+			GameRun.Run("send MessageBoxPanel Close");
+		}
+
+		static void SearchByID(string id)
+		{
+			GameRun.Run("type " + Pages + "AddFriendContainer/SearchInput " + id, "send " + Pages + "AddFriendContainer SearchByID", "wait 1");
+		}
+
+		// The player of these PlayerPrefs logs in again on the same server and loads the data.
+		static void ReturnToHome(string prefs)
+		{
+			GameRun.Start(prefs, true);
+			GameRun.Run("wait 11", "send GameManager/LoadAssetBundlePanel Touch", "wait 10");
+		}
+
+		[Fact]
+		public void AcceptedRequestJoinsTheListAndAFriendsProfileShowsTheTeam()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+
+			GameRun.Run("send FriendPanel Show", "wait 2");
+			Assert.False(GameObject.Find(Pages + "FriendListContainer"));
+			OpenPage("FriendRequestContainer");
+			GameRun.Run("send " + Pages + "FriendRequestContainer/Grid/FriendRequestRow(Clone) Accept", "wait 2");
+			OpenPage("FriendListContainer");
+
+			Assert.Empty(Friends.Requests);
+			Assert.Equal("2/20", FriendPanel.instance.friendList.CapacityLabel.text);
+			Assert.Contains("PlayerNameLabel \"Ombrelix\"", Host.Program.Tree(FriendPanel.instance.friendList.Grid.gameObject));
+
+			GameRun.Run("click " + Pages + "FriendListContainer/Grid/FriendListRow(Clone)#2", "wait 3");
+			Assert.Equal("Lv.12 Ombrelix", UserInfoPanel.instance.NameLabel.text);
+			Assert.Equal(new[] { true, true, false, false, false }, UserInfoPanel.instance.UnitSprites.Select(s => s.gameObject.activeSelf));
+
+			GameRun.Run("send UI Root/UserInfoPanel(Clone) Favorite", "wait 2");
+			Assert.True(Friends.GetFriend("100902").Favorite);
+			Assert.False(UserInfoPanel.instance.ButtonRemove.isEnabled);
+
+			GameRun.Run("send UI Root/UserInfoPanel(Clone) Favorite", "wait 2", "send UI Root/UserInfoPanel(Clone) Remove", "wait 2");
+			Assert.False(Friends.Friends.ContainsKey("100902"));
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+
+		[Fact]
+		public void SearchRefusesItsOwnIDAFriendAndAnUnknownIDThenInvitesOnTheSameLogin()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			string userID = GameManager.instance.UserID;
+			GameRun.Run("send FriendPanel Show", "wait 2");
+			OpenPage("AddFriendContainer");
+
+			SearchByID(Utils.Base10ToBase36(userID));
+			ShowMessageAndClose("error_cannot_add_yourself");
+			SearchByID(Utils.Base10ToBase36(100900));
+			ShowMessageAndClose("error_already_friend");
+			SearchByID(Utils.Base10ToBase36(999999));
+			ShowMessageAndClose("error_cannot_find_account_data");
+
+			SearchByID(Utils.Base10ToBase36(100901));
+			GameRun.Run("send " + Pages + "AddFriendContainer/friendInviteRow AddFriend", "wait 1");
+			Assert.Equal(userID, PlayerPrefs.GetString("UserID"));
+			Assert.True(Friends.hasInvited(100901));
+			SearchByID(Utils.Base10ToBase36(100901));
+			ShowMessageAndClose("error_already_invite");
+
+			OpenPage("FriendRequestContainer");
+			GameRun.Run("send " + Pages + "FriendRequestContainer/Grid/FriendRequestRow(Clone)#2 Remove", "wait 1");
+			Assert.False(Friends.hasInvited(100901));
+		}
+
+		[Fact]
+		public void FreeGiftsGoBetweenTwoPlayersAndAWishedGiftComesDouble()
+		{
+			GameRun.NewPlayerToHome("Alice");
+			string alicePrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
+			string alice = GameManager.instance.UserID;
+			try
+			{
+				Environment.SetEnvironmentVariable("DEVICE_UNIQUE_IDENTIFIER", "second-device");
+				GameRun.NewPlayerToHome("Bob", true);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("DEVICE_UNIQUE_IDENTIFIER", null);
+			}
+			string bobPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
+			string bob = GameManager.instance.UserID;
+
+			// Bob wishes for the zeny (already there), the potion and the ore, not a fourth, and
+			// asks Alice to be a friend.
+			GameRun.Run("send FriendPanel Show", "wait 2");
+			OpenPage("RecieveGiftContainer");
+			GameRun.Run("send " + Pages + "RecieveGiftContainer WishlistSet", "wait 2");
+			foreach (int row in new[] { 2, 3, 4 })
+				GameRun.Run("send " + Pages + "WishlistSetContainer/Grid/WishlistRow(Clone)#" + row + " Select");
+			ShowMessageAndClose("error_cannot_select_more_than_var", "3");
+			GameRun.Run("send " + Pages + "WishlistSetContainer Done", "wait 2");
+			Assert.Equal(new[] { 1, 2, 3 }, GameManager.instance.UserObj.WishList);
+			OpenPage("AddFriendContainer");
+			SearchByID(Utils.Base10ToBase36(alice));
+			GameRun.Run("send " + Pages + "AddFriendContainer/friendInviteRow AddFriend", "wait 1");
+
+			// Alice accepts and sends a potion to each of her two friends, once each.
+			ReturnToHome(alicePrefs);
+			GameRun.Run("send FriendPanel Show", "wait 2");
+			OpenPage("FriendRequestContainer");
+			GameRun.Run("send " + Pages + "FriendRequestContainer/Grid/FriendRequestRow(Clone)#2 Accept", "wait 2");
+			OpenPage("SendGiftSelectItemContainer");
+			GameRun.Run("send " + Pages + "SendGiftSelectItemContainer/Grid/FreeGiftRow(Clone)#2 Select", "wait 2");
+			foreach (int row in new[] { 1, 2, 2 })
+				GameRun.Run("send " + Pages + "SendGiftSelectFriendContainer/FriendGrid/FriendFreeGiftSelectRow(Clone)#" + row + " Send");
+			Assert.Equal(2, FriendPanel.instance.GiftSent.Count);
+			int requests = GameRun.Server.Log.Count;
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3");
+			Assert.Single(GameRun.Server.Log.Skip(requests), l => l.Contains("friend/gift_send -> ok"));
+			Assert.False(Friends.GetFriend(bob).CanGift);
+
+			// Bob has Alice as a friend and receives the zeny and then all: both on his wish list.
+			ReturnToHome(bobPrefs);
+			Assert.True(Friends.Friends.ContainsKey(alice));
+			Assert.Equal(2, Friends.Gifts.Count);
+			int zeny = GameManager.instance.UserObj.Money.Zeny;
+			int potions = GameManager.instance.UserObj.OItem.CountByID(1);
+			GameRun.Run("send FriendPanel Show", "wait 2");
+			OpenPage("RecieveGiftContainer");
+			GameRun.Run("send " + Pages + "RecieveGiftContainer/Grid/g1 Recieve", "send " + Pages + "RecieveGiftContainer RecieveAll");
+			Assert.Empty(Friends.Gifts);
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3");
+			Assert.Equal(zeny + 200, GameManager.instance.UserObj.Money.Zeny);
+			Assert.Equal(potions + 2, GameManager.instance.UserObj.OItem.CountByID(1));
+		}
+
+		[Fact]
+		public void GuestPartnerOfAWonBattleIsAskedToBeAFriend()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			// The partner chosen as the preparation's guest bar chooses it (GuestBar.Click).
+			Friend.Guest guest = Friends.Randoms[0];
+			GameManager.instance.PartnerIsGuest = true;
+			GameManager.instance.PartnerGuest = guest;
+			GameManager.instance.PartnerID = guest.ID;
+			GameRun.Run("send GameManager LoadBattle", "wait 5");
+			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
+				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+			string enterID = BattleManager.instance.DungeonEnterID;
+
+			GameRun.Run("send ResultPanel/GuestAdd ButtonYes", "wait 5");
+
+			Assert.Contains("POST dungeon/add_guest/" + enterID + "/quest -> ok", GameRun.Server.Log);
+			Assert.Equal("Main", Application.loadedLevelName);
+			Assert.True(Friends.hasInvited(guest.ID));
+		}
+	}
+}
