@@ -1,7 +1,8 @@
-// Stand-in for the game's server, not the real one: the friend screens' calls. Other players are
-// the ones of data/people.json and the players registered on this server; the player's lists
-// (state friend: a_friend, a_request, a_invite, a_gift) change as the calls say and are sent back
-// in a_update "friend", which refreshes the friend screens.
+// Stand-in for the game's server, not the real one: the friend screens' calls and the guest of a
+// battle asked to be a friend. Other players are the ones of data/people.json and the players
+// registered on this server; the player's lists (state friend: a_friend, a_request, a_invite,
+// a_gift) change as the calls say, on both sides where the other is a player of this server, and
+// are sent back in a_update "friend", which refreshes the friend screens.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -195,21 +196,15 @@ namespace GameServer
 
         private static JsonObject FriendEntry(JsonObject person, JsonNode wishList)
         {
-            return new JsonObject
-            {
-                ["id"] = Int(person["id"]),
-                ["nick"] = person["nick"]?.ToString() ?? string.Empty,
-                ["country"] = person["country"]?.ToString() ?? string.Empty,
-                ["level"] = Int(person["level"]),
-                ["last_access"] = Now,
-                ["relation"] = 0,
-                ["favorite"] = false,
-                ["can_fight"] = true,
-                ["can_help"] = true,
-                ["can_gift"] = true,
-                ["wish_list"] = wishList?.DeepClone() ?? new JsonArray(),
-                ["avatar"] = person["avatar"]?.DeepClone() ?? new JsonObject(),
-            };
+            JsonObject entry = Entry(person);
+            entry["last_access"] = Now;
+            entry["relation"] = 0;
+            entry["favorite"] = false;
+            entry["can_fight"] = true;
+            entry["can_help"] = true;
+            entry["can_gift"] = true;
+            entry["wish_list"] = wishList?.DeepClone() ?? new JsonArray();
+            return entry;
         }
 
         /// <summary>friend/cancel_invite/ID: the sent request is withdrawn.</summary>
@@ -270,13 +265,20 @@ namespace GameServer
 
         private static JsonObject RequestEntry(JsonObject person, long time)
         {
+            JsonObject entry = Entry(person);
+            entry["invite"] = ServerTimeText(time);
+            return entry;
+        }
+
+        /// <summary>Another player in a list of the friend state: id, nick, country, level and avatar.</summary>
+        private static JsonObject Entry(JsonObject person)
+        {
             return new JsonObject
             {
                 ["id"] = Int(person["id"]),
                 ["nick"] = person["nick"]?.ToString() ?? string.Empty,
                 ["country"] = person["country"]?.ToString() ?? string.Empty,
                 ["level"] = Int(person["level"]),
-                ["invite"] = ServerTimeText(time),
                 ["avatar"] = person["avatar"]?.DeepClone() ?? new JsonObject(),
             };
         }
