@@ -57,6 +57,7 @@ namespace Game.Tests
 			GameRun.Run("click " + Pages + "FriendListContainer/Grid/FriendListRow(Clone)#2", "wait 3");
 			Assert.Equal("Lv.12 Ombrelix", UserInfoPanel.instance.NameLabel.text);
 			Assert.Equal(new[] { true, true, false, false, false }, UserInfoPanel.instance.UnitSprites.Select(s => s.gameObject.activeSelf));
+			Assert.False(LoadingPanel.instance.SmallContainer.activeSelf);
 
 			GameRun.Run("send UI Root/UserInfoPanel(Clone) Favorite", "wait 2");
 			Assert.True(Friends.GetFriend("100902").Favorite);
