@@ -24,7 +24,7 @@ namespace Host
 			// The scene with GameStart: the kept services, then the logos' fade into "Splash Screen".
 			[First] = new[] {
 				new Root("ConfigGame", null, "ConfigGame") { Setup = go => Set(go, "ConfigGame", "AppVersion", "1.0.0") },
-				new Root("GameManager", null, "GameManager", "InAppPurchaseManager", "WTFNotification"),
+				new Root("GameManager", null, "GameManager", "InAppPurchaseManager", "WTFNotification", "SelneTixSDK", "InAppBrowserBridge"),
 				new Root("SoundManager", null, "SoundManager"),
 				new Root("MessengerHelper", null, "MessengerHelper"),
 				new Root("SceneController", null, "SceneController"),

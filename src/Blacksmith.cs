@@ -346,7 +346,7 @@ public class Blacksmith : MonoBehaviour {
 	public void RenderEnhanceList() {
 		Dictionary<int,int> EquipedItem = GameManager.instance.UserObj.OUnit.EquipedItem;
 		List<Item> Weapons = GameManager.instance.UserObj.OItem.ListByType(GlobalEnum.ItemType.WEAPON);
-		Utils.Merge<Item>(Weapons, GameManager.instance.UserObj.OItem.ListByType(GlobalEnum.ItemType.ARMOR));
+		Weapons = Utils.Merge<Item>(Weapons, GameManager.instance.UserObj.OItem.ListByType(GlobalEnum.ItemType.ARMOR));
 
 		HideEnhanceResult();
 		Utils.Show(ListContainer);

@@ -41,7 +41,11 @@ public class InAppPurchaseManager : MonoBehaviour
         {
             PendingReference = data["ref"].AsString;
             PendingProductID = productID;
-            if (type == "gcoin")
+            if (type == "gcoin" && !SelneTixSDK.isLoggedIn())
+            {
+                PurchaseCancelled();
+            }
+            else if (type == "gcoin")
             {
                 SelneTixSDK.Purchase(productID);
             }

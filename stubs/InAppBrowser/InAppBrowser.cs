@@ -1,6 +1,8 @@
 // Stand-in for the InAppBrowser plug-in's static API: a native browser window opened over the game.
-// Here it keeps whether it is open and at which address, and logs each call; no page is fetched,
-// so no page ever finishes loading or calls back through InAppBrowserBridge.
+// Here it keeps whether it is open and at which address, and logs each call; no page is fetched.
+// A page opened finishes loading on the next frame, reported through InAppBrowserBridge: the
+// wallet's payment page (an address with a product_id) ends as a payment the player cancelled,
+// in the mgame:// form that the SDK reads; no page ever reports a login or a paid payment.
 using UnityEngine;
 
 public static class InAppBrowser
@@ -13,12 +15,23 @@ public static class InAppBrowser
 
 	private static bool isOpen;
 	private static string openURL;
+	private static string loadedURL;
 
 	public static void OpenURL(string URL, DisplayOptions displayOptions)
 	{
 		isOpen = true;
 		openURL = URL;
+		int product = URL.IndexOf("product_id=");
+		loadedURL = product < 0 ? URL : "mgame://payment||cancelled||" + URL.Substring(product + 11).Split('&')[0];
 		Debug.Log("InAppBrowser.OpenURL: " + URL + " (" + (displayOptions.displayURLAsPageTitle ? URL : displayOptions.pageTitle) + ")");
+	}
+
+	/// The address of the page that has finished loading since the last call, or null.
+	internal static string TakeLoadedURL()
+	{
+		string url = isOpen ? loadedURL : null;
+		loadedURL = null;
+		return url;
 	}
 
 	public static void CloseBrowser()

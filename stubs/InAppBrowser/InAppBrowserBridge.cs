@@ -1,6 +1,6 @@
 // Stand-in for the InAppBrowser plug-in's InAppBrowserBridge: the scene object through which the
-// native browser reports back (JS messages, finished page loads). The stand-in browser loads no
-// pages, so these events are only listened to.
+// native browser reports back (JS messages, finished page loads). Each frame it reports the page
+// that the stand-in browser has finished loading, if any; no JS message is ever sent.
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -14,4 +14,10 @@ public class InAppBrowserBridge : MonoBehaviour
 
 	public BrowserJSCallback onJSCallback = new BrowserJSCallback();
 	public BrowserFinishedLoadingCallback onBrowserFinishedLoading = new BrowserFinishedLoadingCallback();
+
+	void Update()
+	{
+		string url = InAppBrowser.TakeLoadedURL();
+		if (url != null) onBrowserFinishedLoading.Invoke(url);
+	}
 }

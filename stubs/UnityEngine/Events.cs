@@ -18,6 +18,7 @@ namespace UnityEngine.Events
 	{
 		[NonSerialized] readonly List<UnityAction<T0>> mCalls = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { mCalls.Add(call); }
+		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in mCalls.ToArray()) a(arg0); }
 	}
 
 	[Serializable]

@@ -24,7 +24,7 @@ namespace Game.Tests
 		{
 			ServerData.Load();
 
-			Assert.Equal(300, Currency.STARDUST.Count());
+			Assert.Equal(1250, Currency.STARDUST.Count());
 			Assert.Equal(5000, Currency.ZENY.Count());
 		}
 

@@ -1,0 +1,61 @@
+// The prefab layouts of the town: the town map with its buildings' pages and the buttons that open
+// them, the town hall's upgrade rows, and the labels of the home page's fuse footers.
+using UnityEngine;
+
+namespace Host
+{
+	public static partial class Prefabs
+	{
+		// The buildings' pages, inactive until their Show; the town map's button of each, named as
+		// its page, calls that Show.
+		[Prefab("Main/TownPanel")]
+		static void TownPanel(GameObject go)
+		{
+			global::TownPanel town = go.GetComponent<global::TownPanel>();
+			MonoBehaviour[] pages = {
+				town.home, Page<global::TownHall>(go), Page<global::Alchemist>(go), Page<global::Blacksmith>(go),
+				Page<global::SecretShopController>(go), Page<global::PearlShopContainer>(go),
+			};
+			foreach (MonoBehaviour page in pages) {
+				page.gameObject.SetActive(false);
+				Button(town.TownContainer.transform, page.name, page, "Show");
+			}
+			UpgradeRows((global::TownHall)pages[1]);
+			FuseFooterLabels(town.home.fuseController);
+		}
+
+		static T Page<T>(GameObject town) where T : MonoBehaviour
+		{
+			return Scenes.Child(town.transform, typeof(T).Name).gameObject.AddComponent<T>();
+		}
+
+		// A button that calls the method of the script, with the given arguments.
+		static void Button(Transform parent, string name, MonoBehaviour target, string method, params Object[] args)
+		{
+			EventDelegate call = new EventDelegate(target, method);
+			for (int i = 0; i < args.Length; i++) call.parameters[i] = new EventDelegate.Parameter(args[i]);
+			Scenes.Child(parent, name).gameObject.AddComponent<UIButton>().onClick.Add(call);
+		}
+
+		// The town hall's rows, one a place, each named as TownHall reads it; its upgrade button
+		// upgrades that place.
+		static void UpgradeRows(global::TownHall hall)
+		{
+			foreach (string place in new[] { "town_hall", "alchemist", "black_smith", "farm", "forest", "river", "mine" }) {
+				Transform row = Scenes.Child(hall.UpgradeGrid.transform, place);
+				Button(Scenes.Child(row, "StatusContainer"), "Button", hall, "Upgrade", row.gameObject);
+			}
+		}
+
+		// The fuse footers' labels, which OnEnable clears, lie deeper than blank children reach.
+		static void FuseFooterLabels(FuseController fuse)
+		{
+			foreach (MonoBehaviour footer in new MonoBehaviour[] { fuse.FooterEvolve, fuse.FooterLevelUpSkill, fuse.FooterUnlock, fuse.FooterFragment }) {
+				foreach (System.Reflection.FieldInfo field in footer.GetType().GetFields()) {
+					if (field.FieldType == typeof(UILabel) && field.GetValue(footer) == null)
+						field.SetValue(footer, Scenes.Child(footer.transform, field.Name).gameObject.AddComponent<UILabel>());
+				}
+			}
+		}
+	}
+}
