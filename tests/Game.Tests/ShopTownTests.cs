@@ -165,20 +165,20 @@ namespace Game.Tests
 		{
 			GameRun.NewPlayerToHome("Tester");
 			int gems = GameManager.instance.UserObj.Money.Gem;
-			int stardust = GameManager.instance.UserObj.Money.Karma;
+			int zeny = GameManager.instance.UserObj.Money.Zeny;
+			int potions = GameManager.instance.UserObj.OItem.CountByID(1);
 			string shop = Town + "/SecretShopController";
 			int exceptions = EngineHost.ExceptionCount;
 
 			EnterBuilding("SecretShopController");
 			GameRun.Run("send " + shop + " ShowShop", "wait 2", "send " + shop + " RefreshListConfirm", "wait 1");
 			Assert.Equal(Localization.Get("are_you_sure_spend_gem", 3), Message());
-			GameRun.Run("send MessageBoxPanel CallbackRun", "wait 2", "send " + shop + "/Grid/4 Buy", "wait 2");
+			GameRun.Run("send MessageBoxPanel CallbackRun", "wait 2", "send " + shop + "/Grid/1 Buy", "wait 2");
 
 			Assert.Equal(gems - 3, GameManager.instance.UserObj.Money.Gem);
-			Assert.Equal(stardust - 60, GameManager.instance.UserObj.Money.Karma);
-			Assert.Equal(2, GameManager.instance.UserObj.OItem.CountByID(4));
-			Assert.Equal(Localization.Get("quota") + ": 0", GameObject.Find(shop + "/Grid/4/QuotaLabel").GetComponent<UILabel>().text);
-			Assert.Null(GameObject.Find(shop + "/Grid/4/ButtonBuy"));
+			Assert.Equal(zeny - 100, GameManager.instance.UserObj.Money.Zeny);
+			Assert.Equal(potions + 1, GameManager.instance.UserObj.OItem.CountByID(1));
+			Assert.Equal(Localization.Get("quota") + ": 2", GameObject.Find(shop + "/Grid/1/QuotaLabel").GetComponent<UILabel>().text);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 	}
