@@ -9,28 +9,28 @@ namespace Host
 		// The buildings' pages, inactive until their Show; the town map's button of each, named as
 		// its page, calls that Show.
 		[Prefab("Main/TownPanel")]
-		static void TownPanel(GameObject go)
+		static void TownMap(GameObject go)
 		{
 			global::TownPanel town = go.GetComponent<global::TownPanel>();
 			MonoBehaviour[] pages = {
-				town.home, Page<global::TownHall>(go), Page<global::Alchemist>(go), Page<global::Blacksmith>(go),
-				Page<global::SecretShopController>(go), Page<global::PearlShopContainer>(go),
+				town.home, TownBuilding<global::TownHall>(go), TownBuilding<global::Alchemist>(go), TownBuilding<global::Blacksmith>(go),
+				TownBuilding<global::SecretShopController>(go), TownBuilding<global::PearlShopContainer>(go),
 			};
 			foreach (MonoBehaviour page in pages) {
 				page.gameObject.SetActive(false);
-				Button(town.TownContainer.transform, page.name, page, "Show");
+				Wire(town.TownContainer.transform, page.name, page, "Show");
 			}
 			UpgradeRows((global::TownHall)pages[1]);
 			FuseFooterLabels(town.home.fuseController);
 		}
 
-		static T Page<T>(GameObject town) where T : MonoBehaviour
+		static T TownBuilding<T>(GameObject town) where T : MonoBehaviour
 		{
 			return Scenes.Child(town.transform, typeof(T).Name).gameObject.AddComponent<T>();
 		}
 
 		// A button that calls the method of the script, with the given arguments.
-		static void Button(Transform parent, string name, MonoBehaviour target, string method, params Object[] args)
+		static void Wire(Transform parent, string name, MonoBehaviour target, string method, params Object[] args)
 		{
 			EventDelegate call = new EventDelegate(target, method);
 			for (int i = 0; i < args.Length; i++) call.parameters[i] = new EventDelegate.Parameter(args[i]);
@@ -43,7 +43,7 @@ namespace Host
 		{
 			foreach (string place in new[] { "town_hall", "alchemist", "black_smith", "farm", "forest", "river", "mine" }) {
 				Transform row = Scenes.Child(hall.UpgradeGrid.transform, place);
-				Button(Scenes.Child(row, "StatusContainer"), "Button", hall, "Upgrade", row.gameObject);
+				Wire(Scenes.Child(row, "StatusContainer"), "Button", hall, "Upgrade", row.gameObject);
 			}
 		}
 
