@@ -86,25 +86,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void OtherShopAndPearlShopTakeTheirPrice()
-		{
-			GameRun.NewPlayerToHome("Tester");
-			int gems = GameManager.instance.UserObj.Money.Gem;
-			int pearls = GameManager.instance.UserObj.Money.Pearl;
-			int potions = GameManager.instance.UserObj.OItem.CountByID(1);
-
-			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Shop", "wait 3", "send ShopPanel OtherShopButton", "wait 2",
-				"send ShopPanel/OtherShopGrid/2 Buy", "wait 1", "send MessageBoxPanel CallbackRun", "wait 2");
-			EnterBuilding("PearlShopContainer");
-			GameRun.Run("send " + Town + "/PearlShopContainer ShowShop", "wait 2", "click " + Town + "/PearlShopContainer/Grid/1/Button", "wait 2");
-
-			Assert.Equal(gems - 10, GameManager.instance.UserObj.Money.Gem);
-			Assert.Equal(pearls - 5, GameManager.instance.UserObj.Money.Pearl);
-			Assert.Equal(potions + 1, GameManager.instance.UserObj.OItem.CountByID(1));
-			Assert.Equal("x" + (pearls - 5).ToString("D5"), GameObject.Find(Town + "/PearlShopContainer/PearlLabel").GetComponent<UILabel>().text);
-		}
-
-		[Fact]
 		public void TownHallUpgradesABuildingAndThenRequiresTheNextTownHallLevel()
 		{
 			GameRun.NewPlayerToHome("Tester");
@@ -161,24 +142,34 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void SecretShopRefreshesForGemsAndSellsAnOfferForItsCurrency()
+		public void OtherPearlAndSecretShopsSellForTheirPrice()
 		{
 			GameRun.NewPlayerToHome("Tester");
 			int gems = GameManager.instance.UserObj.Money.Gem;
+			int pearls = GameManager.instance.UserObj.Money.Pearl;
 			int zeny = GameManager.instance.UserObj.Money.Zeny;
 			int potions = GameManager.instance.UserObj.OItem.CountByID(1);
-			string shop = Town + "/SecretShopController";
+			string pearlShop = Town + "/PearlShopContainer", secretShop = Town + "/SecretShopController";
+
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Shop", "wait 3", "send ShopPanel OtherShopButton", "wait 2",
+				"send ShopPanel/OtherShopGrid/2 Buy", "wait 1", "send MessageBoxPanel CallbackRun", "wait 2");
+			Assert.Equal(gems - 10, GameManager.instance.UserObj.Money.Gem);
+
+			EnterBuilding("PearlShopContainer");
+			GameRun.Run("send " + pearlShop + " ShowShop", "wait 2", "click " + pearlShop + "/Grid/1/Button", "wait 2");
+			Assert.Equal(pearls - 5, GameManager.instance.UserObj.Money.Pearl);
+			Assert.Equal("x" + (pearls - 5).ToString("D5"), GameObject.Find(pearlShop + "/PearlLabel").GetComponent<UILabel>().text);
+			LeaveTown();
+
 			int exceptions = EngineHost.ExceptionCount;
-
 			EnterBuilding("SecretShopController");
-			GameRun.Run("send " + shop + " ShowShop", "wait 2", "send " + shop + " RefreshListConfirm", "wait 1");
+			GameRun.Run("send " + secretShop + " ShowShop", "wait 2", "send " + secretShop + " RefreshListConfirm", "wait 1");
 			Assert.Equal(Localization.Get("are_you_sure_spend_gem", 3), Message());
-			GameRun.Run("send MessageBoxPanel CallbackRun", "wait 2", "send " + shop + "/Grid/1 Buy", "wait 2");
-
-			Assert.Equal(gems - 3, GameManager.instance.UserObj.Money.Gem);
+			GameRun.Run("send MessageBoxPanel CallbackRun", "wait 2", "send " + secretShop + "/Grid/1 Buy", "wait 2");
+			Assert.Equal(gems - 10 - 3, GameManager.instance.UserObj.Money.Gem);
 			Assert.Equal(zeny - 100, GameManager.instance.UserObj.Money.Zeny);
-			Assert.Equal(potions + 1, GameManager.instance.UserObj.OItem.CountByID(1));
-			Assert.Equal(Localization.Get("quota") + ": 2", GameObject.Find(shop + "/Grid/1/QuotaLabel").GetComponent<UILabel>().text);
+			Assert.Equal(Localization.Get("quota") + ": 2", GameObject.Find(secretShop + "/Grid/1/QuotaLabel").GetComponent<UILabel>().text);
+			Assert.Equal(potions + 2, GameManager.instance.UserObj.OItem.CountByID(1));
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 	}
