@@ -24,7 +24,7 @@ namespace Host
 			// The scene with GameStart: the kept services, then the logos' fade into "Splash Screen".
 			[First] = new[] {
 				new Root("ConfigGame", null, "ConfigGame") { Setup = go => Set(go, "ConfigGame", "AppVersion", "1.0.0") },
-				new Root("GameManager", null, "GameManager", "InAppPurchaseManager", "WTFNotification"),
+				new Root("GameManager", null, "GameManager", "InAppPurchaseManager", "WTFNotification", "SelneTixSDK", "InAppBrowserBridge"),
 				new Root("SoundManager", null, "SoundManager"),
 				new Root("MessengerHelper", null, "MessengerHelper"),
 				new Root("SceneController", null, "SceneController"),
@@ -53,7 +53,8 @@ namespace Host
 				new Root("MenuBarContainerBackground", "MenuBarContainerBackground"),
 				new Root("StatusBarBackground", "StatusBarBackground"),
 				Panel("Navigation"), Panel("PageController"), Panel("IconManager"), Panel("OverCapPanel"),
-				Panel("MenuPanel"), Panel("ShopPanel"), Panel("GiftPanel"), Panel("FriendPanel"),
+				Panel("MenuPanel"), Panel("ShopPanel"), Panel("GiftPanel"),
+				new Root("FriendPanel", null) { Setup = Prefabs.FriendPages },
 				new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
 			},
 			// The battle: the services and panels the battle finds by instance, the battle field,
