@@ -6,7 +6,8 @@ namespace Host
 	public static partial class Prefabs
 	{
 		// The unit page: the menu bar's buttons, each a UnitMenuBarButton that acts by its name,
-		// with its label first; the sell bar's buttons wired to UnitSellController.
+		// with its label first; the team strip's reserves and arrows; the sell bar's buttons, the
+		// upgrade's button and the fuse pages below.
 		[Prefab("Main/UnitPanel")]
 		static void UnitPanel(GameObject go)
 		{
@@ -31,12 +32,22 @@ namespace Host
 			JobUnlock(panel.JobUnlock);
 		}
 
-		// The job unlock page: five material slots named by their index; the button unlocks.
-		static void JobUnlock(JobUnlockController unlock)
+		// The fuse page: Begin commits, and a touch on the result closes it.
+		static void Fuse(FuseController fuse)
 		{
-			unlock.MaterialUnits = new JobMaterialIcon[5];
-			for (int i = 0; i < 5; i++) unlock.MaterialUnits[i] = Scenes.Child(unlock.transform, i.ToString()).gameObject.AddComponent<JobMaterialIcon>();
-			unlock.ButtonUnlock.onClick.Add(new EventDelegate(unlock, "ButtonUnlockClick"));
+			Wire(fuse.ButtonContainer.transform, "Begin", fuse, "CommitButton");
+			Scenes.Child(fuse.Result.transform, "ResultContainer").gameObject.AddComponent<UnitPanelButton>();
+		}
+
+		// The evolve page: five material slots, each its image first; the evolve button prepares.
+		static void Evolve(EvolveController evolve)
+		{
+			evolve.MaterialList = new GameObject[5];
+			for (int i = 0; i < 5; i++) {
+				evolve.MaterialList[i] = Scenes.Child(evolve.transform, i.ToString()).gameObject;
+				evolve.MaterialList[i].AddComponent<MaterialIcon>();
+			}
+			evolve.ButtonEvo.onClick.Add(new EventDelegate(evolve, "Prepare"));
 		}
 
 		// The skill page: five material slots with their image, count, overlay and border; the
@@ -54,25 +65,14 @@ namespace Host
 			skill.UpSkillButton.onClick.Add(new EventDelegate(skill, "Prepare"));
 		}
 
-		// The evolve page: five material slots, each its image first; the evolve button prepares.
-		static void Evolve(EvolveController evolve)
+		// The job unlock page: five material slots named by their index; the button unlocks.
+		static void JobUnlock(JobUnlockController unlock)
 		{
-			evolve.MaterialList = new GameObject[5];
-			for (int i = 0; i < 5; i++) {
-				evolve.MaterialList[i] = Scenes.Child(evolve.transform, i.ToString()).gameObject;
-				evolve.MaterialList[i].AddComponent<MaterialIcon>();
-			}
-			evolve.ButtonEvo.onClick.Add(new EventDelegate(evolve, "Prepare"));
+			unlock.MaterialUnits = new JobMaterialIcon[5];
+			for (int i = 0; i < 5; i++) unlock.MaterialUnits[i] = Scenes.Child(unlock.transform, i.ToString()).gameObject.AddComponent<JobMaterialIcon>();
+			unlock.ButtonUnlock.onClick.Add(new EventDelegate(unlock, "ButtonUnlockClick"));
 		}
 
-		// The fuse page: Begin commits, and a touch on the result closes it.
-		static void Fuse(FuseController fuse)
-		{
-			Transform begin = Scenes.Child(fuse.ButtonContainer.transform, "Begin");
-			begin.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(fuse, "CommitButton"));
-			Scenes.Child(fuse.Result.transform, "ResultContainer").gameObject.AddComponent<UnitPanelButton>();
-		}
-	
 		// A team of the strip: its five places, each a UnitIcon, in TeamInfo.Units.
 		[Prefab("Main/Team")]
 		static void Team(GameObject go)
@@ -88,7 +88,7 @@ namespace Host
 		{
 			Team(go);
 		}
-	
+
 		// The unit and character info: the container starts transparent, as the editor left it;
 		// the bond's image sits in a frame of its own, which the info hides and shows.
 		[Prefab("UnitAndCharacterInfoPanel")]
@@ -121,10 +121,10 @@ namespace Host
 		static void Call(UIButton button, MonoBehaviour target, string method, GameObject argument)
 		{
 			EventDelegate call = new EventDelegate(target, method);
-			call.parameters[0].obj = argument;
+			call.parameters[0] = new EventDelegate.Parameter(argument);
 			button.onClick.Add(call);
 		}
-	
+
 		// The summon screen: its four pages in the scroll view's grid, which centres on them; the
 		// arrows page and each summon button summons.
 		[Prefab("Main/SummonPanel")]
