@@ -285,5 +285,19 @@ namespace Game.Tests
 			Assert.Equal(0, GameManager.instance.UserObj.Money.Gem);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
+	
+		[Fact]
+		public void AnItemsFirstTouchInTheSellModeSelectsIt()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			const string Home = "UI Root/TownPanel(Clone)/home";
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Town", "wait 3", "click UI Root/TownPanel(Clone)/TownContainer/home", "wait 3",
+				"send " + Home + " EnterInventory", "wait 3", "send " + Home + " OnClickButtonSell", "wait 1");
+
+			GameRun.Run("click " + Home + "/InventoryGrid/Item(Clone)#2", "wait 1");
+
+			ItemIcon ore = Host.Program.Resolve(Home + "/InventoryGrid/Item(Clone)#2").GetComponent<ItemIcon>();
+			Assert.True(ore.Selected.activeSelf);
+		}
 	}
 }
