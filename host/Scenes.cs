@@ -55,6 +55,16 @@ namespace Host
 				Panel("MenuPanel"), Panel("ShopPanel"), Panel("GiftPanel"), Panel("FriendPanel"),
 				new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
 			},
+			// The tutorial for a player who hasn't finished it: the story panel, the two battles
+			// and the screens that its steps play over.
+			["Tutorial"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"), Panel("MyObjectPool"),
+				Panel("Navigation"), new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
+				Panel("UnitPanel"), Panel("SummonPanel"),
+				new Root("ContainerExcludeMenuAndNavigate", "ContainerExcludeMenuAndNavigate"),
+				new Root("TutorialPlotPanel", null, "ImageHelper", "TutorialPlotPanel"),
+				new Root("TutorialController", null, "TutorialController") { Setup = Prefabs.Tutorial },
+			},
 			// The battle: the services and panels the battle finds by instance, the battle field,
 			// and BattleLauncher, which hands the entered battle to BattleManager.
 			["Battle"] = new[] {

@@ -82,6 +82,12 @@ namespace GameServer
             return DateTimeOffset.FromUnixTimeSeconds(unixSeconds).ToOffset(TimeSpan.FromHours(7)).ToString("yyyy-MM-dd HH:mm:ss");
         }
 
+        /// <summary>
+        /// The setting that makes a new player one who hasn't finished the tutorial: its value is
+        /// the player's tutorial_type ("new", "new2", "old"), and no cutscene is complete.
+        /// </summary>
+        public const string NewPlayerTutorial = "NEW_PLAYER_TUTORIAL";
+
         private readonly Data data;
         private readonly Dictionary<string, Player> byUserID = new Dictionary<string, Player>();
         private readonly Dictionary<string, Player> byDeviceID = new Dictionary<string, Player>();
@@ -159,6 +165,12 @@ namespace GameServer
                 State = data.Table("player") as JsonObject ?? new JsonObject(),
             };
             player.State[PlayerKeys.UserID] = userID;
+            string tutorial = Environment.GetEnvironmentVariable(NewPlayerTutorial);
+            if (!string.IsNullOrEmpty(tutorial))
+            {
+                player.State[PlayerKeys.Tutorial] = tutorial;
+                player.CompleteCutscenes = new List<int>();
+            }
             Stamp(player.State, player.RegisterTime);
             byUserID[userID] = player;
             if (!string.IsNullOrEmpty(deviceID)) byDeviceID[deviceID] = player;
