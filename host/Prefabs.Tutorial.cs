@@ -23,6 +23,39 @@ namespace Host
 			TutorialBattle((Component)type.GetField("Battle2Controller").GetValue(controller), "Darklord");
 		}
 
+		// The unit list that the unit steps play over: the hero, then the two units that the
+		// upgrade takes as materials and whose places the summoned units take.
+		internal static void TutorialUnits(GameObject go)
+		{
+			Transform grid = go.GetComponent<UnitPanel>().UnitController.UnitGrid.transform;
+			for (int i = 0; i < 3; i++) Scenes.Child(grid, "Unit" + i).gameObject.AddComponent<UnitIcon>();
+		}
+
+		// The summon screen of the summon steps: the honor and rare pages in the scroll view's grid,
+		// which centres on them.
+		internal static void TutorialSummon(GameObject go)
+		{
+			SummonPanel panel = go.GetComponent<SummonPanel>();
+			panel.Grid.SetParent(panel.ScrollView.transform, false);
+			panel.Grid.gameObject.AddComponent<UIGrid>();
+			panel.Grid.gameObject.AddComponent<UICenterOnChild>();
+			Scenes.Child(panel.Grid, "HonorContainer");
+			Scenes.Child(panel.Grid, "RareContainer");
+		}
+
+		// The new unit's reveal, which the tutorial's summons open: a background particle for each
+		// rarity, kept inactive as the prefabs that the panel copies.
+		[Prefab("NewUnitPanel")]
+		static void NewUnitPanel(GameObject go)
+		{
+			global::NewUnitPanel panel = go.GetComponent<global::NewUnitPanel>();
+			panel.BackgroundParticle = new GameObject[6];
+			for (int i = 0; i < 6; i++) {
+				panel.BackgroundParticle[i] = Scenes.Child(go.transform, "BackgroundParticle" + (i + 1)).gameObject;
+				panel.BackgroundParticle[i].SetActive(false);
+			}
+		}
+
 		// A battle: the hero's card two levels below a "...1" place of the container, the hero and
 		// the enemies each with the six animations on their child 0 (the attack's plays once), a
 		// cut-in of its own (not the other battle's), and the battle's prefab of the win or lose animation that it spawns at its end.

@@ -60,7 +60,8 @@ namespace Host
 			["Tutorial"] = new[] {
 				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"), Panel("MyObjectPool"),
 				Panel("Navigation"), new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
-				Panel("UnitPanel"), Panel("SummonPanel"),
+				new Root("UnitPanel", null, "UnitPanel") { Setup = Prefabs.TutorialUnits },
+				new Root("SummonPanel", null, "SummonPanel") { Setup = Prefabs.TutorialSummon },
 				new Root("ContainerExcludeMenuAndNavigate", "ContainerExcludeMenuAndNavigate"),
 				new Root("TutorialPlotPanel", null, "ImageHelper", "TutorialPlotPanel"),
 				new Root("TutorialController", null, "TutorialController") { Setup = Prefabs.Tutorial },

@@ -12,10 +12,11 @@ public class TutorialCursor : MonoBehaviour {
 	void OnClick ()
 	{
 		Hide ();
-		if (OnClickCallback != null) {
-			OnClickCallback.Execute ();
+		EventDelegate callback = OnClickCallback;
+		if (callback != null) {
+			callback.Execute ();
 			if (ClearCb) {
-				OnClickCallback.Clear ();
+				callback.Clear ();
 			}
 		}
 	}

@@ -171,22 +171,150 @@ public partial class TutorialPlotPanel
 			Message.text = command;
 		} else {
 			// The arrow points at a button of the screen behind the panel; the step goes on when
-			// it is touched. The last one of the unit step (its begin button) plays the fuse.
+			// it is touched, with that button's work. The last one of the unit step (its begin
+			// button) plays the fuse.
 			canClick = false;
 			Utils.Hide(Dialog);
 			ClearActors();
-			Cursor.Show(Cursor.transform.position, Cursor.transform.localRotation);
-			bool isBegin = currentID == 6 && command.EndsWith("begin");
-			Cursor.SetOnClick(() => {
-				if (isBegin) {
-					currentIndex++;
-					StartCoroutine(animateTutorialFuse());
-				} else {
-					canClick = true;
-					Next();
-				}
-			});
+			Transform target = CommandTarget(command);
+			Cursor.Show(target.position, Cursor.transform.localRotation);
+			Cursor.SetOnClick(() => RunCommandTouched(command, target));
 		}
+	}
+
+	/// <summary>The button that a command's arrow points at, on the screen that the step shows.</summary>
+	Transform CommandTarget(string command)
+	{
+		UnitPanel unitPanel = UnitPanel.instance;
+		switch (command) {
+		case "ลูกศรชี้ที่ปุ่มupgrade1":
+			return unitPanel.transform.Find("UpgradeButton");
+		case "ลูกศรชี้ที่character":
+			return unitPanel.UnitController.UnitGrid.GetChild(0);
+		case "ลูกศรชี้ที่Unitกาก1":
+		case "ลูกศรชี้ที่Unit 1":
+			return unitPanel.UnitController.UnitGrid.GetChild(1);
+		case "ลูกศรชี้ที่Unitกาก2":
+		case "ลูกศรชี้ที่Unit 2":
+			return unitPanel.UnitController.UnitGrid.GetChild(2);
+		case "ลูกศรชี้ที่ปุ่มupgrade2":
+			return unitPanel.UnitUpgrade.ButtonUpgrade.transform;
+		case "ลูกศรชี้ที่ปุ่มbegin":
+			return unitPanel.UnitFuse.ButtonContainer.transform.Find("Begin");
+		case "ลูกศรชี้ที่ปุ่ม manage team":
+			return unitPanel.transform.Find("TeamManage");
+		case "ลูกศรชี้ที่ช่อง Unit เปล่า1":
+		case "ลูกศรชี้ที่ช่อง Unit เปล่า2":
+			return unitPanel.TeamController.TeamGrid.transform.GetChild(0).GetChild(EmptyTeamSlot());
+		case "ลูกศรชี้ที่ปุ่ม Honor Summon x1":
+			return SummonPanel.instance.ButtonHonorX1.transform;
+		case "ลูกศรชี้ที่ปุ่ม ลูกศรไปหน้า Rare Summon":
+			return SummonPanel.instance.ButtonRight.transform;
+		case "ลูกศรชี้ที่ปุ่ม Rare Summon x1":
+			return SummonPanel.instance.ButtonRareX1.transform;
+		case "ลูกศรชี้ที่เมนูSummon":
+			return HeaderFooterPanel.instance.MenuBar.transform.Find("Container/Summon");
+		case "ลูกศรชี้ที่เมนูUnit":
+			return HeaderFooterPanel.instance.MenuBar.transform.Find("Container/Unit");
+		default:
+			return Cursor.transform;
+		}
+	}
+
+	/// <summary>
+	/// The touched button's work: the upgrade picks the hero as its base and the two units as its
+	/// materials, then begins; a summon reveals its unit; the team step puts the two summoned units
+	/// in the team's empty slots and saves the team. The menu and page buttons only go on, as the
+	/// next part of the step opens their screen.
+	/// </summary>
+	void RunCommandTouched(string command, Transform target)
+	{
+		UnitPanel unitPanel = UnitPanel.instance;
+		switch (command) {
+		case "ลูกศรชี้ที่ปุ่มupgrade1":
+			Utils.Show(unitPanel.UnitUpgrade.gameObject);
+			unitPanel.UnitUpgrade.CharacterBase();
+			break;
+		case "ลูกศรชี้ที่character":
+			unitPanel.UnitFuse.TargetImage.GetComponent<UI2DSprite>().sprite2D = target.GetComponent<UnitIcon>().Image.sprite2D;
+			break;
+		case "ลูกศรชี้ที่Unitกาก1":
+		case "ลูกศรชี้ที่Unitกาก2":
+			NGUITools.AddChild(unitPanel.UnitFuse.MaterialGrid.gameObject, target.gameObject);
+			unitPanel.UnitFuse.MaterialGrid.Reposition();
+			break;
+		case "ลูกศรชี้ที่ปุ่มupgrade2":
+			Utils.Hide(unitPanel.UnitController.gameObject, unitPanel.UnitUpgrade.gameObject);
+			Utils.Show(unitPanel.UnitFuse.gameObject);
+			break;
+		case "ลูกศรชี้ที่ปุ่มbegin":
+			currentIndex++;
+			StartCoroutine(animateTutorialFuse());
+			return;
+		case "ลูกศรชี้ที่ปุ่ม manage team":
+			Utils.Show(unitPanel.TeamController.gameObject);
+			break;
+		case "ลูกศรชี้ที่ช่อง Unit เปล่า1":
+		case "ลูกศรชี้ที่ช่อง Unit เปล่า2":
+			unitPanel.UnitSelecting = EmptyTeamSlot();
+			break;
+		case "ลูกศรชี้ที่Unit 1":
+		case "ลูกศรชี้ที่Unit 2":
+			UnitData unit = command.EndsWith("1") ? honorSummonUnit : rareSummonUnit;
+			GameManager.instance.UserObj.OUnit.CurrentTeam.TeamUnitStorageID[unitPanel.UnitSelecting] = NewestStorageID(unit.ID);
+			if (command.EndsWith("2")) {
+				GameManager.instance.PostUnitUpdate();
+			}
+			break;
+		case "ลูกศรชี้ที่ปุ่ม Honor Summon x1":
+			StartCoroutine(summon(SummonPanel.instance.SummonHonor1));
+			return;
+		case "ลูกศรชี้ที่ปุ่ม Rare Summon x1":
+			StartCoroutine(summon(SummonPanel.instance.SummonRare1));
+			return;
+		}
+		canClick = true;
+		Next();
+	}
+
+	/// <summary>The summon's request, then the story goes on once the new unit panel has shown its unit and closed.</summary>
+	IEnumerator summon(System.Action request)
+	{
+		request();
+		while (!NewUnitPanel.instance || !NewUnitPanel.instance.isShowing) {
+			yield return null;
+		}
+		while (NewUnitPanel.instance.isShowing) {
+			yield return null;
+		}
+		// The tutorial keeps the closed panel; the next summon reveals in a panel of its own.
+		Destroy(NewUnitPanel.instance.gameObject);
+		canClick = true;
+		Next();
+	}
+
+	/// <summary>The current team's first slot that holds neither the hero nor a unit.</summary>
+	int EmptyTeamSlot()
+	{
+		Team team = GameManager.instance.UserObj.OUnit.CurrentTeam;
+		for (int i = 0; i < team.TeamUnitStorageID.Count; i++) {
+			if (i != team.CharacterPosition && !team.TeamUnitStorageID[i].HasValue) {
+				return i;
+			}
+		}
+		return team.TeamUnitStorageID.Count - 1;
+	}
+
+	/// <summary>The storage id of the player's newest unit of this unit id (the one just summoned).</summary>
+	int? NewestStorageID(int unitID)
+	{
+		int? storageID = null;
+		foreach (Unit unit in GameManager.instance.UserObj.OUnit.Units.Values) {
+			if (unit.ID == unitID && (storageID == null || unit.StorageID > storageID)) {
+				storageID = unit.StorageID;
+			}
+		}
+		return storageID;
 	}
 
 	IEnumerator shakeScreen()

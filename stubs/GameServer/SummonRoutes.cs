@@ -68,7 +68,7 @@ namespace GameServer
             var drawn = new JsonArray();
             for (int n = 0; n < count; n++)
             {
-                int id = Draw(pool["pool"].AsArray());
+                int id = TutorialSummon(call, poolName, count) ?? Draw(pool["pool"].AsArray());
                 AddUnit(call, id, true);
                 drawn.Add(id);
             }
