@@ -1,33 +1,85 @@
-// The tutorial's layouts: the "Tutorial" scene's story panel and its two scripted battles, as the
-// editor laid them out (see Prefabs.cs).
-using System;
+// The tutorial's layouts: the "Tutorial" scene's story panel, its two scripted battles and the
+// screens that its steps play over, as the editor laid them out (see Prefabs.cs).
 using UnityEngine;
 
 namespace Host
 {
 	public static partial class Prefabs
 	{
-		static readonly string[] TutorialAnimations = { "idle", "dash", "attack", "hit", "lose", "charge" };
-
-		// The controller points at the scene's own header, navigation, home and summon screens,
-		// and starts its two battles hidden.
+		// The controller points at the scene's own header, navigation and summon screens, and
+		// starts its two battles hidden.
 		internal static void Tutorial(GameObject go)
 		{
-			Component controller = go.GetComponent(Scenes.GameType("TutorialController"));
-			Type type = controller.GetType();
-			foreach (string[] screen in new[] { new[] { "HeaderPanel", "HeaderFooterPanel" }, new[] { "NavigationPanel", "Navigation" }, new[] { "SummonPanel", "SummonPanel" } }) {
-				UnityEngine.Object.DestroyImmediate((GameObject)type.GetField(screen[0]).GetValue(controller));
-				type.GetField(screen[0]).SetValue(controller, GameObject.Find(screen[1]));
-			}
-			TutorialBattle((Component)type.GetField("Battle1Controller").GetValue(controller), "Rollo1", "Rollo2");
-			TutorialBattle((Component)type.GetField("Battle2Controller").GetValue(controller), "Darklord");
+			TutorialController controller = go.GetComponent<TutorialController>();
+			Object.DestroyImmediate(controller.HeaderPanel);
+			Object.DestroyImmediate(controller.NavigationPanel);
+			Object.DestroyImmediate(controller.SummonPanel);
+			controller.HeaderPanel = GameObject.Find("HeaderFooterPanel");
+			controller.NavigationPanel = GameObject.Find("Navigation");
+			controller.SummonPanel = GameObject.Find("SummonPanel");
+
+			TutorialBattle1Controller battle1 = controller.Battle1Controller;
+			TutorialBattle(battle1, battle1.Container, battle1.Novice, battle1.NoviceDragableUnit, battle1.Rollo1, battle1.Rollo2);
+			battle1.WinAnimation = TutorialBattleEnd(battle1.WinAnimation);
+
+			TutorialBattle2Controller battle2 = controller.Battle2Controller;
+			TutorialBattle(battle2, battle2.Container, battle2.Novice, battle2.NoviceDragableUnit, battle2.Darklord);
+			battle2.LoseAnimation = TutorialBattleEnd(battle2.LoseAnimation);
+			// A cut-in of its own, not the first battle's.
+			battle2.CutSceneController = Scenes.Child(battle2.transform, "CutSceneController").gameObject.AddComponent<CutScene>();
 		}
 
-		// The unit list that the unit steps play over: the hero, then the two units that the
-		// upgrade takes as materials and whose places the summoned units take.
+		// A battle: the hero's card two levels below a "...1" place of the container, the hero and
+		// the enemies each with the six animations on their child 0.
+		static void TutorialBattle(TutorialBattleController battle, GameObject container, GameObject novice, DragableUnit card, params GameObject[] enemies)
+		{
+			card.transform.SetParent(Scenes.Child(Scenes.Child(container.transform.Find("DragableUnitContainer"), "Unit1"), "Card"), false);
+			TutorialUnit(novice);
+			AllyUnit ally = novice.AddComponent<AllyUnit>();
+			Object.DestroyImmediate(ally.DragUnit.gameObject);
+			ally.DragUnit = card;
+			foreach (GameObject enemy in enemies) {
+				TutorialUnit(enemy);
+				enemy.AddComponent<EnemyUnit>();
+			}
+			battle.gameObject.SetActive(false);
+		}
+
+		// Idle, dash, attack, hit, lose and charge, in that order; the attack plays once.
+		static void TutorialUnit(GameObject unit)
+		{
+			GameObject sprite = Scenes.Child(unit.transform, "Sprite").gameObject;
+			sprite.AddComponent<UI2DSprite>();
+			for (int i = 0; i < 6; i++) sprite.AddComponent<UI2DSpriteAnimation>().loop = i != 2;
+		}
+
+		// The battle's end is the battle prefab of its win or lose animation.
+		static GameObject TutorialBattleEnd(GameObject blank)
+		{
+			string name = blank.name;
+			Object.DestroyImmediate(blank);
+			return Resources.Load<GameObject>("Battle/" + name);
+		}
+
+		// The story panel: the speaker's name and line sit in the dialog box, which a command hides.
+		internal static void TutorialPlot(GameObject go)
+		{
+			TutorialPlotPanel panel = go.GetComponent<TutorialPlotPanel>();
+			panel.SpeakerName.transform.SetParent(panel.Dialog.transform, false);
+			panel.Message.transform.SetParent(panel.Dialog.transform, false);
+		}
+
+		// The unit screen that the unit steps play over, its pages hidden until shown: the unit list
+		// holds the hero, then the two units that the upgrade takes as materials and whose places
+		// the summoned units take.
 		internal static void TutorialUnits(GameObject go)
 		{
-			Transform grid = go.GetComponent<UnitPanel>().UnitController.UnitGrid.transform;
+			UnitPanel panel = go.GetComponent<UnitPanel>();
+			foreach (Component page in new Component[] { panel.UnitUpgrade, panel.UnitEvolve, panel.UnitFuse, panel.TeamController, panel.TeamSelectController, panel.JobUnlock, panel.UnitUpSkill, panel.UnitSell }) {
+				page.gameObject.SetActive(false);
+			}
+			panel.Container.SetActive(false);
+			Transform grid = panel.UnitController.UnitGrid.transform;
 			for (int i = 0; i < 3; i++) Scenes.Child(grid, "Unit" + i).gameObject.AddComponent<UnitIcon>();
 		}
 
@@ -54,40 +106,6 @@ namespace Host
 				panel.BackgroundParticle[i] = Scenes.Child(go.transform, "BackgroundParticle" + (i + 1)).gameObject;
 				panel.BackgroundParticle[i].SetActive(false);
 			}
-		}
-
-		// A battle: the hero's card two levels below a "...1" place of the container, the hero and
-		// the enemies each with the six animations on their child 0 (the attack's plays once), a
-		// cut-in of its own (not the other battle's), and the battle's prefab of the win or lose animation that it spawns at its end.
-		static void TutorialBattle(Component battle, params string[] enemies)
-		{
-			Type type = battle.GetType();
-			Transform container = ((GameObject)type.GetField("Container").GetValue(battle)).transform;
-			Transform card = ((Component)type.GetField("NoviceDragableUnit").GetValue(battle)).transform;
-			card.SetParent(Scenes.Child(Scenes.Child(container.Find("DragableUnitContainer"), "Unit1"), "Card"), false);
-			Component novice = TutorialUnit((GameObject)type.GetField("Novice").GetValue(battle), "AllyUnit");
-			UnityEngine.Object.DestroyImmediate(((Component)novice.GetType().GetField("DragUnit").GetValue(novice)).gameObject);
-			novice.GetType().GetField("DragUnit").SetValue(novice, card.GetComponent("DragableUnit"));
-			foreach (string enemy in enemies) TutorialUnit((GameObject)type.GetField(enemy).GetValue(battle), "EnemyUnit");
-			if (((Component)type.GetField("CutSceneController").GetValue(battle)).transform.parent != battle.transform) {
-				Transform cutScene = Scenes.Child(battle.transform, "CutSceneController");
-				type.GetField("CutSceneController").SetValue(battle, cutScene.gameObject.AddComponent(Scenes.GameType("CutScene")));
-			}
-			string end = type.GetField("WinAnimation") != null ? "WinAnimation" : "LoseAnimation";
-			UnityEngine.Object.DestroyImmediate((GameObject)type.GetField(end).GetValue(battle));
-			type.GetField(end).SetValue(battle, Resources.Load<GameObject>("Battle/" + end));
-			battle.gameObject.SetActive(false);
-		}
-
-		static Component TutorialUnit(GameObject unit, string script)
-		{
-			GameObject sprite = Scenes.Child(unit.transform, "Sprite").gameObject;
-			sprite.AddComponent<UI2DSprite>();
-			foreach (string action in TutorialAnimations) {
-				UI2DSpriteAnimation animation = sprite.AddComponent<UI2DSpriteAnimation>();
-				animation.loop = action != "attack";
-			}
-			return unit.AddComponent(Scenes.GameType(script));
 		}
 	}
 }

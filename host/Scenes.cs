@@ -31,6 +31,11 @@ namespace Host
 				UIRoot(),
 				new Root("GameStart", null, "GameStart"),
 			},
+			// Logout starts again from the logos; the kept services of the first scene stay.
+			["Restart"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				new Root("GameStart", null, "GameStart"),
+			},
 			// The login: a returning player logs in at once, a new one picks guest.
 			["Splash Screen"] = new[] {
 				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
@@ -63,7 +68,7 @@ namespace Host
 				new Root("UnitPanel", null, "UnitPanel") { Setup = Prefabs.TutorialUnits },
 				new Root("SummonPanel", null, "SummonPanel") { Setup = Prefabs.TutorialSummon },
 				new Root("ContainerExcludeMenuAndNavigate", "ContainerExcludeMenuAndNavigate"),
-				new Root("TutorialPlotPanel", null, "ImageHelper", "TutorialPlotPanel"),
+				new Root("TutorialPlotPanel", null, "ImageHelper", "TutorialPlotPanel") { Setup = Prefabs.TutorialPlot },
 				new Root("TutorialController", null, "TutorialController") { Setup = Prefabs.Tutorial },
 			},
 			// The battle: the services and panels the battle finds by instance, the battle field,

@@ -16,6 +16,8 @@ namespace GameServer
         public long RegisterTime;
         /// <summary>The player's state as init_load sends it ("user").</summary>
         public JsonObject State;
+        /// <summary>Made by the NEW_PLAYER_TUTORIAL setting; true until user/tutorial_completed.</summary>
+        public bool InTutorial;
 
         /// <summary>The ids of the cutscenes the player has seen (kept as an array or a comma list).</summary>
         public List<int> CompleteCutscenes
@@ -170,6 +172,7 @@ namespace GameServer
             {
                 player.State[PlayerKeys.Tutorial] = tutorial;
                 player.CompleteCutscenes = new List<int>();
+                player.InTutorial = true;
             }
             Stamp(player.State, player.RegisterTime);
             byUserID[userID] = player;

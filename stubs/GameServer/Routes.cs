@@ -3,7 +3,6 @@
 // client reads from its call and changes the player's state in the plainest way.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -693,33 +692,29 @@ namespace GameServer
         /// </summary>
         private static JsonNode TutorialCompleted(Call call)
         {
+            string type = call.Player.State[PlayerKeys.Tutorial]?.ToString() ?? string.Empty;
+            int[] tutorial = type == "new"
+                ? new[] { 1, 2, 3, 4 }
+                : new[] { 1, 2, 3, 4, 6, 148 };
             List<int> done = call.Player.CompleteCutscenes;
-            foreach (int id in TutorialCutscenes(call.Player))
+            foreach (int id in tutorial)
             {
                 if (!done.Contains(id)) done.Add(id);
             }
             call.Player.CompleteCutscenes = done;
+            call.Player.InTutorial = false;
             call.Updated(PlayerKeys.CompleteCutscene);
             return new JsonObject();
         }
 
-        private static int[] TutorialCutscenes(Player player)
-        {
-            string type = player.State[PlayerKeys.Tutorial]?.ToString() ?? string.Empty;
-            return type == "new"
-                ? new[] { 1, 2, 3, 4 }
-                : new[] { 1, 2, 3, 4, 6, 148 };
-        }
-
         /// <summary>
-        /// A single summon of a player still in the tutorial draws the unit that registration chose
-        /// for its pool (tutorial_summon honor or rare); null otherwise.
+        /// A single summon of a player still in the tutorial (until user/tutorial_completed) draws
+        /// the unit that registration chose for its pool (tutorial_summon honor or rare); null otherwise.
         /// </summary>
         private static int? TutorialSummon(Call call, string poolName, int count)
         {
             JsonNode unit = call.Player.State[PlayerKeys.TutorialSummon]?[poolName];
-            List<int> done = call.Player.CompleteCutscenes;
-            if (count != 1 || unit == null || TutorialCutscenes(call.Player).All(done.Contains)) return null;
+            if (count != 1 || unit == null || !call.Player.InTutorial) return null;
             return Int(unit);
         }
 
