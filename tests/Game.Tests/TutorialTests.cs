@@ -113,6 +113,29 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void StoppedTutorialResumesWhereItStoppedAndTheNewOneEndsAfterStory4()
+		{
+			string prefs = NewTutorialPlayer("new");
+			FirstBattle();
+			int requests = GameRun.Server.Log.Count;
+
+			GameRun.Start(prefs, true);
+			GameRun.Run("wait 11", "send GameManager/LoadAssetBundlePanel Touch", "wait 10");
+			Assert.Equal("Tutorial", Application.loadedLevelName);
+			Assert.StartsWith("Ouch", TutorialPlotPanel.instance.Message.text);
+
+			GameRun.Run("send TutorialPlotPanel ButtonSkip", "wait 3", "send TutorialPlotPanel ButtonSkip", "wait 3",
+				"send TutorialController/Battle2Controller Attack", "wait 12",
+				"click TutorialController/Battle2Controller/Container/LoseAnimation(Clone)", "wait 3",
+				"send TutorialPlotPanel ButtonSkip", "wait 3");
+
+			Assert.True(Requested(requests, "complete_cutscene/4 -> ok"));
+			Assert.True(Requested(requests, "user/tutorial_completed -> ok"));
+			Assert.False(Requested(requests, "complete_cutscene/6"));
+			Assert.Equal("Main", Application.loadedLevelName);
+		}
+
+		[Fact]
 		public void LogoutAsksThenRestartsFromTheLogosToTheLogin()
 		{
 			GameRun.Start(GameRun.NewPrefsFile());
