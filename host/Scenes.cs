@@ -31,6 +31,11 @@ namespace Host
 				UIRoot(),
 				new Root("GameStart", null, "GameStart"),
 			},
+			// Logout starts again from the logos; the kept services of the first scene stay.
+			["Restart"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				new Root("GameStart", null, "GameStart"),
+			},
 			// The login: a returning player logs in at once, a new one picks guest.
 			["Splash Screen"] = new[] {
 				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
@@ -55,6 +60,17 @@ namespace Host
 				Panel("MenuPanel"), Panel("ShopPanel"), Panel("GiftPanel"),
 				new Root("FriendPanel", null) { Setup = Prefabs.FriendPages },
 				new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
+			},
+			// The tutorial for a player who hasn't finished it: the story panel, the two battles
+			// and the screens that its steps play over.
+			["Tutorial"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"), Panel("MyObjectPool"),
+				Panel("Navigation"), new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
+				new Root("UnitPanel", null, "UnitPanel") { Setup = Prefabs.TutorialUnits },
+				new Root("SummonPanel", null, "SummonPanel") { Setup = Prefabs.TutorialSummon },
+				new Root("ContainerExcludeMenuAndNavigate", "ContainerExcludeMenuAndNavigate"),
+				new Root("TutorialPlotPanel", null, "ImageHelper", "TutorialPlotPanel") { Setup = Prefabs.TutorialPlot },
+				new Root("TutorialController", null, "TutorialController") { Setup = Prefabs.Tutorial },
 			},
 			// The battle: the services and panels the battle finds by instance, the battle field,
 			// and BattleLauncher, which hands the entered battle to BattleManager.

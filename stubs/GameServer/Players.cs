@@ -16,6 +16,8 @@ namespace GameServer
         public long RegisterTime;
         /// <summary>The player's state as init_load sends it ("user").</summary>
         public JsonObject State;
+        /// <summary>Made by the NEW_PLAYER_TUTORIAL setting; true until user/tutorial_completed.</summary>
+        public bool InTutorial;
 
         /// <summary>The ids of the cutscenes the player has seen (kept as an array or a comma list).</summary>
         public List<int> CompleteCutscenes
@@ -81,6 +83,12 @@ namespace GameServer
         {
             return DateTimeOffset.FromUnixTimeSeconds(unixSeconds).ToOffset(TimeSpan.FromHours(7)).ToString("yyyy-MM-dd HH:mm:ss");
         }
+
+        /// <summary>
+        /// The setting that makes a new player one who hasn't finished the tutorial: its value is
+        /// the player's tutorial_type ("new", "new2", "old"), and no cutscene is complete.
+        /// </summary>
+        public const string NewPlayerTutorial = "NEW_PLAYER_TUTORIAL";
 
         private readonly Data data;
         private readonly Dictionary<string, Player> byUserID = new Dictionary<string, Player>();
@@ -159,6 +167,13 @@ namespace GameServer
                 State = data.Table("player") as JsonObject ?? new JsonObject(),
             };
             player.State[PlayerKeys.UserID] = userID;
+            string tutorial = Environment.GetEnvironmentVariable(NewPlayerTutorial);
+            if (!string.IsNullOrEmpty(tutorial))
+            {
+                player.State[PlayerKeys.Tutorial] = tutorial;
+                player.CompleteCutscenes = new List<int>();
+                player.InTutorial = true;
+            }
             Stamp(player.State, player.RegisterTime);
             byUserID[userID] = player;
             if (!string.IsNullOrEmpty(deviceID)) byDeviceID[deviceID] = player;
