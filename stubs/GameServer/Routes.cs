@@ -703,8 +703,20 @@ namespace GameServer
                 if (!done.Contains(id)) done.Add(id);
             }
             call.Player.CompleteCutscenes = done;
+            call.Player.InTutorial = false;
             call.Updated(PlayerKeys.CompleteCutscene);
             return new JsonObject();
+        }
+
+        /// <summary>
+        /// A single summon of a player still in the tutorial (until user/tutorial_completed) draws
+        /// the unit that registration chose for its pool (tutorial_summon honor or rare); null otherwise.
+        /// </summary>
+        private static int? TutorialSummon(Call call, string poolName, int count)
+        {
+            JsonNode unit = call.Player.State[PlayerKeys.TutorialSummon]?[poolName];
+            if (count != 1 || unit == null || !call.Player.InTutorial) return null;
+            return Int(unit);
         }
 
         /// <summary>dungeon/complete_cutscene/ID: the cutscene joins the player's completed ones.</summary>
