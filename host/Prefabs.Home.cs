@@ -34,19 +34,13 @@ namespace Host
 			MenuPanel menu = go.AddComponent<MenuPanel>();
 			Transform container = menu.Container.transform;
 			menu.Container.SetActive(false);
-			Page(menu.MenuController.gameObject, container, "MenuScrollView");
-			Page(menu.PlayerInfoController.gameObject, container, "PlayerInfoContainer");
-			Page(menu.RecordController.gameObject, container, "RecordContainer");
-			Page(menu.NewsController.gameObject, container, "NewsContainer");
-			Page(menu.UnitCollectionController.gameObject, container, "UnitCollectionContainer");
-			Page(menu.GalleryController.gameObject, container, "GalleryContainer");
-			Page(menu.KomaController.gameObject, container, "KomaContainer");
-			Page(menu.StoryController.gameObject, container, "StoryContainer");
-			Page(menu.Story2Controller.gameObject, container, "Story2Container");
-			Page(menu.SettingController.gameObject, container, "SettingContainer");
-			Page(menu.FaqsController.gameObject, container, "FAQsAndTipsContainer");
-			Page(menu.BugReportController.gameObject, container, "BugReportContainer");
-			Page(menu.CreditController.gameObject, container, "CreditContainer");
+			Component[] pages = { menu.MenuController, menu.PlayerInfoController, menu.RecordController, menu.NewsController,
+				menu.UnitCollectionController, menu.GalleryController, menu.KomaController, menu.StoryController, menu.Story2Controller,
+				menu.SettingController, menu.FaqsController, menu.BugReportController, menu.CreditController };
+			string[] names = { "MenuScrollView", "PlayerInfoContainer", "RecordContainer", "NewsContainer",
+				"UnitCollectionContainer", "GalleryContainer", "KomaContainer", "StoryContainer", "Story2Container",
+				"SettingContainer", "FAQsAndTipsContainer", "BugReportContainer", "CreditContainer" };
+			for (int i = 0; i < pages.Length; i++) Page(pages[i].gameObject, container, names[i]);
 			menu.BugReportController.type = GamePopupFullState.SUPPORT;
 			menu.PlayerInfoGroupButton.SetParent(menu.PlayerInfoController.transform, false);
 			menu.RecordGroupButton.SetParent(menu.RecordController.transform, false);

@@ -57,6 +57,7 @@ namespace Game.Tests
 			{
 				GameRun.Run("click HeaderFooterPanel/MenuBar/Container/" + page, "wait 3");
 				Assert.Equal(page, Navigation.instance.Current);
+				if (page == Navigation.GamePage.Town) Assert.NotNull(TownPanel.instance);
 			}
 			Assert.NotNull(HomePanel.instance);
 		}
