@@ -171,7 +171,7 @@ namespace Game.Tests
 				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
 			string enterID = BattleManager.instance.DungeonEnterID;
 
-			GameRun.Run("send ResultPanel/GuestAdd ButtonYes", "wait 5");
+			GameRun.Run("click ResultPanelBackground", "wait 1", "send ResultPanel/GuestAdd ButtonYes", "wait 5");
 
 			Assert.Contains("POST dungeon/add_guest/" + enterID + "/quest -> ok", GameRun.Server.Log);
 			Assert.Equal("Main", Application.loadedLevelName);
