@@ -24,43 +24,61 @@ namespace Host
 			// The scene with GameStart: the kept services, then the logos' fade into "Splash Screen".
 			[First] = new[] {
 				new Root("ConfigGame", null, "ConfigGame") { Setup = go => Set(go, "ConfigGame", "AppVersion", "1.0.0") },
-				new Root("GameManager", null, "GameManager", "InAppPurchaseManager", "WTFNotification"),
+				new Root("GameManager", null, "GameManager", "InAppPurchaseManager", "WTFNotification", "SelneTixSDK", "InAppBrowserBridge"),
 				new Root("SoundManager", null, "SoundManager"),
 				new Root("MessengerHelper", null, "MessengerHelper"),
 				new Root("SceneController", null, "SceneController"),
 				UIRoot(),
 				new Root("GameStart", null, "GameStart"),
 			},
+			// Logout starts again from the logos; the kept services of the first scene stay.
+			["Restart"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), MessageBox(),
+				new Root("GameStart", null, "GameStart"),
+			},
 			// The login: a returning player logs in at once, a new one picks guest.
 			["Splash Screen"] = new[] {
-				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				UIRoot(), Panel("LoadingPanel"), MessageBox(),
 				new Root("LoginPanel", null, "LoginPanel"),
 			},
 			// The touch to start, file_check, the bundles and init_load. The popup comes first, so
 			// that AssetBundleManager's gamePopup is this one and not a blank second popup.
 			["LoadAssetBundle"] = new[] {
-				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				UIRoot(), Panel("LoadingPanel"), MessageBox(),
 				SizeReference(),
-				new Root("GamePopupFull", null, "GamePopupFull"),
+				new Root("GamePopupFull", null, "GamePopupFull") { Setup = Prefabs.PopupFull },
 				new Root("LoadAssetBundlePanel", null, "UIPanel", "AssetBundleManager"),
 			},
 			// The home screen and the panels its header and menu reach.
 			["Main"] = new[] {
-				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
-				SizeReference(),
+				UIRoot(), Panel("LoadingPanel"), MessageBox(),
+				SizeReference(), Tagged("SizeReferenceContainer"), Tagged("ContainerExcludeMenu"), Tagged("ContainerExcludeMenuAndNavigate"),
 				new Root("NavigationPanelBackground", "NavigationPanelBackground"),
 				new Root("MenuBarContainerBackground", "MenuBarContainerBackground"),
 				new Root("StatusBarBackground", "StatusBarBackground"),
 				Panel("Navigation"), Panel("PageController"), Panel("IconManager"), Panel("OverCapPanel"),
-				Panel("MenuPanel"), Panel("ShopPanel"), Panel("GiftPanel"), Panel("FriendPanel"),
+				new Root("MenuPanel", null) { Setup = Prefabs.Menu }, Panel("ShopPanel"), Panel("GiftPanel"),
+				new Root("FriendPanel", null) { Setup = Prefabs.FriendPages },
 				new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
+			},
+			// The tutorial for a player who hasn't finished it: the story panel, the two battles
+			// and the screens that its steps play over.
+			["Tutorial"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), MessageBox(), Panel("MyObjectPool"),
+				Panel("Navigation"), new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
+				new Root("UnitPanel", null, "UnitPanel") { Setup = Prefabs.TutorialUnits },
+				new Root("SummonPanel", null, "SummonPanel") { Setup = Prefabs.TutorialSummon },
+				Tagged("ContainerExcludeMenuAndNavigate"),
+				new Root("TutorialPlotPanel", null, "ImageHelper", "TutorialPlotPanel") { Setup = Prefabs.TutorialPlot },
+				new Root("TutorialController", null, "TutorialController") { Setup = Prefabs.Tutorial },
 			},
 			// The battle: the services and panels the battle finds by instance, the battle field,
 			// and BattleLauncher, which hands the entered battle to BattleManager.
 			["Battle"] = new[] {
-				UIRoot(), Panel("LoadingPanel"), Panel("MessageBoxPanel"),
+				UIRoot(), Panel("LoadingPanel"), MessageBox(),
 				Panel("MyObjectPool"), Panel("CutScene"), Panel("ItemContainer"), Panel("BattleMenuPanel"),
-				Panel("ResultPanel"), Panel("ResultPanelBackground"), Panel("GameOverPanel"),
+				Tagged("SizeReferenceContainer"),
+				new Root("ResultPanel", null, "ResultPanel") { Setup = Prefabs.Result }, Panel("ResultPanelBackground"), Panel("GameOverPanel"),
 				new Root("ArenaResultContainer", null, "ArenaResultContainer") { Setup = Prefabs.ArenaResult },
 				Panel("SpecialEventResultPanel"),
 				new Root("BattleManager", null, "BattleManager") { Setup = BattleField },
@@ -122,6 +140,10 @@ namespace Host
 		static Root UIRoot() { return new Root("UI Root", "UIRoot", "UIRoot"); }
 
 		static Root SizeReference() { return new Root("SizeReference", "SizeReference"); }
+
+		static Root Tagged(string tag) { return new Root(tag, tag); }
+
+		static Root MessageBox() { return new Root("MessageBoxPanel", null, "MessageBoxPanel") { Setup = Prefabs.MessageBox }; }
 
 		static Root Panel(string component) { return new Root(component, null, component); }
 

@@ -233,7 +233,7 @@ namespace Game.Tests
 			Assert.Equal("lunar_event", GameManager.instance.lastEventType);
 			Assert.Contains("NameLabel \"" + Localization.Get("data_event_name_201") + "\"", Host.Program.Tree(GameObject.Find(QuestTable)));
 
-			GameRun.Run("send UI Root/VortexPanel(Clone) NavBackButton", "wait 2", "click " + VortexTable + "vortexItemPrototype(Clone)#4", "wait 1", "send MessageBoxPanel CallbackRun", "wait 3");
+			GameRun.Run("send UI Root/VortexPanel(Clone) NavBackButton", "wait 2", "click " + VortexTable + "vortexItemPrototype(Clone)#4", "wait 1", "click MessageBoxPanel/YesButton", "wait 3");
 
 			Assert.Contains("POST event/open_metal_gate -> ok", GameRun.Server.Log);
 			Assert.Equal(0, GameManager.instance.UserObj.OItem.CountByID(GameManager.instance.GameData.Item.ItemPremium["metal_key"].AsInt));
