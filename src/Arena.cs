@@ -1,19 +1,16 @@
 using SimpleJSON;
 
 /// <summary>
-/// The player's arena standing: the battles fought in the current period, the tournament's points
-/// and the arena gems that the exchange takes.
+/// The player's arena standing: the battles fought in the current period and the tournament's points.
 /// </summary>
 public class Arena
 {
 	public int BattleCount;
 	public int Point;
-	public int Gem;
 
 	public Arena(JSONNode data)
 	{
 		BattleCount = data["battle_count"].AsInt;
 		Point = data["point"].AsInt;
-		Gem = data["gem"].AsInt;
 	}
 }

@@ -129,13 +129,11 @@ namespace Game.Tests
 
 			GameRun.Run("send " + panel + " ShowExchange", "wait 2");
 			Assert.Equal(GameManager.instance.ArenaShopData.ByID.Count, ArenaPanel.instance.exchangeGrid.transform.childCount);
-			int gem = GameManager.instance.UserObj.Arena.Gem;
 			int units = GameManager.instance.UserObj.OUnit.Units.Count;
 			string golem = panel + "/Container/exchangeContainer/exchangeGrid/ArenaExchangeRow(Clone)#2";
 
 			GameRun.Run("click " + golem, "wait 1");
 
-			Assert.Equal(gem - GameManager.instance.ArenaShopData.get(2).Price, GameManager.instance.UserObj.Arena.Gem);
 			Assert.Equal(units + 1, GameManager.instance.UserObj.OUnit.Units.Count);
 			Assert.Equal(string.Empty, MessageBoxPanel.instance.Message.text);
 
