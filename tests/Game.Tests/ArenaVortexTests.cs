@@ -116,6 +116,12 @@ namespace Game.Tests
 			Assert.True(Requested(requests, "arena/ranking/tournament/friend -> ok"));
 			Assert.True(ArenaPanel.instance.rankingContainer.Grid.transform.childCount > 0);
 
+			GameRun.Run("send " + panel + "/Container/rankingContainer PlayerTypeWorld", "wait 2", "send " + panel + "/Container/rankingContainer RankingTypeMMR", "wait 2");
+
+			Assert.True(Requested(requests, "arena/ranking/tournament/world -> ok"));
+			Assert.True(Requested(requests, "arena/ranking/mmr/world -> ok"));
+			Assert.Equal(ServerData.Table("people").Count + 1, ArenaPanel.instance.rankingContainer.Grid.transform.childCount);
+
 			GameRun.Run("send " + panel + " ShowReward", "wait 2");
 
 			ConfigArena config = GameManager.instance.GameData.Arena;
