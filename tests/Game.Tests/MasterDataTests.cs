@@ -65,10 +65,10 @@ namespace Game.Tests
 		public void TotalEvoMaterial_AddsUpTheMaterialsNamingTheSameUnit()
 		{
 			GameManager gm = ServerData.Load();
-			UnitData rollo = gm.UnitData.get(1);
-			Assert.Equal(2, rollo.TotalEvoMaterial[4]);
-			Assert.Equal(1, rollo.TotalEvoMaterial[3]);
-			Assert.Null(gm.UnitData.get(2).EvolveMaterial);
+			UnitData rolloKing = gm.UnitData.get(2);
+			Assert.Equal(2, rolloKing.TotalEvoMaterial[4]);
+			Assert.Equal(1, rolloKing.TotalEvoMaterial[3]);
+			Assert.Null(gm.UnitData.get(1).EvolveMaterial);
 
 			JobData swordman = gm.JobData.get(2);
 			Assert.Equal(2, swordman.TotalEvoMaterial[4]);
@@ -182,7 +182,7 @@ namespace Game.Tests
 		public void Shops_ListTheirRowsInTheServersOrder()
 		{
 			GameManager gm = ServerData.Load();
-			Assert.Equal(new[] { 1, 2, 3 }, gm.ShopData.List.Select(s => s.ID).ToArray());
+			Assert.Equal(new[] { 1, 2, 3, 4 }, gm.ShopData.List.Select(s => s.ID).ToArray());
 			PearlShopData ticket = gm.PearlShopData.List[1];
 			Assert.Equal("Summon Ticket", ticket.Name);
 			Assert.Equal(6, ticket.aReward["id"].AsInt);
