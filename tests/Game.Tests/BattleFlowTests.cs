@@ -1,4 +1,3 @@
-using System;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -6,8 +5,9 @@ using Xunit;
 namespace Game.Tests
 {
 	// The battle's actions and endings from the home screen: waves, a tapped target, a dropped
-	// unit in the pause and result panels, auto turns and the level up of a won quest; reserves, a skill at full MP, revive and give-up in the
-	// losable one; and the BattleTest and CutSceneTest scenes.
+	// unit in the pause and result panels, auto turns and the level up of a won quest; a reserve,
+	// a skill at full MP, revive and give-up in the losable one; the darklord's battle; and the
+	// BattleTest and CutSceneTest scenes.
 	public class BattleFlowTests
 	{
 		const string Card = "BattleManager/ScreenContainer/DragableUnitContainer/Unit{0}/Card/DragableUnit";
