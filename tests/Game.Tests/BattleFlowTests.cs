@@ -10,8 +10,6 @@ namespace Game.Tests
 	// BattleTest and CutSceneTest scenes.
 	public class BattleFlowTests
 	{
-		const string Card = "BattleManager/ScreenContainer/DragableUnitContainer/Unit{0}/Card/DragableUnit";
-
 		static void EnterQuestBattle()
 		{
 			GameRun.Run("send GameManager LoadBattle", "wait 5");
@@ -91,9 +89,11 @@ namespace Game.Tests
 			GameRun.Run("send GameManager PostUnitUpdate", "wait 1");
 			EnterQuestBattle();
 			bool reserveJoined = false;
-			Messenger.AddListener<int>("P1ReserveJoined", position => reserveJoined = true);
+			Callback<int> joined = position => reserveJoined = true;
+			Messenger.AddListener<int>("P1ReserveJoined", joined);
 
 			AttackUntilLost();
+			Messenger.RemoveListener<int>("P1ReserveJoined", joined);
 			Assert.True(reserveJoined);
 			GameRun.Run("wait 2");
 			Assert.True(GameRun.Requested(requests, "dungeon/lose/ -> ok"));
@@ -105,7 +105,7 @@ namespace Game.Tests
 			Assert.Equal(gems - 10, GameManager.instance.UserObj.Money.Gem);
 
 			WaitForInput();
-			GameRun.Run("send " + string.Format(Card, 1) + " OnPress false");
+			GameRun.Run("send BattleManager/ScreenContainer/DragableUnitContainer/Unit1/Card/DragableUnit OnPress false");
 			Assert.Equal(GlobalEnum.BattleState.SKILL, BattleManager.instance.DragableUnits[0].battleState);
 			GameRun.Run("send BattleManager/AttackButton Attack", "frames 20");
 			Assert.Equal("skill", BattleManager.instance.log[0]["type"].AsString);
