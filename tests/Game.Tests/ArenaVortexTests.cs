@@ -8,11 +8,6 @@ namespace Game.Tests
 	// ranking, rewards and exchange pages; the events' quests, the metal gate and the damage contest.
 	public class ArenaVortexTests
 	{
-		static bool Requested(int from, string line)
-		{
-			return GameRun.Server.Log.GetRange(from, GameRun.Server.Log.Count - from).Exists(l => l.Contains(line));
-		}
-
 		static void OpenArena()
 		{
 			GameRun.NewPlayerToHome("Tester");
@@ -34,8 +29,8 @@ namespace Game.Tests
 			}
 			GameRun.Run("click BattleManager/ScreenContainer/WinAnimation(Clone)", "wait 1");
 
-			Assert.True(Requested(requests, "arena/prepare_fight/"));
-			Assert.True(Requested(requests, "arena/finish_fight/ -> ok"));
+			Assert.True(GameRun.Requested(requests, "arena/prepare_fight/"));
+			Assert.True(GameRun.Requested(requests, "arena/finish_fight/ -> ok"));
 			Assert.True(ArenaResultContainer.instance.Container.activeInHierarchy);
 			Assert.Equal(Localization.Get("win"), ArenaResultContainer.instance.ResultLabel.text);
 			Assert.Equal(point + ServerData.Table("config")["arena"]["win_point"].AsInt, GameManager.instance.UserObj.Arena.Point);
@@ -71,14 +66,14 @@ namespace Game.Tests
 			GameRun.Run("send UI Root/ArenaPanel(Clone)/Container/HomeContainer Fight", "wait 1");
 
 			Assert.Equal("Main", Application.loadedLevelName);
-			Assert.False(Requested(requests, "arena/prepare_fight/"));
+			Assert.False(GameRun.Requested(requests, "arena/prepare_fight/"));
 			GameObject warning = GameObject.Find("UI Root/ArenaOrbWarningPanel(Clone)");
 			Assert.NotNull(warning);
 			Assert.Equal("x1", warning.GetComponent<ArenaWarningPanel>().HaveLabel.text);
 
 			GameRun.Run("send UI Root/ArenaOrbWarningPanel(Clone) UseGem", "wait 1");
 
-			Assert.True(Requested(requests, "shop/buy/4 -> ok"));
+			Assert.True(GameRun.Requested(requests, "shop/buy/4 -> ok"));
 			Assert.Equal(gems - 10, GameManager.instance.UserObj.Money.Gem);
 			Assert.Equal(GameManager.instance.UserObj.ArenaOrb.Max, GameManager.instance.UserObj.ArenaOrb.Current);
 			Assert.Null(GameObject.Find("UI Root/ArenaOrbWarningPanel(Clone)"));
@@ -113,13 +108,13 @@ namespace Game.Tests
 
 			GameRun.Run("send " + panel + " ShowRanking", "wait 2");
 
-			Assert.True(Requested(requests, "arena/ranking/tournament/friend -> ok"));
+			Assert.True(GameRun.Requested(requests, "arena/ranking/tournament/friend -> ok"));
 			Assert.True(ArenaPanel.instance.rankingContainer.Grid.transform.childCount > 0);
 
 			GameRun.Run("send " + panel + "/Container/rankingContainer PlayerTypeWorld", "wait 2", "send " + panel + "/Container/rankingContainer RankingTypeMMR", "wait 2");
 
-			Assert.True(Requested(requests, "arena/ranking/tournament/world -> ok"));
-			Assert.True(Requested(requests, "arena/ranking/mmr/world -> ok"));
+			Assert.True(GameRun.Requested(requests, "arena/ranking/tournament/world -> ok"));
+			Assert.True(GameRun.Requested(requests, "arena/ranking/mmr/world -> ok"));
 			Assert.Equal(ServerData.Table("people").Count + 1, ArenaPanel.instance.rankingContainer.Grid.transform.childCount);
 
 			GameRun.Run("send " + panel + " ShowReward", "wait 2");
@@ -181,8 +176,8 @@ namespace Game.Tests
 			Assert.Contains("NameLabel \"" + Localization.Get("data_event_name_102") + "\"", Host.Program.Tree(GameObject.Find(QuestTable)));
 			FightFromBar("QuestBarGlobal(Clone)#1");
 
-			Assert.True(Requested(requests, "event/enter/"));
-			Assert.True(Requested(requests, "event/win/ -> ok"));
+			Assert.True(GameRun.Requested(requests, "event/enter/"));
+			Assert.True(GameRun.Requested(requests, "event/win/ -> ok"));
 			Assert.Equal("Zeny +" + BattleManager.instance.CurrentMoney, ResultPanel.instance.ZenyLabel.text);
 
 			GameRun.Run("click ResultPanelBackground", "wait 5", "click HeaderFooterPanel/MenuBar/Container/Vortex", "wait 3");
@@ -203,8 +198,8 @@ namespace Game.Tests
 
 			FightFromBar("1");
 
-			Assert.True(Requested(requests, "event_sp/enter/"));
-			Assert.True(Requested(requests, "event_sp/win/ -> ok"));
+			Assert.True(GameRun.Requested(requests, "event_sp/enter/"));
+			Assert.True(GameRun.Requested(requests, "event_sp/win/ -> ok"));
 		}
 
 		[Fact]
@@ -268,13 +263,13 @@ namespace Game.Tests
 			GameRun.Run("send " + contest + " ButtonRewardClick", "wait 2");
 			Assert.Equal(ServerData.Table("event_list")["dmg_contest"]["reward"].Count, controller.rewardGrid.transform.childCount);
 			GameRun.Run("send " + contest + " ButtonRankingClick", "wait 2");
-			Assert.True(Requested(requests, "damage_contest/ranking/ -> ok"));
+			Assert.True(GameRun.Requested(requests, "damage_contest/ranking/ -> ok"));
 
 			GameRun.Run("send UI Root/VortexPanel(Clone) NavBackButton", "wait 2");
 			FightFromBar("1", "Friend(Clone)");
 
-			Assert.True(Requested(requests, "damage_contest/enter/"));
-			Assert.True(Requested(requests, "damage_contest/win/ -> ok"));
+			Assert.True(GameRun.Requested(requests, "damage_contest/enter/"));
+			Assert.True(GameRun.Requested(requests, "damage_contest/win/ -> ok"));
 			int total = BattleManager.instance.TotalDamageToBoss;
 			Assert.True(total > 0);
 

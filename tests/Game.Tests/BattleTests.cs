@@ -8,11 +8,6 @@ namespace Game.Tests
 	// rules that the server stand-in sends, dungeon/win, the result screen and the way back to Main.
 	public class BattleTests
 	{
-		static bool Requested(int from, string line)
-		{
-			return GameRun.Server.Log.GetRange(from, GameRun.Server.Log.Count - from).Exists(l => l.Contains(line));
-		}
-
 		static void EnterQuestBattle()
 		{
 			GameRun.Run("send GameManager LoadBattle", "wait 5");
@@ -40,7 +35,7 @@ namespace Game.Tests
 			EnterQuestBattle();
 			AttackUntilTheEnd();
 
-			Assert.True(Requested(requests, "dungeon/win/ -> ok"));
+			Assert.True(GameRun.Requested(requests, "dungeon/win/ -> ok"));
 			Assert.Equal("Zeny +" + BattleManager.instance.CurrentMoney, ResultPanel.instance.ZenyLabel.text);
 			Assert.True(BattleManager.instance.CurrentMoney > 0);
 			Assert.Equal("XP +" + BattleManager.instance.ExpDrop, ResultPanel.instance.XpLabel.text);
@@ -64,7 +59,7 @@ namespace Game.Tests
 
 			int requests = GameRun.Server.Log.Count;
 			EnterQuestBattle();
-			Assert.True(Requested(requests, "dungeon/enter/" + version + " -> ok"));
+			Assert.True(GameRun.Requested(requests, "dungeon/enter/" + version + " -> ok"));
 			Assert.Equal(0, BattleManager.instance.CurrentTurn);
 			AttackUntilTheEnd();
 

@@ -11,11 +11,6 @@ namespace Game.Tests
 	{
 		const string Town = "UI Root/TownPanel(Clone)";
 
-		static bool Requested(int from, string line)
-		{
-			return GameRun.Server.Log.GetRange(from, GameRun.Server.Log.Count - from).Exists(l => l.Contains(line));
-		}
-
 		static string Message()
 		{
 			return MessageBoxPanel.instance.Container.activeInHierarchy ? MessageBoxPanel.instance.Message.text : null;
@@ -50,10 +45,10 @@ namespace Game.Tests
 				"send ShopPanel/GemShopTable/GemShopRow(Clone)#3 Buy", "wait 2");
 			Assert.Equal(cancelled, Message());
 
-			Assert.True(Requested(requests, "user/mobile_prepare/gcoin/3 -> ok"));
-			Assert.True(Requested(requests, "user/mobile_prepare/gcoin/67 -> ok"));
-			Assert.True(Requested(requests, "user/mobile_prepare/gcoin/2 -> ok"));
-			Assert.False(Requested(requests, "payment/"));
+			Assert.True(GameRun.Requested(requests, "user/mobile_prepare/gcoin/3 -> ok"));
+			Assert.True(GameRun.Requested(requests, "user/mobile_prepare/gcoin/67 -> ok"));
+			Assert.True(GameRun.Requested(requests, "user/mobile_prepare/gcoin/2 -> ok"));
+			Assert.False(GameRun.Requested(requests, "payment/"));
 			Assert.False(LoadingPanel.instance.SmallContainer.activeSelf);
 			Assert.Equal(gems, GameManager.instance.UserObj.Money.Gem);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
@@ -137,7 +132,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { "WEAPON", "ARMOR", "ARMOR" }, listed);
 
 			GameRun.Run("click " + blacksmith + "/ListGrid/3", "wait 2", "send " + blacksmith + " CallEnhance", "wait 2");
-			Assert.True(Requested(requests, "item/enhance/3 -> ok"));
+			Assert.True(GameRun.Requested(requests, "item/enhance/3 -> ok"));
 			Assert.Equal(stardust - 50 - 80 - 300, GameManager.instance.UserObj.Money.Karma);
 		}
 

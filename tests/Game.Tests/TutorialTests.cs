@@ -11,11 +11,6 @@ namespace Game.Tests
 	{
 		const string Card = "TutorialController/Battle1Controller/Container/DragableUnitContainer/Unit1/Card/NoviceDragableUnit";
 
-		static bool Requested(int from, string line)
-		{
-			return GameRun.Server.Log.GetRange(from, GameRun.Server.Log.Count - from).Exists(l => l.Contains(line));
-		}
-
 		// A new player of this tutorial type, up to the tutorial's first story.
 		static string NewTutorialPlayer(string tutorialType)
 		{
@@ -82,7 +77,7 @@ namespace Game.Tests
 			// The upgrade takes the two units as its materials and plays the fuse on them.
 			int requests = GameRun.Server.Log.Count;
 			GameRun.Run("send TutorialPlotPanel ButtonSkip", "wait 3");
-			TouchUntil(() => Requested(requests, "complete_cutscene/6 "));
+			TouchUntil(() => GameRun.Requested(requests, "complete_cutscene/6 "));
 			UIGrid materials = UnitPanel.instance.UnitFuse.MaterialGrid;
 			Assert.Equal(2, materials.transform.childCount);
 			Assert.All(materials.GetChildList(), m => Assert.Equal(0f, m.GetComponent<TweenAlpha>().value));
@@ -91,7 +86,7 @@ namespace Game.Tests
 			TouchUntil(() => NewUnitPanel.instance && NewUnitPanel.instance.NameLabel.text != string.Empty);
 			Assert.Equal(GameManager.instance.UnitData.get(GameManager.instance.UserObj.tutorialSummon["honor"].AsInt).Name,
 				NewUnitPanel.instance.NameLabel.text);
-			TouchUntil(() => Requested(requests, "unit/update"));
+			TouchUntil(() => GameRun.Requested(requests, "unit/update"));
 			Team team = GameManager.instance.UserObj.OUnit.CurrentTeam;
 			foreach (string pool in new[] { "honor", "rare" })
 			{
@@ -99,7 +94,7 @@ namespace Game.Tests
 				Assert.Contains(team.TeamUnitStorageID, id => id.HasValue && GameManager.instance.UserObj.OUnit.Unit(id.Value).ID == unitID
 					&& GameManager.instance.UserObj.OUnit.Unit(id.Value).Level == 1);
 			}
-			TouchUntil(() => Requested(requests, "user/tutorial_completed -> ok"));
+			TouchUntil(() => GameRun.Requested(requests, "user/tutorial_completed -> ok"));
 
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 			GameRun.Run("wait 3");
@@ -109,7 +104,7 @@ namespace Game.Tests
 			GameRun.Start(prefs, true);
 			GameRun.Run("wait 11", "send GameManager/LoadAssetBundlePanel Touch", "wait 10");
 			Assert.Equal("Main", Application.loadedLevelName);
-			Assert.False(Requested(requests, "complete_cutscene"));
+			Assert.False(GameRun.Requested(requests, "complete_cutscene"));
 		}
 
 		[Fact]
@@ -129,9 +124,9 @@ namespace Game.Tests
 				"click TutorialController/Battle2Controller/Container/LoseAnimation(Clone)", "wait 3",
 				"send TutorialPlotPanel ButtonSkip", "wait 3");
 
-			Assert.True(Requested(requests, "complete_cutscene/4 -> ok"));
-			Assert.True(Requested(requests, "user/tutorial_completed -> ok"));
-			Assert.False(Requested(requests, "complete_cutscene/6"));
+			Assert.True(GameRun.Requested(requests, "complete_cutscene/4 -> ok"));
+			Assert.True(GameRun.Requested(requests, "user/tutorial_completed -> ok"));
+			Assert.False(GameRun.Requested(requests, "complete_cutscene/6"));
 			Assert.Equal("Main", Application.loadedLevelName);
 		}
 
