@@ -1,4 +1,5 @@
-// The quest map's and battle preparation's prefab layouts.
+// The quest map's and battle preparation's prefab layouts (the team strip's Main/Team is the
+// units' own, in Prefabs.Units.cs).
 using System.Linq;
 using UnityEngine;
 
@@ -67,15 +68,6 @@ namespace Host
 			Transform tiers = go.GetComponent<QuestBarGlobal>().Tier;
 			tiers.gameObject.SetActive(false);
 			for (int i = 1; i <= 3; i++) Scenes.Child(Scenes.Child(tiers, i.ToString()), "Done");
-		}
-
-		// A team of the prepare screen's strip: its five fighting places' icons on children 0-4.
-		[Prefab("Main/Team")]
-		static void Team(GameObject go)
-		{
-			TeamInfo team = go.GetComponent<TeamInfo>();
-			team.Units = new UnitIcon[5];
-			for (int i = 0; i < team.Units.Length; i++) team.Units[i] = Scenes.Child(go.transform, "Unit" + (i + 1)).gameObject.AddComponent<UnitIcon>();
 		}
 
 		// The prepare screen: the team and bag strips, each a grid in its scroll view that centres

@@ -3,6 +3,7 @@
 // can't run without one.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -24,11 +25,16 @@ namespace Host
 			// The scene with GameStart: the kept services, then the logos' fade into "Splash Screen".
 			[First] = new[] {
 				new Root("ConfigGame", null, "ConfigGame") { Setup = go => Set(go, "ConfigGame", "AppVersion", "1.0.0") },
-				new Root("GameManager", null, "GameManager", "InAppPurchaseManager", "WTFNotification"),
+				new Root("GameManager", null, "GameManager", "InAppPurchaseManager", "WTFNotification", "SelneTixSDK", "InAppBrowserBridge"),
 				new Root("SoundManager", null, "SoundManager"),
 				new Root("MessengerHelper", null, "MessengerHelper"),
 				new Root("SceneController", null, "SceneController"),
 				UIRoot(),
+				new Root("GameStart", null, "GameStart"),
+			},
+			// Logout starts again from the logos; the kept services of the first scene stay.
+			["Restart"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), MessageBox(),
 				new Root("GameStart", null, "GameStart"),
 			},
 			// The login: a returning player logs in at once, a new one picks guest.
@@ -52,19 +58,35 @@ namespace Host
 				new Root("MenuBarContainerBackground", "MenuBarContainerBackground"),
 				new Root("StatusBarBackground", "StatusBarBackground"),
 				Panel("Navigation"), Panel("PageController"), Panel("IconManager"), Panel("OverCapPanel"),
-				new Root("MenuPanel", null) { Setup = Prefabs.Menu }, Panel("ShopPanel"), Panel("GiftPanel"), Panel("FriendPanel"),
+				new Root("MenuPanel", null) { Setup = Prefabs.Menu }, Panel("ShopPanel"), Panel("GiftPanel"),
+				new Root("FriendPanel", null) { Setup = Prefabs.FriendPages },
 				new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
+			},
+			// The tutorial for a player who hasn't finished it: the story panel, the two battles
+			// and the screens that its steps play over.
+			["Tutorial"] = new[] {
+				UIRoot(), Panel("LoadingPanel"), MessageBox(), Panel("MyObjectPool"),
+				Panel("Navigation"), new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
+				new Root("UnitPanel", null, "UnitPanel") { Setup = Prefabs.TutorialUnits },
+				new Root("SummonPanel", null, "SummonPanel") { Setup = Prefabs.TutorialSummon },
+				Tagged("ContainerExcludeMenuAndNavigate"),
+				new Root("TutorialPlotPanel", null, "ImageHelper", "TutorialPlotPanel") { Setup = Prefabs.TutorialPlot },
+				new Root("TutorialController", null, "TutorialController") { Setup = Prefabs.Tutorial },
 			},
 			// The battle: the services and panels the battle finds by instance, the battle field,
 			// and BattleLauncher, which hands the entered battle to BattleManager.
 			["Battle"] = new[] {
 				UIRoot(), Panel("LoadingPanel"), MessageBox(),
-				Panel("MyObjectPool"), Panel("CutScene"), Panel("ItemContainer"), Panel("BattleMenuPanel"),
+				Panel("MyObjectPool"), Panel("CutScene"), Panel("ItemContainer"), Panel("BattleMenuPanel", Prefabs.UnitsAcquired),
 				Tagged("SizeReferenceContainer"),
-				new Root("ResultPanel", null, "ResultPanel") { Setup = Prefabs.Result }, Panel("ResultPanelBackground"), Panel("GameOverPanel"),
+				new Root("ResultPanel", null, "ResultPanel") { Setup = go => { Prefabs.Result(go); Prefabs.UnitsAcquired(go); } }, Panel("ResultPanelBackground"), Panel("GameOverPanel"),
+				new Root("ArenaResultContainer", null, "ArenaResultContainer") { Setup = Prefabs.ArenaResult },
+				Panel("SpecialEventResultPanel"),
 				new Root("BattleManager", null, "BattleManager") { Setup = BattleField },
 				Panel("BattleLauncher"),
 			},
+			// The cut scene test: the plot panel pages through the stories by number.
+			["CutSceneTest"] = new[] { UIRoot(), Panel("LoadingPanel"), Panel("CutSceneTestPanel") },
 		};
 
 		// The footer: the menu bar's buttons, each a MenuBarButton that its name points at a page.
@@ -82,7 +104,8 @@ namespace Host
 		// The battle field's six places a side, which the editor filled into BattleManager's lists:
 		// the party's cards (each two levels below a "...N" place, as DragableUnit reads its
 		// position), the allies (each with its card, and its target image in a holder that
-		// AllyUnit shows and hides) and enemies on the field, and the enemies' HP bars.
+		// AllyUnit shows and hides) and enemies on the field (each with its place, which a tap
+		// targets), and the enemies' HP bars.
 		static void BattleField(GameObject go)
 		{
 			Type manager = GameType("BattleManager");
@@ -100,7 +123,9 @@ namespace Host
 				UnityEngine.Object.DestroyImmediate(((Component)card.GetValue(ally)).gameObject);
 				card.SetValue(ally, dragable);
 				AddTo(go, "AllyUnits", ally);
-				AddTo(go, "EnemyUnits", Child(field, "Enemy" + i).gameObject.AddComponent(GameType("EnemyUnit")));
+				Component enemy = Child(field, "Enemy" + i).gameObject.AddComponent(GameType("EnemyUnit"));
+				enemy.GetType().GetField("MyPosition").SetValue(enemy, i - 1);
+				AddTo(go, "EnemyUnits", enemy);
 				AddTo(go, "EnemyHP", Child(hp, "EnemyHP" + i).gameObject);
 			}
 		}
@@ -126,10 +151,14 @@ namespace Host
 
 		static Root MessageBox() { return new Root("MessageBoxPanel", null, "MessageBoxPanel") { Setup = Prefabs.MessageBox }; }
 
-		static Root Panel(string component) { return new Root(component, null, component); }
+		static Root Panel(string component, Action<GameObject> setup = null) { return new Root(component, null, component) { Setup = setup }; }
 
 		public static void Register()
 		{
+			// The battle test: the Battle scene with BattleLauncherFake in place of BattleLauncher,
+			// the BattleTest root (its Center takes the particles) and the integration tests' runner.
+			table["BattleTest"] = Array.ConvertAll(table["Battle"], r => r.Name == "BattleLauncher" ? Panel("BattleLauncherFake") : r)
+				.Concat(new[] { Panel("BattleTest"), new Root("TestRunner", null, "UnityTest.TestRunner") { Setup = Prefabs.BattleTests } }).ToArray();
 			foreach (var scene in table) {
 				Root[] roots = scene.Value;
 				EngineHost.RegisterScene(scene.Key, () => Build(roots));

@@ -3,6 +3,7 @@
 // dungeon/win gives what the kills dropped and records the dungeon as completed, dungeon/lose and
 // dungeon/revive answer the client's loss and revival.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
@@ -15,6 +16,15 @@ namespace GameServer
         private static readonly ConditionalWeakTable<Player, JsonObject> Entered = new ConditionalWeakTable<Player, JsonObject>();
 
         private static int nextEnterID = 1;
+
+        /// <summary>The partner of each battle entered ("USER_ID/ENTER_ID" -> friend_id), whom dungeon/add_guest asks to be a friend.</summary>
+        private static readonly ConcurrentDictionary<string, string> Partners = new ConcurrentDictionary<string, string>();
+
+        public static string Partner(Player player, string enterID)
+        {
+            string id;
+            return Partners.TryGetValue(player.UserID + "/" + enterID, out id) ? id : null;
+        }
 
         private static int Int(JsonNode node)
         {
@@ -51,7 +61,13 @@ namespace GameServer
             fighter["mp_max"] = 100;
         }
 
-        private static JsonObject UnitFighter(Call call, int unitID, int level)
+        /// <summary>The effects of a unit's or job's active skill, as the battle rules and the client read them ([] without one).</summary>
+        private static JsonNode ActiveSkill(JsonNode master)
+        {
+            return (master["active_skill"] as JsonObject)?["effect"]?.DeepClone() ?? new JsonArray();
+        }
+
+        internal static JsonObject UnitFighter(Call call, int unitID, int level)
         {
             JsonNode master = call.Server.Data.Table("unit")[unitID.ToString()];
             if (master == null)
@@ -68,6 +84,7 @@ namespace GameServer
                 ["height"] = Int(master["height"]),
                 ["shadow"] = master["shadow"]?.ToString(),
                 ["size"] = 1,
+                ["active_skill"] = ActiveSkill(master),
             };
             Stats(fighter, master, level);
             return fighter;
@@ -102,41 +119,14 @@ namespace GameServer
                 ["rarity"] = Int(job["rarity"]),
                 ["height"] = Int(job[gender == "male" ? "m_height" : "f_height"]),
                 ["shadow"] = "mid",
+                ["active_skill"] = ActiveSkill(job),
             };
             Stats(fighter, job, level);
             return fighter;
         }
 
-        /// <summary>
-        /// The partner that friend_id names: a friend or guest of the player data by id, else the
-        /// dungeon's NPC at that index of its list for the mode; none for "force_no".
-        /// </summary>
-        private static JsonNode PartnerFighter(Call call, string friendID, JsonNode dungeon, bool hard)
-        {
-            foreach (string list in new[] { "a_friend", "a_random" })
-            {
-                foreach (JsonNode friend in call.Player.State["friend"]?[list] as JsonArray ?? new JsonArray())
-                {
-                    if (friend["id"]?.ToString() == friendID) return JobFighter(call, friend["avatar"], Int(friend["avatar"]["level"]), friend["nick"]?.ToString());
-                }
-            }
-            JsonArray npcs = dungeon[hard ? "npc_hard" : "npc"] as JsonArray ?? new JsonArray();
-            int index;
-            if (int.TryParse(friendID, out index) && index >= 0 && index < npcs.Count) return UnitFighter(call, Int(npcs[index]["id"]), Int(npcs[index]["level"]));
-            return new JsonArray();
-        }
-
-        /// <summary>A place of the team: the character on its position, a unit of the team, else [].</summary>
-        private static JsonNode Place(Call call, JsonArray slots, int characterPosition, int i)
-        {
-            JsonNode owned = i < slots.Count && slots[i] != null ? call.Player.State["unit"]?["o_unit"]?[slots[i].ToString()] : null;
-            if (i == characterPosition) return CharacterFighter(call);
-            if (owned != null) return UnitFighter(call, Int(owned["id"]), Int(owned["level"]));
-            return new JsonArray();
-        }
-
-        /// <summary>The team's five fighting places; its places 5 and 6 are the reserve.</summary>
-        private static JsonObject Team(Call call, int teamID)
+        /// <summary>The team's five places (the character on its position, the team's units on theirs, empty places as []), the partner's sixth place, and places 5 and 6 as the reserve.</summary>
+        internal static JsonObject Team(Call call, int teamID)
         {
             JsonNode team = call.Player.State["unit"]?["o_team"]?[teamID.ToString()]?["team_data"];
             if (team == null)
@@ -145,14 +135,43 @@ namespace GameServer
             }
             int characterPosition = Int(team["character_position"]);
             JsonArray slots = team["team_unit_storage_id"] as JsonArray ?? new JsonArray();
+            JsonNode units = call.Player.State["unit"]?["o_unit"];
             var army = new JsonArray();
-            for (int i = 0; i < 5; i++) army.Add(Place(call, slots, characterPosition, i));
+            var reserve = new JsonArray();
+            for (int i = 0; i < 7; i++)
+            {
+                JsonNode owned = i < slots.Count && slots[i] != null ? units?[slots[i].ToString()] : null;
+                JsonArray side = i < 5 ? army : reserve;
+                if (i == characterPosition) side.Add(CharacterFighter(call));
+                else if (owned != null) side.Add(UnitFighter(call, Int(owned["id"]), Int(owned["level"])));
+                else side.Add(new JsonArray());
+            }
+            army.Add(new JsonArray());
             return new JsonObject
             {
                 ["character_position"] = characterPosition.ToString(),
                 ["army"] = army,
-                ["reserve"] = new JsonArray(Place(call, slots, characterPosition, 5), Place(call, slots, characterPosition, 6)),
+                ["reserve"] = reserve,
             };
+        }
+
+        /// <summary>
+        /// The partner that friend_id names, on the team's sixth place: a friend or guest of the
+        /// player by id, else the dungeon's NPC at that index of its list; none for "force_no".
+        /// </summary>
+        private static JsonNode PartnerFighter(Call call, string friendID, JsonNode dungeon)
+        {
+            foreach (string list in new[] { "a_friend", "a_random" })
+            {
+                foreach (JsonNode friend in call.Player.State["friend"]?[list] as JsonArray ?? new JsonArray())
+                {
+                    if (friend["id"]?.ToString() == friendID) return JobFighter(call, friend["avatar"], Int(friend["avatar"]["level"]), friend["nick"]?.ToString());
+                }
+            }
+            JsonArray npcs = dungeon["npc"] as JsonArray ?? new JsonArray();
+            int index;
+            if (int.TryParse(friendID, out index) && index >= 0 && index < npcs.Count) return UnitFighter(call, Int(npcs[index]["id"]), Int(npcs[index]["level"]));
+            return new JsonArray();
         }
 
         /// <summary>An enemy's drops in each kind of kill (BattleManager.p2dead reads drop[normal|overkill|megakill]).</summary>
@@ -183,6 +202,7 @@ namespace GameServer
                 JsonObject fighter = UnitFighter(call, Int(boss["ref_id"]), Int(wave["level"]));
                 fighter["element"] = boss["element"]?.ToString();
                 fighter["size"] = boss["size"]?.DeepClone();
+                fighter["active_skill"] = ActiveSkill(boss);
                 fighter["drop"] = Drops(wave["drop"]);
                 army[bossIndex] = fighter;
             }
@@ -202,9 +222,9 @@ namespace GameServer
 
         /// <summary>
         /// dungeon/enter/LUA_VERSION, data {json: {dungeon_id, team_id, friend_id, bag_id, mode}}:
-        /// the battle that BattleManager.BattleInitUpdate sets up, for the dungeon's AP in that
-        /// mode, with the partner and the bag's contents. The rules come along only when the
-        /// client's version of them is not the server's.
+        /// the battle that BattleManager.BattleInitUpdate sets up, for the dungeon's AP; in hard
+        /// mode the dungeon's hard AP and NPCs, if it is unlocked there. The rules come along only
+        /// when the client's version of them is not the server's.
         /// </summary>
         public static JsonNode Enter(Call call)
         {
@@ -222,45 +242,49 @@ namespace GameServer
             {
                 throw new ServerError(400, "This quest is locked.");
             }
-            int cost = hard ? Int(call.Server.Data.Table("dungeon_group")[Int(dungeon["dungeon_group_id"]).ToString()]?["hard"]?[dungeonID]?["ap"]) : Int(dungeon["ap"]);
-            return EnterBattle(call, posted, dungeon, Int(dungeonID), cost, hard, "dungeon_enter_id");
+            if (hard)
+            {
+                dungeon = dungeon.DeepClone();
+                dungeon["ap"] = Int(call.Server.Data.Table("dungeon_group")[Int(dungeon["dungeon_group_id"]).ToString()]?["hard"]?[dungeonID]?["ap"]);
+                dungeon["npc"] = dungeon["npc_hard"]?.DeepClone();
+            }
+            return Enter(call, dungeon, Int(dungeonID), Int(posted["team_id"]), "dungeon_enter_id");
         }
 
         /// <summary>
-        /// The battle of the posted team, partner (for the mode) and bag against the dungeon's
-        /// waves, for its AP, kept open under the battle mode's enter key.
+        /// A battle of the player's team and the posted partner (friend_id) against the dungeon's
+        /// waves, with the posted bag's contents (bag_id), for its AP; the answer carries its enter
+        /// id under the battle mode's key.
         /// </summary>
-        internal static JsonObject EnterBattle(Call call, JsonObject posted, JsonNode dungeon, int dungeonID, int cost, bool hard, string enterKey)
+        internal static JsonObject Enter(Call call, JsonNode dungeon, int dungeonID, int teamID, string enterKey)
         {
             int ap = Int(call.Player.State["ap"]);
-            if (ap < cost)
+            if (ap < Int(dungeon["ap"]))
             {
                 throw new ServerError(400, "Not enough AP.");
             }
-            call.Player.State["ap"] = ap - cost;
+            call.Player.State["ap"] = ap - Int(dungeon["ap"]);
             call.Updated("ap");
 
             var waves = new JsonArray();
             foreach (JsonNode wave in dungeon["wave"] as JsonArray ?? new JsonArray()) waves.Add(Wave(call, wave));
 
+            JsonObject posted = PostedJson(call);
             var inventory = new JsonArray();
             foreach (JsonNode slot in call.Player.State["item"]?["a_set"]?[Int(posted["bag_id"]).ToString()] as JsonArray ?? new JsonArray())
             {
                 inventory.Add(new JsonObject { ["id"] = slot["id"]?.ToString(), ["count"] = slot["count"]?.ToString() });
             }
+            JsonObject team = Team(call, teamID);
+            team["army"][5] = PartnerFighter(call, posted["friend_id"]?.ToString(), dungeon);
 
-            JsonObject team = Team(call, Int(posted["team_id"]));
-            team["army"].AsArray().Add(PartnerFighter(call, posted["friend_id"]?.ToString(), dungeon, hard));
-
-            string script = call.Server.Data.Text("battle.lua");
-            int luaVersion = Lua.Version(script);
-            bool sendScript = call.Arg(0) != luaVersion.ToString();
             string enterID = (nextEnterID++).ToString();
+            Partners[call.Player.UserID + "/" + enterID] = posted["friend_id"]?.ToString() ?? string.Empty;
 
             var answer = new JsonObject
             {
                 [enterKey] = enterID,
-                ["team_id"] = Int(posted["team_id"]),
+                ["team_id"] = teamID,
                 ["p1"] = team,
                 ["background"] = dungeon["background"]?.ToString() ?? "village",
                 ["exp"] = Int(dungeon["exp"]),
@@ -268,9 +292,8 @@ namespace GameServer
                 ["star_dust"] = dungeon["star_dust"]?.DeepClone() ?? new JsonObject(),
                 ["wave"] = waves,
                 ["inventory"] = inventory,
-                ["lua_version"] = sendScript ? luaVersion : 0,
-                ["lua_string"] = sendScript ? script : string.Empty,
             };
+            Rules(call, answer);
             Entered.AddOrUpdate(call.Player, new JsonObject
             {
                 ["dungeon_enter_id"] = enterID,
@@ -279,6 +302,16 @@ namespace GameServer
                 ["wave"] = waves.DeepClone(),
             });
             return answer;
+        }
+
+        /// <summary>The battle's rules, lua_version and lua_string, sent only when the client's version of them (the route's argument) is not the server's.</summary>
+        internal static void Rules(Call call, JsonObject answer)
+        {
+            string script = call.Server.Data.Text("battle.lua");
+            int luaVersion = Lua.Version(script);
+            bool sendScript = call.Arg(0) != luaVersion.ToString();
+            answer["lua_version"] = sendScript ? luaVersion : 0;
+            answer["lua_string"] = sendScript ? script : string.Empty;
         }
 
         /// <summary>The player's open battle under the posted enter key; an error when the id is not that battle's.</summary>
@@ -300,7 +333,9 @@ namespace GameServer
         /// </summary>
         public static JsonNode Win(Call call)
         {
-            int dungeonID = WinBattle(call, "dungeon_enter_id");
+            JsonObject battle = Won(call, "dungeon_enter_id");
+
+            int dungeonID = Int(battle["dungeon_id"]);
             JsonObject dungeon = call.Player.State["dungeon"] as JsonObject;
             AddOnce(dungeon, "a_completed", dungeonID);
             int next = dungeonID + 1;
@@ -322,8 +357,12 @@ namespace GameServer
             return new JsonObject();
         }
 
-        /// <summary>Ends the open battle under the enter key, won: the kills' drops and its exp; gives the id it was entered for.</summary>
-        internal static int WinBattle(Call call, string enterKey)
+        /// <summary>
+        /// The won battle under the posted enter key ended: the drops of the enemies killed (each in
+        /// the kind of kill given, data {json: {KEY, a_drop: {WAVE_INDEX: {POSITION: KILL}}, ...}})
+        /// and the dungeon's exp.
+        /// </summary>
+        internal static JsonObject Won(Call call, string enterKey)
         {
             JsonObject posted = PostedJson(call);
             JsonObject battle = Battle(call, posted, enterKey);
@@ -343,7 +382,7 @@ namespace GameServer
                 }
             }
             GainExp(call, Int(battle["exp"]));
-            return Int(battle["dungeon_id"]);
+            return battle;
         }
 
         private static void AddOnce(JsonObject owner, string key, int id)
@@ -366,7 +405,7 @@ namespace GameServer
             return false;
         }
 
-        /// <summary>A drop: money and stardust to the purse, an item to the inventory (into a stack of its kind, else a new one).</summary>
+        /// <summary>A drop: money and stardust to the purse, an item to the inventory (into a stack of its kind, else a new one), a unit to the player's units.</summary>
         internal static void Give(Call call, JsonNode drop)
         {
             switch (drop["type"]?.ToString())
@@ -376,6 +415,9 @@ namespace GameServer
                     break;
                 case "star_dust":
                     Earn(call, "karma", Int(drop["count"]));
+                    break;
+                case "unit":
+                    Routes.Reward(call, drop);
                     break;
                 case "item":
                     JsonObject items = call.Player.State["item"]["o_user_item"] as JsonObject;
@@ -412,12 +454,17 @@ namespace GameServer
             call.Updated(currency);
         }
 
-        /// <summary>The player's exp; each cap of config exp_max (the total at which a level ends) that it reaches is a level up.</summary>
+        /// <summary>
+        /// The player's exp; each cap of config exp_max (the total at which a level ends) that it
+        /// reaches is a level up, told by an a_alert "levelup" [before, after, unlock text] (LevelUpPanel),
+        /// which fills the AP and the arena orbs as the panel says.
+        /// </summary>
         private static void GainExp(Call call, int exp)
         {
             JsonObject state = call.Player.State;
             JsonArray caps = call.Server.Data.Table("config")["exp_max"] as JsonArray ?? new JsonArray();
-            int level = Int(state["level"]);
+            int before = Int(state["level"]);
+            int level = before;
             int current = Int(state["exp"]) + exp;
             while (level < caps.Count && current >= Int(caps[level - 1]))
             {
@@ -428,6 +475,14 @@ namespace GameServer
             state["exp_max"] = level - 1 < caps.Count ? Int(caps[level - 1]) : current;
             state["last_exp_max"] = level > 1 ? Int(caps[level - 2]) : 0;
             foreach (string key in new[] { "exp", "level", "exp_max", "last_exp_max" }) call.Updated(key);
+            if (level > before)
+            {
+                state["ap"] = Int(state["ap_max"]);
+                state["arena_orb"] = Int(state["arena_orb_max"]);
+                call.Updated("ap");
+                call.Updated("arena_orb");
+                call.Alert.Add(new JsonObject { ["name"] = "levelup", ["a_param"] = new JsonArray(before, level, string.Empty) });
+            }
         }
 
         /// <summary>
@@ -439,7 +494,7 @@ namespace GameServer
             return Lose(call, "dungeon");
         }
 
-        /// <summary>The loss of the battle mode's (dungeon, tier) open battle, answered under the mode's lose key.</summary>
+        /// <summary>The lost battle of a mode (dungeon, event, sp) under its MODE_enter_id, answered with its MODE_lose_id.</summary>
         internal static JsonNode Lose(Call call, string mode)
         {
             JsonObject posted = PostedJson(call);

@@ -64,8 +64,8 @@ namespace GameServer
                 var enemy = new JsonObject { ["unit_id"] = Int(unitID), ["level"] = Int(unit["quest"]?[step]?["require_level"]), ["position"] = 2 };
                 waves.Add(new JsonObject { ["army"] = new JsonArray(enemy) });
             }
-            var dungeon = new JsonObject { ["background"] = "quest", ["wave"] = waves };
-            return BattleRoutes.EnterBattle(call, posted, dungeon, Int(unitID), Int(config?["ap"]), false, "tier_enter_id");
+            var dungeon = new JsonObject { ["ap"] = Int(config?["ap"]), ["background"] = "quest", ["wave"] = waves };
+            return BattleRoutes.Enter(call, dungeon, Int(unitID), Int(posted["team_id"]), "tier_enter_id");
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace GameServer
         /// </summary>
         private static JsonNode TierWin(Call call)
         {
-            string unitID = BattleRoutes.WinBattle(call, "tier_enter_id").ToString();
+            string unitID = Int(BattleRoutes.Won(call, "tier_enter_id")["dungeon_id"]).ToString();
             JsonNode unit = call.Server.Data.Table("unit")[unitID];
             JsonObject quest = call.Player.State["unit"]["o_quest"][unitID] as JsonObject;
             quest["current_tier"] = Int(quest["current_tier"]) + 1;

@@ -84,6 +84,7 @@ namespace GameServer
             routes["friend/gift_send"] = FriendGiftSend;
             routes["friend/gift_accept"] = FriendGiftAccept;
             routes["friend/set_wish_list"] = FriendSetWishList;
+            routes["dungeon/add_guest"] = DungeonAddGuest;
             routes["user/gift_get"] = GiftGet;
             routes["user/set_info"] = SetInfo;
             routes["user/bug_report"] = BugReport;
@@ -92,8 +93,13 @@ namespace GameServer
             routes["dungeon/get_cutscene"] = GetCutscene;
             routes["arena/enter_tournament"] = ArenaEnterTournament;
             routes["arena/ranking"] = ArenaRanking;
+            routes["arena/prepare_fight"] = ArenaPrepareFight;
+            routes["arena/finish_fight"] = ArenaFinishFight;
+            routes["arena/exchange"] = ArenaExchange;
+            routes["arena/use_mushroom"] = ArenaUseMushroom;
             routes["event/event_list"] = EventList;
             routes["event_sp/ranking"] = EventSPRanking;
+            AddEventRoutes(routes);
         }
 
         private static long Now
@@ -543,7 +549,7 @@ namespace GameServer
         }
 
         /// <summary>A shop's reward {type, id, count}: items go to the inventory, currencies to the player's purse.</summary>
-        private static void Reward(Call call, JsonNode reward)
+        internal static void Reward(Call call, JsonNode reward)
         {
             string type = reward?["type"]?.ToString() ?? string.Empty;
             switch (type)
@@ -707,8 +713,20 @@ namespace GameServer
                 if (!done.Contains(id)) done.Add(id);
             }
             call.Player.CompleteCutscenes = done;
+            call.Player.InTutorial = false;
             call.Updated(PlayerKeys.CompleteCutscene);
             return new JsonObject();
+        }
+
+        /// <summary>
+        /// A single summon of a player still in the tutorial (until user/tutorial_completed) draws
+        /// the unit that registration chose for its pool (tutorial_summon honor or rare); null otherwise.
+        /// </summary>
+        private static int? TutorialSummon(Call call, string poolName, int count)
+        {
+            JsonNode unit = call.Player.State[PlayerKeys.TutorialSummon]?[poolName];
+            if (count != 1 || unit == null || !call.Player.InTutorial) return null;
+            return Int(unit);
         }
 
         /// <summary>dungeon/complete_cutscene/ID: the cutscene joins the player's completed ones.</summary>
@@ -834,7 +852,8 @@ namespace GameServer
         /// <summary>
         /// unit/upgrade/BASE_STORAGE_ID, data {json: [STORAGE_ID, ...]}: the materials are fused
         /// into the base: each gives 100 exp per level, and each of the base's own kind one enhance
-        /// level. FuseController reads result, exp, a_exp_max, enhance_level and quest_unlock.
+        /// level. FuseController reads result, exp, a_exp_max, enhance_level (the levels gained)
+        /// and quest_unlock.
         /// </summary>
         private static JsonNode UnitUpgrade(Call call)
         {
@@ -844,7 +863,8 @@ namespace GameServer
                 throw new ServerError(400, "Unknown unit: " + call.Arg(0));
             }
             int exp = 0;
-            int enhance = Int(baseUnit["enhance_level"]);
+            int enhanceBefore = Int(baseUnit["enhance_level"]);
+            int enhance = enhanceBefore;
             foreach (JsonObject material in TakeUnits(call, call.Arg(0)))
             {
                 exp += 100 * Int(material["level"]);
@@ -859,12 +879,12 @@ namespace GameServer
                 ["result"] = "normal",
                 ["exp"] = exp,
                 ["a_exp_max"] = levelCaps,
-                ["enhance_level"] = enhance,
+                ["enhance_level"] = enhance - enhanceBefore,
                 ["quest_unlock"] = false,
             };
         }
 
-        /// <summary>character/upgrade, data {json: [STORAGE_ID, ...]}: the materials are fused into the hero's current job, 100 exp per level each.</summary>
+        /// <summary>character/upgrade, data {json: [STORAGE_ID, ...]}: the materials are fused into the hero's current job, 100 exp per level each; no enhance level is gained.</summary>
         private static JsonNode CharacterUpgrade(Call call)
         {
             JsonObject character = call.Player.State["character"] as JsonObject;
@@ -887,7 +907,7 @@ namespace GameServer
                 ["result"] = "normal",
                 ["exp"] = exp,
                 ["a_exp_max"] = levelCaps,
-                ["enhance_level"] = Int(job["enhance_level"]),
+                ["enhance_level"] = 0,
             };
         }
 
@@ -923,8 +943,8 @@ namespace GameServer
         /// <summary>
         /// unit/update, data {json: {Team: {active_team_id, KEY: {team_id, character_position,
         /// team_unit_storage_id}}, Equipment: {weapon_storage_id, armor_storage_id,
-        /// pet_storage_id}}}: the teams (empty slots posted as "null") and the hero's equipment
-        /// are kept as posted.
+        /// pet_storage_id, unit: {STORAGE_ID: {weapon_storage_id, armor_storage_id}}}}}: the teams
+        /// (empty slots posted as "null"), the hero's and the units' equipment are kept as posted.
         /// </summary>
         private static JsonNode UnitUpdate(Call call)
         {
@@ -964,6 +984,17 @@ namespace GameServer
                     if (equipment[key] != null) character[key] = Int(equipment[key]);
                 }
             }
+            JsonObject unitEquipment = equipment?["unit"] as JsonObject;
+            if (unitEquipment != null)
+            {
+                JsonObject units = UserUnits(call);
+                foreach (KeyValuePair<string, JsonNode> held in unitEquipment)
+                {
+                    if (!(units[held.Key] is JsonObject unit)) continue;
+                    unit["weapon_storage_id"] = Int(held.Value["weapon_storage_id"]);
+                    unit["armor_storage_id"] = Int(held.Value["armor_storage_id"]);
+                }
+            }
             return new JsonObject();
         }
 
@@ -981,7 +1012,7 @@ namespace GameServer
 
         /// <summary>
         /// shop/buy/ID: the other shop's offer (data/shop.json) for its gems: refill_ap fills the
-        /// AP, unit_slot and item_slot add count slots.
+        /// AP, refill_arena_orb the arena orbs, unit_slot and item_slot add count slots.
         /// </summary>
         private static JsonNode ShopBuy(Call call)
         {
@@ -1005,6 +1036,9 @@ namespace GameServer
                 case "item_slot":
                     state["item"]["i_slot_max"] = Int(state["item"]["i_slot_max"]) + Int(offer["count"]);
                     call.Update.Add(new JsonObject { ["key"] = "item_capacity", ["value"] = Int(state["item"]["i_slot_max"]) });
+                    break;
+                case "refill_arena_orb":
+                    RefillArenaOrb(call);
                     break;
                 default:
                     throw new ServerError(400, "Unknown offer type: " + offer["type"]);

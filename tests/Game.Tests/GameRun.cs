@@ -41,10 +41,16 @@ namespace Game.Tests
 			return output.ToString();
 		}
 
-		// A new player: the logos, the guest login with a name, the touch that loads the data.
-		public static void NewPlayerToHome(string name)
+		// Whether the server stand-in logged the line since its entry number from.
+		public static bool Requested(int from, string line)
 		{
-			Start(NewPrefsFile());
+			return server.Log.GetRange(from, server.Log.Count - from).Exists(l => l.Contains(line));
+		}
+
+		// A new player: the logos, the guest login with a name, the touch that loads the data.
+		public static void NewPlayerToHome(string name, bool sameServer = false)
+		{
+			Start(NewPrefsFile(), sameServer);
 			Run("wait 8", "type LoginPanel/GuestNameInput " + name, "send LoginPanel GuestButton", "wait 3",
 				"send GameManager/LoadAssetBundlePanel Touch", "wait 10");
 		}

@@ -86,7 +86,7 @@ namespace Game.Tests
 
 			GameRun.Run("send " + Prepare + " Begin", "wait 5");
 
-			Assert.Contains(GameRun.Server.Log, l => l.Contains("item/manage -> ok"));
+			Assert.True(GameRun.Requested(0, "item/manage -> ok"));
 			JSONNode npc = ServerData.Table("dungeon")["1"]["npc"][0];
 			Assert.Equal(npc["id"].AsInt, BattleManager.instance.playerDataFirstTime["army"][5]["unit_id"].AsInt);
 			// The server kept the bag: a battle entered with it now carries nothing.
@@ -177,7 +177,7 @@ namespace Game.Tests
 				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
 			}
 
-			Assert.Contains(GameRun.Server.Log, l => l.Contains("dungeon/tier_win/ -> ok"));
+			Assert.True(GameRun.Requested(0, "dungeon/tier_win/ -> ok"));
 			Assert.Equal(quest["current"].AsInt + 1, GameManager.instance.UserObj.OUnit.Quests["1"].Current);
 			Assert.Equal(0, GameManager.instance.UserObj.OUnit.Quests["1"].CurrentTier);
 			Assert.NotNull(UnitQuestClearPanel.instance);
@@ -195,7 +195,7 @@ namespace Game.Tests
 
 			Assert.NotNull(GameObject.Find("UI Root/ApWarningPanel(Clone)"));
 			Assert.Equal("Main", Application.loadedLevelName);
-			Assert.DoesNotContain(GameRun.Server.Log.GetRange(requests, GameRun.Server.Log.Count - requests), l => l.Contains("dungeon/enter"));
+			Assert.False(GameRun.Requested(requests, "dungeon/enter"));
 			Assert.True(PreparePanel.instance.Prepare.BeginButton.isEnabled);
 		}
 

@@ -1,0 +1,177 @@
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The battle's actions and endings from the home screen: waves, a tapped target, a dropped
+	// unit in the pause and result panels, auto turns and the level up of a won quest; a reserve,
+	// a skill at full MP, revive and give-up in the losable one; the darklord's battle; and the
+	// BattleTest and CutSceneTest scenes.
+	public class BattleFlowTests
+	{
+		static void EnterQuestBattle()
+		{
+			GameRun.Run("send GameManager LoadBattle", "wait 5");
+			Assert.Equal("Battle", Application.loadedLevelName);
+		}
+
+		// Until the attack button is back and takes a touch, or the battle is lost (at most 20 s).
+		static void WaitForInput()
+		{
+			for (int i = 0; i < 20 && !GameOverPanel.instance.isShowing && !(BattleManager.instance.AttackButton.isShowing && BattleManager.instance.CurrentTurnState == BattleManager.TurnState.PLAYERINPUT); i++) GameRun.Run("wait 1");
+		}
+
+		[Fact]
+		public void TwoWaveQuestHitsTheTappedEnemyListsTheDroppedUnitMovesOnAutoAndLevelsUp()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int level = GameManager.instance.UserObj.Level;
+			int exceptions = EngineHost.ExceptionCount;
+			int requests = GameRun.Server.Log.Count;
+			EnterQuestBattle();
+			Assert.Equal("1/2", BattleManager.instance.WaveLabel.text);
+
+			GameRun.Run("click BattleManager/UnitContainer/Enemy4", "send BattleManager/AttackButton Attack", "frames 20");
+			JSONNode first = BattleManager.instance.log[0];
+			Assert.Equal("attack", first["type"].AsString);
+			Assert.Equal(3, first["aAction"][0]["position"].AsInt);
+
+			WaitForInput();
+			Assert.Equal("2/2", BattleManager.instance.WaveLabel.text);
+			GameRun.Run("send BattleMenuPanel Show", "send BattleMenuPanel OnMenuClick BattleMenuPanel/MenuContainer/UnitAcquired");
+			Assert.Equal(1, GameObject.Find("BattleMenuPanel/Container/UnitAcquiredContainer/Grid").transform.childCount);
+			GameRun.Run("send BattleMenuPanel Hide");
+
+			GameRun.Run("send BattleManager AutoButtonToggle");
+			Assert.True(BattleManager.instance.isInAutoMode);
+			for (int i = 0; i < 10 && !BattleManager.instance.RequestSent; i++) GameRun.Run("wait 5");
+
+			Assert.Equal(2, BattleManager.instance.CurrentWave);
+			GameRun.Run("wait 4");
+			Assert.Equal(1, GameObject.Find("ResultPanel/Container/UnitAcquiredContainer/Grid").transform.childCount);
+			Assert.True(GameRun.Requested(requests, "dungeon/win/ -> ok"));
+			Assert.Equal((level + 1).ToString(), LevelUpPanel.instance.LevelAfterLabel.text);
+			Assert.Equal(level + 1, GameManager.instance.UserObj.Level);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+
+			GameRun.Run("click ResultPanelBackground", "wait 5");
+			Assert.Equal("Main", Application.loadedLevelName);
+		}
+
+		// Attacks, each played out, until the battle is lost (at most ten turns).
+		static void AttackUntilLost()
+		{
+			for (int turn = 0; turn < 10 && !GameOverPanel.instance.isShowing; turn++)
+			{
+				GameRun.Run("send BattleManager/AttackButton Attack", "wait 1");
+				WaitForInput();
+			}
+			Assert.True(GameOverPanel.instance.isShowing);
+		}
+
+		[Fact]
+		public void LosableQuestBringsTheReserveRevivesForGemsFiresASkillAndGivesUp()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			EnterQuestBattle();
+			GameRun.Run("send BattleManager AutoButtonToggle");
+			for (int i = 0; i < 10 && !BattleManager.instance.RequestSent; i++) GameRun.Run("wait 5");
+			GameRun.Run("click ResultPanelBackground", "wait 5");
+			int gems = GameManager.instance.UserObj.Money.Gem;
+			int exceptions = EngineHost.ExceptionCount;
+			int requests = GameRun.Server.Log.Count;
+			// The next dungeon, unlocked by that win, as the quest map's icon chooses it
+			// (QuestBarGlobal), with the unit of storage 4 at the team's reserve place 5, as the
+			// prepare screen posts it before the start (QuestPrepareController.Begin).
+			GameManager.instance.UserObj.CurrentDungeonID = 3;
+			GameManager.instance.UserObj.OUnit.Teams[GameManager.instance.UserObj.ActiveTeamID.ToString()].TeamUnitStorageID[5] = 4;
+			GameRun.Run("send GameManager PostUnitUpdate", "wait 1");
+			EnterQuestBattle();
+			bool reserveJoined = false;
+			Callback<int> joined = position => reserveJoined = true;
+			Messenger.AddListener<int>("P1ReserveJoined", joined);
+
+			AttackUntilLost();
+			Messenger.RemoveListener<int>("P1ReserveJoined", joined);
+			Assert.True(reserveJoined);
+			GameRun.Run("wait 2");
+			Assert.True(GameRun.Requested(requests, "dungeon/lose/ -> ok"));
+
+			requests = GameRun.Server.Log.Count;
+			GameRun.Run("send GameOverPanel Yes", "wait 3");
+			Assert.True(GameRun.Requested(requests, "dungeon/revive/"));
+			Assert.False(GameOverPanel.instance.isShowing);
+			Assert.Equal(gems - 10, GameManager.instance.UserObj.Money.Gem);
+
+			WaitForInput();
+			GameRun.Run("send BattleManager/ScreenContainer/DragableUnitContainer/Unit1/Card/DragableUnit OnPress false");
+			Assert.Equal(GlobalEnum.BattleState.SKILL, BattleManager.instance.DragableUnits[0].battleState);
+			GameRun.Run("send BattleManager/AttackButton Attack", "frames 20");
+			Assert.Equal("skill", BattleManager.instance.log[0]["type"].AsString);
+			Assert.Equal(0, BattleManager.instance.log[0]["position"].AsInt);
+
+			WaitForInput();
+			AttackUntilLost();
+			GameRun.Run("wait 2");
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+			GameRun.Run("send GameOverPanel No", "wait 5");
+			Assert.Equal("Main", Application.loadedLevelName);
+			Assert.Equal("lose", GameManager.instance.LastBattleResult);
+		}
+
+		// The darklord's battle data comes with no rules: the client fetches them, and the
+		// darklord's win ends in its story.
+		[Fact]
+		public void DarklordBattleFetchesTheRulesAndEndsInItsStory()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+			int requests = GameRun.Server.Log.Count;
+
+			GameRun.Run("send UI Root/HomePanel(Clone) DarklordLoad", "wait 8");
+			Assert.True(GameRun.Requested(requests, "main/get_lua -> ok"));
+			GameRun.Run("send BattleManager/AttackButton Attack", "wait 10");
+
+			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/4 "));
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+
+		[Fact]
+		public void BattleTestSceneRunsItsStepsAndCountsThePasses()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int passes = IntegrationTest.PassCount, failures = IntegrationTest.FailCount;
+
+			GameRun.Run("send UI Root/HomePanel(Clone) BattleTestLoad", "wait 60");
+
+			Assert.Equal("BattleTest", Application.loadedLevelName);
+			Assert.Equal(5, IntegrationTest.PassCount - passes);
+			Assert.Equal(failures, IntegrationTest.FailCount);
+		}
+
+		// Stories without lines (2-4 in data/cutscene.json) end at once and the panel goes on to the next.
+		[Fact]
+		public void CutSceneTestScenePagesThroughTheStories()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int requests = GameRun.Server.Log.Count;
+
+			GameRun.Run("send UI Root/HomePanel(Clone) CutSceneTestLoad", "wait 3");
+			Assert.Equal("CutSceneTest", Application.loadedLevelName);
+			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/1 "));
+			Assert.False(CutSceneTestPanel.instance.PrevButton.isEnabled);
+
+			GameRun.Run("send CutSceneTestPanel Next", "wait 2");
+			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/2 "));
+			Assert.Equal("5", CutSceneTestPanel.instance.Input.value);
+			Assert.True(PlotPanel.instance != null);
+
+			requests = GameRun.Server.Log.Count;
+			GameRun.Run("type CutSceneTestPanel/Input 1", "send CutSceneTestPanel LoadByInput", "wait 2");
+			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/1 "));
+			Assert.Equal("1", CutSceneTestPanel.instance.Input.value);
+			Assert.False(CutSceneTestPanel.instance.PrevButton.isEnabled);
+		}
+	}
+}
