@@ -61,8 +61,7 @@ public class GalleryContainer : MonoBehaviour
 
             CGList = GameManager.instance.UserObj.CGUnlock;
             EventCGList = GameManager.instance.UserObj.EventCGUnlock;
-            // Thumbnail lookups index AllCGList by grid slot, so slots past CGList.Count must line
-            // up with MaxCGCount for event entries.
+            // AllCGList holds the unlocked regular CGs, then the unlocked event CGs.
             AllCGList = CGList.Merge(EventCGList);
             CGNewList = GameManager.instance.UserObj.CGNew;
             EventCGNewList = GameManager.instance.UserObj.EventCGNew;
@@ -112,9 +111,9 @@ public class GalleryContainer : MonoBehaviour
             {
                 ThumbIcon[i] = (GameObject)Instantiate(thumbPrototype);
                 GalleryThumb Thumb = ThumbIcon[i].GetComponent<GalleryThumb>();
-                Thumb.SetImage(aThumb[AllCGList[i]]);
+                Thumb.SetImage(aThumb[AllCGList[CGList.Count + i - MaxCGCount]]);
                 Thumb.SetNew(EventCGNewList.Contains(EventCGList[i - MaxCGCount]));
-                Thumb.SetConfig(this.gameObject, i, this.AllCGList, GlobalEnum.GalleryType.CG);
+                Thumb.SetConfig(this.gameObject, CGList.Count + i - MaxCGCount, this.AllCGList, GlobalEnum.GalleryType.CG);
                 this.galleryThumbs.Add(Thumb);
             }
             else

@@ -133,9 +133,9 @@ public class KomaContainer : MonoBehaviour
             {
                 ThumbIcon[i] = (GameObject)Instantiate(ThumbPrototype);
                 GalleryThumb Thumb = ThumbIcon[i].GetComponent<GalleryThumb>();
-                Thumb.SetImage(aThumb[AllKomaList[i]]);
+                Thumb.SetImage(aThumb[AllKomaList[KomaList.Count + i - MaxKomaCount]]);
                 Thumb.SetNew(EventKomaNewList.Contains(EventKomaList[i - MaxKomaCount]));
-                Thumb.SetConfig(this.gameObject, i, this.AllKomaList, GlobalEnum.GalleryType.Koma, this.AllKomaPageList);
+                Thumb.SetConfig(this.gameObject, KomaList.Count + i - MaxKomaCount, this.AllKomaList, GlobalEnum.GalleryType.Koma, this.AllKomaPageList);
                 this.galleryThumbs.Add(Thumb);
             }
             else

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The settings page of the menu: music and sound effect volume, kept in the player's
-/// preferences through ConfigGame and applied at once.
+/// preferences through ConfigGame and applied at once, and the language.
 /// </summary>
 public class SettingContainer : MonoBehaviour {
 
@@ -18,6 +18,17 @@ public class SettingContainer : MonoBehaviour {
 	public void OnBGMChange() {
 		ConfigGame.instance.BGMVolume = BGMSlider.value;
 		SoundManager.BGM.Volume(ConfigGame.instance.BGMVolume);
+	}
+
+	// Wired to each row of the language page, named after its language: the language is kept on
+	// the device and on the server, the texts follow it, and so does the page's check.
+	public void SetLanguage(GameObject row) {
+		PlayerPrefs.SetString("Language", row.name);
+		Localization.language = row.name;
+		RequestHelper.sendRequest(ConfigUrl.SetLanguage(row.name));
+		SettingLanguageContainer page = NGUITools.FindInParents<SettingLanguageContainer>(row);
+		page.enabled = false;
+		page.enabled = true;
 	}
 
 	// Wired to SFXSlider's onChange.

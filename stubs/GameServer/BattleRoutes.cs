@@ -295,6 +295,7 @@ namespace GameServer
                     ["max_dungeon_id"] = Int(dungeon["max_dungeon_id"]),
                 },
             });
+            Routes.CountMission(call, "quest");
             return new JsonObject();
         }
 

@@ -193,6 +193,118 @@ namespace GameServer
             return new JsonObject { ["success"] = true };
         }
 
+        /// <summary>user/change_country, data {country}: the player's flag, kept (PlayerInfoContainer reads country).</summary>
+        private static JsonNode ChangeCountry(Call call)
+        {
+            call.Player.State["country"] = call.Data["country"]?.ToString() ?? string.Empty;
+            return new JsonObject { ["country"] = call.Player.State["country"].DeepClone() };
+        }
+
+        /// <summary>user/set_language/LANG: the player's language, kept.</summary>
+        private static JsonNode SetLanguage(Call call)
+        {
+            call.Player.State["language"] = call.Arg(0);
+            return new JsonObject();
+        }
+
+        /// <summary>user/get_review_reward: config review_reward goes to the gift box, once.</summary>
+        private static JsonNode GetReviewReward(Call call)
+        {
+            if (call.Player.State["review_rewarded"]?.GetValue<bool>() != true)
+            {
+                call.Player.State["review_rewarded"] = true;
+                AddGift(call, call.Server.Data.Table("config")["review_reward"], "Review");
+            }
+            return new JsonObject();
+        }
+
+        /// <summary>item/equip_emblem, data {json: "[STORAGE_ID, ...]"}: the emblems the player wears (state emblem).</summary>
+        private static JsonNode EquipEmblem(Call call)
+        {
+            call.Player.State["emblem"] = PostedJson(call) as JsonArray ?? new JsonArray();
+            return new JsonObject();
+        }
+
+        /// <summary>item/clear_new_emblem: no emblem is new any more.</summary>
+        private static JsonNode ClearNewEmblem(Call call)
+        {
+            call.Player.State["new_emblem"] = string.Empty;
+            call.Updated("new_emblem");
+            return new JsonObject();
+        }
+
+        /// <summary>Takes a name off the player's comma list (state KEY).</summary>
+        private static void Unmark(Call call, string key, string name)
+        {
+            var names = (call.Player.State[key]?.ToString() ?? string.Empty).Split(',').Where(n => n != string.Empty && n != name);
+            call.Player.State[key] = string.Join(",", names);
+        }
+
+        /// <summary>user/seen_cg/NAME: the CG is new no more (new_cg or new_event_cg); the client gets new_cg.</summary>
+        private static JsonNode SeenCG(Call call)
+        {
+            Unmark(call, "new_cg", call.Arg(0));
+            Unmark(call, "new_event_cg", call.Arg(0));
+            call.Updated("new_cg");
+            return new JsonObject();
+        }
+
+        /// <summary>user/seen_koma/KEY: the comic is new no more (new_koma or new_event_koma); the client gets new_koma.</summary>
+        private static JsonNode SeenKoma(Call call)
+        {
+            Unmark(call, "new_koma", call.Arg(0));
+            Unmark(call, "new_event_koma", call.Arg(0));
+            call.Updated("new_koma");
+            return new JsonObject();
+        }
+
+        /// <summary>
+        /// Counts one thing the player did ("summon", "quest") on each open mission whose "count"
+        /// names it: its progress "done/goal" rises, and at the goal it is complete.
+        /// </summary>
+        internal static void CountMission(Call call, string deed)
+        {
+            bool changed = false;
+            foreach (var type in call.Player.State["mission"] as JsonObject ?? new JsonObject())
+            {
+                foreach (var mission in type.Value as JsonObject ?? new JsonObject())
+                {
+                    JsonNode m = mission.Value;
+                    if (m?["count"]?.ToString() != deed || m["complete"]?.GetValue<bool>() == true) continue;
+                    string[] progress = (m["progess"]?.ToString() ?? "0/1").Split('/');
+                    int done = int.Parse(progress[0]) + 1, goal = int.Parse(progress[1]);
+                    m["progess"] = Math.Min(done, goal) + "/" + goal;
+                    m["complete"] = done >= goal;
+                    changed = true;
+                }
+            }
+            if (changed) call.Updated("mission");
+        }
+
+        /// <summary>
+        /// user/mission_claim/TYPE/ID: a complete mission's rewards are given and it is marked
+        /// received (a beginner mission leaves the list); the client gets the missions again.
+        /// </summary>
+        private static JsonNode MissionClaim(Call call)
+        {
+            JsonObject missions = call.Player.State["mission"]?[call.Arg(0)] as JsonObject;
+            JsonNode mission = missions?[call.Arg(1)];
+            if (mission == null) throw new ServerError(400, "No such mission.");
+            if (mission["complete"]?.GetValue<bool>() != true || mission["recieve"]?.GetValue<bool>() == true)
+            {
+                throw new ServerError(400, "This mission has no reward to claim.");
+            }
+            AllOrNothing(call, c =>
+            {
+                foreach (JsonNode reward in mission["reward"] as JsonArray ?? new JsonArray()) Reward(c, reward);
+                return null;
+            });
+            mission["recieve"] = true;
+            if (call.Arg(0) == "beginner") missions.Remove(call.Arg(1));
+            call.Updated("mission");
+            return new JsonObject();
+        }
+
         /// <summary>dungeon/get_cutscene/ID: the cutscene's lines {name, message, bg} (PlotPanel reads plot); a cutscene without lines here has none.</summary>
         private static JsonNode GetCutscene(Call call)
         {

@@ -89,6 +89,14 @@ namespace GameServer
             routes["arena/ranking"] = ArenaRanking;
             routes["event/event_list"] = EventList;
             routes["event_sp/ranking"] = EventSPRanking;
+            routes["user/change_country"] = ChangeCountry;
+            routes["user/set_language"] = SetLanguage;
+            routes["user/get_review_reward"] = GetReviewReward;
+            routes["item/equip_emblem"] = EquipEmblem;
+            routes["item/clear_new_emblem"] = ClearNewEmblem;
+            routes["user/seen_cg"] = SeenCG;
+            routes["user/seen_koma"] = SeenKoma;
+            routes["user/mission_claim"] = MissionClaim;
         }
 
         private static long Now
@@ -1007,10 +1015,28 @@ namespace GameServer
             return new JsonObject();
         }
 
-        /// <summary>user/record: the player's records (state record), each {badge, db: {codename}, point}, as RecordContainer lists them.</summary>
+        /// <summary>
+        /// user/record: the player's own figures as they stand (the level, the units held, the
+        /// friends, the quests cleared), each {badge, db: {codename}, point} as RecordContainer
+        /// lists them; the badge is the highest of bronze (1), silver (10) and gold (50) reached.
+        /// </summary>
         private static JsonNode UserRecord(Call call)
         {
-            return call.Player.State["record"]?.DeepClone() ?? new JsonArray();
+            JsonObject state = call.Player.State;
+            var figures = new (string, int)[]
+            {
+                ("record_level", Int(state["level"])),
+                ("record_unit", UserUnits(call).Count),
+                ("record_friend", (state["friend"]?["a_friend"] as JsonArray)?.Count ?? 0),
+                ("record_quest_clear", (state["dungeon"]?["a_completed"] as JsonArray)?.Count ?? 0),
+            };
+            var records = new JsonArray();
+            foreach ((string codename, int point) in figures)
+            {
+                string badge = point >= 50 ? "badge_gold" : point >= 10 ? "badge_silver" : point >= 1 ? "badge_bronze" : string.Empty;
+                records.Add(new JsonObject { ["badge"] = badge, ["db"] = new JsonObject { ["codename"] = codename }, ["point"] = point });
+            }
+            return records;
         }
 
         /// <summary>main/unity_log, data {log, exception, scene, ...}: an error that the client reports; printed with the server's log.</summary>

@@ -73,6 +73,7 @@ namespace GameServer
                 drawn.Add(id);
             }
             NewUnitsUpdated(call);
+            CountMission(call, "summon");
             return new JsonObject { ["a_unit_id"] = drawn };
         }
 
