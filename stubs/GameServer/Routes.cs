@@ -79,6 +79,7 @@ namespace GameServer
             routes["friend/gift_send"] = FriendGiftSend;
             routes["friend/gift_accept"] = FriendGiftAccept;
             routes["friend/set_wish_list"] = FriendSetWishList;
+            routes["dungeon/add_guest"] = DungeonAddGuest;
             routes["user/gift_get"] = GiftGet;
             routes["user/set_info"] = SetInfo;
             routes["user/bug_report"] = BugReport;
@@ -710,8 +711,20 @@ namespace GameServer
                 if (!done.Contains(id)) done.Add(id);
             }
             call.Player.CompleteCutscenes = done;
+            call.Player.InTutorial = false;
             call.Updated(PlayerKeys.CompleteCutscene);
             return new JsonObject();
+        }
+
+        /// <summary>
+        /// A single summon of a player still in the tutorial (until user/tutorial_completed) draws
+        /// the unit that registration chose for its pool (tutorial_summon honor or rare); null otherwise.
+        /// </summary>
+        private static int? TutorialSummon(Call call, string poolName, int count)
+        {
+            JsonNode unit = call.Player.State[PlayerKeys.TutorialSummon]?[poolName];
+            if (count != 1 || unit == null || !call.Player.InTutorial) return null;
+            return Int(unit);
         }
 
         /// <summary>dungeon/complete_cutscene/ID: the cutscene joins the player's completed ones.</summary>
@@ -837,7 +850,8 @@ namespace GameServer
         /// <summary>
         /// unit/upgrade/BASE_STORAGE_ID, data {json: [STORAGE_ID, ...]}: the materials are fused
         /// into the base: each gives 100 exp per level, and each of the base's own kind one enhance
-        /// level. FuseController reads result, exp, a_exp_max, enhance_level and quest_unlock.
+        /// level. FuseController reads result, exp, a_exp_max, enhance_level (the levels gained)
+        /// and quest_unlock.
         /// </summary>
         private static JsonNode UnitUpgrade(Call call)
         {
@@ -847,7 +861,8 @@ namespace GameServer
                 throw new ServerError(400, "Unknown unit: " + call.Arg(0));
             }
             int exp = 0;
-            int enhance = Int(baseUnit["enhance_level"]);
+            int enhanceBefore = Int(baseUnit["enhance_level"]);
+            int enhance = enhanceBefore;
             foreach (JsonObject material in TakeUnits(call, call.Arg(0)))
             {
                 exp += 100 * Int(material["level"]);
@@ -862,12 +877,12 @@ namespace GameServer
                 ["result"] = "normal",
                 ["exp"] = exp,
                 ["a_exp_max"] = levelCaps,
-                ["enhance_level"] = enhance,
+                ["enhance_level"] = enhance - enhanceBefore,
                 ["quest_unlock"] = false,
             };
         }
 
-        /// <summary>character/upgrade, data {json: [STORAGE_ID, ...]}: the materials are fused into the hero's current job, 100 exp per level each.</summary>
+        /// <summary>character/upgrade, data {json: [STORAGE_ID, ...]}: the materials are fused into the hero's current job, 100 exp per level each; no enhance level is gained.</summary>
         private static JsonNode CharacterUpgrade(Call call)
         {
             JsonObject character = call.Player.State["character"] as JsonObject;
@@ -890,7 +905,7 @@ namespace GameServer
                 ["result"] = "normal",
                 ["exp"] = exp,
                 ["a_exp_max"] = levelCaps,
-                ["enhance_level"] = Int(job["enhance_level"]),
+                ["enhance_level"] = 0,
             };
         }
 
@@ -926,8 +941,8 @@ namespace GameServer
         /// <summary>
         /// unit/update, data {json: {Team: {active_team_id, KEY: {team_id, character_position,
         /// team_unit_storage_id}}, Equipment: {weapon_storage_id, armor_storage_id,
-        /// pet_storage_id}}}: the teams (empty slots posted as "null") and the hero's equipment
-        /// are kept as posted.
+        /// pet_storage_id, unit: {STORAGE_ID: {weapon_storage_id, armor_storage_id}}}}}: the teams
+        /// (empty slots posted as "null"), the hero's and the units' equipment are kept as posted.
         /// </summary>
         private static JsonNode UnitUpdate(Call call)
         {
@@ -965,6 +980,17 @@ namespace GameServer
                 foreach (string key in new[] { "weapon_storage_id", "armor_storage_id", "pet_storage_id" })
                 {
                     if (equipment[key] != null) character[key] = Int(equipment[key]);
+                }
+            }
+            JsonObject unitEquipment = equipment?["unit"] as JsonObject;
+            if (unitEquipment != null)
+            {
+                JsonObject units = UserUnits(call);
+                foreach (KeyValuePair<string, JsonNode> held in unitEquipment)
+                {
+                    if (!(units[held.Key] is JsonObject unit)) continue;
+                    unit["weapon_storage_id"] = Int(held.Value["weapon_storage_id"]);
+                    unit["armor_storage_id"] = Int(held.Value["armor_storage_id"]);
                 }
             }
             return new JsonObject();
