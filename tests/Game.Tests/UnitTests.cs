@@ -294,9 +294,9 @@ namespace Game.Tests
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Town", "wait 3", "click UI Root/TownPanel(Clone)/TownContainer/home", "wait 3",
 				"send " + Home + " EnterInventory", "wait 3", "send " + Home + " OnClickButtonSell", "wait 1");
 
-			GameRun.Run("click " + Home + "/InventoryGrid/Item(Clone)#2", "wait 1");
+			GameRun.Run("click " + Home + "/InventoryGrid/Item(Clone)#3", "wait 1");
 
-			ItemIcon ore = Host.Program.Resolve(Home + "/InventoryGrid/Item(Clone)#2").GetComponent<ItemIcon>();
+			ItemIcon ore = Host.Program.Resolve(Home + "/InventoryGrid/Item(Clone)#3").GetComponent<ItemIcon>();
 			Assert.True(ore.Selected.activeSelf);
 		}
 	}
