@@ -21,6 +21,10 @@ namespace Host
 				slot.AddComponent<HomeUnitSprite>();
 				home.UnitContainer[i] = slot;
 			}
+			Object.DestroyImmediate(home.mEmblemPanel);
+			home.mEmblemPanel = Resources.Load<GameObject>("Main/EmblemPanel");
+			MissionList(home.NormalMission.Container, home.NormalMission.MissionItemPrototype);
+			MissionList(home.BeginnerMission.Container, home.BeginnerMission.MissionItemPrototype);
 		}
 
 		// The menu's pages under its Container, named as MenuPanel.getState maps them and inactive
@@ -55,6 +59,7 @@ namespace Host
 			GameObject language = Page(new GameObject(), container, "SettingLanguageContainer");
 			Transform grid = language.AddComponent<SettingLanguageContainer>().Grid.transform;
 			foreach (string name in new[] { "en", "th", "mm" }) Scenes.Child(Scenes.Child(grid, name), "Check");
+			MenuRows(menu, grid);
 			Page(new GameObject(), container, "SettingParticleContainer");
 			go.SetActive(true);
 		}

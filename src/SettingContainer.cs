@@ -29,6 +29,7 @@ public class SettingContainer : MonoBehaviour {
 		SettingLanguageContainer page = NGUITools.FindInParents<SettingLanguageContainer>(row);
 		page.enabled = false;
 		page.enabled = true;
+		Navigation.instance.setLabel();
 	}
 
 	// Wired to SFXSlider's onChange.

@@ -22,6 +22,9 @@ namespace GameServer
         internal readonly Data Data;
         internal readonly Players Players;
 
+        /// <summary>The summon draws, seeded for each server so that its runs repeat.</summary>
+        internal readonly Random SummonRoll = new Random(11);
+
         public int RequestCount { get { return requestCount; } }
 
         /// <summary>One line per request: method, route, status.</summary>

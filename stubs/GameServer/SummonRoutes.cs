@@ -9,9 +9,6 @@ namespace GameServer
 {
     internal static partial class Routes
     {
-        /// <summary>The summon draws, seeded so that runs repeat.</summary>
-        private static readonly Random SummonRoll = new Random(11);
-
         /// <summary>user/get_rare_summon_bg: the rare summon's background bundle and message (GameManager.LoadRareSummonBgCompleted reads bg and message).</summary>
         private static JsonNode RareSummonBg(Call call)
         {
@@ -68,7 +65,7 @@ namespace GameServer
             var drawn = new JsonArray();
             for (int n = 0; n < count; n++)
             {
-                int id = TutorialSummon(call, poolName, count) ?? Draw(pool["pool"].AsArray());
+                int id = TutorialSummon(call, poolName, count) ?? Draw(call.Server.SummonRoll, pool["pool"].AsArray());
                 AddUnit(call, id, true);
                 drawn.Add(id);
             }
@@ -92,11 +89,11 @@ namespace GameServer
         }
 
         /// <summary>One unit id of a pool [{id, weight}], by weight.</summary>
-        private static int Draw(JsonArray pool)
+        private static int Draw(Random summonRoll, JsonArray pool)
         {
             int total = 0;
             foreach (JsonNode entry in pool) total += Int(entry["weight"]);
-            int roll = SummonRoll.Next(Math.Max(1, total));
+            int roll = summonRoll.Next(Math.Max(1, total));
             foreach (JsonNode entry in pool)
             {
                 roll -= Int(entry["weight"]);
