@@ -74,7 +74,9 @@ namespace Game.Tests
 				Localization.language = "en";
 			}
 
-			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3", "send " + Home + " LoadEmblemPanel", "wait 2",
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3");
+			Assert.True(HomePanel.instance.EmblemNotification.activeSelf);
+			GameRun.Run("send " + Home + " LoadEmblemPanel", "wait 2",
 				"send " + Home + "/Container/EmblemPanel(Clone) ShowAllEmblemList", "wait 2");
 			Assert.Equal(2, EmblemPanel.instance.Grid.transform.childCount);
 			Assert.Empty(GameManager.instance.UserObj.NewEmblem);
@@ -83,6 +85,9 @@ namespace Game.Tests
 			Assert.Equal("emblem_bg_silver", EmblemPanel.instance.EmblemSprite[0].spriteName);
 			Assert.True(EmblemPanel.instance.TapHere[1].activeSelf);
 			Assert.Contains("POST item/clear_new_emblem/ -> ok", GameRun.Server.Log);
+			GameRun.Run("send " + Home + "/Container/EmblemPanel(Clone) Back", "wait 2");
+			Assert.Null(EmblemPanel.instance);
+			Assert.False(HomePanel.instance.EmblemNotification.activeSelf);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
