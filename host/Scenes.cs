@@ -79,6 +79,8 @@ namespace Host
 				Panel("MyObjectPool"), Panel("CutScene"), Panel("ItemContainer"), Panel("BattleMenuPanel"),
 				Tagged("SizeReferenceContainer"),
 				new Root("ResultPanel", null, "ResultPanel") { Setup = Prefabs.Result }, Panel("ResultPanelBackground"), Panel("GameOverPanel"),
+				new Root("ArenaResultContainer", null, "ArenaResultContainer") { Setup = Prefabs.ArenaResult },
+				Panel("SpecialEventResultPanel"),
 				new Root("BattleManager", null, "BattleManager") { Setup = BattleField },
 				Panel("BattleLauncher"),
 			},

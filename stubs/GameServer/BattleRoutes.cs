@@ -61,7 +61,7 @@ namespace GameServer
             fighter["mp_max"] = 100;
         }
 
-        private static JsonObject UnitFighter(Call call, int unitID, int level)
+        internal static JsonObject UnitFighter(Call call, int unitID, int level)
         {
             JsonNode master = call.Server.Data.Table("unit")[unitID.ToString()];
             if (master == null)
@@ -87,6 +87,13 @@ namespace GameServer
         private static JsonObject CharacterFighter(Call call)
         {
             JsonNode character = call.Player.State["character"];
+            int level = Math.Max(1, Int(character["job"]?[Int(character["job_id"]).ToString()]?["level"]));
+            return JobFighter(call, character, level, call.Player.State["name"]?.ToString());
+        }
+
+        /// <summary>A character {gender, race_id, job_id} in its job at a level.</summary>
+        internal static JsonObject JobFighter(Call call, JsonNode character, int level, string name)
+        {
             int jobID = Int(character["job_id"]);
             JsonNode job = call.Server.Data.Table("job")[jobID.ToString()];
             if (job == null)
@@ -94,13 +101,12 @@ namespace GameServer
                 throw new ServerError(400, "Unknown job: " + jobID);
             }
             string gender = character["gender"]?.ToString() ?? "male";
-            int level = Math.Max(1, Int(character["job"]?[jobID.ToString()]?["level"]));
             var fighter = new JsonObject
             {
                 ["job_id"] = jobID,
                 ["race_id"] = Int(character["race_id"]),
                 ["gender"] = gender,
-                ["name"] = call.Player.State["name"]?.ToString(),
+                ["name"] = name,
                 ["level"] = level,
                 ["element"] = "none",
                 ["rarity"] = Int(job["rarity"]),
@@ -112,7 +118,7 @@ namespace GameServer
         }
 
         /// <summary>The team's six places: the character on its position, the team's units on theirs, empty places as [].</summary>
-        private static JsonObject Team(Call call, int teamID)
+        internal static JsonObject Team(Call call, int teamID)
         {
             JsonNode team = call.Player.State["unit"]?["o_team"]?[teamID.ToString()]?["team_data"];
             if (team == null)
@@ -202,6 +208,15 @@ namespace GameServer
             {
                 throw new ServerError(400, "This quest is locked.");
             }
+            return Enter(call, dungeon, Int(dungeonID), Int(posted["team_id"]), "dungeon_enter_id");
+        }
+
+        /// <summary>
+        /// A battle of the player's team against the dungeon's waves, for its AP; the answer
+        /// carries its enter id under the battle mode's key.
+        /// </summary>
+        internal static JsonObject Enter(Call call, JsonNode dungeon, int dungeonID, int teamID, string enterKey)
+        {
             int ap = Int(call.Player.State["ap"]);
             if (ap < Int(dungeon["ap"]))
             {
@@ -219,34 +234,40 @@ namespace GameServer
                 if (stack.Value["type"]?.ToString() == "usable") inventory.Add(new JsonObject { ["id"] = stack.Value["id"]?.ToString(), ["count"] = stack.Value["count"]?.ToString() });
             }
 
-            string script = call.Server.Data.Text("battle.lua");
-            int luaVersion = Lua.Version(script);
-            bool sendScript = call.Arg(0) != luaVersion.ToString();
             string enterID = (nextEnterID++).ToString();
-            Partners[call.Player.UserID + "/" + enterID] = posted["friend_id"]?.ToString() ?? string.Empty;
+            Partners[call.Player.UserID + "/" + enterID] = PostedJson(call)["friend_id"]?.ToString() ?? string.Empty;
 
             var answer = new JsonObject
             {
-                ["dungeon_enter_id"] = enterID,
-                ["team_id"] = Int(posted["team_id"]),
-                ["p1"] = Team(call, Int(posted["team_id"])),
+                [enterKey] = enterID,
+                ["team_id"] = teamID,
+                ["p1"] = Team(call, teamID),
                 ["background"] = dungeon["background"]?.ToString() ?? "village",
                 ["exp"] = Int(dungeon["exp"]),
                 ["money"] = dungeon["money"]?.DeepClone() ?? new JsonObject(),
                 ["star_dust"] = dungeon["star_dust"]?.DeepClone() ?? new JsonObject(),
                 ["wave"] = waves,
                 ["inventory"] = inventory,
-                ["lua_version"] = sendScript ? luaVersion : 0,
-                ["lua_string"] = sendScript ? script : string.Empty,
             };
+            Rules(call, answer);
             Entered.AddOrUpdate(call.Player, new JsonObject
             {
                 ["dungeon_enter_id"] = enterID,
-                ["dungeon_id"] = Int(dungeonID),
+                ["dungeon_id"] = dungeonID,
                 ["exp"] = Int(dungeon["exp"]),
                 ["wave"] = waves.DeepClone(),
             });
             return answer;
+        }
+
+        /// <summary>The battle's rules, lua_version and lua_string, sent only when the client's version of them (the route's argument) is not the server's.</summary>
+        internal static void Rules(Call call, JsonObject answer)
+        {
+            string script = call.Server.Data.Text("battle.lua");
+            int luaVersion = Lua.Version(script);
+            bool sendScript = call.Arg(0) != luaVersion.ToString();
+            answer["lua_version"] = sendScript ? luaVersion : 0;
+            answer["lua_string"] = sendScript ? script : string.Empty;
         }
 
         /// <summary>The player's open battle under the posted enter key; an error when the id is not that battle's.</summary>
@@ -268,24 +289,7 @@ namespace GameServer
         /// </summary>
         public static JsonNode Win(Call call)
         {
-            JsonObject posted = PostedJson(call);
-            JsonObject battle = Battle(call, posted, "dungeon_enter_id");
-            Entered.Remove(call.Player);
-
-            JsonArray waves = battle["wave"].AsArray();
-            foreach (KeyValuePair<string, JsonNode> wave in posted["a_drop"] as JsonObject ?? new JsonObject())
-            {
-                int waveIndex;
-                if (!int.TryParse(wave.Key, out waveIndex) || waveIndex < 0 || waveIndex >= waves.Count) continue;
-                foreach (KeyValuePair<string, JsonNode> kill in wave.Value as JsonObject ?? new JsonObject())
-                {
-                    int position;
-                    if (!int.TryParse(kill.Key, out position) || position < 0 || position >= 6) continue;
-                    JsonNode enemy = waves[waveIndex]["army"][position];
-                    foreach (JsonNode drop in enemy?["drop"]?[kill.Value?.ToString() ?? "normal"] as JsonArray ?? new JsonArray()) Give(call, drop);
-                }
-            }
-            GainExp(call, Int(battle["exp"]));
+            JsonObject battle = Won(call, "dungeon_enter_id");
 
             int dungeonID = Int(battle["dungeon_id"]);
             JsonObject dungeon = call.Player.State["dungeon"] as JsonObject;
@@ -308,6 +312,34 @@ namespace GameServer
             });
             Routes.CountMission(call, "quest");
             return new JsonObject();
+        }
+
+        /// <summary>
+        /// The won battle under the posted enter key ended: the drops of the enemies killed (each in
+        /// the kind of kill given, data {json: {KEY, a_drop: {WAVE_INDEX: {POSITION: KILL}}, ...}})
+        /// and the dungeon's exp.
+        /// </summary>
+        internal static JsonObject Won(Call call, string enterKey)
+        {
+            JsonObject posted = PostedJson(call);
+            JsonObject battle = Battle(call, posted, enterKey);
+            Entered.Remove(call.Player);
+
+            JsonArray waves = battle["wave"].AsArray();
+            foreach (KeyValuePair<string, JsonNode> wave in posted["a_drop"] as JsonObject ?? new JsonObject())
+            {
+                int waveIndex;
+                if (!int.TryParse(wave.Key, out waveIndex) || waveIndex < 0 || waveIndex >= waves.Count) continue;
+                foreach (KeyValuePair<string, JsonNode> kill in wave.Value as JsonObject ?? new JsonObject())
+                {
+                    int position;
+                    if (!int.TryParse(kill.Key, out position) || position < 0 || position >= 6) continue;
+                    JsonNode enemy = waves[waveIndex]["army"][position];
+                    foreach (JsonNode drop in enemy?["drop"]?[kill.Value?.ToString() ?? "normal"] as JsonArray ?? new JsonArray()) Give(call, drop);
+                }
+            }
+            GainExp(call, Int(battle["exp"]));
+            return battle;
         }
 
         private static void AddOnce(JsonObject owner, string key, int id)
@@ -400,10 +432,16 @@ namespace GameServer
         /// </summary>
         public static JsonNode Lose(Call call)
         {
+            return Lose(call, "dungeon");
+        }
+
+        /// <summary>The lost battle of a mode (dungeon, event, sp) under its MODE_enter_id, answered with its MODE_lose_id.</summary>
+        internal static JsonNode Lose(Call call, string mode)
+        {
             JsonObject posted = PostedJson(call);
-            JsonObject battle = Battle(call, posted, "dungeon_enter_id");
+            JsonObject battle = Battle(call, posted, mode + "_enter_id");
             battle["dungeon_lose_id"] = battle["dungeon_enter_id"].ToString();
-            return new JsonObject { ["dungeon_lose_id"] = battle["dungeon_lose_id"].ToString() };
+            return new JsonObject { [mode + "_lose_id"] = battle["dungeon_lose_id"].ToString() };
         }
 
         /// <summary>dungeon/revive/LOSE_ID: the lost battle goes on for 10 gems, the price GameOverPanel asks.</summary>
