@@ -213,5 +213,27 @@ namespace Game.Tests
 			Assert.True(MessageBoxPanel.instance.Container.activeInHierarchy);
 			Assert.Equal(2, GameRun.Server.Log.Count(l => l.StartsWith("POST user/mission_claim/daily/") && !l.EndsWith("-> ok")));
 		}
+
+		[Fact]
+		public void WonQuestsCountOnTheQuestMissionsAndAFinishedOneStaysAtItsGoal()
+		{
+			GameRun.NewPlayerToHome("Tester");
+
+			for (int battle = 0; battle < 2; battle++)
+			{
+				GameRun.Run("send GameManager LoadBattle", "wait 5");
+				for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent && !GameOverPanel.instance.isShowing; turn++)
+				{
+					GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+				}
+				GameRun.Run("click ResultPanelBackground", "wait 5");
+			}
+
+			SimpleJSON.JSONNode missions = GameManager.instance.UserObj.Mission;
+			Assert.Equal("2/3", missions["weekly"]["3"]["progess"].AsString);
+			Assert.Equal("1/1", missions["beginner"]["5"]["progess"].AsString);
+			Assert.True(missions["beginner"]["5"]["complete"].AsBool);
+			Assert.Equal("0/1", missions["daily"]["1"]["progess"].AsString);
+		}
 	}
 }
