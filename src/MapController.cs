@@ -474,9 +474,9 @@ public class MapController : MonoBehaviour {
       } else if (i >= MaxKomaCount && i - MaxKomaCount < EventKomaList.Count) {
         ThumbIcon[i] = Instantiate(ThumbPrototype) as GameObject;
         GalleryThumb Thumb = (GalleryThumb)ThumbIcon[i].GetComponent(typeof(GalleryThumb));
-        Thumb.SetImage(aThumb[AllKomaList[i]]);
+        Thumb.SetImage(aThumb[AllKomaList[KomaList.Count + i - MaxKomaCount]]);
         Thumb.SetNew(EventKomaNewList.Contains(EventKomaList[i - MaxKomaCount]));
-        Thumb.SetConfig(gameObject, i, AllKomaList, GalleryType.Koma, AllKomaPageList);
+        Thumb.SetConfig(gameObject, KomaList.Count + i - MaxKomaCount, AllKomaList, GalleryType.Koma, AllKomaPageList);
         galleryThumbs.Add(Thumb);
       } else {
         ThumbIcon[i] = Instantiate(ThumbUnknownPrototype) as GameObject;

@@ -230,5 +230,24 @@ namespace Game.Tests
 			Assert.Equal(line.Substring("data_unit_story_1,".Length), story.TextBox.text);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
+
+		[Fact]
+		public void MapsKomaPageShowsARegularAndAnEventKomaEachOnItsOwnSlot()
+		{
+			OpenMap();
+			int exceptions = EngineHost.ExceptionCount;
+
+			GameRun.Run("send UI Root/QuestPanel(Clone)/container/MapContainer RenderKoma", "wait 3");
+
+			JSONNode player = ServerData.Table("player");
+			int regular = player["unlock_koma"].AsString.Split(',').Length;
+			int events = player["unlock_event_koma"].AsString.Split(',').Length;
+			Transform grid = GameObject.Find("UI Root/QuestPanel(Clone)/container/MapContainer/KomaContainer/KomaPanel(Clone)").transform.GetChild(0);
+			Assert.Equal(GameManager.instance.GameData.MaxKoma + GameManager.instance.GameData.MaxEventKoma, grid.childCount);
+			Assert.Equal("GalleryThumb(Clone)", grid.GetChild(regular - 1).name);
+			Assert.Equal("GalleryUnknown(Clone)", grid.GetChild(regular).name);
+			Assert.Equal("GalleryThumb(Clone)", grid.GetChild(GameManager.instance.GameData.MaxKoma + events - 1).name);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
 	}
 }
