@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The quest map from the footer's Quest button, and battle preparation from a dungeon's icon to
+	// The quest map from the footer's Quest button (its icons, a group's quests, the chapter list, the
+	// koma page), a unit's story and quest, and battle preparation from a dungeon's icon to
 	// dungeon/enter: the partner, the team, the bag, and what the server stand-in makes of them.
 	public class QuestTests
 	{
