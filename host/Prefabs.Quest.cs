@@ -13,7 +13,7 @@ namespace Host
 		[Prefab("Main/QuestPanel")]
 		static void Quest(GameObject go)
 		{
-			global::QuestPanel panel = go.GetComponent<global::QuestPanel>();
+			QuestPanel panel = go.GetComponent<QuestPanel>();
 			Transform map = panel.container.transform.Find("MapContainer");
 			Object.DestroyImmediate(panel.mapController.gameObject);
 			panel.mapController = map.gameObject.AddComponent<MapController>();
