@@ -4,18 +4,12 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The battle's actions and endings from the home screen: waves, a tapped target, a dropped
-	// unit in the pause and result panels, auto turns and the level up of a won quest; a reserve,
-	// a skill at full MP, revive and give-up in the losable one; the darklord's battle; and the
-	// BattleTest and CutSceneTest scenes.
+	// The battle's actions and endings, entered from the quest map's prepare screen: waves, a
+	// tapped target, a dropped unit in the pause and result panels, auto turns and the level up of
+	// a won quest; the partner, a reserve, a skill at full MP, revive and give-up in the losable
+	// one; the darklord's battle; and the BattleTest and CutSceneTest scenes.
 	public class BattleFlowTests
 	{
-		static void EnterQuestBattle()
-		{
-			GameRun.Run("send GameManager LoadBattle", "wait 5");
-			Assert.Equal("Battle", Application.loadedLevelName);
-		}
-
 		// Until the attack button is back and takes a touch, or the battle is lost (at most 20 s).
 		static void WaitForInput()
 		{
@@ -29,7 +23,7 @@ namespace Game.Tests
 			int level = GameManager.instance.UserObj.Level;
 			int exceptions = EngineHost.ExceptionCount;
 			int requests = GameRun.Server.Log.Count;
-			EnterQuestBattle();
+			GameRun.EnterQuestBattle();
 			Assert.Equal("1/2", BattleManager.instance.WaveLabel.text);
 
 			GameRun.Run("click BattleManager/UnitContainer/Enemy4", "send BattleManager/AttackButton Attack", "frames 20");
@@ -71,27 +65,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void LosableQuestBringsTheReserveRevivesForGemsFiresASkillAndGivesUp()
+		public void LosableQuestWithAGuestPartnerBringsTheReserveRevivesForGemsFiresASkillAndGivesUp()
 		{
 			GameRun.NewPlayerToHome("Tester");
-			EnterQuestBattle();
+			// The Enhancer (storage 4) into the team's first reserve place (5), on the unit page's
+			// team management.
+			const string Units = "UI Root/UnitPanel(Clone)";
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Unit", "wait 3", "click " + Units + "/TeamManage", "wait 3",
+				"click " + Units + "/TeamController/Reserve1", "wait 3", "click " + Units + "/TeamSelectController/Grid/4", "wait 3");
+			GameRun.EnterQuestBattle();
 			GameRun.Run("send BattleManager AutoButtonToggle");
 			for (int i = 0; i < 10 && !BattleManager.instance.RequestSent; i++) GameRun.Run("wait 5");
 			GameRun.Run("click ResultPanelBackground", "wait 5");
 			int gems = GameManager.instance.UserObj.Money.Gem;
 			int exceptions = EngineHost.ExceptionCount;
 			int requests = GameRun.Server.Log.Count;
-			// The next dungeon, unlocked by that win, as the quest map's icon chooses it
-			// (QuestBarGlobal), with the unit of storage 4 at the team's reserve place 5, as the
-			// prepare screen posts it before the start (QuestPrepareController.Begin).
-			GameManager.instance.UserObj.CurrentDungeonID = 3;
-			GameManager.instance.UserObj.OUnit.Teams[GameManager.instance.UserObj.ActiveTeamID.ToString()].TeamUnitStorageID[5] = 4;
-			GameRun.Run("send GameManager PostUnitUpdate", "wait 1");
-			EnterQuestBattle();
+			// The next dungeon, unlocked by that win, on the next act's map, with a guest as the partner.
+			GameRun.EnterQuestBattle(3, "Guest(Clone)", 2);
+			Assert.Equal(ServerData.Table("player")["friend"]["a_random"][0]["nick"].AsString, BattleManager.instance.playerDataFirstTime["army"][5]["name"].AsString);
 			bool reserveJoined = false;
 			Callback<int> joined = position => reserveJoined = true;
 			Messenger.AddListener<int>("P1ReserveJoined", joined);
 
+			GameRun.Run("send BattleManager/AttackButton Attack", "frames 20");
+			Assert.Contains(BattleManager.instance.log.Children, entry => entry["player"].AsString == "p1" && entry["position"].AsInt == 5);
+			WaitForInput();
 			AttackUntilLost();
 			Messenger.RemoveListener<int>("P1ReserveJoined", joined);
 			Assert.True(reserveJoined);

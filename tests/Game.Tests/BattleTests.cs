@@ -4,25 +4,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// A quest battle from the home screen: dungeon/enter, the Battle scene, turns run by the Lua
-	// rules that the server stand-in sends, dungeon/win, the result screen and the way back to Main.
+	// A quest battle from the quest map's prepare screen: dungeon/enter, the Battle scene, turns run
+	// by the Lua rules that the server stand-in sends, dungeon/win, the result screen and the way
+	// back to Main.
 	public class BattleTests
 	{
-		static void EnterQuestBattle()
-		{
-			GameRun.Run("send GameManager LoadBattle", "wait 5");
-			Assert.Equal("Battle", Application.loadedLevelName);
-		}
-
-		// The attack button's turns, each played out, until the battle ends (at most ten).
-		static void AttackUntilTheEnd()
-		{
-			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent && !GameOverPanel.instance.isShowing; turn++)
-			{
-				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
-			}
-		}
-
 		[Fact]
 		public void QuestBattleIsWonAndTheResultLeadsBackToMain()
 		{
@@ -32,8 +18,8 @@ namespace Game.Tests
 			Assert.False(GameManager.instance.UserObj.Dungeon.isComplete(dungeon));
 
 			int requests = GameRun.Server.Log.Count;
-			EnterQuestBattle();
-			AttackUntilTheEnd();
+			GameRun.EnterQuestBattle();
+			GameRun.AttackUntilTheEnd();
 
 			Assert.True(GameRun.Requested(requests, "dungeon/win/ -> ok"));
 			Assert.Equal("Zeny +" + BattleManager.instance.CurrentMoney, ResultPanel.instance.ZenyLabel.text);
@@ -51,17 +37,17 @@ namespace Game.Tests
 		public void SecondBattleRunsOnTheStoredRulesWhenTheServerSendsNone()
 		{
 			GameRun.NewPlayerToHome("Tester");
-			EnterQuestBattle();
-			AttackUntilTheEnd();
+			GameRun.EnterQuestBattle();
+			GameRun.AttackUntilTheEnd();
 			GameRun.Run("click ResultPanelBackground", "wait 5");
 			int version = PlayerPrefs.GetInt("lua_version");
 			Assert.NotEqual(0, version);
 
 			int requests = GameRun.Server.Log.Count;
-			EnterQuestBattle();
+			GameRun.EnterQuestBattle();
 			Assert.True(GameRun.Requested(requests, "dungeon/enter/" + version + " -> ok"));
 			Assert.Equal(0, BattleManager.instance.CurrentTurn);
-			AttackUntilTheEnd();
+			GameRun.AttackUntilTheEnd();
 
 			Assert.True(BattleManager.instance.CurrentTurn > 0);
 			Assert.True(ResultPanel.instance.Container.activeSelf);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -53,6 +54,32 @@ namespace Game.Tests
 			Start(NewPrefsFile(), sameServer);
 			Run("wait 8", "type LoginPanel/GuestNameInput " + name, "send LoginPanel GuestButton", "wait 3",
 				"send GameManager/LoadAssetBundlePanel Touch", "wait 10");
+		}
+
+		const string QuestMap = "UI Root/QuestPanel(Clone)/container/MapContainer";
+
+		// A quest battle entered as a player enters it: the footer's Quest (unless the map is open,
+		// as the way back from a quest battle leaves it), the dungeon's icon on its act's map (a
+		// later act through the chapter list), a tap (press and release) on the partner of the
+		// prepare screen, and Begin.
+		public static void EnterQuestBattle(int dungeonID = 2, string partner = "NPC(Clone)", int act = 1)
+		{
+			if (Navigation.instance.Current != Navigation.GamePage.Quest) Run("click HeaderFooterPanel/MenuBar/Container/Quest", "wait 3");
+			if (act > 1) Run("send " + QuestMap + " ChapterButton", "wait 2", "click " + QuestMap + "/Chapter/Grid/ActBar(Clone)#" + act, "wait 3");
+			Run("click " + QuestMap + "/Scroll View/map_1-" + act + "(Clone)/SmallButtonContainer/" + dungeonID, "wait 3",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/" + partner + " OnPress true",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/" + partner + " OnPress false", "wait 3",
+				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 5");
+			Assert.Equal("Battle", Application.loadedLevelName);
+		}
+
+		// The attack button's turns, each played out, until the battle ends (at most ten).
+		public static void AttackUntilTheEnd()
+		{
+			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent && !GameOverPanel.instance.isShowing; turn++)
+			{
+				Run("send BattleManager/AttackButton Attack", "wait 8");
+			}
 		}
 	}
 }

@@ -221,11 +221,8 @@ namespace Game.Tests
 
 			for (int battle = 0; battle < 2; battle++)
 			{
-				GameRun.Run("send GameManager LoadBattle", "wait 5");
-				for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent && !GameOverPanel.instance.isShowing; turn++)
-				{
-					GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
-				}
+				GameRun.EnterQuestBattle();
+				GameRun.AttackUntilTheEnd();
 				GameRun.Run("click ResultPanelBackground", "wait 5");
 			}
 
