@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
@@ -161,21 +162,28 @@ namespace Game.Tests
 		public void GuestPartnerOfAWonBattleIsAskedToBeAFriend()
 		{
 			GameRun.NewPlayerToHome("Tester");
-			// The partner chosen as the preparation's guest bar chooses it (GuestBar.Click).
 			Friend.Guest guest = Friends.Randoms[0];
-			GameManager.instance.PartnerIsGuest = true;
-			GameManager.instance.PartnerGuest = guest;
-			GameManager.instance.PartnerID = guest.ID;
-			GameRun.Run("send GameManager LoadBattle", "wait 5");
+			int exceptions = EngineHost.ExceptionCount;
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Quest", "wait 3",
+				"click UI Root/QuestPanel(Clone)/container/MapContainer/Scroll View/map_1-1(Clone)/SmallButtonContainer/2", "wait 3",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/Guest(Clone) OnPress true",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/Guest(Clone) OnPress false", "wait 3",
+				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 5");
 			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
 				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
 			string enterID = BattleManager.instance.DungeonEnterID;
 
-			GameRun.Run("click ResultPanelBackground", "wait 1", "send ResultPanel/GuestAdd ButtonYes", "wait 5");
+			GameRun.Run("click ResultPanelBackground", "wait 1");
+			JSONNode partner = BattleManager.instance.playerDataFirstTime["army"][5];
+			Assert.Equal(guest.NickName, partner["name"].AsString);
+			Assert.Equal(guest.NickName + ":", GameObject.Find("ResultPanel/GuestAdd/Name").GetComponent<UILabel>().text);
+			Assert.Equal("HP : " + partner["hp"]["max"].AsString, GameObject.Find("ResultPanel/GuestAdd/HP").GetComponent<UILabel>().text);
+			GameRun.Run("send ResultPanel/GuestAdd ButtonYes", "wait 5");
 
 			Assert.Contains("POST dungeon/add_guest/" + enterID + "/quest -> ok", GameRun.Server.Log);
 			Assert.Equal("Main", Application.loadedLevelName);
 			Assert.True(Friends.hasInvited(guest.ID));
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 	}
 }
