@@ -13,6 +13,7 @@ namespace Game.Tests
 		const string Pages = "MenuPanel/Container/";
 		const string Missions = Home + "/NormalMission/Grid/MissionItemPrototype(Clone)";
 		const string Summon = "UI Root/SummonPanel(Clone)";
+		const string Map = "UI Root/QuestPanel(Clone)/container/MapContainer/Scroll View/map_1-1(Clone)/";
 
 		static int Gems { get { return GameManager.instance.UserObj.Money.Gem; } }
 
@@ -193,6 +194,27 @@ namespace Game.Tests
 			GameRun.Run("send UI Root/BeginnerMissionPanel(Clone) GoNow", "wait 1");
 			Assert.Null(BeginnerMissionPanel.instance);
 			Assert.True(HomePanel.instance.QuestCursor.activeSelf);
+
+			// The weekly quest mission's Go opens the map; the quest won from it completes the beginner
+			// mission, whose popup then gives its own reward.
+			GameRun.Run("send " + Home + "/NormalMission Show", "wait 1", "send " + Home + "/NormalMission WeeklyButtonClick", "wait 1",
+				"send " + Missions + "#1 GoTo", "wait 3");
+			Assert.Equal(Navigation.GamePage.Quest, Navigation.instance.Current);
+			GameRun.Run("click " + Map + "SmallButtonContainer/2", "wait 3",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) OnPress true",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) OnPress false", "wait 3",
+				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 5");
+			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
+			{
+				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+			}
+			GameRun.Run("click ResultPanelBackground", "wait 8");
+			Assert.True(BeginnerMissionPanel.instance.GetRewardButton.activeSelf);
+			zeny = GameManager.instance.UserObj.Money.Zeny;
+			GameRun.Run("send UI Root/BeginnerMissionPanel(Clone) GetReward", "wait 3");
+			Assert.True(GameRun.Requested(0, "user/mission_claim/beginner/5 -> ok"));
+			Assert.Equal(zeny + 300, GameManager.instance.UserObj.Money.Zeny);
+			Assert.Null(BeginnerMissionPanel.instance);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
