@@ -95,6 +95,18 @@ namespace Host
 			Scenes.Child(panel.Grid, "RareContainer");
 		}
 
+		// The quest map's tutorial: the village's and dungeon 2's pointers in the container that it
+		// shows and hides, dungeon 2's a dungeon icon of its own, named by its id as the map's are.
+		[Prefab("QuestTutorialPanel")]
+		static void QuestTutorial(GameObject go)
+		{
+			QuestTutorialPanel panel = go.GetComponent<QuestTutorialPanel>();
+			panel.Village.transform.SetParent(panel.Container.transform, false);
+			panel.Dungeon2.transform.SetParent(panel.Container.transform, false);
+			panel.Dungeon2.name = "2";
+			panel.Dungeon2.gameObject.AddComponent<MapIcon>();
+		}
+
 		// The new unit's reveal, which the tutorial's summons open: a background particle for each
 		// rarity, kept inactive as the prefabs that the panel copies.
 		[Prefab("NewUnitPanel")]

@@ -707,14 +707,16 @@ namespace GameServer
         /// <summary>
         /// user/tutorial_completed: every cutscene of the player's tutorial joins the completed
         /// ones, as GameManager.TutorialCheck counts them (1-4 for the "new" tutorial, 1, 2, 3, 4, 6
-        /// and 148 for the others).
+        /// and 148 for the others), and 5, the town's step of the home screen (HomePanel), which no
+        /// tutorial plays. The "new" player's 6 and 148 are left to the home screen's steps: the
+        /// quest map's tutorial on dungeon 2, whose win plays story 6.
         /// </summary>
         private static JsonNode TutorialCompleted(Call call)
         {
             string type = call.Player.State[PlayerKeys.Tutorial]?.ToString() ?? string.Empty;
             int[] tutorial = type == "new"
-                ? new[] { 1, 2, 3, 4 }
-                : new[] { 1, 2, 3, 4, 6, 148 };
+                ? new[] { 1, 2, 3, 4, 5 }
+                : new[] { 1, 2, 3, 4, 5, 6, 148 };
             List<int> done = call.Player.CompleteCutscenes;
             foreach (int id in tutorial)
             {

@@ -42,6 +42,14 @@ namespace Game.Tests
 				"send " + Card + " OnPress false", "send TutorialController/Battle1Controller Attack4", "wait 8");
 		}
 
+		// Stories 2 and 3 skipped, battle 2 lost and its lose animation touched, on to story 4.
+		static void SecondBattle()
+		{
+			GameRun.Run("send TutorialPlotPanel ButtonSkip", "wait 3", "send TutorialPlotPanel ButtonSkip", "wait 3",
+				"send TutorialController/Battle2Controller Attack", "wait 12",
+				"click TutorialController/Battle2Controller/Container/LoseAnimation(Clone)", "wait 3");
+		}
+
 		// Touches on the story's lines, on the arrow and on the new unit's reveal, until the
 		// condition holds or the tutorial has left its scene.
 		static void TouchUntil(Func<bool> done)
@@ -99,6 +107,7 @@ namespace Game.Tests
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 			GameRun.Run("wait 3");
 			Assert.Equal("Main", Application.loadedLevelName);
+			Assert.Equal(Navigation.GamePage.Home, Navigation.instance.Current);
 
 			requests = GameRun.Server.Log.Count;
 			GameRun.Start(prefs, true);
@@ -119,15 +128,55 @@ namespace Game.Tests
 			Assert.Equal("Tutorial", Application.loadedLevelName);
 			Assert.StartsWith("Ouch", TutorialPlotPanel.instance.Message.text);
 
-			GameRun.Run("send TutorialPlotPanel ButtonSkip", "wait 3", "send TutorialPlotPanel ButtonSkip", "wait 3",
-				"send TutorialController/Battle2Controller Attack", "wait 12",
-				"click TutorialController/Battle2Controller/Container/LoseAnimation(Clone)", "wait 3",
-				"send TutorialPlotPanel ButtonSkip", "wait 3");
+			SecondBattle();
+			GameRun.Run("send TutorialPlotPanel ButtonSkip", "wait 3");
 
 			Assert.True(GameRun.Requested(requests, "complete_cutscene/4 -> ok"));
 			Assert.True(GameRun.Requested(requests, "user/tutorial_completed -> ok"));
 			Assert.False(GameRun.Requested(requests, "complete_cutscene/6"));
 			Assert.Equal("Main", Application.loadedLevelName);
+		}
+
+		[Fact]
+		public void NewTutorialsPlayerIsLedFromHomeToDungeon2OnTheMapWhoseWinPlaysStory6()
+		{
+			NewTutorialPlayer("new");
+			FirstBattle();
+			GameRun.Run("click TutorialController/Battle1Controller/Container/WinAnimation(Clone)", "wait 3");
+			SecondBattle();
+			int exceptions = EngineHost.ExceptionCount;
+			int requests = GameRun.Server.Log.Count;
+
+			// The home screen's next step opens the map by itself.
+			GameRun.Run("send TutorialPlotPanel ButtonSkip", "wait 8");
+			Assert.Equal(Navigation.GamePage.Quest, Navigation.instance.Current);
+			QuestTutorialPanel tutorial = QuestTutorialPanel.instance;
+			Assert.True(tutorial.Dungeon2.gameObject.activeInHierarchy);
+			Assert.False(tutorial.Village.gameObject.activeSelf);
+
+			// The pointer opens dungeon 2 as its icon does, and hides.
+			GameRun.Run("click UI Root/QuestPanel(Clone)/QuestTutorialPanel(Clone)/Container/2", "wait 3");
+			Assert.False(tutorial.Container.activeSelf);
+			Assert.Equal(2, GameManager.instance.UserObj.CurrentDungeonID);
+			Assert.Equal(PreparePanel.PrepareState.PartnerSelect, PreparePanel.instance.CurrentState);
+
+			GameRun.Run("send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) OnPress true",
+				"send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) OnPress false", "wait 3",
+				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 5");
+			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
+			{
+				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+			}
+			GameRun.Run("click ResultPanelBackground", "wait 8");
+
+			// Back on the map after the win, story 6 plays, and the pointer is gone; the home screen
+			// then plays the last story.
+			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/6 -> ok"));
+			Assert.True(GameRun.Requested(requests, "dungeon/complete_cutscene/6 -> ok"));
+			Assert.Null(QuestTutorialPanel.instance);
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 5");
+			Assert.True(GameRun.Requested(requests, "dungeon/complete_cutscene/148 -> ok"));
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
 		[Fact]
