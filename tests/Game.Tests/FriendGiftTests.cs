@@ -164,13 +164,8 @@ namespace Game.Tests
 			GameRun.NewPlayerToHome("Tester");
 			Friend.Guest guest = Friends.Randoms[0];
 			int exceptions = EngineHost.ExceptionCount;
-			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Quest", "wait 3",
-				"click UI Root/QuestPanel(Clone)/container/MapContainer/Scroll View/map_1-1(Clone)/SmallButtonContainer/2", "wait 3",
-				"send UI Root/PreparePanel(Clone)/Partner/grid/Guest(Clone) OnPress true",
-				"send UI Root/PreparePanel(Clone)/Partner/grid/Guest(Clone) OnPress false", "wait 3",
-				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 5");
-			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
-				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+			GameRun.EnterQuestBattle(2, "Guest(Clone)");
+			GameRun.AttackUntilTheEnd();
 			string enterID = BattleManager.instance.DungeonEnterID;
 
 			GameRun.Run("click ResultPanelBackground", "wait 1");

@@ -66,8 +66,14 @@ namespace Game.Tests
 		{
 			if (Navigation.instance.Current != Navigation.GamePage.Quest) Run("click HeaderFooterPanel/MenuBar/Container/Quest", "wait 3");
 			if (act > 1) Run("send " + QuestMap + " ChapterButton", "wait 2", "click " + QuestMap + "/Chapter/Grid/ActBar(Clone)#" + act, "wait 3");
-			Run("click " + QuestMap + "/Scroll View/map_1-" + act + "(Clone)/SmallButtonContainer/" + dungeonID, "wait 3",
-				"send UI Root/PreparePanel(Clone)/Partner/grid/" + partner + " OnPress true",
+			Run("click " + QuestMap + "/Scroll View/map_1-" + act + "(Clone)/SmallButtonContainer/" + dungeonID, "wait 3");
+			BeginWith(partner);
+		}
+
+		// On the prepare screen: a tap (press and release) on the partner, and Begin.
+		public static void BeginWith(string partner)
+		{
+			Run("send UI Root/PreparePanel(Clone)/Partner/grid/" + partner + " OnPress true",
 				"send UI Root/PreparePanel(Clone)/Partner/grid/" + partner + " OnPress false", "wait 3",
 				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 5");
 			Assert.Equal("Battle", Application.loadedLevelName);

@@ -13,7 +13,6 @@ namespace Game.Tests
 		const string Pages = "MenuPanel/Container/";
 		const string Missions = Home + "/NormalMission/Grid/MissionItemPrototype(Clone)";
 		const string Summon = "UI Root/SummonPanel(Clone)";
-		const string Map = "UI Root/QuestPanel(Clone)/container/MapContainer/Scroll View/map_1-1(Clone)/";
 
 		static int Gems { get { return GameManager.instance.UserObj.Money.Gem; } }
 
@@ -200,14 +199,8 @@ namespace Game.Tests
 			GameRun.Run("send " + Home + "/NormalMission Show", "wait 1", "send " + Home + "/NormalMission WeeklyButtonClick", "wait 1",
 				"send " + Missions + "#1 GoTo", "wait 3");
 			Assert.Equal(Navigation.GamePage.Quest, Navigation.instance.Current);
-			GameRun.Run("click " + Map + "SmallButtonContainer/2", "wait 3",
-				"send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) OnPress true",
-				"send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) OnPress false", "wait 3",
-				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 5");
-			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
-			{
-				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
-			}
+			GameRun.EnterQuestBattle();
+			GameRun.AttackUntilTheEnd();
 			GameRun.Run("click ResultPanelBackground", "wait 8");
 			Assert.True(BeginnerMissionPanel.instance.GetRewardButton.activeSelf);
 			zeny = GameManager.instance.UserObj.Money.Zeny;

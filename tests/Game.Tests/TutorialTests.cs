@@ -160,13 +160,8 @@ namespace Game.Tests
 			Assert.Equal(2, GameManager.instance.UserObj.CurrentDungeonID);
 			Assert.Equal(PreparePanel.PrepareState.PartnerSelect, PreparePanel.instance.CurrentState);
 
-			GameRun.Run("send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) OnPress true",
-				"send UI Root/PreparePanel(Clone)/Partner/grid/NPC(Clone) OnPress false", "wait 3",
-				"send UI Root/PreparePanel(Clone)/Prepare Begin", "wait 5");
-			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
-			{
-				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
-			}
+			GameRun.BeginWith("NPC(Clone)");
+			GameRun.AttackUntilTheEnd();
 			GameRun.Run("click ResultPanelBackground", "wait 8");
 
 			// Back on the map after the win, story 6 plays, and the pointer is gone; the home screen
