@@ -140,10 +140,7 @@ namespace Game.Tests
 			// Dungeon 2 won, the way back from the battle opens the map again.
 			Choose(2, "NPC(Clone)");
 			GameRun.Run("send " + Prepare + " Begin", "wait 5");
-			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
-			{
-				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
-			}
+			GameRun.AttackUntilTheEnd();
 			GameRun.Run("click ResultPanelBackground", "wait 8", "send " + MapContainer + " ChapterButton", "wait 2");
 			Assert.Contains("ActName \"" + acts["1-2"]["name"].AsString + "\"", Host.Program.Tree(GameObject.Find(MapContainer + "/Chapter/Grid")));
 
@@ -165,18 +162,12 @@ namespace Game.Tests
 			JSONNode quest = ServerData.Table("player")["unit"]["o_quest"]["1"];
 			Assert.Equal(quest["current"].AsInt, GameManager.instance.UserObj.OUnit.Quests["1"].Current);
 
-			GameRun.Run("click UI Root/VortexPanel(Clone)/vortexQuestContainer/QuestTable/QuestBarGlobal(Clone)", "wait 3",
-				"send UI Root/PreparePanel(Clone)/Partner/grid/Guest(Clone) OnPress true",
-				"send UI Root/PreparePanel(Clone)/Partner/grid/Guest(Clone) OnPress false", "wait 3",
-				"send " + Prepare + " Begin", "wait 5");
+			GameRun.Run("click UI Root/VortexPanel(Clone)/vortexQuestContainer/QuestTable/QuestBarGlobal(Clone)", "wait 3");
+			GameRun.BeginWith("Guest(Clone)");
 
-			Assert.Equal("Battle", Application.loadedLevelName);
 			Assert.Equal("tier_enter_id", BattleManager.instance.DungeonEnterKey);
 			Assert.Equal(ServerData.Table("player")["friend"]["a_random"][0]["nick"].AsString, BattleManager.instance.playerDataFirstTime["army"][5]["name"].AsString);
-			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
-			{
-				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
-			}
+			GameRun.AttackUntilTheEnd();
 
 			Assert.True(GameRun.Requested(0, "dungeon/tier_win/ -> ok"));
 			Assert.Equal(quest["current"].AsInt + 1, GameManager.instance.UserObj.OUnit.Quests["1"].Current);
