@@ -36,7 +36,7 @@ namespace Host
 				Environment.SetEnvironmentVariable("WWW_PROXY", server.Start());
 			}
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PLAYERPREFS_FILE"))) {
-				Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "playerprefs-" + Environment.ProcessId + ".json"));
+				Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "playerprefs-" + Guid.NewGuid().ToString("N") + ".json"));
 			}
 			Scenes.Register();
 			Prefabs.Register();
