@@ -166,6 +166,7 @@ namespace Host
 			GameObject go = Find(path, output);
 			if (go == null) return;
 			string[] words = string.IsNullOrEmpty(args) ? new string[0] : args.Split(' ');
+			bool called = false;
 			foreach (MonoBehaviour script in go.GetComponents<MonoBehaviour>()) {
 				for (Type type = script.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType) {
 					object[] values = null;
@@ -175,9 +176,11 @@ namespace Host
 						.FirstOrDefault(c => c.Name == method && !c.IsGenericMethodDefinition && (values = Arguments(c.GetParameters(), words)) != null);
 					if (m == null) continue;
 					EngineHost.Call(script, m, values);
+					called = true;
 					break;
 				}
 			}
+			if (!called) output.WriteLine("no method: " + method + " on " + path);
 		}
 
 		/// The words read as the parameters' values, a missing optional one its default; the last
