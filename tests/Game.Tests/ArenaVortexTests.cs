@@ -4,14 +4,26 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The arena and the vortex from the footer: an arena fight and its finish, the orb refill, the
-	// ranking, rewards and exchange pages; the events' quests, the metal gate and the damage contest.
+	// The arena and the vortex from the footer: the tournament's time, an arena fight and its finish,
+	// the orb refill, the ranking, rewards and exchange pages; the events' quests, the metal gate and
+	// the damage contest.
 	public class ArenaVortexTests
 	{
 		static void OpenArena()
 		{
 			GameRun.NewPlayerToHome("Tester");
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Arena", "wait 3");
+		}
+
+		[Fact]
+		public void ArenaHomeShowsTheTimeLeftInTheTournament()
+		{
+			OpenArena();
+
+			Assert.True(ArenaPanel.instance.TournamentEndTime > Utils.DateTimeNow());
+			Assert.Equal(DayOfWeek.Monday, ArenaPanel.instance.TournamentEndTime.DayOfWeek);
+			Assert.Contains("TournamentTimeLabel \"", Host.Program.Tree(ArenaPanel.instance.gameObject));
+			Assert.DoesNotContain("TournamentTimeLabel \"\"", Host.Program.Tree(ArenaPanel.instance.gameObject));
 		}
 
 		[Fact]

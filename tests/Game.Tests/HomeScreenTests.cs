@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// The home screen and its menus: the team's slots, the menu's pages and the way back, the
-	// message box's buttons and the footer's pages.
+	// message box's buttons, the footer's pages and the gift box.
 	public class HomeScreenTests
 	{
 		const string Slots = "UI Root/HomePanel(Clone)/Container/UnitContainer/Unit";
@@ -77,6 +77,19 @@ namespace Game.Tests
 
 			Assert.True(UnitAndCharacterInfoPanel.instance.characterInfoController.gameObject.activeInHierarchy);
 			Assert.NotEqual(string.Empty, UnitAndCharacterInfoPanel.instance.characterInfoController.JobName.text);
+		}
+
+		[Fact]
+		public void ReceivingAllGiftsEmptiesTheBoxAndGivesTheGems()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int gems = GameManager.instance.UserObj.Money.Gem;
+			Assert.Single(GameManager.instance.UserObj.Gifts.ByID);
+
+			GameRun.Run("click UI Root/HomePanel(Clone)/GiftButton", "wait 1", "send GiftPanel RecieveAll", "wait 2");
+
+			Assert.Empty(GameManager.instance.UserObj.Gifts.ByID);
+			Assert.Equal(gems + 5, GameManager.instance.UserObj.Money.Gem);
 		}
 
 		[Fact]
