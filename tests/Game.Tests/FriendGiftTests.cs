@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
@@ -161,21 +162,23 @@ namespace Game.Tests
 		public void GuestPartnerOfAWonBattleIsAskedToBeAFriend()
 		{
 			GameRun.NewPlayerToHome("Tester");
-			// The partner chosen as the preparation's guest bar chooses it (GuestBar.Click).
 			Friend.Guest guest = Friends.Randoms[0];
-			GameManager.instance.PartnerIsGuest = true;
-			GameManager.instance.PartnerGuest = guest;
-			GameManager.instance.PartnerID = guest.ID;
-			GameRun.Run("send GameManager LoadBattle", "wait 5");
-			for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent; turn++)
-				GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
+			int exceptions = EngineHost.ExceptionCount;
+			GameRun.EnterQuestBattle(2, "Guest(Clone)");
+			GameRun.AttackUntilTheEnd();
 			string enterID = BattleManager.instance.DungeonEnterID;
 
-			GameRun.Run("click ResultPanelBackground", "wait 1", "send ResultPanel/GuestAdd ButtonYes", "wait 5");
+			GameRun.Run("click ResultPanelBackground", "wait 1");
+			JSONNode partner = BattleManager.instance.playerDataFirstTime["army"][5];
+			Assert.Equal(guest.NickName, partner["name"].AsString);
+			Assert.Equal(guest.NickName + ":", GameObject.Find("ResultPanel/GuestAdd/Name").GetComponent<UILabel>().text);
+			Assert.Equal("HP : " + partner["hp"]["max"].AsString, GameObject.Find("ResultPanel/GuestAdd/HP").GetComponent<UILabel>().text);
+			GameRun.Run("send ResultPanel/GuestAdd ButtonYes", "wait 5");
 
 			Assert.Contains("POST dungeon/add_guest/" + enterID + "/quest -> ok", GameRun.Server.Log);
 			Assert.Equal("Main", Application.loadedLevelName);
 			Assert.True(Friends.hasInvited(guest.ID));
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 	}
 }

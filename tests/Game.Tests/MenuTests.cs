@@ -193,6 +193,21 @@ namespace Game.Tests
 			GameRun.Run("send UI Root/BeginnerMissionPanel(Clone) GoNow", "wait 1");
 			Assert.Null(BeginnerMissionPanel.instance);
 			Assert.True(HomePanel.instance.QuestCursor.activeSelf);
+
+			// The weekly quest mission's Go opens the map; the quest won from it completes the beginner
+			// mission, whose popup then gives its own reward.
+			GameRun.Run("send " + Home + "/NormalMission Show", "wait 1", "send " + Home + "/NormalMission WeeklyButtonClick", "wait 1",
+				"send " + Missions + "#1 GoTo", "wait 3");
+			Assert.Equal(Navigation.GamePage.Quest, Navigation.instance.Current);
+			GameRun.EnterQuestBattle();
+			GameRun.AttackUntilTheEnd();
+			GameRun.Run("click ResultPanelBackground", "wait 8");
+			Assert.True(BeginnerMissionPanel.instance.GetRewardButton.activeSelf);
+			zeny = GameManager.instance.UserObj.Money.Zeny;
+			GameRun.Run("send UI Root/BeginnerMissionPanel(Clone) GetReward", "wait 3");
+			Assert.True(GameRun.Requested(0, "user/mission_claim/beginner/5 -> ok"));
+			Assert.Equal(zeny + 300, GameManager.instance.UserObj.Money.Zeny);
+			Assert.Null(BeginnerMissionPanel.instance);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
@@ -221,11 +236,8 @@ namespace Game.Tests
 
 			for (int battle = 0; battle < 2; battle++)
 			{
-				GameRun.Run("send GameManager LoadBattle", "wait 5");
-				for (int turn = 0; turn < 10 && !BattleManager.instance.RequestSent && !GameOverPanel.instance.isShowing; turn++)
-				{
-					GameRun.Run("send BattleManager/AttackButton Attack", "wait 8");
-				}
+				GameRun.EnterQuestBattle();
+				GameRun.AttackUntilTheEnd();
 				GameRun.Run("click ResultPanelBackground", "wait 5");
 			}
 
