@@ -1,4 +1,3 @@
-using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
@@ -109,9 +108,8 @@ namespace Game.Tests
 		public void BackFromAFriendsProfileClosesItAndReturnsToTheFriendPage()
 		{
 			GameRun.NewPlayerToHome("Tester");
-			Navigation.instance.GoTo(Navigation.GamePage.Friend);
-			GameManager.instance.LoadUserInfoPanel(100002, "th", 9, "Friend", "", true, true, false, new JSONArray(), 0);
-			GameRun.Run("wait 1");
+			GameRun.Run("send FriendPanel Show", "wait 2", "send FriendPanel ShowChildByName FriendListContainer forword", "wait 2",
+				"click FriendPanel/Container/FriendListContainer/Grid/FriendListRow(Clone)", "wait 3");
 			Assert.Equal(Navigation.GamePage.UserInfo, Navigation.instance.Current);
 
 			GameRun.Run("send Navigation BackButton", "wait 1");
