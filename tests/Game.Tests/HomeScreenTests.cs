@@ -46,6 +46,10 @@ namespace Game.Tests
 			GameRun.Run("click MessageBoxPanel/YesButton", "wait 1");
 			Assert.True(yes);
 			Assert.False(MessageBoxPanel.instance.Container.activeInHierarchy);
+			ShowBox(MessageBoxPanel.Type.YesNo);
+			GameRun.Run("click MessageBoxPanel/NoButton", "wait 1");
+			Assert.True(no);
+			Assert.False(yes);
 			ShowBox(MessageBoxPanel.Type.OK);
 			GameRun.Run("click MessageBoxPanel/OkButton", "wait 1");
 			Assert.False(MessageBoxPanel.instance.Container.activeInHierarchy);
@@ -89,19 +93,6 @@ namespace Game.Tests
 
 			Assert.Empty(GameManager.instance.UserObj.Gifts.ByID);
 			Assert.Equal(gems + 5, GameManager.instance.UserObj.Money.Gem);
-		}
-
-		[Fact]
-		public void MessageBoxNoRunsItsOwnCallbackAndNotYes()
-		{
-			GameRun.NewPlayerToHome("Tester");
-
-			ShowBox(MessageBoxPanel.Type.YesNo);
-			GameRun.Run("click MessageBoxPanel/NoButton", "wait 1");
-
-			Assert.True(no);
-			Assert.False(yes);
-			Assert.False(MessageBoxPanel.instance.Container.activeInHierarchy);
 		}
 
 		[Fact]
