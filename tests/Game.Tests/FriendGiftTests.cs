@@ -94,6 +94,8 @@ namespace Game.Tests
 			OpenPage("FriendRequestContainer");
 			GameRun.Run("send " + Pages + "FriendRequestContainer/Grid/FriendRequestRow(Clone)#2 Remove", "wait 1");
 			Assert.False(Friends.hasInvited(100901));
+			GameRun.Run("send " + Pages + "FriendRequestContainer/Grid/FriendRequestRow(Clone) Remove", "wait 1");
+			Assert.Empty(Friends.Requests);
 		}
 
 		[Fact]
