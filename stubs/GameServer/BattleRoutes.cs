@@ -343,6 +343,8 @@ namespace GameServer
             {
                 AddOnce(dungeon, "a_unlocked", next);
                 if (Int(dungeon["max_dungeon_id"]) < next) dungeon["max_dungeon_id"] = next;
+                int group = Int(call.Server.Data.Table("dungeon")[next.ToString()]["dungeon_group_id"]);
+                if (Int(dungeon["max_dungeon_group_id"]) < group) dungeon["max_dungeon_group_id"] = group;
             }
             call.Update.Add(new JsonObject
             {
@@ -352,6 +354,7 @@ namespace GameServer
                     ["a_unlocked"] = dungeon["a_unlocked"].DeepClone(),
                     ["a_completed"] = dungeon["a_completed"].DeepClone(),
                     ["max_dungeon_id"] = Int(dungeon["max_dungeon_id"]),
+                    ["max_dungeon_group_id"] = Int(dungeon["max_dungeon_group_id"]),
                 },
             });
             Routes.CountMission(call, "quest");

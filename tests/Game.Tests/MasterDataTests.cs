@@ -37,7 +37,7 @@ namespace Game.Tests
 			DungeonGroupData group = ServerData.Load().DungeonGroupData.get(1);
 			Assert.False(group.DungeonData.ContainsKey("4"));
 			Assert.Equal(1, group.firstDungeonID);
-			Assert.Equal(3, group.lastDungeonID);
+			Assert.Equal(2, group.lastDungeonID);
 		}
 
 		[Fact]

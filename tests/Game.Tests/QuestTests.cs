@@ -137,20 +137,26 @@ namespace Game.Tests
 			Assert.DoesNotContain(acts["1-2"]["name"].AsString, chapters);
 			GameRun.Run("send " + MapContainer + " ChapterButton");
 
-			// Dungeon 2 won, the way back from the battle opens the map again.
+			// Dungeon 2, the last of the act's group, won: the way back from the battle opens the map
+			// again, with the next chapter's button.
 			Choose(2, "NPC(Clone)");
 			GameRun.Run("send " + Prepare + " Begin", "wait 5");
 			GameRun.AttackUntilTheEnd();
-			GameRun.Run("click ResultPanelBackground", "wait 8", "send " + MapContainer + " ChapterButton", "wait 2");
-			Assert.Contains("ActName \"" + acts["1-2"]["name"].AsString + "\"", Host.Program.Tree(GameObject.Find(MapContainer + "/Chapter/Grid")));
-
-			GameRun.Run("click " + MapContainer + "/Chapter/Grid/ActBar(Clone)#2", "wait 3");
+			GameRun.Run("click ResultPanelBackground", "wait 8", "click " + Map + "NextChapterButton", "wait 3");
 
 			Assert.Equal("map_1-2", GameManager.instance.UserObj.CurrentMapName);
-			Assert.False(QuestPanel.instance.mapController.Chapter.gameObject.activeSelf);
 			Transform dungeons = GameObject.Find(MapContainer + "/Scroll View/map_1-2(Clone)/SmallButtonContainer").transform;
 			Assert.Equal("3", dungeons.GetChild(0).name);
 			Assert.True(dungeons.GetChild(0).Find("NextIcon").gameObject.activeSelf);
+			Assert.True(GameObject.Find(MapContainer + "/Scroll View/map_1-2(Clone)/BigButtonContainer/2").activeInHierarchy);
+
+			GameRun.Run("send " + MapContainer + " ChapterButton", "wait 2");
+			Assert.Contains("ActName \"" + acts["1-2"]["name"].AsString + "\"", Host.Program.Tree(GameObject.Find(MapContainer + "/Chapter/Grid")));
+			GameRun.Run("click " + MapContainer + "/Chapter/Grid/ActBar(Clone)#1", "wait 3");
+
+			Assert.Equal("map_1-1", GameManager.instance.UserObj.CurrentMapName);
+			Assert.False(QuestPanel.instance.mapController.Chapter.gameObject.activeSelf);
+			Assert.NotNull(GameObject.Find(Map + "BigButtonContainer/1"));
 		}
 
 		[Fact]
