@@ -26,7 +26,6 @@ namespace GlobalEnum
 
 	public enum BattleTestModeType
 	{
-		QUEST
 	}
 
 	public enum Currency
