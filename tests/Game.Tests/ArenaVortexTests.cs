@@ -212,6 +212,10 @@ namespace Game.Tests
 
 			Assert.True(GameRun.Requested(requests, "event_sp/enter/"));
 			Assert.True(GameRun.Requested(requests, "event_sp/win/ -> ok"));
+
+			GameRun.Run("click ResultPanelBackground", "wait 5", "click " + VortexTable + "EventSPBanner(Clone)", "wait 3");
+
+			Assert.Equal("label_quest_clear", GameObject.Find(QuestTable + "1").GetComponent<QuestBarGlobal>().StatusImage.spriteName);
 		}
 
 		[Fact]
