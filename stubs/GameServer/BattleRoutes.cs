@@ -328,8 +328,8 @@ namespace GameServer
         /// <summary>
         /// dungeon/win, data {json: {dungeon_enter_id, a_drop: {WAVE_INDEX: {POSITION: KILL}}, ...}}:
         /// the drops of the enemies killed (each in the kind of kill given), the dungeon's exp, the
-        /// dungeon recorded as completed and the next one unlocked (told to the client in the keys
-        /// that GameManager.UpdateDungeon knows).
+        /// dungeon recorded as completed and the next one unlocked, its group reached (told to the
+        /// client in the keys that GameManager.UpdateDungeon knows).
         /// </summary>
         public static JsonNode Win(Call call)
         {
