@@ -253,6 +253,10 @@ namespace GameServer
                     ["complete"] = string.Join(",", complete.Select(c => c.ToString())),
                 };
             }
+            else
+            {
+                list["special_event"] = "null";
+            }
             if (list["dmg_contest"] is JsonObject contest)
             {
                 JsonObject progress = DamageContestState(call);
@@ -265,10 +269,6 @@ namespace GameServer
                         ["data"] = progress["data"].DeepClone(),
                     },
                 };
-            }
-            else
-            {
-                list["special_event"] = "null";
             }
             return list;
         }
