@@ -1,5 +1,4 @@
 // The prefab layouts of the arena and the vortex.
-using System.Reflection;
 using UnityEngine;
 
 namespace Host

@@ -1,7 +1,6 @@
 // The battle's layouts: the units got in the battle on the result and pause panels, and the
 // BattleTest scene's integration tests, each an inactive child of the runner holding the
 // BattleTest* steps that it runs, with the steps' inspector values.
-using System;
 using System.Reflection;
 using UnityEngine;
 
