@@ -240,8 +240,8 @@ public class TeamController : MonoBehaviour
 				TeamInfo2 = sortedTeam[TeamID2];
 			}
 			GameObject obj;
-			// This first object becomes grid child 0 and is the only one given TeamInfo data and
-			// scroll hookup here. The loops below add one more object per team after it.
+			// This first object is the shown team's, the only one given scroll hookup here. The loops
+			// below add the other teams and put it in its place among them.
 			obj = Instantiate(TeamPrototype, Vector3.zero, Quaternion.identity) as GameObject;
 			Utils.AddChild(TeamGrid.gameObject, obj);
 			obj.transform.localScale = new Vector3(0.9f, 0.9f, 1f);
