@@ -113,7 +113,7 @@ namespace SimpleJSON
 			// An empty one prints with two spaces inside, as the game compares it.
 			if (list.Count == 0)
 			{
-				sb.Append('[').Append("  ").Append(']');
+				sb.Append("[  ]");
 				return;
 			}
 			sb.Append('[');

@@ -111,7 +111,7 @@ namespace SimpleJSON
 			// An empty one prints with two spaces inside, as the game compares it.
 			if (order.Count == 0)
 			{
-				sb.Append('{').Append("  ").Append('}');
+				sb.Append("{  }");
 				return;
 			}
 			sb.Append('{');
