@@ -74,7 +74,8 @@ namespace Game.Tests
 				Application.logMessageReceived -= hear;
 			}
 
-			Assert.Contains(log, l => l.StartsWith("InAppBrowser.OpenURL: " + ConfigUrl.SelneTixPayment) && l.Contains("access_token=token"));
+			Assert.Contains(log, l => l.StartsWith("InAppBrowser.OpenURL: " + ConfigUrl.SelneTixPayment) && l.Contains("access_token=token")
+				&& l.Contains("&product_id=3420&"));
 			Assert.Contains(log, l => l.StartsWith("InAppBrowser.CloseBrowser"));
 			Assert.Equal(Localization.Get("purchase_cancelled"), Message());
 			Assert.Equal(gems, GameManager.instance.UserObj.Money.Gem);
