@@ -83,6 +83,19 @@ namespace Game.Tests
 			Assert.Equal("label_skill_bond", info.bottomSkillTypeSprite.spriteName);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
+
+		[Fact]
+		public void AnEnhancersInfoShowsAndItsFavouriteToggles()
+		{
+			int exceptions = NewPlayerOnUnitPage();
+			GameRun.Run("click " + Page + "/UnitController/UnitGrid/4", "wait 3");
+			Assert.Equal("Enhancer", UnitAndCharacterInfoPanel.instance.unitInfoController.nameLabel.text);
+
+			GameRun.Run("click UI Root/UnitAndCharacterInfoPanel(Clone)/unitInfoController/favoriteIcon", "wait 2");
+			Assert.Contains("POST unit/toggle_favorite/4 -> ok", GameRun.Server.Log);
+			Assert.True(GameManager.instance.UserObj.OUnit.Unit(4).IsFavorite);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
 	
 		const string Fuse = Page + "/UnitFuse";
 
