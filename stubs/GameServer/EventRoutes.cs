@@ -64,13 +64,20 @@ namespace GameServer
             return BattleRoutes.Enter(call, quest, Int(posted["event_id"]), Int(posted["team_id"]), enterKey);
         }
 
-        /// <summary>A won event quest: its drops and exp, and the quest recorded in the player's state PROGRESS.complete.</summary>
+        /// <summary>
+        /// A won event quest: its drops and exp, and the quest recorded in the player's state
+        /// PROGRESS.complete. A special event quest's event_point joins the player's event_sp.score
+        /// and is answered as SpecialEventResultPanel reads it (event_point).
+        /// </summary>
         private static JsonNode WinEvent(Call call, string enterKey, string progress)
         {
             JsonObject battle = BattleRoutes.Won(call, enterKey);
             JsonArray complete = call.Player.State[progress]["complete"] as JsonArray;
             if (!complete.Any(c => Int(c) == Int(battle["dungeon_id"]))) complete.Add(Int(battle["dungeon_id"]));
-            return new JsonObject();
+            if (progress != "event_sp") return new JsonObject();
+            int points = Int(call.Server.Data.Table("event_list")["special_event"]?["dungeon"]?["data"]?[Int(battle["dungeon_id"]).ToString()]?["event_point"]);
+            call.Player.State[progress]["score"] = Int(call.Player.State[progress]["score"]) + points;
+            return new JsonObject { ["event_point"] = points };
         }
 
         /// <summary>damage_contest/win, data {json: {event_enter_id, boss_highest_damage, boss_total_damage, ...}}: the quest's best hit and total damage are kept at their highest.</summary>

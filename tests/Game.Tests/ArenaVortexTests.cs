@@ -212,10 +212,14 @@ namespace Game.Tests
 
 			Assert.True(GameRun.Requested(requests, "event_sp/enter/"));
 			Assert.True(GameRun.Requested(requests, "event_sp/win/ -> ok"));
+			// The win answers the quest's event points, which the result shows and the score gains.
+			int points = ServerData.Table("event_list")["special_event"]["dungeon"]["data"]["1"]["event_point"].AsInt;
+			Assert.Equal("+" + points, SpecialEventResultPanel.instance.EventPoint.GetComponentInChildren<UILabel>().text);
 
 			GameRun.Run("click ResultPanelBackground", "wait 5", "click " + VortexTable + "EventSPBanner(Clone)", "wait 3");
 
 			Assert.Equal("label_quest_clear", GameObject.Find(QuestTable + "1").GetComponent<QuestBarGlobal>().StatusImage.spriteName);
+			Assert.Contains((ServerData.Table("player")["event_sp"]["score"].AsInt + points).ToString(), VortexPanel.instance.vortexQuestContainer.SpecialEvent.Score.text);
 		}
 
 		[Fact]
