@@ -21,10 +21,11 @@ namespace GameServer
         /// <summary>
         /// arena/enter_tournament: the tournament ends at the next Monday's midnight and the
         /// battle count resets at the next midnight, both on the server's clock, in the form
-        /// GameManager.ShowArena parses (DateTime.Parse).
+        /// GameManager.ShowArena parses (DateTime.Parse); the orbs that came back are added first.
         /// </summary>
         private static JsonNode ArenaEnterTournament(Call call)
         {
+            ArenaOrbRefill(call);
             DateTimeOffset midnight = new DateTimeOffset(Clock.Date, Clock.Offset).AddDays(1);
             int toMonday = ((int)DayOfWeek.Monday - (int)midnight.DayOfWeek + 7) % 7;
             return new JsonObject
@@ -114,10 +115,11 @@ namespace GameServer
         /// <summary>
         /// arena/prepare_fight/LUA_VERSION: a fight of the player's active team against another
         /// player's team (each in turn from the lowest MMR, by the player's battle count), for which
-        /// an orb must be left.
+        /// an orb must be left (the orbs that came back are added first).
         /// </summary>
         private static JsonNode ArenaPrepareFight(Call call)
         {
+            ArenaOrbRefill(call);
             JsonObject state = call.Player.State;
             if (Int(state["arena_orb"]) < 1)
             {
@@ -211,6 +213,24 @@ namespace GameServer
             ItemsUpdated(call);
             RefillArenaOrb(call);
             return new JsonObject();
+        }
+
+        /// <summary>
+        /// The orbs come back one for each config refill.i_arena_orb seconds passed since
+        /// arena_orb_refill_time, up to arena_orb_max; the refill time moves on by the intervals counted.
+        /// </summary>
+        private static void ArenaOrbRefill(Call call)
+        {
+            JsonObject state = call.Player.State;
+            int orbs = Int(state["arena_orb"]), max = Int(state["arena_orb_max"]);
+            int interval = Int(call.Server.Data.Table("config")["refill"]?["i_arena_orb"]);
+            long refillTime = Int(state["arena_orb_refill_time"]);
+            if (orbs >= max || interval <= 0 || Now - refillTime < interval) return;
+            long passed = (Now - refillTime) / interval;
+            state["arena_orb"] = (int)Math.Min(max, orbs + passed);
+            state["arena_orb_refill_time"] = refillTime + passed * interval;
+            call.Updated("arena_orb");
+            call.Updated("arena_orb_refill_time");
         }
 
         /// <summary>The orbs filled to their max.</summary>

@@ -679,10 +679,11 @@ namespace GameServer
             return answer;
         }
 
-        /// <summary>user/init_load/DEVICE_TYPE: what GameManager.InitLoad reads: config (GameStruct), user (the player's state), session_id, server_time.</summary>
+        /// <summary>user/init_load/DEVICE_TYPE: what GameManager.InitLoad reads: config (GameStruct), user (the player's state, the arena orbs that came back added), session_id, server_time.</summary>
         private static JsonNode InitLoad(Call call)
         {
             Player player = call.Player;
+            ArenaOrbRefill(call);
             return new JsonObject
             {
                 ["config"] = call.Server.Data.Table("config"),

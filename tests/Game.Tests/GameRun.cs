@@ -18,13 +18,14 @@ namespace Game.Tests
 			return Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".json");
 		}
 
-		// A new server each time, unless the start comes back to the players of the last one.
-		public static void Start(string prefsFile, bool sameServer = false)
+		// A new server each time (on its data folder, or the stand-in's own), unless the start comes
+		// back to the players of the last one.
+		public static void Start(string prefsFile, bool sameServer = false, string dataDir = null)
 		{
 			if (server == null || !sameServer)
 			{
 				server?.Dispose();
-				server = new GameServer.Server();
+				server = new GameServer.Server(dataDir);
 				Environment.SetEnvironmentVariable("WWW_PROXY", server.Start());
 			}
 			Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefsFile);
@@ -49,9 +50,9 @@ namespace Game.Tests
 		}
 
 		// A new player: the logos, the guest login with a name, the touch that loads the data.
-		public static void NewPlayerToHome(string name, bool sameServer = false)
+		public static void NewPlayerToHome(string name, bool sameServer = false, string dataDir = null)
 		{
-			Start(NewPrefsFile(), sameServer);
+			Start(NewPrefsFile(), sameServer, dataDir);
 			Run("wait 8", "type LoginPanel/GuestNameInput " + name, "send LoginPanel GuestButton", "wait 3",
 				"send GameManager/LoadAssetBundlePanel Touch", "wait 10");
 		}
