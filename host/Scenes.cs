@@ -86,7 +86,7 @@ namespace Host
 				Panel("BattleLauncher"),
 			},
 			// The cut scene test: the plot panel pages through the stories by number.
-			["CutSceneTest"] = new[] { UIRoot(), Panel("LoadingPanel"), Panel("CutSceneTestPanel") },
+			["CutSceneTest"] = new[] { UIRoot(), Panel("LoadingPanel"), MessageBox(), Panel("CutSceneTestPanel") },
 		};
 
 		// The footer: the menu bar's buttons, each a MenuBarButton that its name points at a page.

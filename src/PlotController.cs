@@ -17,14 +17,19 @@ public class PlotController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only "chat" is accepted, and it draws nothing yet; other types throw, and the message shows
-	/// JSON[0] rather than the type.
+	/// "chat" draws nothing yet; "credit" loads the credits over the story; other types throw, and
+	/// the message shows JSON[0] rather than the type.
 	/// </summary>
-	private void Render(JSONNode data)
+	public void Render(JSONNode data)
 	{
 		switch ((string)data["Type"])
 		{
 		case "chat":
+			break;
+		case "credit":
+			Utils.InstantiateEasy(PlotPanel.instance.gameObject, "Quest/CreditPanel", (GameObject Panel) => {
+				Panel.GetComponent<UIPanel>().depth = PlotPanel.instance.GetComponent<UIPanel>().depth + 1;
+			});
 			break;
 		default:
 			throw new UnityException("Undefined Type:" + (string)JSON[0]);

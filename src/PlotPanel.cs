@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// A story cutscene: its lines come from the server, each touch shows the next one, and the last
-/// touch marks the cutscene complete and closes the panel. OnDestroyCb runs when it closes.
+/// touch marks the cutscene complete and closes the panel. A credit line runs the credits over the
+/// story first. OnDestroyCb runs when it closes.
 /// </summary>
 public class PlotPanel : MonoBehaviour
 {
@@ -73,6 +74,14 @@ public class PlotPanel : MonoBehaviour
             return;
         }
         JSONNode line = Controller.JSON[Index];
+        Controller.Render(line);
+        if (line["Type"].AsString == "credit")
+        {
+            // The credits take the touch; when they end, CreditPanel gives it back and shows the next line.
+            CanClick = false;
+            Index++;
+            return;
+        }
         Controller.SpeakerName.text = line["name"].AsString;
         Controller.Message.text = line["message"].AsString;
         UpdateBG();

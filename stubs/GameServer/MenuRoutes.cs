@@ -305,11 +305,11 @@ namespace GameServer
             return new JsonObject();
         }
 
-        /// <summary>dungeon/get_cutscene/ID: the cutscene's lines {name, message, bg} (PlotPanel reads plot); a cutscene without lines here has none.</summary>
+        /// <summary>dungeon/get_cutscene/ID: the cutscene's lines {Type, name, message, bg} (PlotPanel reads plot); an error for a cutscene without lines here.</summary>
         private static JsonNode GetCutscene(Call call)
         {
-            JsonNode lines = call.Server.Data.Table("cutscene")[call.Arg(0)];
-            return new JsonObject { ["plot"] = lines?.DeepClone() ?? new JsonArray() };
+            JsonNode lines = call.Server.Data.Table("cutscene")[call.Arg(0)] ?? throw new ServerError(400, "Unknown cutscene: " + call.Arg(0));
+            return new JsonObject { ["plot"] = lines.DeepClone() };
         }
     }
 }

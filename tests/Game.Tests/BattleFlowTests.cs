@@ -119,9 +119,10 @@ namespace Game.Tests
 		}
 
 		// The darklord's battle data comes with no rules: the client fetches them, and the
-		// darklord's win ends in its story.
+		// darklord's win ends in its story, whose credit line runs the credits over it; the story
+		// goes on with its next line when they end.
 		[Fact]
-		public void DarklordBattleFetchesTheRulesAndEndsInItsStory()
+		public void DarklordBattleFetchesTheRulesAndEndsInItsStoryWithTheCredits()
 		{
 			GameRun.NewPlayerToHome("Tester");
 			int exceptions = EngineHost.ExceptionCount;
@@ -132,6 +133,19 @@ namespace Game.Tests
 			GameRun.Run("send BattleManager/AttackButton Attack", "wait 10");
 
 			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/4 "));
+			Assert.Equal("Darklord", PlotPanel.instance.Controller.SpeakerName.text);
+			GameRun.Run("click UI Root/PlotPanel(Clone)", "click UI Root/PlotPanel(Clone)", "click UI Root/PlotPanel(Clone)", "wait 1");
+			Assert.NotNull(Object.FindObjectOfType<CreditPanel>());
+			string line = PlotPanel.instance.Controller.Message.text;
+			GameRun.Run("click UI Root/PlotPanel(Clone)", "wait 1");
+			Assert.Equal(line, PlotPanel.instance.Controller.Message.text);
+
+			GameRun.Run("wait 20");
+			Assert.Null(Object.FindObjectOfType<CreditPanel>());
+			Assert.Equal("Rollo", PlotPanel.instance.Controller.SpeakerName.text);
+			Assert.Equal("plot_road", PlotPanel.instance.Controller.BG.spriteName);
+			GameRun.Run("click UI Root/PlotPanel(Clone)", "wait 2");
+			Assert.True(GameRun.Requested(requests, "dungeon/complete_cutscene/4 -> ok"));
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
@@ -148,7 +162,8 @@ namespace Game.Tests
 			Assert.Equal(failures, IntegrationTest.FailCount);
 		}
 
-		// Stories without lines (2-4 in data/cutscene.json) end at once and the panel goes on to the next.
+		// Next pages through the stories that the server holds; the first it doesn't hold is refused
+		// in the message box, and the paging stops there.
 		[Fact]
 		public void CutSceneTestScenePagesThroughTheStories()
 		{
@@ -162,8 +177,14 @@ namespace Game.Tests
 
 			GameRun.Run("send CutSceneTestPanel Next", "wait 2");
 			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/2 "));
-			Assert.Equal("5", CutSceneTestPanel.instance.Input.value);
-			Assert.True(PlotPanel.instance != null);
+			Assert.Equal("2", CutSceneTestPanel.instance.Input.value);
+			Assert.Equal("Rollo", PlotPanel.instance.Controller.SpeakerName.text);
+
+			GameRun.Run("type CutSceneTestPanel/Input 6", "send CutSceneTestPanel LoadByInput", "wait 2", "send CutSceneTestPanel Next", "wait 5");
+			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/7 -> error"));
+			Assert.Equal("Unknown cutscene: 7", MessageBoxPanel.instance.Message.text);
+			GameRun.Run("wait 5");
+			Assert.False(GameRun.Requested(requests, "dungeon/get_cutscene/8"));
 
 			requests = GameRun.Server.Log.Count;
 			GameRun.Run("type CutSceneTestPanel/Input 1", "send CutSceneTestPanel LoadByInput", "wait 2");

@@ -61,6 +61,15 @@ namespace Game.Tests
 			}
 		}
 
+		// Touches on a story's lines until it closes.
+		static void TouchStory()
+		{
+			for (int line = 0; line < 10 && PlotPanel.instance != null; line++)
+			{
+				GameRun.Run("click UI Root/PlotPanel(Clone)", "wait 1");
+			}
+		}
+
 		[Fact]
 		public void NewPlayerGoesThroughTheTutorialToHomeAndLaterStraightHome()
 		{
@@ -164,12 +173,16 @@ namespace Game.Tests
 			GameRun.AttackUntilTheEnd();
 			GameRun.Run("click ResultPanelBackground", "wait 8");
 
-			// Back on the map after the win, story 6 plays, and the pointer is gone; the home screen
-			// then plays the last story.
+			// Back on the map after the win, story 6 plays its lines, and the pointer is gone; the
+			// home screen then plays the last story.
 			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/6 -> ok"));
+			Assert.Equal("Rollo", PlotPanel.instance.Controller.SpeakerName.text);
+			TouchStory();
 			Assert.True(GameRun.Requested(requests, "dungeon/complete_cutscene/6 -> ok"));
 			Assert.Null(QuestTutorialPanel.instance);
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 5");
+			Assert.StartsWith("The kingdom sends you", PlotPanel.instance.Controller.Message.text);
+			TouchStory();
 			Assert.True(GameRun.Requested(requests, "dungeon/complete_cutscene/148 -> ok"));
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
