@@ -86,7 +86,8 @@ namespace GameServer
 
         /// <summary>
         /// The setting that makes a new player one who hasn't finished the tutorial: its value is
-        /// the player's tutorial_type ("new", "new2", "old"), and no cutscene is complete.
+        /// the player's tutorial_type ("new", "new2", "old"), no cutscene is complete, and it holds
+        /// the tutorial's summon ticket.
         /// </summary>
         public const string NewPlayerTutorial = "NEW_PLAYER_TUTORIAL";
 
@@ -173,6 +174,12 @@ namespace GameServer
                 player.State[PlayerKeys.Tutorial] = tutorial;
                 player.CompleteCutscenes = new List<int>();
                 player.InTutorial = true;
+                // Story 148-1 gives a summon ticket, which the tutorial's rare summon uses.
+                player.State["item"]["o_user_item"][Routes.SummonTicket.ToString()] = new JsonObject
+                {
+                    ["storage_id"] = Routes.SummonTicket, ["id"] = Routes.SummonTicket, ["name"] = "summon ticket",
+                    ["type"] = "premium", ["count"] = 1, ["acquired"] = player.RegisterTime,
+                };
             }
             Stamp(player.State, player.RegisterTime);
             byUserID[userID] = player;

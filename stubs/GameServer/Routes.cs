@@ -66,6 +66,7 @@ namespace GameServer
             routes["unit/summon_honor"] = SummonHonor;
             routes["unit/summon_honor_many"] = SummonHonorMany;
             routes["unit/summon_rare"] = SummonRare;
+            routes["unit/summon_rare_ticket"] = SummonRareTicket;
             routes["unit/summon_rare_many"] = SummonRareMany;
             routes["user/mobile_prepare"] = MobilePrepare;
             routes["character/change_gender"] = ChangeGender;

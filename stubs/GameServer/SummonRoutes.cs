@@ -9,6 +9,9 @@ namespace GameServer
 {
     internal static partial class Routes
     {
+        /// <summary>The summon ticket's item id, as SummonPanel counts it.</summary>
+        internal const int SummonTicket = 197;
+
         /// <summary>user/get_rare_summon_bg: the rare summon's background bundle and message (GameManager.LoadRareSummonBgCompleted reads bg and message).</summary>
         private static JsonNode RareSummonBg(Call call)
         {
@@ -38,6 +41,12 @@ namespace GameServer
             return Summon(call, "rare", 1);
         }
 
+        /// <summary>unit/summon_rare_ticket: one unit of the rare pool for a summon ticket (item 197, as SummonPanel counts it).</summary>
+        private static JsonNode SummonRareTicket(Call call)
+        {
+            return Summon(call, "rare", 1, SummonTicket);
+        }
+
         /// <summary>unit/summon_rare_many: ten units of the rare pool for the config's unit.summon_many_cost gems.</summary>
         private static JsonNode SummonRareMany(Call call)
         {
@@ -46,9 +55,10 @@ namespace GameServer
 
         /// <summary>
         /// Takes the pool's price (price for one, price_many for ten; the rare ten's price is the
-        /// config's summon_many_cost, which SummonPanel checks) and adds the drawn units.
+        /// config's summon_many_cost, which SummonPanel checks), or one of the ticket item where
+        /// one is given, and adds the drawn units.
         /// </summary>
-        private static JsonNode Summon(Call call, string poolName, int count)
+        private static JsonNode Summon(Call call, string poolName, int count, int ticket = 0)
         {
             JsonNode pool = call.Server.Data.Table("summon")[poolName];
             if (pool == null)
@@ -61,7 +71,12 @@ namespace GameServer
             {
                 price = Int(call.Server.Data.Table("config")["unit"]?["summon_many_cost"]);
             }
-            Pay(call, pool["currency"].ToString(), price);
+            if (ticket > 0)
+            {
+                TakeItem(call, ticket, 1);
+                ItemsUpdated(call);
+            }
+            else Pay(call, pool["currency"].ToString(), price);
             var drawn = new JsonArray();
             for (int n = 0; n < count; n++)
             {

@@ -99,11 +99,15 @@ namespace Game.Tests
 			Assert.Equal(2, materials.transform.childCount);
 			Assert.All(materials.GetChildList(), m => Assert.Equal(0f, m.GetComponent<TweenAlpha>().value));
 
-			// The summons reveal the player's tutorial units.
+			// The summons reveal the player's tutorial units; the rare one uses story 148-1's ticket.
+			int gems = GameManager.instance.UserObj.Money.Gem;
 			TouchUntil(() => NewUnitPanel.instance && NewUnitPanel.instance.NameLabel.text != string.Empty);
 			Assert.Equal(GameManager.instance.UnitData.get(GameManager.instance.UserObj.tutorialSummon["honor"].AsInt).Name,
 				NewUnitPanel.instance.NameLabel.text);
 			TouchUntil(() => GameRun.Requested(requests, "unit/update"));
+			Assert.True(GameRun.Requested(requests, "unit/summon_rare_ticket -> ok"));
+			Assert.Equal(0, GameManager.instance.UserObj.OItem.CountByID(197));
+			Assert.Equal(gems, GameManager.instance.UserObj.Money.Gem);
 			Team team = GameManager.instance.UserObj.OUnit.CurrentTeam;
 			foreach (string pool in new[] { "honor", "rare" })
 			{
