@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The splash screen's login. A player who registered before logs in again at once with the
-/// same login type; a new player picks guest, Facebook or the game account.
+/// same login type; a new player picks guest or the game account.
 /// </summary>
 public class LoginPanel : MonoBehaviour
 {
@@ -39,29 +39,6 @@ public class LoginPanel : MonoBehaviour
         ConfigGame.instance.LoginType = "guest";
         GameManager.instance.GuestName = GuestNameInput.value;
         Login();
-    }
-
-    public void FacebookButton()
-    {
-        SoundManager.SFX.Play(SoundManager.SFX.OK);
-        LoadingPanel.instance.ShowSmall();
-        Utils.FacebookInit(() =>
-        {
-            Facebook.Unity.FB.LogInWithReadPermissions(ConfigGame.FacebookScope, delegate(Facebook.Unity.ILoginResult result)
-            {
-                if (result.Cancelled || !string.IsNullOrEmpty(result.Error))
-                {
-                    LoadingPanel.instance.Hide();
-                    MessageBoxPanel.instance.Show(Localization.Get("facebook_login_cancelled"));
-                    return;
-                }
-                GameManager.instance.FBUID = result.AccessToken.UserId;
-                GameManager.instance.FBAccessToken = result.AccessToken.TokenString;
-                // LoginType's setter refuses "facebook", so the key is written directly.
-                PlayerPrefs.SetString("LoginType", "facebook");
-                Login();
-            });
-        });
     }
 
     public void MGameButton()
