@@ -708,7 +708,7 @@ public partial class BattleManager : MonoBehaviour
 		yield return StartCoroutine(MoneyAdd(Parent, Count, null, null));
 	}
 		
-	private IEnumerator MoneyAdd(Transform Parent, int Count, int? forceDropCount, Action OnFinish)
+	private IEnumerator MoneyAdd(Transform Parent, int Count, int? forceDropCount, Action OnFinish, bool stardust = false)
 	{
 		int IconCreateCount = 0;
 		if (forceDropCount != null)
@@ -721,7 +721,8 @@ public partial class BattleManager : MonoBehaviour
 			// 7. For example, with min 100 and max 600 the step is 100, so a drop of 350 gives 3 +
 			// ceil(2) = 5 icons. The division is integer, so a range under 5 makes the step zero
 			// and the division fails.
-			IconCreateCount = Mathf.Min(7, 3 + Mathf.CeilToInt((float)((Count - MoneyDrop["min"].AsInt)/((MoneyDrop["max"].AsInt - MoneyDrop["min"].AsInt)/5))));
+			JSONClass Drop = stardust ? StardustDrop : MoneyDrop;
+			IconCreateCount = Mathf.Min(7, 3 + Mathf.CeilToInt((float)((Count - Drop["min"].AsInt)/((Drop["max"].AsInt - Drop["min"].AsInt)/5))));
 		}
 		
 		// Icons are split into three launch groups: two equal groups of floor(n/3), and the rest
@@ -739,21 +740,21 @@ public partial class BattleManager : MonoBehaviour
 		int order = 0;
 		for(int i=0; i<group1Count; i++)
 		{
-			StartCoroutine(MoneyIconCreate(Parent, 1, perIconCount, order++));
+			StartCoroutine(MoneyIconCreate(Parent, 1, perIconCount, order++, stardust));
 		}
 		
 		for(int i=0; i<group2Count; i++)
 		{
-			StartCoroutine(MoneyIconCreate(Parent, 2, perIconCount, order++));
+			StartCoroutine(MoneyIconCreate(Parent, 2, perIconCount, order++, stardust));
 		}
 		
 		for(int i=0; i<group3Count; i++)
 		{
-			StartCoroutine(MoneyIconCreate(Parent, 3, perIconCount, order++));
+			StartCoroutine(MoneyIconCreate(Parent, 3, perIconCount, order++, stardust));
 		}
 		
 		// The remainder icon is always launched, in group 3, even when group3Count is zero.
-		StartCoroutine(MoneyIconCreate(Parent, 3, lastIconCount, order++));
+		StartCoroutine(MoneyIconCreate(Parent, 3, lastIconCount, order++, stardust));
 		
 		// This waits for the three group launches plus a short tail before OnFinish runs. It
 		// matches the group staggering assumed inside MoneyIconCreate.

@@ -183,93 +183,61 @@ public partial class BattleManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Same split as MoneyAdd, over the stardust drop range: 3 icons plus one per fifth of the
-    /// range above min, at most 7, or forceDropCount icons.
+    /// MoneyAdd's split, over the stardust drop range and with stardust icons.
     /// </summary>
     private IEnumerator StardustAdd(Transform Parent, int Count, int? forceDropCount, Action OnFinish)
     {
-        int IconCreateCount = 0;
-        if (forceDropCount != null)
-        {
-            IconCreateCount = forceDropCount.Value;
-        }
-        else
-        {
-            IconCreateCount = Mathf.Min(7, 3 + Mathf.CeilToInt((float)((Count - StardustDrop["min"].AsInt)/((StardustDrop["max"].AsInt - StardustDrop["min"].AsInt)/5))));
-        }
-
-        int group1Count = Mathf.FloorToInt(IconCreateCount/3f);
-        int group2Count = group1Count;
-        int group3Count = IconCreateCount - group1Count - group2Count - 1;
-        int perIconCount = Mathf.FloorToInt((float)Count / (float)IconCreateCount);
-        int lastIconCount = Count - (IconCreateCount - 1) * perIconCount;
-
-        int order = 0;
-        for(int i=0; i<group1Count; i++)
-        {
-            StartCoroutine(StardustIconCreate(Parent, 1, perIconCount, order++));
-        }
-        for(int i=0; i<group2Count; i++)
-        {
-            StartCoroutine(StardustIconCreate(Parent, 2, perIconCount, order++));
-        }
-        for(int i=0; i<group3Count; i++)
-        {
-            StartCoroutine(StardustIconCreate(Parent, 3, perIconCount, order++));
-        }
-        StartCoroutine(StardustIconCreate(Parent, 3, lastIconCount, order++));
-
-        yield return new WaitForSeconds(0.5f*3 + 0.25f);
-        if (OnFinish != null)
-            OnFinish();
+        return MoneyAdd(Parent, Count, forceDropCount, OnFinish, true);
     }
 
     /// <summary>
-    /// One zeny icon: it bounces out of the fallen enemy, lies still, then flies to the zeny
-    /// counter, which only then grows by count.
+    /// One zeny (or stardust) icon: it bounces out of the fallen enemy, lies still, then flies to
+    /// its counter, which only then grows by count.
     /// </summary>
-    private IEnumerator MoneyIconCreate(Transform Parent, int group, int count, int order)
+    private IEnumerator MoneyIconCreate(Transform Parent, int group, int count, int order, bool stardust)
     {
         DropingCount++;
 
         float randYMin = 7.5f * 5 - (order * 5);
-        GameObject _Icon = MyObjectPool.instance.Spawn(MoneyIcon, Parent, new Vector3(0f, randYMin));
-        yield return StartCoroutine(DropIconFly(_Icon, "icon_zeny_white_alpha_", MoneyRewardIcon, group, order));
+        GameObject _Icon = MyObjectPool.instance.Spawn(stardust ? StarDustIcon : MoneyIcon, Parent, new Vector3(0f, randYMin));
+        UI2DSprite rewardIcon = stardust ? StardustRewardIcon : MoneyRewardIcon;
+        yield return StartCoroutine(DropIconFly(_Icon, stardust ? "icon_stardust_white_alpha_" : "icon_zeny_white_alpha_", rewardIcon, group, order));
 
-        CurrentMoney += count;
-        MoneyLabel.text = "x" + CurrentMoney.ToString("D5");
+        if (stardust)
+        {
+            CurrentStarDust += count;
+            StarDustLabel.text = "x" + CurrentStarDust.ToString("D5");
+        }
+        else
+        {
+            CurrentMoney += count;
+            MoneyLabel.text = "x" + CurrentMoney.ToString("D5");
+        }
         SoundManager.SFX.Play(PickUpClip, false);
 
         MyObjectPool.instance.Recycle(_Icon);
-        if (MoneyRewardIconCoroutine != null)
+        if (stardust)
         {
-            StopCoroutine(MoneyRewardIconCoroutine);
+            StardustRewardIconCoroutine = BlinkAgain(StardustRewardIconCoroutine, rewardIcon);
         }
-        MoneyRewardIconCoroutine = StartCoroutine(RewardIconBlink(MoneyRewardIcon));
+        else
+        {
+            MoneyRewardIconCoroutine = BlinkAgain(MoneyRewardIconCoroutine, rewardIcon);
+        }
 
         DropingCount--;
     }
 
-    private IEnumerator StardustIconCreate(Transform Parent, int group, int count, int order)
+    /// <summary>
+    /// Stops the counter icon's running blink and starts it again.
+    /// </summary>
+    private Coroutine BlinkAgain(Coroutine running, UI2DSprite rewardIcon)
     {
-        DropingCount++;
-
-        float randYMin = 7.5f * 5 - (order * 5);
-        GameObject _Icon = MyObjectPool.instance.Spawn(StarDustIcon, Parent, new Vector3(0f, randYMin));
-        yield return StartCoroutine(DropIconFly(_Icon, "icon_stardust_white_alpha_", StardustRewardIcon, group, order));
-
-        CurrentStarDust += count;
-        StarDustLabel.text = "x" + CurrentStarDust.ToString("D5");
-        SoundManager.SFX.Play(PickUpClip, false);
-
-        MyObjectPool.instance.Recycle(_Icon);
-        if (StardustRewardIconCoroutine != null)
+        if (running != null)
         {
-            StopCoroutine(StardustRewardIconCoroutine);
+            StopCoroutine(running);
         }
-        StardustRewardIconCoroutine = StartCoroutine(RewardIconBlink(StardustRewardIcon));
-
-        DropingCount--;
+        return StartCoroutine(RewardIconBlink(rewardIcon));
     }
 
     /// <summary>
