@@ -134,29 +134,7 @@ public struct JobData
     /// </summary>
     public int StatCal(string stat, int level)
     {
-        int baseStat;
-        switch (stat)
-        {
-            case "hp":
-                baseStat = HP;
-                break;
-            case "atk":
-                baseStat = ATK;
-                break;
-            case "def":
-                baseStat = DEF;
-                break;
-            case "rec":
-                baseStat = REC;
-                break;
-            default:
-                throw new UnityException("Unknown stat:" + stat);
-        }
-        if (LevelMax <= 1)
-        {
-            return baseStat;
-        }
-        return baseStat + Mathf.FloorToInt((statMax[stat] - baseStat) * (float)(level - 1) / (LevelMax - 1));
+        return UnitData.StatCal(stat, level, LevelMax, UnitData.BaseStat(stat, HP, ATK, DEF, REC), statMax);
     }
 
     /// <summary>

@@ -141,26 +141,33 @@ public struct UnitData
     /// </summary>
     public int StatCal(string stat, int level)
     {
-        int baseStat = BaseStat(stat);
-        if (LevelMax <= 1)
+        return StatCal(stat, level, LevelMax, BaseStat(stat, HP, ATK, DEF, REC), statMax);
+    }
+
+    /// <summary>
+    /// The same growth for a job's stats (JobData.StatCal).
+    /// </summary>
+    public static int StatCal(string stat, int level, int levelMax, int baseStat, Dictionary<string, int> statMax)
+    {
+        if (levelMax <= 1)
         {
             return baseStat;
         }
-        return baseStat + Mathf.FloorToInt((statMax[stat] - baseStat) * (float)(level - 1) / (LevelMax - 1));
+        return baseStat + Mathf.FloorToInt((statMax[stat] - baseStat) * (float)(level - 1) / (levelMax - 1));
     }
 
-    int BaseStat(string stat)
+    public static int BaseStat(string stat, int hp, int atk, int def, int rec)
     {
         switch (stat)
         {
             case "hp":
-                return HP;
+                return hp;
             case "atk":
-                return ATK;
+                return atk;
             case "def":
-                return DEF;
+                return def;
             case "rec":
-                return REC;
+                return rec;
             default:
                 throw new UnityException("Unknown stat:" + stat);
         }
