@@ -161,7 +161,7 @@ public class TeamController : MonoBehaviour
 		// team.
 		if(isFirstTime)
 		{	
-			// Despite the name, this keeps the TeamData enumeration order and does no sorting. The
+			// Despite the name, this keeps the teams' enumeration order and does no sorting. The
 			// child index of each team follows that order.
 			Dictionary<string, Team> sortedTeam = new Dictionary<string, Team>();
 			foreach(string TeamID in GameManager.instance.UserObj.OUnit.Teams.Keys)
@@ -195,6 +195,7 @@ public class TeamController : MonoBehaviour
 			Team TeamInfo2 = null;
 			int Count = 0;
 			int NumberDisplay = -1;	
+			// Team ids are in use when the active team id names a team.
 			if(GameManager.instance.PreviousPage == Navigation.GamePage.Quest &&
 			   GameManager.instance.UserObj.OUnit.Teams.ContainsKey(GameManager.instance.UserObj.ActiveTeamID.ToString()) &&
 			   NavigationHelper.GetCurrentPageState(Navigation.GamePage.Unit) == UnitPanel.UnitStage.TEAM_MANAGE_QUEST){
@@ -293,7 +294,7 @@ public class TeamController : MonoBehaviour
 				((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).enabled = false;
 				foreach(var item in sortedTeam)
 				{
-					// The shown team, built first, takes its place in the order instead of a copy.
+					// The shown team, built first, takes its place in the order.
 					if (Teams.ContainsKey(item.Key)) {
 						Teams[item.Key].transform.SetAsLastSibling();
 						continue;
@@ -315,7 +316,7 @@ public class TeamController : MonoBehaviour
 				int nextPos = 0;
 				foreach(var item in sortedTeam)
 				{
-					// The shown team, built first, takes its place in the order instead of a copy.
+					// The shown team, built first, takes its place in the order.
 					if (Teams.ContainsKey(item.Key)) {
 						Teams[item.Key].transform.SetAsLastSibling();
 						continue;
@@ -381,6 +382,7 @@ public class TeamController : MonoBehaviour
 
 			// When returning from a quest that uses team ids, the strip centers on the loaded team
 			// and the later loop is skipped.
+			// Team ids are in use when the active team id names a team.
 			if (GameManager.instance.PreviousPage == Navigation.GamePage.Quest && GameManager.instance.UserObj.OUnit.Teams.ContainsKey(GameManager.instance.UserObj.ActiveTeamID.ToString())) {
 				Debug.Log("Load Team Num is " + QuestPanel.LoadedTeamIndex);
 				((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).CenterOn(TeamGrid.transform.GetChild(KeyMapper[QuestPanel.LoadedTeamIndex]));
