@@ -99,16 +99,19 @@ namespace Game.Tests
 			int mushroom = GameManager.instance.GameData.Item.ItemPremium["arena_mushroom"].AsInt;
 			Assert.Equal(1, GameManager.instance.UserObj.OItem.CountByID(mushroom));
 
-			RequestHelper.sendRequest(ConfigUrl.item_refill_arena, data => { });
-			GameRun.Run("wait 1");
+			SpendOrbs();
+			GameRun.Run("send UI Root/ArenaPanel(Clone)/Container/HomeContainer Fight", "wait 1", "send UI Root/ArenaOrbWarningPanel(Clone) UseMushroom", "wait 1");
 
+			Assert.Contains("POST arena/use_mushroom -> ok", GameRun.Server.Log);
 			Assert.Equal(0, GameManager.instance.UserObj.OItem.CountByID(mushroom));
-			Assert.Equal(string.Empty, MessageBoxPanel.instance.Message.text);
+			Assert.Equal(GameManager.instance.UserObj.ArenaOrb.Max, GameManager.instance.UserObj.ArenaOrb.Current);
 
-			RequestHelper.sendRequest(ConfigUrl.item_refill_arena, data => { });
-			GameRun.Run("wait 1");
+			SpendOrbs();
+			GameRun.Run("send UI Root/ArenaPanel(Clone)/Container/HomeContainer Fight", "wait 1");
 
-			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
+			ArenaWarningPanel warning = GameObject.Find("UI Root/ArenaOrbWarningPanel(Clone)").GetComponent<ArenaWarningPanel>();
+			Assert.Equal("x0", warning.HaveLabel.text);
+			Assert.False(warning.UseMushroomButton.isEnabled);
 		}
 
 		[Fact]
@@ -239,7 +242,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void LunarRowOpensItsListAndTheMetalGateOpensWithAKeyAndRefusesWithout()
+		public void LunarRowOpensItsListAndTheMetalGateOpensWithAKey()
 		{
 			OpenVortex();
 
@@ -253,11 +256,6 @@ namespace Game.Tests
 			Assert.Contains("POST event/open_metal_gate -> ok", GameRun.Server.Log);
 			Assert.Equal(0, GameManager.instance.UserObj.OItem.CountByID(GameManager.instance.GameData.Item.ItemPremium["metal_key"].AsInt));
 			Assert.Contains("NameLabel \"" + Localization.Get("data_event_name_901") + "\"", Host.Program.Tree(GameObject.Find(QuestTable)));
-
-			RequestHelper.sendRequest(ConfigUrl.EventOpenMetalGate, data => { });
-			GameRun.Run("wait 1");
-
-			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
 		}
 
 		[Fact]

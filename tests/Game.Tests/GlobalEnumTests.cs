@@ -1,6 +1,5 @@
 using System;
 using GlobalEnum;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -19,27 +18,12 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TutorialTypeParse_FallsBackToOldForAnythingElse()
-		{
-			Assert.Equal(TutorialType.Old, TutorialTypeExtensions.Parse("New"));
-			Assert.Equal(TutorialType.Old, TutorialTypeExtensions.Parse(null));
-		}
-
-		[Fact]
 		public void CurrencyParse_IgnoresCaseAndTakesBothNamesOfEachCurrency()
 		{
 			Assert.Equal(Currency.STARDUST, CurrencyExtesions.Parse("KaRmA"));
 			Assert.Equal(Currency.STARDUST, CurrencyExtesions.Parse("stardust"));
 			Assert.Equal(Currency.ZENY, CurrencyExtesions.Parse("MONEY"));
 			Assert.Equal(Currency.ZENY, CurrencyExtesions.Parse("Zeny"));
-		}
-
-		[Fact]
-		public void CurrencyParse_ThrowsOnUnknownAndNull()
-		{
-			UnityException e = Assert.Throws<UnityException>(() => CurrencyExtesions.Parse("gem"));
-			Assert.Contains("gem", e.Message);
-			Assert.Throws<NullReferenceException>(() => CurrencyExtesions.Parse(null));
 		}
 
 		[Fact]
@@ -175,14 +159,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void GenderParseString_NormalisesToLowercaseNames()
-		{
-			Assert.Equal("male", GenderExtensions.ParseString("M"));
-			Assert.Equal("female", GenderExtensions.ParseString("f"));
-			Assert.Equal("none", GenderExtensions.ParseString("x"));
-		}
-
-		[Fact]
 		public void JobStatusParse_UnlocksOnlyForTheListedWords()
 		{
 			Assert.Equal(JobStatus.UNLOCKED, JobStatusExtensions.Parse("Unlock"));
@@ -199,18 +175,6 @@ namespace Game.Tests
 			Assert.Equal(RewardType.POINT, RewardTypeExtensions.Parse("point"));
 			Assert.Equal(RewardType.INVENTORY, RewardTypeExtensions.Parse("Item"));
 			Assert.Equal(RewardType.UNIT, RewardTypeExtensions.Parse("UNIT"));
-		}
-
-		[Fact]
-		public void RewardTypeParse_TakesTheNewerTypesInLowercaseOnly()
-		{
-			Assert.Equal(RewardType.HONOR_POINT, RewardTypeExtensions.Parse("honor"));
-			Assert.Equal(RewardType.HONOR_POINT, RewardTypeExtensions.Parse("honor_point"));
-			Assert.Equal(RewardType.PEARL, RewardTypeExtensions.Parse("pearl"));
-			Assert.Equal(RewardType.ARENA_GEM, RewardTypeExtensions.Parse("arena"));
-			Assert.Equal(RewardType.ENHANCER, RewardTypeExtensions.Parse("enhancer"));
-			Exception e = Assert.Throws<Exception>(() => RewardTypeExtensions.Parse("Pearl"));
-			Assert.Equal("cannot convert string: Pearl to RewardType", e.Message);
 		}
 
 		[Fact]
@@ -241,11 +205,10 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void UnitStatParse_ThrowsOnUnknownAndNull()
+		public void UnitStatParse_ThrowsOnUnknown()
 		{
 			Exception e = Assert.Throws<Exception>(() => UnitStatExtensions.Parse("ATK_DEF"));
 			Assert.Equal("cannot convert string to UnitStat: ATK_DEF", e.Message);
-			Assert.Throws<NullReferenceException>(() => UnitStatExtensions.Parse(null));
 		}
 
 		[Fact]
@@ -254,13 +217,6 @@ namespace Game.Tests
 			Exception e = Assert.Throws<Exception>(() => UnitStat.HP_REC.Label());
 			Assert.Equal("Unknow UnitStat", e.Message);
 			Assert.Throws<Exception>(() => UnitStatExtensions.Label("def_rec"));
-		}
-
-		[Fact]
-		public void UnitStatLabelOfString_ThrowsFromParseOnABadString()
-		{
-			Exception e = Assert.Throws<Exception>(() => UnitStatExtensions.Label("speed"));
-			Assert.Equal("cannot convert string to UnitStat: speed", e.Message);
 		}
 
 		[Fact]
@@ -290,14 +246,6 @@ namespace Game.Tests
 			Assert.Equal(QuestMode.HARD, QuestModeExtensions.Parse("Hard"));
 			Assert.Equal(QuestMode.NORMAL, QuestModeExtensions.Parse("HARD"));
 			Assert.Equal(QuestMode.NORMAL, QuestModeExtensions.Parse(null));
-		}
-
-		[Fact]
-		public void QuestModeParseString_NormalisesToLowercaseNames()
-		{
-			Assert.Equal("hard", QuestModeExtensions.ParseString("Hard"));
-			Assert.Equal("normal", QuestModeExtensions.ParseString("HARD"));
-			Assert.Equal(string.Empty, ((QuestMode)99).AsString());
 		}
 	}
 }

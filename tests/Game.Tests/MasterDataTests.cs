@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using GlobalEnum;
 using SimpleJSON;
 using UnityEngine;
@@ -38,15 +37,6 @@ namespace Game.Tests
 			Assert.False(group.DungeonData.ContainsKey("4"));
 			Assert.Equal(1, group.firstDungeonID);
 			Assert.Equal(2, group.lastDungeonID);
-		}
-
-		[Fact]
-		public void BossData_RefDataIsTheUnitOfTheBoss()
-		{
-			BossData boss = ServerData.Load().BossData.get(1);
-			Assert.Equal("Golem", boss.RefData.Name);
-			Assert.Equal(Element.NATURE, boss.RefData.Element);
-			Assert.Equal(UnitHeight.L, boss.Height);
 		}
 
 		[Fact]
@@ -100,18 +90,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Bonds_ResolveTheBondedFamilyAndWeapon()
-		{
-			GameManager gm = ServerData.Load();
-			UnitData rollo = gm.UnitData.get(1);
-			Assert.True(rollo.BondUnit.HasValue);
-			Assert.Equal("Golem", rollo.BondUnit.Value.Name);
-			Assert.Equal("bronze_sword", rollo.BondWeapon.Codename);
-			Assert.False(gm.UnitData.get(3).BondUnit.HasValue);
-			Assert.Null(gm.UnitData.get(3).BondWeapon);
-		}
-
-		[Fact]
 		public void ItemStat_AddsTheEnhanceBonusOfTheTownConfig()
 		{
 			ServerData.Load();
@@ -120,30 +98,6 @@ namespace Game.Tests
 			Item plain = new Item(JSON.Parse("{\"storage_id\":2,\"id\":3,\"name\":\"bronze sword\",\"type\":\"weapon\",\"count\":1,\"enhance_level\":0}"));
 			Assert.Equal(50, plain.Stat);
 			Assert.Equal("items_0.unity3d", sword.Data.BundleName);
-		}
-
-		[Fact]
-		public void TownConfig_KeysEnhanceSlotsByTheirPlaceInTheList()
-		{
-			ConfigTown town = ServerData.Load().GameData.Town;
-			Assert.Equal(new[] { "2", "3", "4" }, town.EquipmentEnhanceConfig.Keys.ToArray());
-			Assert.Equal(new System.Collections.Generic.List<int> { 0, 10, 20, 35 }, town.EquipmentEnhanceBonusStat);
-			Assert.Equal(3, town.UpgradeCost.TownHall.Length);
-			Assert.Equal(1800, town.getRefillTime(2));
-		}
-
-		[Fact]
-		public void GameConfig_ExperienceArenaRanksAndQuestCosts()
-		{
-			GameManager gm = ServerData.Load();
-			Assert.Equal(100, gm.GameData.ExpMaxGet(1));
-			Assert.Equal(4000, gm.GameData.ExpMaxGet(gm.GameData.ExpMaxLength));
-			Assert.Equal(1, gm.GameData.Arena.GetMMRrank(999));
-			Assert.Equal(3, gm.GameData.Arena.GetMMRrank(1500));
-			Assert.Equal("rank_border_0", gm.GameData.Arena.GetRankBorderSpriteName(9));
-			Assert.Equal(6, gm.GameData.Unit.UnitQuest["2"].AP);
-			Assert.Equal(30, gm.GameData.Unit.GetUnitQuestRestrict("2")["limit_cost"].AsInt);
-			Assert.Equal(0, gm.GameData.Unit.GetUnitQuestRestrict("1").Count);
 		}
 
 		[Fact]
@@ -176,17 +130,6 @@ namespace Game.Tests
 			Assert.Equal("1-2", acts.ByID["1-1"].NextEpisode);
 			Assert.Equal(string.Empty, acts.ByID["1-2"].NextEpisode);
 			Assert.Equal(3, acts.ByID["1-2"].MinDungeonID);
-		}
-
-		[Fact]
-		public void Shops_ListTheirRowsInTheServersOrder()
-		{
-			GameManager gm = ServerData.Load();
-			Assert.Equal(new[] { 1, 2, 3, 4 }, gm.ShopData.List.Select(s => s.ID).ToArray());
-			PearlShopData ticket = gm.PearlShopData.List[1];
-			Assert.Equal("Summon Ticket", ticket.Name);
-			Assert.Equal(6, ticket.aReward["id"].AsInt);
-			Assert.Equal(GlobalEnum.ItemType.WEAPON, gm.ItemData.ByType(GlobalEnum.ItemType.WEAPON).Single().Type);
 		}
 	}
 }

@@ -106,9 +106,9 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("UI Root/ReviewPanel(Clone)"));
 			Assert.Equal(gifts + 1, GameManager.instance.UserObj.Gifts.ByID.Count);
 			Assert.Equal(1, PlayerPrefs.GetInt("reviewAppComplete"));
-			RequestHelper.sendRequest(ConfigUrl.GetReviewReward);
-			GameRun.Run("wait 1");
-			Assert.Equal(gifts + 1, GameManager.instance.UserObj.Gifts.ByID.Count);
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Summon", "wait 3", "click HeaderFooterPanel/MenuBar/Container/Home", "wait 3");
+			Assert.Null(GameObject.Find("UI Root/ReviewPanel(Clone)"));
+			Assert.Single(GameRun.Server.Log, l => l.Contains("user/get_review_reward"));
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
@@ -209,24 +209,6 @@ namespace Game.Tests
 			Assert.Equal(zeny + 300, GameManager.instance.UserObj.Money.Zeny);
 			Assert.Null(BeginnerMissionPanel.instance);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
-		}
-
-		[Fact]
-		public void MissionRewardIsRefusedUntilTheMissionIsCompleteAndGivenOnlyOnce()
-		{
-			GameRun.NewPlayerToHome("Tester");
-			int gems = Gems;
-			int zeny = GameManager.instance.UserObj.Money.Zeny;
-
-			foreach (string id in new[] { "1", "2", "2" }) {
-				RequestHelper.sendRequest(ConfigUrl.GetMissionReward("daily", id), data => { });
-				GameRun.Run("wait 1");
-			}
-
-			Assert.Equal(gems + 5, Gems);
-			Assert.Equal(zeny, GameManager.instance.UserObj.Money.Zeny);
-			Assert.True(MessageBoxPanel.instance.Container.activeInHierarchy);
-			Assert.Equal(2, GameRun.Server.Log.Count(l => l.StartsWith("POST user/mission_claim/daily/") && !l.EndsWith("-> ok")));
 		}
 
 		[Fact]

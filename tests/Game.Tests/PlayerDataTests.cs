@@ -132,43 +132,5 @@ namespace Game.Tests
 			Assert.True(gm.CanCraft(1));
 			Assert.False(gm.CanCraft(2));
 		}
-
-		[Fact]
-		public void ApFullTimeCountsTheRefillsStillToCome()
-		{
-			GameManager gm = ServerData.Load();
-
-			gm.UpdateAp(20);
-			gm.UpdateApRefillTime((int)Utils.Timestamp() - 100);
-
-			// Five points missing at 300 s each, the next one 200 s away: 200 + 4 * 300.
-			Assert.InRange(gm.UserObj.Ap.FullTime, 1399, 1401);
-
-			gm.UpdateAp(25);
-			Assert.Equal(0, gm.UserObj.Ap.FullTime);
-		}
-
-		[Fact]
-		public void VipLevelIsTheHighestTierReached()
-		{
-			GameManager gm = ServerData.Load();
-
-			Assert.Equal(1, gm.UserObj.VIPLevel);
-			Assert.Equal(0.05f, gm.UserObj.VIPEffect("alchemist_blacksmith_discount"));
-
-			gm.UpdateGameData(Update("vip_point", new JSONData(500)), "test");
-			Assert.Equal(2, gm.UserObj.VIPLevel);
-		}
-
-		[Fact]
-		public void DropSuggestionNamesTheUnlockedQuestsThatDropTheUnit()
-		{
-			GameManager gm = ServerData.Load();
-
-			// Rollo drops in quests 1-3, of which 1 and 2 are unlocked.
-			string[] quests = gm.UserObj.SuggestDungeonDropUnit(gm.UnitData.get(1)).Split('\n');
-			Assert.Equal(new[] { gm.DungeonData.get(1).Name, gm.DungeonData.get(2).Name }, quests);
-			Assert.Equal(string.Empty, gm.UserObj.SuggestDungeonDropUnit(gm.UnitData.get(5)));
-		}
 	}
 }

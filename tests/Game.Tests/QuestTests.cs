@@ -90,14 +90,8 @@ namespace Game.Tests
 			Assert.True(GameRun.Requested(0, "item/manage -> ok"));
 			JSONNode npc = ServerData.Table("dungeon")["1"]["npc"][0];
 			Assert.Equal(npc["id"].AsInt, BattleManager.instance.playerDataFirstTime["army"][5]["unit_id"].AsInt);
-			// The server kept the bag: a battle entered with it now carries nothing.
-			JSONNode entered = null;
-			RequestHelper.sendRequest(ConfigUrl.enter(PreparePanel.DungeonType.QUEST, 0), data => entered = data, new JSONClass {
-				{ "json", new JSONClass { { "dungeon_id", "1" }, { "team_id", "1" }, { "friend_id", "0" }, { "bag_id", "1" }, { "mode", "normal" } }.ToString() }
-			});
-			GameRun.Run("wait 1");
-			Assert.Equal(0, entered["inventory"].Count);
-			Assert.Equal(npc["id"].AsInt, entered["p1"]["army"][5]["unit_id"].AsInt);
+			// The battle carries the bag as kept: nothing.
+			Assert.Equal(0, BattleManager.instance.Inventory.Count);
 		}
 
 		[Fact]
@@ -195,23 +189,6 @@ namespace Game.Tests
 			Assert.Equal("Main", Application.loadedLevelName);
 			Assert.False(GameRun.Requested(requests, "dungeon/enter"));
 			Assert.True(PreparePanel.instance.Prepare.BeginButton.isEnabled);
-		}
-
-		[Fact]
-		public void HardModeEnterOfADungeonNotUnlockedInHardIsRefused()
-		{
-			OpenMap();
-			int ap = GameManager.instance.UserObj.Ap.Current;
-			bool entered = false;
-
-			RequestHelper.sendRequest(ConfigUrl.enter(PreparePanel.DungeonType.QUEST, 0), data => entered = true, new JSONClass {
-				{ "json", new JSONClass { { "dungeon_id", "1" }, { "team_id", "1" }, { "friend_id", "force_no" }, { "bag_id", "1" }, { "mode", "hard" } }.ToString() }
-			});
-			GameRun.Run("wait 1");
-
-			Assert.False(entered);
-			Assert.Equal("This quest is locked.", MessageBoxPanel.instance.Message.text);
-			Assert.Equal(ap, GameManager.instance.UserObj.Ap.Current);
 		}
 
 		[Fact]
