@@ -79,6 +79,16 @@ namespace Game.Tests
 			Assert.Equal("Battle", Application.loadedLevelName);
 		}
 
+		// A summon's reveal as a player taps it: one tap ends the summon's opening, one closes each
+		// unit's reveal.
+		public static void TapReveal(int units)
+		{
+			for (int tap = 0; tap <= units; tap++)
+			{
+				Run("send UI Root/NewUnitPanel(Clone) HideFromBackground", "wait 5");
+			}
+		}
+
 		// The attack button's turns, each played out, until the battle ends (at most ten).
 		public static void AttackUntilTheEnd()
 		{

@@ -25,7 +25,8 @@ namespace Game.Tests
 
 		static void SummonOne(string button)
 		{
-			GameRun.Run("click " + Summon + "/" + button, "wait 5", "send UI Root/NewUnitPanel(Clone) HideFromSkipButton", "wait 3");
+			GameRun.Run("click " + Summon + "/" + button, "wait 5");
+			GameRun.TapReveal(1);
 		}
 
 		static void ShowMessageAndClose(string key)
@@ -48,8 +49,9 @@ namespace Game.Tests
 
 			GameRun.Run("send MenuPanel Show RecordContainer", "wait 2");
 			Assert.Equal("badge_bronze 8", RecordPoint("record_unit"));
-			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Summon", "wait 3", "click " + Summon + "/ButtonHonorX10", "wait 5",
-				"send UI Root/NewUnitPanel(Clone) HideFromSkipButton", "wait 3", "send UI Root/NewUnitPanel(Clone) Hide", "wait 2",
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Summon", "wait 3", "click " + Summon + "/ButtonHonorX10", "wait 5");
+			GameRun.TapReveal(10);
+			GameRun.Run("send UI Root/NewUnitPanel(Clone) Hide", "wait 2",
 				"click HeaderFooterPanel/MenuBar/Container/Home", "wait 3", "click " + Home + "/MenuButton", "wait 1",
 				"send MenuPanel Show RecordContainer", "wait 2");
 			Assert.Equal("badge_silver 18", RecordPoint("record_unit"));

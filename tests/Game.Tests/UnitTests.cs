@@ -250,10 +250,11 @@ namespace Game.Tests
 		const string Summon = "UI Root/SummonPanel(Clone)";
 		const string Reveal = "UI Root/NewUnitPanel(Clone)";
 
-		// A summon button, the reveal skipped and, for ten, the summary closed.
+		// A summon button, the reveal tapped through and, for ten, the summary closed.
 		static void SummonAndSkip(string button, bool ten)
 		{
-			GameRun.Run("click " + Summon + "/" + button, "wait 5", "send " + Reveal + " HideFromSkipButton", "wait 3");
+			GameRun.Run("click " + Summon + "/" + button, "wait 5");
+			GameRun.TapReveal(ten ? 10 : 1);
 			if (ten)
 			{
 				Assert.Equal(10, NewUnitPanel.instance.SummaryGrid.transform.childCount);
