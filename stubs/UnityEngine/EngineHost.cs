@@ -102,6 +102,9 @@ namespace UnityEngine
 			sInFrame = true;
 			try
 			{
+				// What a command destroyed between frames is gone before the next one, as at the end
+				// of the frame that took the touch.
+				RunDestroys();
 				WWW.FinishPending();
 				if (sPendingLoads.Count > 0)
 				{
