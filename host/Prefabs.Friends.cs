@@ -7,8 +7,9 @@ namespace Host
 	public static partial class Prefabs
 	{
 		// FriendPanel's pages under its Container, inactive until the panel shows them, named as
-		// FindChild and SetState find them; the panel's fields point at them. The panel is added
-		// while its root is inactive, so no page paints when the scene starts.
+		// FindChild and SetState find them; the panel's fields point at them; the searched player's
+		// "request sent" waits for the request. The panel is added while its root is inactive, so
+		// no page paints when the scene starts.
 		internal static void FriendPages(GameObject go)
 		{
 			go.SetActive(false);
@@ -18,7 +19,9 @@ namespace Host
 			Scenes.Child(container, "MessageContainer").gameObject.SetActive(false);
 			foreach (Component page in new Component[] { panel.friendList, panel.friendRequest, panel.sendGiftSelectFriend, panel.inviteFriendContainer })
 				Page(container, page);
-			Page(container, Scenes.Child(container, "").gameObject.AddComponent<AddFriendContainer>());
+			AddFriendContainer add = Scenes.Child(container, "").gameObject.AddComponent<AddFriendContainer>();
+			add.friendInviteRow.RequestSucccessText.SetActive(false);
+			Page(container, add);
 			Page(container, Scenes.Child(container, "").gameObject.AddComponent<SendGiftSelectItem>());
 			RecieveGiftContainer recieve = panel.recieveGiftContainer;
 			WishlistSetContainer wishlist = Scenes.Child(container, "").gameObject.AddComponent<WishlistSetContainer>();

@@ -71,13 +71,20 @@ namespace Host
 			go.GetComponent<GamePopupFull>().WebView.gameObject.SetActive(false);
 		}
 
-		// The message box: OK and No close it, Yes runs its callback.
+		// The message box: OK and Yes run its callback, No closes it.
 		internal static void MessageBox(GameObject go)
 		{
 			MessageBoxPanel box = go.GetComponent<MessageBoxPanel>();
-			box.OkButton.AddComponent<CloseButton>();
+			box.OkButton.AddComponent<YesButton>();
 			box.NoButton.AddComponent<CloseButton>();
 			box.YesButton.AddComponent<YesButton>();
+		}
+
+		// A row of the gift box: the expired mark waits for an expired gift.
+		[Prefab("Main/Gift/GiftRow")]
+		static void GiftRow(GameObject go)
+		{
+			go.GetComponent<global::GiftRow>().ExpiredLabel.SetActive(false);
 		}
 
 		// The battle's result: the guest's friend request waits until the result shows it.

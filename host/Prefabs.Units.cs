@@ -79,7 +79,22 @@ namespace Host
 		{
 			TeamInfo info = go.GetComponent<TeamInfo>();
 			info.Units = new UnitIcon[5];
-			for (int i = 0; i < 5; i++) info.Units[i] = Scenes.Child(go.transform, i.ToString()).gameObject.AddComponent<UnitIcon>();
+			for (int i = 0; i < 5; i++) info.Units[i] = Marks(Scenes.Child(go.transform, i.ToString()).gameObject.AddComponent<UnitIcon>());
+		}
+
+		// A unit's icon, as the unit list and the summon's summary copy it.
+		[Prefab("Unit")]
+		static void UnitIconPrefab(GameObject go)
+		{
+			Marks(go.GetComponent<UnitIcon>());
+		}
+
+		// The favourite and party marks of a unit's icon start hidden; SetFavorite and SetInParty
+		// show them.
+		static UnitIcon Marks(UnitIcon icon)
+		{
+			foreach (GameObject mark in new[] { icon.FavoriteIcon, icon.PartyMainIcon, icon.PartyOtherIcon }) mark.SetActive(false);
+			return icon;
 		}
 
 		// The unit page's team strip builds its teams from the same layout.

@@ -76,6 +76,18 @@ public class ArenaPanel : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Back from a sub page slides the home page in again; from the home page it leaves the arena.
+	/// </summary>
+	public void NavBackButton() {
+		if (homeContainer.gameObject.activeSelf) {
+			Navigation.instance.CloseButton();
+			return;
+		}
+		GameObject[] pages = { rankingContainer.gameObject, rewardContainer, exchangeContainer };
+		PageController.instance.AnimateSubPageBackword(pages, homeContainer.gameObject, delegate () { }, delegate () { });
+	}
+
+	/// <summary>
 	/// Buys a row of the arena shop; the server checks its price and limit.
 	/// </summary>
 	public void Exchange(int ID) {

@@ -18,10 +18,12 @@ public class MenuBarButton : MonoBehaviour
         LastClickTime = Time.time;
         SoundManager.SFX.Play(SoundManager.SFX.Menu);
 
+        // A page already shown is destroyed before it loads again, so one copy of it stays.
         switch (gameObject.name)
         {
             case "Home":
                 Navigation.instance.GoTo(Navigation.GamePage.Home);
+                if (HomePanel.instance != null) HomePanel.instance.Hide();
                 GameManager.instance.LoadHomePanel();
                 break;
             case "Quest":
@@ -31,14 +33,17 @@ public class MenuBarButton : MonoBehaviour
             case "Town":
             case "Village":
                 Navigation.instance.GoTo(Navigation.GamePage.Town);
+                if (TownPanel.instance != null) TownPanel.instance.Hide();
                 GameManager.instance.LoadTownPanel();
                 break;
             case "Unit":
                 Navigation.instance.GoTo(Navigation.GamePage.Unit);
+                if (UnitPanel.instance != null) UnitPanel.instance.Hide();
                 GameManager.instance.LoadUnitPanel();
                 break;
             case "Summon":
                 Navigation.instance.GoTo(Navigation.GamePage.Summon);
+                if (SummonPanel.instance != null) SummonPanel.instance.Hide();
                 GameManager.instance.LoadSummonPanel();
                 break;
             case "Shop":
@@ -47,10 +52,12 @@ public class MenuBarButton : MonoBehaviour
                 break;
             case "Arena":
                 Navigation.instance.GoTo(Navigation.GamePage.Arena);
+                if (ArenaPanel.instance != null) ArenaPanel.instance.Hide();
                 GameManager.instance.LoadArenaPanel();
                 break;
             case "Vortex":
                 Navigation.instance.GoTo(Navigation.GamePage.Vortex);
+                if (VortexPanel.instance != null) VortexPanel.instance.Hide();
                 GameManager.instance.LoadVortextPanel();
                 break;
             default:

@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// The navigation bar above the main pages: the title of the current page, its back and close
 /// buttons. GoTo records each step into a page so that Back returns through them; pages with
-/// their own back handling (quest, vortex, menu) get the back button themselves.
+/// their own back handling (quest, vortex, menu, arena, friends, an info opened from home) get the
+/// back button themselves.
 /// </summary>
 public class Navigation : MonoBehaviour
 {
@@ -186,6 +187,31 @@ public class Navigation : MonoBehaviour
                     UserInfoPanel.instance.Hide();
                 }
                 break;
+            case GamePage.Arena:
+                if (ArenaPanel.instance)
+                {
+                    ArenaPanel.instance.NavBackButton();
+                    return;
+                }
+                break;
+            case GamePage.Home:
+            case GamePage.Unit:
+                if (UnitAndCharacterInfoPanel.instance)
+                {
+                    UnitAndCharacterInfoPanel.instance.Back();
+                    return;
+                }
+                break;
+            case GamePage.Friend:
+                if (FriendPanel.instance.CurrentState == FriendPanel.FriendState.MENU)
+                {
+                    CloseButton();
+                }
+                else
+                {
+                    FriendPanel.instance.ShowChildByName("MenuContainer", "backword");
+                }
+                return;
         }
         if (History.Count > 0)
         {

@@ -16,7 +16,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ArenaHomeShowsTheTimeLeftInTheTournament()
+		public void ArenaHomeShowsTheTimeLeftInTheTournamentInOneCopy()
 		{
 			OpenArena();
 
@@ -24,6 +24,9 @@ namespace Game.Tests
 			Assert.Equal(DayOfWeek.Monday, ArenaPanel.instance.TournamentEndTime.DayOfWeek);
 			Assert.Contains("TournamentTimeLabel \"", Host.Program.Tree(ArenaPanel.instance.gameObject));
 			Assert.DoesNotContain("TournamentTimeLabel \"\"", Host.Program.Tree(ArenaPanel.instance.gameObject));
+
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Arena", "wait 3");
+			Assert.Single(GameManager.instance.UIRoot.GetComponentsInChildren<ArenaPanel>(true));
 		}
 
 		[Fact]
@@ -112,7 +115,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void RankingRewardsAndExchangePagesShowAndAnExchangeHitsItsLimit()
+		public void RankingRewardsAndExchangePagesShowAndGoBackToTheArenaAndAnExchangeHitsItsLimit()
 		{
 			OpenArena();
 			int requests = GameRun.Server.Log.Count;
@@ -129,6 +132,10 @@ namespace Game.Tests
 			Assert.True(GameRun.Requested(requests, "arena/ranking/mmr/world -> ok"));
 			Assert.Equal(ServerData.Table("people").Count + 1, ArenaPanel.instance.rankingContainer.Grid.transform.childCount);
 
+			GameRun.Run("send Navigation BackButton", "wait 2");
+			Assert.True(ArenaPanel.instance.homeContainer.gameObject.activeSelf);
+			Assert.False(ArenaPanel.instance.rankingContainer.gameObject.activeSelf);
+
 			GameRun.Run("send " + panel + " ShowReward", "wait 2");
 
 			ConfigArena config = GameManager.instance.GameData.Arena;
@@ -140,7 +147,8 @@ namespace Game.Tests
 			Assert.False(second.Check.activeInHierarchy);
 			Assert.Equal(config.PointReward[1].Point + " " + Localization.Get("pts"), second.PointLabel.text);
 
-			GameRun.Run("send " + panel + " ShowExchange", "wait 2");
+			GameRun.Run("send Navigation BackButton", "wait 2", "send " + panel + " ShowExchange", "wait 2");
+			Assert.False(ArenaPanel.instance.rewardContainer.activeSelf);
 			Assert.Equal(GameManager.instance.ArenaShopData.ByID.Count, ArenaPanel.instance.exchangeGrid.transform.childCount);
 			int units = GameManager.instance.UserObj.OUnit.Units.Count;
 			string golem = panel + "/Container/exchangeContainer/exchangeGrid/ArenaExchangeRow(Clone)#2";
@@ -154,6 +162,10 @@ namespace Game.Tests
 
 			Assert.Equal(units + 1, GameManager.instance.UserObj.OUnit.Units.Count);
 			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
+
+			GameRun.Run("send MessageBoxPanel Close", "send Navigation BackButton", "wait 2", "send Navigation BackButton", "wait 3");
+			Assert.Null(ArenaPanel.instance);
+			Assert.NotNull(HomePanel.instance);
 		}
 
 		const string VortexTable = "UI Root/VortexPanel(Clone)/vortexContainer/Table/";

@@ -85,7 +85,10 @@ namespace Game.Tests
 			ShowMessageAndClose("error_cannot_find_account_data");
 
 			SearchByID(Utils.Base10ToBase36(100901));
+			GameObject sent = GameObject.Find(Pages + "AddFriendContainer/friendInviteRow").GetComponent<FriendInviteRow>().RequestSucccessText;
+			Assert.False(sent.activeSelf);
 			GameRun.Run("send " + Pages + "AddFriendContainer/friendInviteRow AddFriend", "wait 1");
+			Assert.True(sent.activeSelf);
 			Assert.Equal(userID, PlayerPrefs.GetString("UserID"));
 			Assert.True(Friends.hasInvited(100901));
 			SearchByID(Utils.Base10ToBase36(100901));
@@ -96,6 +99,22 @@ namespace Game.Tests
 			Assert.False(Friends.hasInvited(100901));
 			GameRun.Run("send " + Pages + "FriendRequestContainer/Grid/FriendRequestRow(Clone) Remove", "wait 1");
 			Assert.Empty(Friends.Requests);
+		}
+
+		[Fact]
+		public void FacebookRowOfANeverLinkedPlayerOpensThePlayerInfoOnOK()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			GameRun.Run("send FriendPanel Show", "wait 2");
+			OpenPage("AddFriendContainer");
+
+			GameRun.Run("send " + Pages + "AddFriendContainer AddFacebookFriendRender", "wait 1");
+			Assert.Equal(Localization.Get("you_did_not_sync_account"), MessageBoxPanel.instance.Message.text);
+			GameRun.Run("click MessageBoxPanel/OkButton", "wait 2");
+
+			Assert.Equal(Navigation.GamePage.Menu, Navigation.instance.Current);
+			Assert.Equal(MenuPanel.MenuState.PLAYER_INFO, MenuPanel.instance.CurrentState);
+			Assert.True(MenuPanel.instance.PlayerInfoController.gameObject.activeInHierarchy);
 		}
 
 		[Fact]

@@ -32,6 +32,8 @@ namespace Game.Tests
 			GameRun.Run("click " + Slots + (slot + 1), "wait 2");
 			string name = GameManager.instance.UserObj.OUnit.Unit(team.TeamUnitStorageID[slot].Value).Data.Name;
 			Assert.Equal(Utils.UpperCaseFirst(name), UnitAndCharacterInfoPanel.instance.unitInfoController.nameLabel.text);
+			GameRun.Run("send Navigation BackButton", "wait 1");
+			Assert.Null(UnitAndCharacterInfoPanel.instance);
 
 			GameRun.Run("click UI Root/HomePanel(Clone)/MenuButton", "wait 1",
 				"send MenuPanel Show SettingContainer", "wait 1", "send MenuPanel Show SettingLanguageContainer", "wait 1");
@@ -52,6 +54,7 @@ namespace Game.Tests
 			Assert.False(yes);
 			ShowBox(MessageBoxPanel.Type.OK);
 			GameRun.Run("click MessageBoxPanel/OkButton", "wait 1");
+			Assert.True(yes);
 			Assert.False(MessageBoxPanel.instance.Container.activeInHierarchy);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 
@@ -66,7 +69,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void HomeSlotsHideEmptyPlacesAndTheHerosSlotOpensTheHerosInfo()
+		public void HomeSlotsHideEmptyPlacesAndTheHerosSlotOpensTheHerosInfoThatOneBackCloses()
 		{
 			GameRun.NewPlayerToHome("Tester");
 			Team team = GameManager.instance.UserObj.OUnit.CurrentTeam;
@@ -80,23 +83,39 @@ namespace Game.Tests
 
 			Assert.True(UnitAndCharacterInfoPanel.instance.characterInfoController.gameObject.activeInHierarchy);
 			Assert.NotEqual(string.Empty, UnitAndCharacterInfoPanel.instance.characterInfoController.JobName.text);
+
+			GameRun.Run("send Navigation BackButton", "wait 3");
+			Assert.Null(UnitAndCharacterInfoPanel.instance);
+			Assert.Null(UnitPanel.instance);
+			Assert.Equal(1, Copies("HomePanel(Clone)"));
+		}
+
+		static int Copies(string name)
+		{
+			int count = 0;
+			foreach (Transform child in GameManager.instance.UIRoot.transform) if (child.name == name) count++;
+			return count;
 		}
 
 		[Fact]
-		public void ReceivingAllGiftsEmptiesTheBoxAndGivesTheGems()
+		public void FromTheFootersHomeReceivingAllGiftsEmptiesTheOneHomesBoxAndGivesTheGems()
 		{
 			GameRun.NewPlayerToHome("Tester");
 			int gems = GameManager.instance.UserObj.Money.Gem;
 			Assert.Single(GameManager.instance.UserObj.Gifts.ByID);
 
-			GameRun.Run("click UI Root/HomePanel(Clone)/GiftButton", "wait 1", "send GiftPanel RecieveAll", "wait 2");
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 2", "click UI Root/HomePanel(Clone)/GiftButton", "wait 1");
+			Assert.False(GiftPanel.instance.Grid.GetComponentInChildren<GiftRow>().ExpiredLabel.activeSelf);
+			GameRun.Run("send GiftPanel RecieveAll", "wait 2");
 
 			Assert.Empty(GameManager.instance.UserObj.Gifts.ByID);
 			Assert.Equal(gems + 5, GameManager.instance.UserObj.Money.Gem);
+			Assert.Equal(1, Copies("HomePanel(Clone)"));
+			Assert.False(HomePanel.instance.GiftButton.transform.GetChild(0).gameObject.activeSelf);
 		}
 
 		[Fact]
-		public void BackFromAFriendsProfileClosesItAndReturnsToTheFriendPage()
+		public void BackFromAFriendsProfileReturnsToTheFriendPageThenTheFriendMenuThenHome()
 		{
 			GameRun.NewPlayerToHome("Tester");
 			GameRun.Run("send FriendPanel Show", "wait 2", "send FriendPanel ShowChildByName FriendListContainer forword", "wait 2",
@@ -107,6 +126,15 @@ namespace Game.Tests
 
 			Assert.Null(UserInfoPanel.instance);
 			Assert.Equal(Navigation.GamePage.Friend, Navigation.instance.Current);
+
+			GameRun.Run("send Navigation BackButton", "wait 1");
+			Assert.Equal(FriendPanel.FriendState.MENU, FriendPanel.instance.CurrentState);
+			Assert.True(GameObject.Find("FriendPanel/Container/MenuContainer").activeInHierarchy);
+			Assert.False(FriendPanel.instance.friendList.gameObject.activeSelf);
+
+			GameRun.Run("send Navigation BackButton", "wait 3");
+			Assert.False(FriendPanel.instance.Container.activeSelf);
+			Assert.NotNull(HomePanel.instance);
 		}
 	}
 }

@@ -24,6 +24,15 @@ namespace Game.Tests
 			return exceptions;
 		}
 
+		// Icons that never asked for the favourite and party marks show none.
+		static void NoMarks(GameObject parent)
+		{
+			foreach (UnitIcon icon in parent.GetComponentsInChildren<UnitIcon>())
+			{
+				Assert.False(icon.FavoriteIcon.activeSelf || icon.PartyMainIcon.activeSelf || icon.PartyOtherIcon.activeSelf);
+			}
+		}
+
 		[Fact]
 		public void TwoUnitsSoldFromTheSellBarLeaveForTheirPrice()
 		{
@@ -53,6 +62,7 @@ namespace Game.Tests
 			GameRun.Run("click " + Page + "/TeamManage", "wait 3", "click " + Page + "/TeamController/ButtonRight", "wait 2");
 			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
 			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
+			NoMarks(GameObject.Find(Page + "/TeamController/TeamGrid/2"));
 			// Team 2 holds Rollo on its first place; the hero stands on the third.
 			GameRun.Run("click " + Page + "/TeamController/TeamGrid/2/1", "wait 3",
 				"click " + Page + "/TeamSelectController/Grid/4", "wait 3");
@@ -257,6 +267,7 @@ namespace Game.Tests
 			if (ten)
 			{
 				Assert.Equal(10, NewUnitPanel.instance.SummaryGrid.transform.childCount);
+				NoMarks(NewUnitPanel.instance.SummaryGrid.gameObject);
 				GameRun.Run("send " + Reveal + " Hide", "wait 2");
 			}
 			Assert.Null(NewUnitPanel.instance);
