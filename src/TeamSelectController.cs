@@ -72,7 +72,5 @@ public class TeamSelectController : MonoBehaviour {
 		if (UnitPanel.instance.TeamController.Teams.TryGetValue(team.TeamID.ToString(), out shown)) {
 			shown.GetComponent<TeamInfo>().SetInfo(team);
 		}
-
-		GameManager.instance.TrySetTeamRefresh(true);
 	}
 }

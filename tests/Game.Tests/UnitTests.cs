@@ -57,7 +57,10 @@ namespace Game.Tests
 			GameRun.Run("click " + Page + "/TeamController/TeamGrid/2/1", "wait 3",
 				"click " + Page + "/TeamSelectController/Grid/4", "wait 3");
 			Assert.Equal(4, GameManager.instance.UserObj.OUnit.Teams["2"].TeamUnitStorageID[1]);
-			// A second visit to the team page renders again, centring only.
+			// The page stays on the team the unit went into.
+			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
+			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
+			// A second visit to the team page shows the strip again.
 			GameRun.Run("click " + Page + "/AllUnit", "wait 3", "click " + Page + "/TeamManage", "wait 3");
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3");
