@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Loads scenes behind the black cover. On entering "Main" it opens the page the player comes
-/// back to: the quest map after a quest, the vortex after an event, the arena after an arena
-/// fight, the home page otherwise.
+/// back to: the quest map after a quest, the vortex after an event or a unit quest, the arena
+/// after an arena fight, the home page otherwise.
 /// </summary>
 public class SceneController : MonoBehaviour
 {
@@ -60,9 +60,9 @@ public class SceneController : MonoBehaviour
         switch (from == null ? string.Empty : from.ToLower())
         {
             case "quest":
-            case "unit_quest":
                 GameManager.instance.LoadQuestPanel();
                 break;
+            case "unit_quest":
             case "event":
             case "event_sp":
             case "event_damage_contest":

@@ -179,6 +179,12 @@ namespace Game.Tests
 			Assert.Equal(quest["current"].AsInt + 1, GameManager.instance.UserObj.OUnit.Quests["1"].Current);
 			Assert.Equal(0, GameManager.instance.UserObj.OUnit.Quests["1"].CurrentTier);
 			Assert.NotNull(UnitQuestClearPanel.instance);
+
+			// The guest's answer shows the step cleared; its tap goes on, back to the vortex.
+			GameRun.Run("click ResultPanelBackground", "wait 1", "send ResultPanel/GuestAdd ButtonNo", "wait 5");
+			GameRun.Run("send UI Root/UnitQuestClearPanel(Clone) Hide", "wait 5");
+			Assert.Equal("Main", Application.loadedLevelName);
+			Assert.Equal(Navigation.GamePage.Vortex, Navigation.instance.Current);
 		}
 
 		[Fact]
