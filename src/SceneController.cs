@@ -9,6 +9,7 @@ using UnityEngine;
 public class SceneController : MonoBehaviour
 {
     public static SceneController instance;
+    private bool paused;
 
     void Awake()
     {
@@ -33,6 +34,11 @@ public class SceneController : MonoBehaviour
 
     private IEnumerator _loadLevel(string name, string from)
     {
+        // A load asked for while a panel pauses the scene waits until the player is done with it.
+        while (paused)
+        {
+            yield return null;
+        }
         if (LoadingPanel.instance)
         {
             LoadingPanel.instance.ShowBlackBlock();
@@ -84,14 +90,16 @@ public class SceneController : MonoBehaviour
 
     /// <summary>
     /// Called while a full-screen panel (level up, new unit) covers the scene, Resume when it
-    /// closes; nothing in the scene waits on the pause.
+    /// closes; a scene load asked for in between starts on Resume.
     /// </summary>
     public void Pause()
     {
+        paused = true;
     }
 
     public void Resume()
     {
+        paused = false;
     }
 
     void OnDestroy()

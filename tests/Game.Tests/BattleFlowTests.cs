@@ -49,8 +49,17 @@ namespace Game.Tests
 			Assert.Equal(level + 1, GameManager.instance.UserObj.Level);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 
+			// The result's tap shows the dropped unit over the battle; its taps (the first ends the
+			// reveal's wait) bring the level up, and the way back waits for the level up's tap.
 			GameRun.Run("click ResultPanelBackground", "wait 5");
+			Assert.Equal("Battle", Application.loadedLevelName);
+			GameRun.Run("send UI Root/NewUnitPanel(Clone) HideFromBackground", "wait 1", "send UI Root/NewUnitPanel(Clone) HideFromBackground", "wait 5");
+			Assert.Null(NewUnitPanel.instance);
+			Assert.True(LevelUpPanel.instance.Container.activeSelf);
+			Assert.Equal("Battle", Application.loadedLevelName);
+			GameRun.Run("click UI Root/LevelUpPanel(Clone)", "wait 5");
 			Assert.Equal("Main", Application.loadedLevelName);
+			Assert.Equal(Navigation.GamePage.Quest, Navigation.instance.Current);
 		}
 
 		// Attacks, each played out, until the battle is lost (at most ten turns).
@@ -76,7 +85,8 @@ namespace Game.Tests
 			GameRun.EnterQuestBattle();
 			GameRun.Run("send BattleManager AutoButtonToggle");
 			for (int i = 0; i < 10 && !BattleManager.instance.RequestSent; i++) GameRun.Run("wait 5");
-			GameRun.Run("click ResultPanelBackground", "wait 5");
+			GameRun.TapThroughTheResult();
+			GameRun.Run("wait 5");
 			int gems = GameManager.instance.UserObj.Money.Gem;
 			int exceptions = EngineHost.ExceptionCount;
 			int requests = GameRun.Server.Log.Count;

@@ -26,7 +26,8 @@ namespace Game.Tests
 			Assert.True(BattleManager.instance.CurrentMoney > 0);
 			Assert.Equal("XP +" + BattleManager.instance.ExpDrop, ResultPanel.instance.XpLabel.text);
 
-			GameRun.Run("click ResultPanelBackground", "wait 5");
+			GameRun.TapThroughTheResult();
+			GameRun.Run("wait 5");
 
 			Assert.Equal("Main", Application.loadedLevelName);
 			Assert.True(GameManager.instance.UserObj.Dungeon.isComplete(dungeon));
@@ -39,7 +40,8 @@ namespace Game.Tests
 			GameRun.NewPlayerToHome("Tester");
 			GameRun.EnterQuestBattle();
 			GameRun.AttackUntilTheEnd();
-			GameRun.Run("click ResultPanelBackground", "wait 5");
+			GameRun.TapThroughTheResult();
+			GameRun.Run("wait 5");
 			int version = PlayerPrefs.GetInt("lua_version");
 			Assert.NotEqual(0, version);
 

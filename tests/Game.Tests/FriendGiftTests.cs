@@ -175,7 +175,8 @@ namespace Game.Tests
 			Assert.Equal(guest.NickName, partner["name"].AsString);
 			Assert.Equal(guest.NickName + ":", GameObject.Find("ResultPanel/GuestAdd/Name").GetComponent<UILabel>().text);
 			Assert.Equal("HP : " + partner["hp"]["max"].AsString, GameObject.Find("ResultPanel/GuestAdd/HP").GetComponent<UILabel>().text);
-			GameRun.Run("send ResultPanel/GuestAdd ButtonYes", "wait 5");
+			GameRun.TapThroughTheResult("send ResultPanel/GuestAdd ButtonYes");
+			GameRun.Run("wait 5");
 
 			Assert.Contains("POST dungeon/add_guest/" + enterID + "/quest -> ok", GameRun.Server.Log);
 			Assert.Equal("Main", Application.loadedLevelName);

@@ -79,6 +79,21 @@ namespace Game.Tests
 			Assert.Equal("Battle", Application.loadedLevelName);
 		}
 
+		// The result's tap (or the guest's answer), then a tap on each panel it shows over the battle
+		// in turn (a dropped unit's reveal, the level up, a unit quest's step) until the way back,
+		// held till the last of them, has loaded "Main".
+		public static void TapThroughTheResult(string tap = "click ResultPanelBackground")
+		{
+			Run(tap);
+			for (int i = 0; i < 10 && Application.loadedLevelName != "Main"; i++)
+			{
+				Run("wait 2");
+				if (NewUnitPanel.instance) Run("send UI Root/NewUnitPanel(Clone) HideFromBackground");
+				else if (LevelUpPanel.instance) Run("click UI Root/LevelUpPanel(Clone)");
+				else if (UnitQuestClearPanel.instance) Run("send UI Root/UnitQuestClearPanel(Clone) Hide");
+			}
+		}
+
 		// The attack button's turns, each played out, until the battle ends (at most ten).
 		public static void AttackUntilTheEnd()
 		{

@@ -201,7 +201,8 @@ namespace Game.Tests
 			Assert.Equal(Navigation.GamePage.Quest, Navigation.instance.Current);
 			GameRun.EnterQuestBattle();
 			GameRun.AttackUntilTheEnd();
-			GameRun.Run("click ResultPanelBackground", "wait 8");
+			GameRun.TapThroughTheResult();
+			GameRun.Run("wait 8");
 			Assert.True(BeginnerMissionPanel.instance.GetRewardButton.activeSelf);
 			zeny = GameManager.instance.UserObj.Money.Zeny;
 			GameRun.Run("send UI Root/BeginnerMissionPanel(Clone) GetReward", "wait 3");
@@ -238,7 +239,8 @@ namespace Game.Tests
 			{
 				GameRun.EnterQuestBattle();
 				GameRun.AttackUntilTheEnd();
-				GameRun.Run("click ResultPanelBackground", "wait 5");
+				GameRun.TapThroughTheResult();
+				GameRun.Run("wait 5");
 			}
 
 			SimpleJSON.JSONNode missions = GameManager.instance.UserObj.Mission;

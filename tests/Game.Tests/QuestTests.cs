@@ -142,7 +142,8 @@ namespace Game.Tests
 			Choose(2, "NPC(Clone)");
 			GameRun.Run("send " + Prepare + " Begin", "wait 5");
 			GameRun.AttackUntilTheEnd();
-			GameRun.Run("click ResultPanelBackground", "wait 8", "click " + Map + "NextChapterButton", "wait 3");
+			GameRun.TapThroughTheResult();
+			GameRun.Run("wait 8", "click " + Map + "NextChapterButton", "wait 3");
 
 			Assert.Equal("map_1-2", GameManager.instance.UserObj.CurrentMapName);
 			Transform dungeons = GameObject.Find(MapContainer + "/Scroll View/map_1-2(Clone)/SmallButtonContainer").transform;
@@ -180,8 +181,10 @@ namespace Game.Tests
 			Assert.Equal(0, GameManager.instance.UserObj.OUnit.Quests["1"].CurrentTier);
 			Assert.NotNull(UnitQuestClearPanel.instance);
 
-			// The guest's answer shows the step cleared; its tap goes on, back to the vortex.
+			// The guest's answer shows the step cleared over the battle; its tap goes on, back to
+			// the vortex.
 			GameRun.Run("click ResultPanelBackground", "wait 1", "send ResultPanel/GuestAdd ButtonNo", "wait 5");
+			Assert.Equal("Battle", Application.loadedLevelName);
 			GameRun.Run("send UI Root/UnitQuestClearPanel(Clone) Hide", "wait 5");
 			Assert.Equal("Main", Application.loadedLevelName);
 			Assert.Equal(Navigation.GamePage.Vortex, Navigation.instance.Current);

@@ -162,7 +162,8 @@ namespace Game.Tests
 
 			GameRun.BeginWith("NPC(Clone)");
 			GameRun.AttackUntilTheEnd();
-			GameRun.Run("click ResultPanelBackground", "wait 8");
+			GameRun.TapThroughTheResult();
+			GameRun.Run("wait 8");
 
 			// Back on the map after the win, story 6 plays, and the pointer is gone; the home screen
 			// then plays the last story.
