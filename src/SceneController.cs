@@ -3,12 +3,13 @@ using UnityEngine;
 
 /// <summary>
 /// Loads scenes behind the black cover. On entering "Main" it opens the page the player comes
-/// back to: the quest map after a quest, the vortex after an event, the arena after an arena
-/// fight, the home page otherwise.
+/// back to: the quest map after a quest, the vortex after an event or a unit quest, the arena
+/// after an arena fight, the home page otherwise.
 /// </summary>
 public class SceneController : MonoBehaviour
 {
     public static SceneController instance;
+    private bool paused;
 
     void Awake()
     {
@@ -33,6 +34,11 @@ public class SceneController : MonoBehaviour
 
     private IEnumerator _loadLevel(string name, string from)
     {
+        // A load asked for while a panel pauses the scene waits until the player is done with it.
+        while (paused)
+        {
+            yield return null;
+        }
         if (LoadingPanel.instance)
         {
             LoadingPanel.instance.ShowBlackBlock();
@@ -60,9 +66,9 @@ public class SceneController : MonoBehaviour
         switch (from == null ? string.Empty : from.ToLower())
         {
             case "quest":
-            case "unit_quest":
                 GameManager.instance.LoadQuestPanel();
                 break;
+            case "unit_quest":
             case "event":
             case "event_sp":
             case "event_damage_contest":
@@ -84,14 +90,16 @@ public class SceneController : MonoBehaviour
 
     /// <summary>
     /// Called while a full-screen panel (level up, new unit) covers the scene, Resume when it
-    /// closes; nothing in the scene waits on the pause.
+    /// closes; a scene load asked for in between starts on Resume.
     /// </summary>
     public void Pause()
     {
+        paused = true;
     }
 
     public void Resume()
     {
+        paused = false;
     }
 
     void OnDestroy()
