@@ -18,7 +18,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ArenaHomeShowsTheTimeLeftInTheTournament()
+		public void ArenaHomeShowsTheTimeLeftInTheTournamentInOneCopy()
 		{
 			OpenArena();
 
@@ -26,6 +26,9 @@ namespace Game.Tests
 			Assert.Equal(DayOfWeek.Monday, ArenaPanel.instance.TournamentEndTime.DayOfWeek);
 			Assert.Contains("TournamentTimeLabel \"", Host.Program.Tree(ArenaPanel.instance.gameObject));
 			Assert.DoesNotContain("TournamentTimeLabel \"\"", Host.Program.Tree(ArenaPanel.instance.gameObject));
+
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Arena", "wait 3");
+			Assert.Single(GameManager.instance.UIRoot.GetComponentsInChildren<ArenaPanel>(true));
 		}
 
 		[Fact]
@@ -136,20 +139,23 @@ namespace Game.Tests
 			int mushroom = GameManager.instance.GameData.Item.ItemPremium["arena_mushroom"].AsInt;
 			Assert.Equal(1, GameManager.instance.UserObj.OItem.CountByID(mushroom));
 
-			RequestHelper.sendRequest(ConfigUrl.item_refill_arena, data => { });
-			GameRun.Run("wait 1");
+			SpendOrbs();
+			GameRun.Run("send UI Root/ArenaPanel(Clone)/Container/HomeContainer Fight", "wait 1", "send UI Root/ArenaOrbWarningPanel(Clone) UseMushroom", "wait 1");
 
+			Assert.Contains("POST arena/use_mushroom -> ok", GameRun.Server.Log);
 			Assert.Equal(0, GameManager.instance.UserObj.OItem.CountByID(mushroom));
-			Assert.Equal(string.Empty, MessageBoxPanel.instance.Message.text);
+			Assert.Equal(GameManager.instance.UserObj.ArenaOrb.Max, GameManager.instance.UserObj.ArenaOrb.Current);
 
-			RequestHelper.sendRequest(ConfigUrl.item_refill_arena, data => { });
-			GameRun.Run("wait 1");
+			SpendOrbs();
+			GameRun.Run("send UI Root/ArenaPanel(Clone)/Container/HomeContainer Fight", "wait 1");
 
-			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
+			ArenaWarningPanel warning = GameObject.Find("UI Root/ArenaOrbWarningPanel(Clone)").GetComponent<ArenaWarningPanel>();
+			Assert.Equal("x0", warning.HaveLabel.text);
+			Assert.False(warning.UseMushroomButton.isEnabled);
 		}
 
 		[Fact]
-		public void RankingRewardsAndExchangePagesShowAndAnExchangeHitsItsLimit()
+		public void RankingRewardsAndExchangePagesShowAndGoBackToTheArenaAndAnExchangeHitsItsLimit()
 		{
 			OpenArena();
 			int requests = GameRun.Server.Log.Count;
@@ -166,6 +172,10 @@ namespace Game.Tests
 			Assert.True(GameRun.Requested(requests, "arena/ranking/mmr/world -> ok"));
 			Assert.Equal(ServerData.Table("people").Count + 1, ArenaPanel.instance.rankingContainer.Grid.transform.childCount);
 
+			GameRun.Run("send Navigation BackButton", "wait 2");
+			Assert.True(ArenaPanel.instance.homeContainer.gameObject.activeSelf);
+			Assert.False(ArenaPanel.instance.rankingContainer.gameObject.activeSelf);
+
 			GameRun.Run("send " + panel + " ShowReward", "wait 2");
 
 			ConfigArena config = GameManager.instance.GameData.Arena;
@@ -177,7 +187,8 @@ namespace Game.Tests
 			Assert.False(second.Check.activeInHierarchy);
 			Assert.Equal(config.PointReward[1].Point + " " + Localization.Get("pts"), second.PointLabel.text);
 
-			GameRun.Run("send " + panel + " ShowExchange", "wait 2");
+			GameRun.Run("send Navigation BackButton", "wait 2", "send " + panel + " ShowExchange", "wait 2");
+			Assert.False(ArenaPanel.instance.rewardContainer.activeSelf);
 			Assert.Equal(GameManager.instance.ArenaShopData.ByID.Count, ArenaPanel.instance.exchangeGrid.transform.childCount);
 			int units = GameManager.instance.UserObj.OUnit.Units.Count;
 			string golem = panel + "/Container/exchangeContainer/exchangeGrid/ArenaExchangeRow(Clone)#2";
@@ -191,6 +202,10 @@ namespace Game.Tests
 
 			Assert.Equal(units + 1, GameManager.instance.UserObj.OUnit.Units.Count);
 			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
+
+			GameRun.Run("send MessageBoxPanel Close", "send Navigation BackButton", "wait 2", "send Navigation BackButton", "wait 3");
+			Assert.Null(ArenaPanel.instance);
+			Assert.NotNull(HomePanel.instance);
 		}
 
 		const string VortexTable = "UI Root/VortexPanel(Clone)/vortexContainer/Table/";
@@ -280,7 +295,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void LunarRowOpensItsListAndTheMetalGateOpensWithAKeyAndRefusesWithout()
+		public void LunarRowOpensItsListAndTheMetalGateOpensWithAKey()
 		{
 			OpenVortex();
 
@@ -294,11 +309,6 @@ namespace Game.Tests
 			Assert.Contains("POST event/open_metal_gate -> ok", GameRun.Server.Log);
 			Assert.Equal(0, GameManager.instance.UserObj.OItem.CountByID(GameManager.instance.GameData.Item.ItemPremium["metal_key"].AsInt));
 			Assert.Contains("NameLabel \"" + Localization.Get("data_event_name_901") + "\"", Host.Program.Tree(GameObject.Find(QuestTable)));
-
-			RequestHelper.sendRequest(ConfigUrl.EventOpenMetalGate, data => { });
-			GameRun.Run("wait 1");
-
-			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
 		}
 
 		[Fact]

@@ -80,6 +80,31 @@ namespace Game.Tests
 			Assert.Equal("Battle", Application.loadedLevelName);
 		}
 
+		// A summon's reveal as a player taps it: one tap ends the summon's opening, one closes each
+		// unit's reveal.
+		public static void TapReveal(int units)
+		{
+			for (int tap = 0; tap <= units; tap++)
+			{
+				Run("send UI Root/NewUnitPanel(Clone) HideFromBackground", "wait 5");
+			}
+		}
+
+		// The result's tap (or the guest's answer), then a tap on each panel it shows over the battle
+		// in turn (a dropped unit's reveal, the level up, a unit quest's step) until the way back,
+		// held till the last of them, has loaded "Main".
+		public static void TapThroughTheResult(string tap = "click ResultPanelBackground")
+		{
+			Run(tap);
+			for (int i = 0; i < 10 && Application.loadedLevelName != "Main"; i++)
+			{
+				Run("wait 2");
+				if (NewUnitPanel.instance) Run("send UI Root/NewUnitPanel(Clone) HideFromBackground");
+				else if (LevelUpPanel.instance) Run("click UI Root/LevelUpPanel(Clone)");
+				else if (UnitQuestClearPanel.instance) Run("send UI Root/UnitQuestClearPanel(Clone) Hide");
+			}
+		}
+
 		// The attack button's turns, each played out, until the battle ends (at most ten).
 		public static void AttackUntilTheEnd()
 		{

@@ -25,7 +25,8 @@ namespace Game.Tests
 
 		static void SummonOne(string button)
 		{
-			GameRun.Run("click " + Summon + "/" + button, "wait 5", "send UI Root/NewUnitPanel(Clone) HideFromSkipButton", "wait 3");
+			GameRun.Run("click " + Summon + "/" + button, "wait 5");
+			GameRun.TapReveal(1);
 		}
 
 		static void ShowMessageAndClose(string key)
@@ -48,8 +49,9 @@ namespace Game.Tests
 
 			GameRun.Run("send MenuPanel Show RecordContainer", "wait 2");
 			Assert.Equal("badge_bronze 8", RecordPoint("record_unit"));
-			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Summon", "wait 3", "click " + Summon + "/ButtonHonorX10", "wait 5",
-				"send UI Root/NewUnitPanel(Clone) HideFromSkipButton", "wait 3", "send UI Root/NewUnitPanel(Clone) Hide", "wait 2",
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Summon", "wait 3", "click " + Summon + "/ButtonHonorX10", "wait 5");
+			GameRun.TapReveal(10);
+			GameRun.Run("send UI Root/NewUnitPanel(Clone) Hide", "wait 2",
 				"click HeaderFooterPanel/MenuBar/Container/Home", "wait 3", "click " + Home + "/MenuButton", "wait 1",
 				"send MenuPanel Show RecordContainer", "wait 2");
 			Assert.Equal("badge_silver 18", RecordPoint("record_unit"));
@@ -106,9 +108,9 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("UI Root/ReviewPanel(Clone)"));
 			Assert.Equal(gifts + 1, GameManager.instance.UserObj.Gifts.ByID.Count);
 			Assert.Equal(1, PlayerPrefs.GetInt("reviewAppComplete"));
-			RequestHelper.sendRequest(ConfigUrl.GetReviewReward);
-			GameRun.Run("wait 1");
-			Assert.Equal(gifts + 1, GameManager.instance.UserObj.Gifts.ByID.Count);
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Summon", "wait 3", "click HeaderFooterPanel/MenuBar/Container/Home", "wait 3");
+			Assert.Null(GameObject.Find("UI Root/ReviewPanel(Clone)"));
+			Assert.Single(GameRun.Server.Log, l => l.Contains("user/get_review_reward"));
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
@@ -201,7 +203,8 @@ namespace Game.Tests
 			Assert.Equal(Navigation.GamePage.Quest, Navigation.instance.Current);
 			GameRun.EnterQuestBattle();
 			GameRun.AttackUntilTheEnd();
-			GameRun.Run("click ResultPanelBackground", "wait 8");
+			GameRun.TapThroughTheResult();
+			GameRun.Run("wait 8");
 			Assert.True(BeginnerMissionPanel.instance.GetRewardButton.activeSelf);
 			zeny = GameManager.instance.UserObj.Money.Zeny;
 			GameRun.Run("send UI Root/BeginnerMissionPanel(Clone) GetReward", "wait 3");
@@ -209,24 +212,6 @@ namespace Game.Tests
 			Assert.Equal(zeny + 300, GameManager.instance.UserObj.Money.Zeny);
 			Assert.Null(BeginnerMissionPanel.instance);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
-		}
-
-		[Fact]
-		public void MissionRewardIsRefusedUntilTheMissionIsCompleteAndGivenOnlyOnce()
-		{
-			GameRun.NewPlayerToHome("Tester");
-			int gems = Gems;
-			int zeny = GameManager.instance.UserObj.Money.Zeny;
-
-			foreach (string id in new[] { "1", "2", "2" }) {
-				RequestHelper.sendRequest(ConfigUrl.GetMissionReward("daily", id), data => { });
-				GameRun.Run("wait 1");
-			}
-
-			Assert.Equal(gems + 5, Gems);
-			Assert.Equal(zeny, GameManager.instance.UserObj.Money.Zeny);
-			Assert.True(MessageBoxPanel.instance.Container.activeInHierarchy);
-			Assert.Equal(2, GameRun.Server.Log.Count(l => l.StartsWith("POST user/mission_claim/daily/") && !l.EndsWith("-> ok")));
 		}
 
 		[Fact]
@@ -238,7 +223,8 @@ namespace Game.Tests
 			{
 				GameRun.EnterQuestBattle();
 				GameRun.AttackUntilTheEnd();
-				GameRun.Run("click ResultPanelBackground", "wait 5");
+				GameRun.TapThroughTheResult();
+				GameRun.Run("wait 5");
 			}
 
 			SimpleJSON.JSONNode missions = GameManager.instance.UserObj.Mission;

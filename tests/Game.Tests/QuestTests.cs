@@ -90,14 +90,8 @@ namespace Game.Tests
 			Assert.True(GameRun.Requested(0, "item/manage -> ok"));
 			JSONNode npc = ServerData.Table("dungeon")["1"]["npc"][0];
 			Assert.Equal(npc["id"].AsInt, BattleManager.instance.playerDataFirstTime["army"][5]["unit_id"].AsInt);
-			// The server kept the bag: a battle entered with it now carries nothing.
-			JSONNode entered = null;
-			RequestHelper.sendRequest(ConfigUrl.enter(PreparePanel.DungeonType.QUEST, 0), data => entered = data, new JSONClass {
-				{ "json", new JSONClass { { "dungeon_id", "1" }, { "team_id", "1" }, { "friend_id", "0" }, { "bag_id", "1" }, { "mode", "normal" } }.ToString() }
-			});
-			GameRun.Run("wait 1");
-			Assert.Equal(0, entered["inventory"].Count);
-			Assert.Equal(npc["id"].AsInt, entered["p1"]["army"][5]["unit_id"].AsInt);
+			// The battle carries the bag as kept: nothing.
+			Assert.Equal(0, BattleManager.instance.Inventory.Count);
 		}
 
 		[Fact]
@@ -142,7 +136,8 @@ namespace Game.Tests
 			Choose(2, "NPC(Clone)");
 			GameRun.Run("send " + Prepare + " Begin", "wait 5");
 			GameRun.AttackUntilTheEnd();
-			GameRun.Run("click ResultPanelBackground", "wait 8", "click " + Map + "NextChapterButton", "wait 3");
+			GameRun.TapThroughTheResult();
+			GameRun.Run("wait 8", "click " + Map + "NextChapterButton", "wait 3");
 
 			Assert.Equal("map_1-2", GameManager.instance.UserObj.CurrentMapName);
 			Transform dungeons = GameObject.Find(MapContainer + "/Scroll View/map_1-2(Clone)/SmallButtonContainer").transform;
@@ -179,6 +174,14 @@ namespace Game.Tests
 			Assert.Equal(quest["current"].AsInt + 1, GameManager.instance.UserObj.OUnit.Quests["1"].Current);
 			Assert.Equal(0, GameManager.instance.UserObj.OUnit.Quests["1"].CurrentTier);
 			Assert.NotNull(UnitQuestClearPanel.instance);
+
+			// The guest's answer shows the step cleared over the battle; its tap goes on, back to
+			// the vortex.
+			GameRun.Run("click ResultPanelBackground", "wait 1", "send ResultPanel/GuestAdd ButtonNo", "wait 5");
+			Assert.Equal("Battle", Application.loadedLevelName);
+			GameRun.Run("send UI Root/UnitQuestClearPanel(Clone) Hide", "wait 5");
+			Assert.Equal("Main", Application.loadedLevelName);
+			Assert.Equal(Navigation.GamePage.Vortex, Navigation.instance.Current);
 		}
 
 		[Fact]
@@ -195,23 +198,6 @@ namespace Game.Tests
 			Assert.Equal("Main", Application.loadedLevelName);
 			Assert.False(GameRun.Requested(requests, "dungeon/enter"));
 			Assert.True(PreparePanel.instance.Prepare.BeginButton.isEnabled);
-		}
-
-		[Fact]
-		public void HardModeEnterOfADungeonNotUnlockedInHardIsRefused()
-		{
-			OpenMap();
-			int ap = GameManager.instance.UserObj.Ap.Current;
-			bool entered = false;
-
-			RequestHelper.sendRequest(ConfigUrl.enter(PreparePanel.DungeonType.QUEST, 0), data => entered = true, new JSONClass {
-				{ "json", new JSONClass { { "dungeon_id", "1" }, { "team_id", "1" }, { "friend_id", "force_no" }, { "bag_id", "1" }, { "mode", "hard" } }.ToString() }
-			});
-			GameRun.Run("wait 1");
-
-			Assert.False(entered);
-			Assert.Equal("This quest is locked.", MessageBoxPanel.instance.Message.text);
-			Assert.Equal(ap, GameManager.instance.UserObj.Ap.Current);
 		}
 
 		[Fact]

@@ -24,6 +24,15 @@ namespace Game.Tests
 			return exceptions;
 		}
 
+		// Icons that never asked for the favourite and party marks show none.
+		static void NoMarks(GameObject parent)
+		{
+			foreach (UnitIcon icon in parent.GetComponentsInChildren<UnitIcon>())
+			{
+				Assert.False(icon.FavoriteIcon.activeSelf || icon.PartyMainIcon.activeSelf || icon.PartyOtherIcon.activeSelf);
+			}
+		}
+
 		[Fact]
 		public void TwoUnitsSoldFromTheSellBarLeaveForTheirPrice()
 		{
@@ -53,11 +62,15 @@ namespace Game.Tests
 			GameRun.Run("click " + Page + "/TeamManage", "wait 3", "click " + Page + "/TeamController/ButtonRight", "wait 2");
 			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
 			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
+			NoMarks(GameObject.Find(Page + "/TeamController/TeamGrid/2"));
 			// Team 2 holds Rollo on its first place; the hero stands on the third.
 			GameRun.Run("click " + Page + "/TeamController/TeamGrid/2/1", "wait 3",
 				"click " + Page + "/TeamSelectController/Grid/4", "wait 3");
 			Assert.Equal(4, GameManager.instance.UserObj.OUnit.Teams["2"].TeamUnitStorageID[1]);
-			// A second visit to the team page renders again, centring only.
+			// The page stays on the team the unit went into.
+			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
+			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
+			// A second visit to the team page shows the strip again.
 			GameRun.Run("click " + Page + "/AllUnit", "wait 3", "click " + Page + "/TeamManage", "wait 3");
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3");
@@ -263,13 +276,15 @@ namespace Game.Tests
 		const string Summon = "UI Root/SummonPanel(Clone)";
 		const string Reveal = "UI Root/NewUnitPanel(Clone)";
 
-		// A summon button, the reveal skipped and, for ten, the summary closed.
+		// A summon button, the reveal tapped through and, for ten, the summary closed.
 		static void SummonAndSkip(string button, bool ten)
 		{
-			GameRun.Run("click " + Summon + "/" + button, "wait 5", "send " + Reveal + " HideFromSkipButton", "wait 3");
+			GameRun.Run("click " + Summon + "/" + button, "wait 5");
+			GameRun.TapReveal(ten ? 10 : 1);
 			if (ten)
 			{
 				Assert.Equal(10, NewUnitPanel.instance.SummaryGrid.transform.childCount);
+				NoMarks(NewUnitPanel.instance.SummaryGrid.gameObject);
 				GameRun.Run("send " + Reveal + " Hide", "wait 2");
 			}
 			Assert.Null(NewUnitPanel.instance);
