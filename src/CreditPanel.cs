@@ -30,8 +30,11 @@ public class CreditPanel : MonoBehaviour
 
     void OnDestroy()
     {
-        // Destruction hands control back to PlotPanel, so it must exist whenever this panel is
-        // removed.
+        // Destruction hands control back to PlotPanel, unless the story was closed with the credits.
+        if (PlotPanel.instance == null)
+        {
+            return;
+        }
         PlotPanel.instance.CanClick = true;
         PlotPanel.instance.Hook();
     }
