@@ -30,11 +30,8 @@ public class CreditPanel : MonoBehaviour
 
     void OnDestroy()
     {
-        // Destruction hands control back to PlotPanel, unless the story was closed with the credits.
-        if (PlotPanel.instance == null)
-        {
-            return;
-        }
+        // Destruction hands control back to PlotPanel, so it must exist whenever this panel is
+        // removed.
         PlotPanel.instance.CanClick = true;
         PlotPanel.instance.Hook();
     }

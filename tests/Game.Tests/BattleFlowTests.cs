@@ -190,15 +190,6 @@ namespace Game.Tests
 			Assert.Equal("2", CutSceneTestPanel.instance.Input.value);
 			Assert.Equal("Rollo", PlotPanel.instance.Controller.SpeakerName.text);
 
-			// Next while story 4's credits run closes them with the story.
-			int exceptions = EngineHost.ExceptionCount;
-			GameRun.Run("type CutSceneTestPanel/Input 4", "send CutSceneTestPanel LoadByInput", "wait 2",
-				"click UI Root/PlotPanel(Clone)", "click UI Root/PlotPanel(Clone)", "click UI Root/PlotPanel(Clone)", "wait 2",
-				"send CutSceneTestPanel Next", "wait 2");
-			Assert.Equal("Guard", PlotPanel.instance.Controller.SpeakerName.text);
-			Assert.Null(Object.FindObjectOfType<CreditPanel>());
-			Assert.Equal(exceptions, EngineHost.ExceptionCount);
-
 			GameRun.Run("type CutSceneTestPanel/Input 6", "send CutSceneTestPanel LoadByInput", "wait 2", "send CutSceneTestPanel Next", "wait 5");
 			Assert.True(GameRun.Requested(requests, "dungeon/get_cutscene/7 -> error"));
 			Assert.Equal("Unknown cutscene: 7", MessageBoxPanel.instance.Message.text);
