@@ -174,7 +174,7 @@ namespace GameServer
                 player.State[PlayerKeys.Tutorial] = tutorial;
                 player.CompleteCutscenes = new List<int>();
                 player.InTutorial = true;
-                // Story 148-1 gives a summon ticket, which the tutorial's rare summon uses.
+                // A tutorial player starts with a summon ticket, which the tutorial's rare summon uses.
                 player.State["item"]["o_user_item"][Routes.SummonTicket.ToString()] = new JsonObject
                 {
                     ["storage_id"] = Routes.SummonTicket, ["id"] = Routes.SummonTicket, ["name"] = "summon ticket",

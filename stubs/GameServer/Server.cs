@@ -30,9 +30,9 @@ namespace GameServer
         /// <summary>One line per request: method, route, status.</summary>
         public List<string> Log { get; } = new List<string>();
 
-        public Server(string dataDir = null)
+        public Server()
         {
-            Data = new Data(dataDir ?? Path.Combine(AppContext.BaseDirectory, "data"));
+            Data = new Data(Path.Combine(AppContext.BaseDirectory, "data"));
             Players = new Players(Data);
             Routes.Add(routes);
         }

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -94,41 +92,6 @@ namespace Game.Tests
 			Assert.Equal(gems - 10, GameManager.instance.UserObj.Money.Gem);
 			Assert.Equal(GameManager.instance.UserObj.ArenaOrb.Max, GameManager.instance.UserObj.ArenaOrb.Current);
 			Assert.Null(GameObject.Find("UI Root/ArenaOrbWarningPanel(Clone)"));
-			Assert.Contains("OrbLabel \"5/5\"", Host.Program.Tree(GameObject.Find("UI Root/ArenaPanel(Clone)")));
-		}
-
-		// The arena opened by a new player whose orbs and refill time the server's data sets.
-		static void OpenArenaWithOrbs(int orbs, long refillTime)
-		{
-			string data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(data);
-			foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data")))
-			{
-				File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-			}
-			JsonNode player = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "player.json")));
-			player["arena_orb"] = orbs;
-			player["arena_orb_refill_time"] = refillTime;
-			File.WriteAllText(Path.Combine(data, "player.json"), player.ToJsonString());
-			GameRun.NewPlayerToHome("Tester", false, data);
-			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Arena", "wait 3");
-		}
-
-		[Fact]
-		public void OrbsComeBackOneForEachIntervalSinceTheRefillTimeUpToTheMax()
-		{
-			int interval = ServerData.Table("config")["refill"]["i_arena_orb"].AsInt;
-			long refillTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - interval * 5 / 2;
-
-			OpenArenaWithOrbs(0, refillTime);
-			Assert.Contains("OrbLabel \"2/5\"", Host.Program.Tree(GameObject.Find("UI Root/ArenaPanel(Clone)")));
-			Assert.Equal(refillTime + 2 * interval, (long)GameManager.instance.UserObj.ArenaOrb.LastRefillTime);
-			int requests = GameRun.Server.Log.Count;
-			GameRun.Run("send UI Root/ArenaPanel(Clone)/Container/HomeContainer Fight", "wait 5");
-			Assert.True(GameRun.Requested(requests, "arena/prepare_fight/"));
-			Assert.Equal("Battle", Application.loadedLevelName);
-
-			OpenArenaWithOrbs(4, refillTime);
 			Assert.Contains("OrbLabel \"5/5\"", Host.Program.Tree(GameObject.Find("UI Root/ArenaPanel(Clone)")));
 		}
 

@@ -18,14 +18,13 @@ namespace Game.Tests
 			return Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".json");
 		}
 
-		// A new server each time (on its data folder, or the stand-in's own), unless the start comes
-		// back to the players of the last one.
-		public static void Start(string prefsFile, bool sameServer = false, string dataDir = null)
+		// A new server each time, unless the start comes back to the players of the last one.
+		public static void Start(string prefsFile, bool sameServer = false)
 		{
 			if (server == null || !sameServer)
 			{
 				server?.Dispose();
-				server = new GameServer.Server(dataDir);
+				server = new GameServer.Server();
 				Environment.SetEnvironmentVariable("WWW_PROXY", server.Start());
 			}
 			Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefsFile);
@@ -50,9 +49,9 @@ namespace Game.Tests
 		}
 
 		// A new player: the logos, the guest login with a name, the touch that loads the data.
-		public static void NewPlayerToHome(string name, bool sameServer = false, string dataDir = null)
+		public static void NewPlayerToHome(string name, bool sameServer = false)
 		{
-			Start(NewPrefsFile(), sameServer, dataDir);
+			Start(NewPrefsFile(), sameServer);
 			Run("wait 8", "type LoginPanel/GuestNameInput " + name, "send LoginPanel GuestButton", "wait 3",
 				"send GameManager/LoadAssetBundlePanel Touch", "wait 10");
 		}

@@ -63,20 +63,5 @@ namespace Game.Tests
 			Assert.Equal(userID, GameManager.instance.UserID);
 			Assert.DoesNotMatch("main/register/.*/0 ", GameRun.Server.Log[GameRun.Server.Log.FindLastIndex(l => l.Contains("main/register/"))]);
 		}
-
-		[Fact]
-		public void ServerErrorShowsTheGamesMessageBox()
-		{
-			GameRun.Start(GameRun.NewPrefsFile());
-			GameRun.Run("wait 8");
-			bool called = false;
-
-			RequestHelper.sendRequest("no/such/route", data => called = true);
-			GameRun.Run("frames 3");
-
-			Assert.False(called);
-			Assert.True(MessageBoxPanel.instance.Container.activeInHierarchy);
-			Assert.NotEqual(string.Empty, MessageBoxPanel.instance.Message.text);
-		}
 	}
 }

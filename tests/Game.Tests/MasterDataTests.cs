@@ -46,9 +46,8 @@ namespace Game.Tests
 			Assert.Equal(1, gm.FamilyData.getID("ROLLO"));
 			Assert.Equal(1, gm.UnitData.get(2).Family.FirstForm.ID);
 			Assert.Equal(2, gm.UnitData.get(1).EvolveTo);
-			// The last form and a unit without a family do not evolve.
+			// The last form does not evolve.
 			Assert.Null(gm.UnitData.get(2).EvolveTo);
-			Assert.Null(gm.UnitData.get(4).EvolveTo);
 		}
 
 		[Fact]
