@@ -30,6 +30,7 @@ public class ArenaPanel : MonoBehaviour
 	public void ShowHome() {
 		Utils.Show(Container);
 		Utils.Show(homeContainer.gameObject);
+		Navigation.instance.GoTo(Navigation.GamePage.Arena);
 		Navigation.instance.Show();
 		Navigation.instance.setLabel();
 		homeContainer.Render(TournamentEndTime, BattleCountResetTime);

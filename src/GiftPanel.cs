@@ -25,13 +25,15 @@ public class GiftPanel : MonoBehaviour
 	public void Show ()
 	{
 		Utils.Show (this.Container);
-		Navigation.instance.Current = Navigation.GamePage.Gift;
+		Navigation.instance.GoTo(Navigation.GamePage.Gift);
 		Navigation.instance.ShowOver(ScrollView.GetComponent<UIPanel>().depth);
 		Navigation.instance.setLabel();
 		// Rows are named by gift ID so FindChild can locate them from IDs in later server replies.
 		// The button state is set inside the callback because ExpiredCount is known only after
 		// every row ran SetInfo.
 		Utils.LoadAsync ("Main/Gift/GiftRow", delegate(GameObject giftRowPrototype) {
+			Utils.ClearGrid (Grid);
+			ExpiredCount = 0;
 			foreach (int id in GameManager.instance.UserObj.Gifts.ByID.Keys) {
 				GameObject gift = GameObject.Instantiate (giftRowPrototype) as GameObject;
 				gift.name = id.ToString ();

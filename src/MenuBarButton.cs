@@ -18,7 +18,8 @@ public class MenuBarButton : MonoBehaviour
         LastClickTime = Time.time;
         SoundManager.SFX.Play(SoundManager.SFX.Menu);
 
-        // A page already shown is destroyed before it loads again, so one copy of it stays.
+        // Each case records its page with the navigation and destroys the copy of it already shown
+        // before it loads again, so one copy stays; the shop is one panel that is only shown.
         switch (gameObject.name)
         {
             case "Home":
@@ -28,6 +29,7 @@ public class MenuBarButton : MonoBehaviour
                 break;
             case "Quest":
                 Navigation.instance.GoTo(Navigation.GamePage.Quest);
+                if (QuestPanel.instance != null) QuestPanel.instance.Hide();
                 GameManager.instance.LoadQuestPanel();
                 break;
             case "Town":

@@ -187,6 +187,12 @@ public class Navigation : MonoBehaviour
                     UserInfoPanel.instance.Hide();
                 }
                 break;
+            case GamePage.Gift:
+                if (GiftPanel.instance)
+                {
+                    GiftPanel.instance.Hide();
+                }
+                break;
             case GamePage.Arena:
                 if (ArenaPanel.instance)
                 {

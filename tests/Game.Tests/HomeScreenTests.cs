@@ -58,6 +58,7 @@ namespace Game.Tests
 			Assert.False(MessageBoxPanel.instance.Container.activeInHierarchy);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Quest", "wait 3");
 			foreach (Navigation.GamePage page in new[] { Navigation.GamePage.Quest, Navigation.GamePage.Town, Navigation.GamePage.Unit,
 				Navigation.GamePage.Summon, Navigation.GamePage.Shop, Navigation.GamePage.Arena, Navigation.GamePage.Vortex, Navigation.GamePage.Home })
 			{
@@ -66,6 +67,7 @@ namespace Game.Tests
 				if (page == Navigation.GamePage.Town) Assert.NotNull(TownPanel.instance);
 			}
 			Assert.NotNull(HomePanel.instance);
+			Assert.Equal(0, Copies("QuestPanel(Clone)"));
 		}
 
 		[Fact]
@@ -106,6 +108,11 @@ namespace Game.Tests
 
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 2", "click UI Root/HomePanel(Clone)/GiftButton", "wait 1");
 			Assert.False(GiftPanel.instance.Grid.GetComponentInChildren<GiftRow>().ExpiredLabel.activeSelf);
+			GameRun.Run("send Navigation BackButton", "wait 2");
+			Assert.False(GiftPanel.instance.Container.activeSelf);
+			Assert.Equal(1, Copies("HomePanel(Clone)"));
+			GameRun.Run("click UI Root/HomePanel(Clone)/GiftButton", "wait 1");
+			Assert.Equal(1, GiftPanel.instance.Grid.transform.childCount);
 			GameRun.Run("send GiftPanel RecieveAll", "wait 2");
 
 			Assert.Empty(GameManager.instance.UserObj.Gifts.ByID);
