@@ -29,9 +29,10 @@ namespace Host
 
 		// The menu's pages under its Container, named as MenuPanel.getState maps them and inactive
 		// until the menu shows them: each page of a field, the settings' own two pages (the language
-		// rows, each with its check mark) and the redeem page, which is its own Container beside
-		// its inner page. The group buttons start under their pages. The scene's root is laid out
-		// before it wakes, so no page starts before the menu shows it.
+		// rows, each with its check mark) and the redeem page, which is its own Container (with the
+		// type table) beside its inner page (a type's header, code, guide and guide images). The
+		// group buttons start under their pages. The scene's root is laid out before it wakes, so
+		// no page starts before the menu shows it.
 		internal static void Menu(GameObject go)
 		{
 			go.SetActive(false);
@@ -55,6 +56,7 @@ namespace Host
 			Object.DestroyImmediate(redeem.Container);
 			redeem.Container = Page(redeem.gameObject, container, "RedeemCodeContainer");
 			Page(redeem.InnerContainer, container, "RedeemCodeInnerContainer");
+			foreach (Component part in new Component[] { redeem.GetCodeHeaderLabel, redeem.GetCodeLabel, redeem.GetCodeGuideLabel, redeem.GuideImageContainer.transform }) part.transform.SetParent(redeem.InnerContainer.transform, false);
 
 			GameObject language = Page(new GameObject(), container, "SettingLanguageContainer");
 			Transform grid = language.AddComponent<SettingLanguageContainer>().Grid.transform;
@@ -87,10 +89,14 @@ namespace Host
 			go.GetComponent<global::GiftRow>().ExpiredLabel.SetActive(false);
 		}
 
-		// The battle's result: the guest's friend request waits until the result shows it.
+		// The battle's result: the guest's friend request waits until the result shows it, and the
+		// background that takes the result's touch is in the container that Show shows.
 		internal static void Result(GameObject go)
 		{
-			go.GetComponent<ResultPanel>().GuestAdd.gameObject.SetActive(false);
+			ParentResultPanel result = go.GetComponent<ParentResultPanel>();
+			result.GuestAdd.gameObject.SetActive(false);
+			result.Container.SetActive(false);
+			Scenes.Child(result.Container.transform, "ResultPanelBackground").gameObject.AddComponent<ResultPanelBackground>();
 		}
 
 		static GameObject Page(GameObject page, Transform parent, string name)

@@ -42,6 +42,7 @@ namespace Host
 		// The evolve page: five material slots, each its image first; the evolve button prepares.
 		static void Evolve(EvolveController evolve)
 		{
+			Marks(evolve.BaseUnitImage.GetComponent<UnitIcon>());
 			evolve.MaterialList = new GameObject[5];
 			for (int i = 0; i < 5; i++) {
 				evolve.MaterialList[i] = Scenes.Child(evolve.transform, i.ToString()).gameObject;
@@ -73,13 +74,13 @@ namespace Host
 			unlock.ButtonUnlock.onClick.Add(new EventDelegate(unlock, "ButtonUnlockClick"));
 		}
 
-		// A team of the strip: its five places, each a UnitIcon, in TeamInfo.Units.
+		// A team of the strip: its five places, each holding a UnitIcon, in TeamInfo.Units.
 		[Prefab("Main/Team")]
 		static void Team(GameObject go)
 		{
 			TeamInfo info = go.GetComponent<TeamInfo>();
 			info.Units = new UnitIcon[5];
-			for (int i = 0; i < 5; i++) info.Units[i] = Marks(Scenes.Child(go.transform, i.ToString()).gameObject.AddComponent<UnitIcon>());
+			for (int i = 0; i < 5; i++) info.Units[i] = Marks(Scenes.Child(Scenes.Child(go.transform, i.ToString()), "Unit").gameObject.AddComponent<UnitIcon>());
 		}
 
 		// A unit's icon, as the unit list and the summon's summary copy it.

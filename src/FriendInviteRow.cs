@@ -28,6 +28,8 @@ public class FriendInviteRow : MonoBehaviour
     public void SetInfo(JSONClass data)
     {
         Data = data;
+        Utils.Show(AddButton);
+        Utils.Hide(RequestSucccessText);
 
         LevelLabel.text = Localization.Get("lv") + data["avatar"]["level"].AsInt;
         Debug.LogError(RankBorder);

@@ -25,6 +25,8 @@ namespace Game.Tests
 			int requests = GameRun.Server.Log.Count;
 			GameRun.EnterQuestBattle();
 			Assert.Equal("1/2", BattleManager.instance.WaveLabel.text);
+			// The result's background takes no touch until the result shows it.
+			Assert.Null(GameObject.Find("ResultPanelBackground"));
 
 			GameRun.Run("click BattleManager/UnitContainer/Enemy4", "send BattleManager/AttackButton Attack", "frames 20");
 			JSONNode first = BattleManager.instance.log[0];
@@ -85,6 +87,7 @@ namespace Game.Tests
 			GameRun.EnterQuestBattle();
 			GameRun.Run("send BattleManager AutoButtonToggle");
 			for (int i = 0; i < 10 && !BattleManager.instance.RequestSent; i++) GameRun.Run("wait 5");
+			GameRun.Run("wait 4");
 			GameRun.TapThroughTheResult();
 			GameRun.Run("wait 5");
 			int gems = GameManager.instance.UserObj.Money.Gem;

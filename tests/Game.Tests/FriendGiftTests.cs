@@ -148,6 +148,10 @@ namespace Game.Tests
 			OpenPage("AddFriendContainer");
 			SearchByID(Utils.Base10ToBase36(alice));
 			GameRun.Run("send " + Pages + "AddFriendContainer/friendInviteRow AddFriend", "wait 1");
+			// The next search's row takes an add again.
+			SearchByID(Utils.Base10ToBase36(100901));
+			FriendInviteRow found = GameObject.Find(Pages + "AddFriendContainer/friendInviteRow").GetComponent<FriendInviteRow>();
+			Assert.True(found.AddButton.activeSelf && !found.RequestSucccessText.activeSelf);
 
 			// Alice accepts and sends a potion to each of her two friends, once each.
 			ReturnToHome(alicePrefs);

@@ -126,6 +126,9 @@ namespace Game.Tests
 				ShowMessageAndClose(code == "welcomehero" ? "your_reward_is_in_giftbox" : "cannot_submit_redeem_code");
 			}
 			Assert.Equal(2, GameManager.instance.UserObj.Gifts.ByID.Count);
+			// A type's bar opens the inner page with the type's header.
+			GameRun.Run("send " + Pages + "RedeemCodeContainer/RedeemTypeTable/EVENT OnSelectItem", "wait 1");
+			Assert.True(RedeemCodeContainer.instance.GetCodeHeaderLabel.gameObject.activeInHierarchy);
 		}
 
 		[Fact]

@@ -63,8 +63,9 @@ namespace Game.Tests
 			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
 			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
 			NoMarks(GameObject.Find(Page + "/TeamController/TeamGrid/2"));
+			NoMarks(GameObject.Find(Page + "/TeamController/TeamGrid/10"));
 			// Team 2 holds Rollo on its first place; the hero stands on the third.
-			GameRun.Run("click " + Page + "/TeamController/TeamGrid/2/1", "wait 3",
+			GameRun.Run("click " + Page + "/TeamController/TeamGrid/2/1/Unit", "wait 3",
 				"click " + Page + "/TeamSelectController/Grid/4", "wait 3");
 			Assert.Equal(4, GameManager.instance.UserObj.OUnit.Teams["2"].TeamUnitStorageID[1]);
 			// The page stays on the team the unit went into.
@@ -159,6 +160,7 @@ namespace Game.Tests
 
 			GameRun.Run("click " + Page + "/EvolveButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/5", "wait 3");
 			Assert.True(UnitPanel.instance.UnitEvolve.ButtonEvo.isEnabled);
+			NoMarks(UnitPanel.instance.UnitEvolve.BaseUnitImage.gameObject);
 			GameRun.Run("click " + Page + "/UnitEvolve/ButtonEvo", "wait 2");
 			BeginAndClose();
 
