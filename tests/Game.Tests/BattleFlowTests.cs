@@ -105,6 +105,8 @@ namespace Game.Tests
 			Assert.True(reserveJoined);
 			GameRun.Run("wait 2");
 			Assert.True(GameRun.Requested(requests, "dungeon/lose/ -> ok"));
+			// A fallen unit's place is left empty, so its card stays KO at the turn's end.
+			Assert.Equal(GlobalEnum.BattleState.KO, BattleManager.instance.DragableUnits[1].battleState);
 
 			requests = GameRun.Server.Log.Count;
 			GameRun.Run("send GameOverPanel Yes", "wait 3");

@@ -191,11 +191,12 @@ local function act(sideName, side, foeName, foe, guarding, log)
   end
 end
 
--- Each fallen place of the side takes the next reserve that stands, which leaves the reserve.
+-- Each fallen place of the side takes the next reserve that stands, which leaves the reserve; a
+-- place that no reserve takes is left empty, as the client reads a fallen place.
 local function bringReserves(sideName, side, log)
-  if type(side.reserve) ~= "table" then return end
   for k = 1, lastIndex(side.army) do
     if isUnit(side.army[k]) and not alive(side.army[k]) then
+      side.army[k] = {}
       for r = 1, lastIndex(side.reserve) do
         if alive(side.reserve[r]) then
           side.army[k] = side.reserve[r]
