@@ -82,6 +82,14 @@ namespace Host
 			box.YesButton.AddComponent<YesButton>();
 		}
 
+		// The gift box: its list and button in the Container, which waits until Show shows it.
+		internal static void GiftPanel(GameObject go)
+		{
+			global::GiftPanel gift = go.GetComponent<global::GiftPanel>();
+			foreach (Component part in new Component[] { gift.ScrollView, gift.Grid, gift.RemoveAllButton.transform }) part.transform.SetParent(gift.Container.transform, false);
+			gift.Container.SetActive(false);
+		}
+
 		// A row of the gift box: the expired mark waits for an expired gift.
 		[Prefab("Main/Gift/GiftRow")]
 		static void GiftRow(GameObject go)

@@ -58,7 +58,7 @@ namespace Host
 				new Root("MenuBarContainerBackground", "MenuBarContainerBackground"),
 				new Root("StatusBarBackground", "StatusBarBackground"),
 				Panel("Navigation"), Panel("PageController"), Panel("IconManager"), Panel("OverCapPanel"),
-				new Root("MenuPanel", null) { Setup = Prefabs.Menu }, Panel("ShopPanel"), Panel("GiftPanel"),
+				new Root("MenuPanel", null) { Setup = Prefabs.Menu }, Panel("ShopPanel"), Panel("GiftPanel", Prefabs.GiftPanel),
 				new Root("FriendPanel", null) { Setup = Prefabs.FriendPages },
 				new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },
 			},
