@@ -9,17 +9,17 @@ namespace Host
 	public static partial class Prefabs
 	{
 		// The units got in the battle, which UnitAcquiredContainer lists when it is shown: in the
-		// result panel's container (shown by Show) and in the pause panel's, opened by the menu's
-		// UnitAcquired button (OnMenuClick shows the child named after the button); the menu's
-		// GiveUp button asks before giving the battle up.
+		// result panel's container (hidden by Result, shown by Show) and in the pause panel's, which
+		// starts hidden, opened by the menu's UnitAcquired button (OnMenuClick shows the child named
+		// after the button); the menu's GiveUp button asks before giving the battle up.
 		internal static void UnitsAcquired(GameObject panel)
 		{
 			Component component = panel.GetComponent(Scenes.GameType(panel.name));
 			GameObject container = (GameObject)component.GetType().GetField("Container").GetValue(component);
-			container.SetActive(false);
+			FieldInfo menu = component.GetType().GetField("MenuContainer");
+			if (menu != null) container.SetActive(false);
 			GameObject list = Scenes.Child(container.transform, "UnitAcquiredContainer").gameObject;
 			list.AddComponent(Scenes.GameType("UnitAcquiredContainer"));
-			FieldInfo menu = component.GetType().GetField("MenuContainer");
 			if (menu == null) return;
 			list.SetActive(false);
 			foreach (string button in new[] { "UnitAcquired", "GiveUp" }) {

@@ -7,7 +7,8 @@ namespace Host
 	public static partial class Prefabs
 	{
 		// The team on the home screen: one slot a fighting place of the team, each with its shadow
-		// (child 0), the figure that SpriteHelper draws and HomeUnitSprite taking the tap.
+		// (child 0), the figure that SpriteHelper draws and HomeUnitSprite taking the tap. Each
+		// mission count is its badge's child.
 		[Prefab("Main/HomePanel")]
 		static void Home(GameObject go)
 		{
@@ -23,6 +24,8 @@ namespace Host
 			}
 			Object.DestroyImmediate(home.mEmblemPanel);
 			home.mEmblemPanel = Resources.Load<GameObject>("Main/EmblemPanel");
+			home.MissionNotificationLabel.transform.SetParent(home.MissionNotification.transform, false);
+			home.BeginnerMissionNotificationLabel.transform.SetParent(home.BeginnerMissionNotification.transform, false);
 			MissionList(home.NormalMission.Container, home.NormalMission.MissionItemPrototype);
 			MissionList(home.BeginnerMission.Container, home.BeginnerMission.MissionItemPrototype);
 		}

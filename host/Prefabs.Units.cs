@@ -39,7 +39,8 @@ namespace Host
 			Scenes.Child(fuse.Result.transform, "ResultContainer").gameObject.AddComponent<UnitPanelButton>();
 		}
 
-		// The evolve page: five material slots, each its image first; the evolve button prepares.
+		// The evolve page: the base icon's marks start hidden; five material slots, each its image
+		// first; the evolve button prepares.
 		static void Evolve(EvolveController evolve)
 		{
 			Marks(evolve.BaseUnitImage.GetComponent<UnitIcon>());
@@ -74,13 +75,19 @@ namespace Host
 			unlock.ButtonUnlock.onClick.Add(new EventDelegate(unlock, "ButtonUnlockClick"));
 		}
 
-		// A team of the strip: its five places, each holding a UnitIcon, in TeamInfo.Units.
+		// A team of the strip: its five places, each holding a UnitIcon, in TeamInfo.Units. The
+		// icon's selection border is the place's own, which starts hidden.
 		[Prefab("Main/Team")]
 		static void Team(GameObject go)
 		{
 			TeamInfo info = go.GetComponent<TeamInfo>();
 			info.Units = new UnitIcon[5];
-			for (int i = 0; i < 5; i++) info.Units[i] = Marks(Scenes.Child(Scenes.Child(go.transform, i.ToString()), "Unit").gameObject.AddComponent<UnitIcon>());
+			for (int i = 0; i < 5; i++) {
+				Transform place = Scenes.Child(go.transform, i.ToString());
+				info.Units[i] = Marks(Scenes.Child(place, "Unit").gameObject.AddComponent<UnitIcon>());
+				info.Units[i].SelectingBorder.transform.SetParent(place, false);
+				info.Units[i].SelectingBorder.SetActive(false);
+			}
 		}
 
 		// A unit's icon, as the unit list and the summon's summary copy it.

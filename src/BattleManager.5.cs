@@ -159,6 +159,7 @@ public partial class BattleManager : MonoBehaviour {
             // Zero or fewer hits means no particle, no damage and no logRun call from this loop.
             while (hit < action["aAction"][0]["hit"].AsInt) {
                 JSONNode _action = action["aAction"][0];
+                int _hit = hit;
                 if(hit > 0){
                     // Later hits are spaced 0.2 s apart; the first hit has no extra wait.
                     yield return new WaitForSeconds(0.2f);
@@ -192,10 +193,7 @@ public partial class BattleManager : MonoBehaviour {
                     }
                     AllyUnits[action["position"].AsInt].ParticleSet(Particle, new Vector2(-50, 0), 
                                                                     (GameObject ParticleObject)=>{
-                                                                        // hit is captured by the lambda. If ParticleSet
-                                                                        // calls back later, the loop may already have
-                                                                        // incremented it.
-                                                                        ProjectTileParticleMove(Particle, ParticleObject, action, hit, "p1", EnemyOriginalPosition[action["position"].AsInt], HitClips.ToArray());
+                                                                        ProjectTileParticleMove(Particle, ParticleObject, action, _hit, "p1", EnemyOriginalPosition[action["position"].AsInt], HitClips.ToArray());
                                                                     });
                 }else{
                     // Only the first hit moves the log on, so a multi-hit attack takes one log
@@ -213,7 +211,7 @@ public partial class BattleManager : MonoBehaviour {
                             EnemyUnits[_action["position"].AsInt].DamageSet(
                                 _action["damage"].AsInt,
                                 _action["advantageType"].AsString,
-                                _action["criticalType"].AsString, hit,
+                                _action["criticalType"].AsString, _hit,
                                 _action["position"].AsInt == BossIndex && wave["current"].AsInt == wave["max"].AsInt);
                             if(_action["criticalType"].AsString == "critical"){
                                 Shake("p1", "critical"); 

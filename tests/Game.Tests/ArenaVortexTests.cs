@@ -305,6 +305,7 @@ namespace Game.Tests
 			Assert.True(GameRun.Requested(requests, "damage_contest/win/ -> ok"));
 			int total = BattleManager.instance.TotalDamageToBoss;
 			Assert.True(total > 0);
+			Assert.True(BattleManager.instance.MaxDamageToBoss <= total);
 
 			GameRun.Run("click ResultPanelBackground", "wait 5", "click " + VortexTable + "vortexItemPrototype(Clone)#1", "wait 3");
 

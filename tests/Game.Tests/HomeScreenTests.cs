@@ -109,7 +109,7 @@ namespace Game.Tests
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 2", "click UI Root/HomePanel(Clone)/GiftButton", "wait 1");
 			Assert.False(GiftPanel.instance.Grid.GetComponentInChildren<GiftRow>().ExpiredLabel.activeSelf);
 			GameRun.Run("send Navigation BackButton", "wait 2");
-			Assert.False(GiftPanel.instance.Container.activeSelf);
+			Assert.False(GiftPanel.instance.Grid.gameObject.activeInHierarchy);
 			Assert.Equal(1, Copies("HomePanel(Clone)"));
 			GameRun.Run("click UI Root/HomePanel(Clone)/GiftButton", "wait 1");
 			Assert.Equal(1, GiftPanel.instance.Grid.transform.childCount);

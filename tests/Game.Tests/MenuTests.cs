@@ -183,6 +183,7 @@ namespace Game.Tests
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3", "send " + Home + "/NormalMission Show", "wait 1",
 				"send " + Missions + "#1 GetReward", "wait 2");
 			Assert.Equal(zeny + 500, GameManager.instance.UserObj.Money.Zeny);
+			Assert.False(HomePanel.instance.MissionNotificationLabel.gameObject.activeInHierarchy);
 			GameRun.Run("send " + Home + "/NormalMission WeeklyButtonClick", "wait 1");
 			Assert.Equal("0/3", HomePanel.instance.NormalMission.Grid.GetChild(0).GetComponent<MissionItem>().ProgressLabel.text);
 			GameRun.Run("send " + Home + "/NormalMission MonthlyButtonClick", "wait 1");

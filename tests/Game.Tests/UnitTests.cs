@@ -71,6 +71,10 @@ namespace Game.Tests
 			// The page stays on the team the unit went into.
 			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
 			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
+			// A place picked in position mode is outlined until Done.
+			GameRun.Run("send " + Page + "/TeamController ButtonChangePosition", "click " + Page + "/TeamController/TeamGrid/2/1/Unit",
+				"send " + Page + "/TeamController ButtonChangePositionDone", "wait 1");
+			Assert.DoesNotContain(GameObject.Find(Page + "/TeamController/TeamGrid/2").GetComponentsInChildren<UnitIcon>(), icon => icon.SelectingBorder.activeInHierarchy);
 			// A second visit to the team page shows the strip again.
 			GameRun.Run("click " + Page + "/AllUnit", "wait 3", "click " + Page + "/TeamManage", "wait 3");
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
