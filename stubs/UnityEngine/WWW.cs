@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine: WWW and WWWForm over real HTTP (HttpClient). A request runs in the
-// background and is finished on the main loop at the start of the next frame. Where WWW_PROXY holds a
-// base address, every request goes there with its path and query unchanged.
+// background and is finished on the main loop at the start of the next frame; requests go out one after
+// another, in the order they were made. Where WWW_PROXY holds a base address, every request goes there
+// with its path and query unchanged.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +16,7 @@ namespace UnityEngine
 	{
 		static readonly HttpClient sClient = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = true }) { Timeout = TimeSpan.FromSeconds(15) };
 		static readonly List<WWW> sPending = new List<WWW>();
+		static Task sLast = Task.CompletedTask;
 		const int WaitMillis = 15000;
 
 		class Result
@@ -67,8 +69,13 @@ namespace UnityEngine
 				request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType ?? "application/x-www-form-urlencoded");
 			}
 			CancellationToken token = mCancel.Token;
-			mTask = Task.Run(() => Send(request, token));
-			lock (sPending) sPending.Add(this);
+			lock (sPending)
+			{
+				Task before = sLast;
+				mTask = Task.Run(async () => { await before; return await Send(request, token); });
+				sLast = mTask;
+				sPending.Add(this);
+			}
 		}
 
 		// The address the request really goes to: WWW_PROXY's base with the url's path and query.
