@@ -25,7 +25,7 @@ namespace GameServer
         /// </summary>
         private static JsonNode ArenaEnterTournament(Call call)
         {
-            ArenaOrbRefill(call);
+            Refill(call, "arena_orb");
             DateTimeOffset midnight = new DateTimeOffset(Clock.Date, Clock.Offset).AddDays(1);
             int toMonday = ((int)DayOfWeek.Monday - (int)midnight.DayOfWeek + 7) % 7;
             return new JsonObject
@@ -119,7 +119,7 @@ namespace GameServer
         /// </summary>
         private static JsonNode ArenaPrepareFight(Call call)
         {
-            ArenaOrbRefill(call);
+            Refill(call, "arena_orb");
             JsonObject state = call.Player.State;
             if (Int(state["arena_orb"]) < 1)
             {
@@ -216,21 +216,21 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The orbs come back one for each config refill.i_arena_orb seconds passed since
-        /// arena_orb_refill_time, up to arena_orb_max; the refill time moves on by the intervals counted.
+        /// The points (arena_orb, ap) come back one for each config refill.i_POINT seconds passed since
+        /// POINT_refill_time, up to POINT_max; the refill time moves on by the intervals counted.
         /// </summary>
-        private static void ArenaOrbRefill(Call call)
+        internal static void Refill(Call call, string point)
         {
             JsonObject state = call.Player.State;
-            int orbs = Int(state["arena_orb"]), max = Int(state["arena_orb_max"]);
-            int interval = Int(call.Server.Data.Table("config")["refill"]?["i_arena_orb"]);
-            long refillTime = Int(state["arena_orb_refill_time"]);
-            if (orbs >= max || interval <= 0 || Now - refillTime < interval) return;
+            int points = Int(state[point]), max = Int(state[point + "_max"]);
+            int interval = Int(call.Server.Data.Table("config")["refill"]?["i_" + point]);
+            long refillTime = Int(state[point + "_refill_time"]);
+            if (points >= max || interval <= 0 || Now - refillTime < interval) return;
             long passed = (Now - refillTime) / interval;
-            state["arena_orb"] = (int)Math.Min(max, orbs + passed);
-            state["arena_orb_refill_time"] = refillTime + passed * interval;
-            call.Updated("arena_orb");
-            call.Updated("arena_orb_refill_time");
+            state[point] = (int)Math.Min(max, points + passed);
+            state[point + "_refill_time"] = refillTime + passed * interval;
+            call.Updated(point);
+            call.Updated(point + "_refill_time");
         }
 
         /// <summary>The orbs filled to their max.</summary>

@@ -253,11 +253,12 @@ namespace GameServer
 
         /// <summary>
         /// A battle of the player's team and the posted partner (friend_id) against the dungeon's
-        /// waves, with the posted bag's contents (bag_id), for its AP; the answer carries its enter
-        /// id under the battle mode's key.
+        /// waves, with the posted bag's contents (bag_id), for its AP (the AP that came back added
+        /// first); the answer carries its enter id under the battle mode's key.
         /// </summary>
         internal static JsonObject Enter(Call call, JsonNode dungeon, int dungeonID, int teamID, string enterKey)
         {
+            Routes.Refill(call, "ap");
             int ap = Int(call.Player.State["ap"]);
             if (ap < Int(dungeon["ap"]))
             {

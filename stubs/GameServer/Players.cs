@@ -45,10 +45,12 @@ namespace GameServer
         /// <summary>
         /// The template's times are left to the server's clock: the other players in the friend
         /// lists were last seen a little before registration (the first friend a minute before,
-        /// so online), requests were made then, and gifts without an end arrive then and last a week.
+        /// so online), requests were made then, gifts without an end arrive then and last a week, and
+        /// AP refills from then.
         /// </summary>
         private static void Stamp(JsonObject state, long now)
         {
+            state["ap_refill_time"] = now;
             JsonObject friend = state["friend"] as JsonObject;
             foreach (string key in new[] { "a_friend", "a_random" })
             {

@@ -680,11 +680,12 @@ namespace GameServer
             return answer;
         }
 
-        /// <summary>user/init_load/DEVICE_TYPE: what GameManager.InitLoad reads: config (GameStruct), user (the player's state, the arena orbs that came back added), session_id, server_time.</summary>
+        /// <summary>user/init_load/DEVICE_TYPE: what GameManager.InitLoad reads: config (GameStruct), user (the player's state, the arena orbs and AP that came back added), session_id, server_time.</summary>
         private static JsonNode InitLoad(Call call)
         {
             Player player = call.Player;
-            ArenaOrbRefill(call);
+            Refill(call, "arena_orb");
+            Refill(call, "ap");
             return new JsonObject
             {
                 ["config"] = call.Server.Data.Table("config"),

@@ -33,7 +33,7 @@ namespace Game.Tests
 			Assert.Contains("NameLabel \"Tester\"", statusBar);
 			Assert.Contains("LevelLabel \"Lv." + player["level"].AsInt + "\"", statusBar);
 			Assert.Contains("ZenyLabel \"" + player["money"].AsInt.ToString("n0") + "\"", statusBar);
-			Assert.Matches("ApLabel \"[0-9]+/" + player["ap_max"].AsInt + "\"", statusBar);
+			Assert.Contains("ApLabel \"" + player["ap"].AsInt + "/" + player["ap_max"].AsInt + "\"", statusBar);
 		}
 
 		[Fact]
