@@ -6,7 +6,8 @@ using UnityEngine;
 /// The navigation bar above the main pages: the title of the current page, its back and close
 /// buttons. GoTo records each step into a page so that Back returns through them; pages with
 /// their own back handling (quest, vortex, menu, arena, friends, an info opened from home) get the
-/// back button themselves.
+/// back button themselves; on the town, the unit page, the summon and the shop, back returns a sub
+/// page to its parent with the page's own methods, and the page's top goes home.
 /// </summary>
 public class Navigation : MonoBehaviour
 {
@@ -152,8 +153,9 @@ public class Navigation : MonoBehaviour
     }
 
     /// <summary>
-    /// The back button: the page's own handler where it has one, else one recorded step back,
-    /// else the page closes.
+    /// The back button: the page's own handler where it has one; on the town, unit, summon and shop
+    /// pages a sub page returns to its parent and the top closes; else one recorded step back, else
+    /// the page closes.
     /// </summary>
     public void BackButton()
     {
@@ -200,6 +202,46 @@ public class Navigation : MonoBehaviour
                     return;
                 }
                 break;
+            case GamePage.Town:
+                if (TownPanel.instance)
+                {
+                    // A building's page hides, and the building with its own Hide, which sends what it
+                    // queued; then the map shows.
+                    switch (TownPanel.instance.CurrentState)
+                    {
+                        case TownPanel.TownState.TOWN:
+                            CloseButton();
+                            return;
+                        case TownPanel.TownState.ALCHEMIST:
+                        case TownPanel.TownState.ALCHEMIST_CREATE_LIST:
+                            TownPanel.instance.GetComponentInChildren<Alchemist>().Hide();
+                            break;
+                        case TownPanel.TownState.BLACKSMITH:
+                        case TownPanel.TownState.BLACKSMITH_CREATE_LIST:
+                        case TownPanel.TownState.BLACKSMITH_ENHANCE_LIST:
+                            TownPanel.instance.GetComponentInChildren<Blacksmith>().Hide();
+                            break;
+                        case TownPanel.TownState.TOWNHALL:
+                        case TownPanel.TownState.TOWNHALL_UPGRADE:
+                            TownPanel.instance.GetComponentInChildren<TownHall>().Hide();
+                            break;
+                        case TownPanel.TownState.SECRET_SHOP_MAIN:
+                        case TownPanel.TownState.SECRET_SHOP_SHOP:
+                            TownPanel.instance.GetComponentInChildren<SecretShopController>().Hide();
+                            break;
+                        case TownPanel.TownState.PEARL_SHOP_MAIN:
+                        case TownPanel.TownState.PEARL_SHOP_SHOP:
+                            TownPanel.instance.GetComponentInChildren<PearlShopContainer>().Hide();
+                            break;
+                        default:
+                            TownPanel.instance.home.Hide();
+                            break;
+                    }
+                    Utils.Hide(TownPanel.instance.CurrentPageGameObject);
+                    TownPanel.instance.Show();
+                    return;
+                }
+                break;
             case GamePage.Home:
             case GamePage.Unit:
                 if (UnitAndCharacterInfoPanel.instance)
@@ -207,7 +249,36 @@ public class Navigation : MonoBehaviour
                     UnitAndCharacterInfoPanel.instance.Back();
                     return;
                 }
+                if (Current == GamePage.Unit && UnitPanel.instance)
+                {
+                    if (UnitPanel.instance.currentState == UnitPanel.UnitStage.NORMAL)
+                    {
+                        CloseButton();
+                    }
+                    else if (UnitPanel.instance.currentState == UnitPanel.UnitStage.TEAM_SELECT)
+                    {
+                        UnitPanel.instance.Show(UnitPanel.UnitStage.TEAM_MANAGE);
+                    }
+                    else
+                    {
+                        UnitPanel.instance.Show(UnitPanel.UnitStage.NORMAL);
+                    }
+                    return;
+                }
                 break;
+            case GamePage.Summon:
+                CloseButton();
+                return;
+            case GamePage.Shop:
+                if (ShopPanel.instance.CurrentState == ShopPanel.ShopState.VIPDetail)
+                {
+                    ShopPanel.instance.BackFromVIPDetail();
+                }
+                else
+                {
+                    CloseButton();
+                }
+                return;
             case GamePage.Friend:
                 if (FriendPanel.instance.CurrentState == FriendPanel.FriendState.MENU)
                 {
@@ -232,7 +303,7 @@ public class Navigation : MonoBehaviour
     }
 
     /// <summary>
-    /// Leaves the current page for the home page.
+    /// Leaves the current page for the home page, which loads anew in place of one shown.
     /// </summary>
     public void CloseButton()
     {
@@ -240,6 +311,7 @@ public class Navigation : MonoBehaviour
         MenuBuffer = null;
         Current = GamePage.Home;
         Hide();
+        if (HomePanel.instance != null) HomePanel.instance.Hide();
         GameManager.instance.LoadHomePanel();
     }
 

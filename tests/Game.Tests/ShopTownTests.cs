@@ -116,7 +116,14 @@ namespace Game.Tests
 
 			EnterBuilding("Alchemist");
 			GameRun.Run("send " + alchemist + " EnterCreateItemList", "wait 2", "click " + alchemist + "/ListGrid/1", "wait 2", "send " + alchemist + " Create", "wait 1");
-			LeaveTown();
+			// Back leaves the alchemist (which sends the craft) for the town map, and the map for home.
+			GameRun.Run("send Navigation BackButton", "wait 2");
+			Assert.Equal(TownPanel.TownState.TOWN, TownPanel.instance.CurrentState);
+			Assert.True(TownPanel.instance.TownContainer.activeInHierarchy);
+			Assert.Null(GameObject.Find(alchemist));
+			GameRun.Run("send Navigation BackButton", "wait 3");
+			Assert.Null(TownPanel.instance);
+			Assert.NotNull(HomePanel.instance);
 			EnterBuilding("Blacksmith");
 			GameRun.Run("send " + blacksmith + " EnterCraftList", "wait 2", "click " + blacksmith + "/ListGrid/4", "wait 2", "send " + blacksmith + " Create", "wait 1");
 			LeaveTown();

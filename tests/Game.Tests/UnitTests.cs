@@ -64,6 +64,10 @@ namespace Game.Tests
 			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
 			NoMarks(GameObject.Find(Page + "/TeamController/TeamGrid/2"));
 			NoMarks(GameObject.Find(Page + "/TeamController/TeamGrid/10"));
+			// Back from the place's unit list returns to the team page.
+			GameRun.Run("click " + Page + "/TeamController/TeamGrid/2/1/Unit", "wait 3", "send Navigation BackButton", "wait 3");
+			Assert.Equal(UnitPanel.UnitStage.TEAM_MANAGE, UnitPanel.instance.currentState);
+			Assert.Null(GameObject.Find(Page + "/TeamSelectController"));
 			// Team 2 holds Rollo on its first place; the hero stands on the third.
 			GameRun.Run("click " + Page + "/TeamController/TeamGrid/2/1/Unit", "wait 3",
 				"click " + Page + "/TeamSelectController/Grid/4", "wait 3");
@@ -74,6 +78,10 @@ namespace Game.Tests
 			// A second visit to the team page shows the strip again.
 			GameRun.Run("click " + Page + "/AllUnit", "wait 3", "click " + Page + "/TeamManage", "wait 3");
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+			// Back from the team page returns to the unit list.
+			GameRun.Run("send Navigation BackButton", "wait 3");
+			Assert.Equal(UnitPanel.UnitStage.NORMAL, UnitPanel.instance.currentState);
+			Assert.Equal(1f, UnitPanel.instance.UnitController.GetComponent<UIWidget>().alpha);
 			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3");
 			Assert.Contains("POST unit/update -> ok", GameRun.Server.Log);
 
