@@ -71,6 +71,7 @@ public class PageController : MonoBehaviour {
 
     } else {
       Navigation.instance.panel.depth = 6;
+      Utils.Show(Navigation.instance.Container);
       TweenAlpha.Begin(Navigation.instance.Container, AnimationTime, 1f).method = UITweener.Method.EaseOut;
     }
     CurrentPage = NextPage;

@@ -12,6 +12,7 @@ public static class Localization
 	static string[] mLanguages;
 	static Dictionary<string, string[]> mDictionary;
 	static int mLanguageIndex = -1;
+	static string mWanted;
 
 	public static string language
 	{
@@ -24,8 +25,9 @@ public static class Localization
 		{
 			Ensure();
 			if (mLanguages == null || string.IsNullOrEmpty(value)) return;
+			mWanted = value;
 			int index = System.Array.IndexOf(mLanguages, value);
-			// A language the table doesn't have leaves the current one.
+			// A language the table doesn't have leaves the current one, until a loaded table has it.
 			if (index < 0 || index == mLanguageIndex) return;
 			mLanguageIndex = index;
 			Relocalize();
@@ -61,7 +63,8 @@ public static class Localization
 			for (int i = 0; i < values.Length; i++) values[i] = i + 1 < row.Count ? row[i + 1] : null;
 			mDictionary[row[0]] = values;
 		}
-		int keep = previous != null ? System.Array.IndexOf(mLanguages, previous) : -1;
+		int keep = mWanted != null ? System.Array.IndexOf(mLanguages, mWanted) : -1;
+		if (keep < 0 && previous != null) keep = System.Array.IndexOf(mLanguages, previous);
 		mLanguageIndex = keep >= 0 ? keep : 0;
 		if (relocalize) Relocalize();
 		return true;

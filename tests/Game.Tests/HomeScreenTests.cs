@@ -69,12 +69,14 @@ namespace Game.Tests
 			Assert.NotNull(HomePanel.instance);
 			Assert.Equal(0, Copies("QuestPanel(Clone)"));
 
-			// Back from these pages goes home, a gift box left for them too, and a second back stays there.
+			// These pages opened from home show the bar; back goes home, which hides it, and a second back stays there.
 			foreach (Navigation.GamePage page in new[] { Navigation.GamePage.Town, Navigation.GamePage.Unit, Navigation.GamePage.Summon, Navigation.GamePage.Shop })
 			{
-				GameRun.Run("click UI Root/HomePanel(Clone)/GiftButton", "wait 1", "click HeaderFooterPanel/MenuBar/Container/" + page, "wait 3",
-					"send Navigation BackButton", "wait 3", "send Navigation BackButton", "wait 3");
+				GameRun.Run("click HeaderFooterPanel/MenuBar/Container/" + page, "wait 3");
+				Assert.True(Navigation.instance.Container.activeInHierarchy);
+				GameRun.Run("send Navigation BackButton", "wait 3", "send Navigation BackButton", "wait 3");
 				Assert.Equal(Navigation.GamePage.Home, Navigation.instance.Current);
+				Assert.False(Navigation.instance.Container.activeSelf);
 				Assert.Equal(1, Copies("HomePanel(Clone)"));
 				Assert.Equal(0, Copies(page + "Panel(Clone)"));
 				Assert.Equal(0f, ShopPanel.instance.GetComponent<UIPanel>().alpha);

@@ -63,6 +63,14 @@ namespace Game.Tests
 				Assert.Contains("POST user/set_language/th -> ok", GameRun.Server.Log);
 				Assert.Equal("th", PlayerPrefs.GetString("Language"));
 				Assert.Equal("ภาษา", Navigation.instance.Label.text);
+				// A second start, its texts in English at first as a new process's are, comes back in the language saved.
+				Assert.Equal(exceptions, EngineHost.ExceptionCount);
+				Localization.language = "en";
+				GameRun.Start(System.Environment.GetEnvironmentVariable("PLAYERPREFS_FILE"), true);
+				exceptions = EngineHost.ExceptionCount;
+				GameRun.Run("wait 11", "send GameManager/LoadAssetBundlePanel Touch", "wait 10", "click " + Home + "/MenuButton", "wait 1",
+					"send MenuPanel Show SettingContainer", "wait 1", "send MenuPanel Show SettingLanguageContainer", "wait 1");
+				Assert.Equal("ภาษา", Navigation.instance.Label.text);
 				Assert.NotNull(GameObject.Find(Pages + "SettingLanguageContainer/Grid/th/Check"));
 				Assert.Null(GameObject.Find(Pages + "SettingLanguageContainer/Grid/en/Check"));
 				GameRun.Run("send Navigation BackButton", "wait 1");
