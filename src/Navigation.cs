@@ -246,6 +246,12 @@ public class Navigation : MonoBehaviour
             case GamePage.Unit:
                 if (UnitAndCharacterInfoPanel.instance)
                 {
+                    if (UnitPanel.instance && UnitPanel.instance.currentState == UnitPanel.UnitStage.CHARACTER_JOB_UNLOCK)
+                    {
+                        Utils.Show(UnitAndCharacterInfoPanel.instance.Container.gameObject);
+                        UnitPanel.instance.Show(UnitPanel.UnitStage.NORMAL, true);
+                        return;
+                    }
                     UnitAndCharacterInfoPanel.instance.Back();
                     return;
                 }

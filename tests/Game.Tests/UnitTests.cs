@@ -214,6 +214,10 @@ namespace Game.Tests
 			GameRun.Run("click " + Info + "/characterInfoController/jobRaceSelectButton", "wait 3",
 				"click " + Info + "/jobRaceSelectController/JobGrid/JobIcon(Clone)#3", "wait 3");
 			Assert.Equal(UnitPanel.UnitStage.CHARACTER_JOB_UNLOCK, UnitPanel.instance.currentState);
+			// Back returns to the job list, from which the job opens again.
+			GameRun.Run("send Navigation BackButton", "wait 3");
+			Assert.True(UnitAndCharacterInfoPanel.instance.Container.gameObject.activeSelf && !UnitPanel.instance.JobUnlock.gameObject.activeSelf);
+			GameRun.Run("click " + Info + "/jobRaceSelectController/JobGrid/JobIcon(Clone)#3", "wait 3");
 			GameRun.Run("click " + Page + "/JobUnlock/ButtonUnlock", "wait 2");
 			BeginAndClose();
 
