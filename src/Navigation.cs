@@ -233,6 +233,15 @@ public class Navigation : MonoBehaviour
                         case TownPanel.TownState.PEARL_SHOP_SHOP:
                             TownPanel.instance.GetComponentInChildren<PearlShopContainer>().Hide();
                             break;
+                        case TownPanel.TownState.HOME_INVENTORY_SELL:
+                            TownPanel.instance.home.CancelSell();
+                            TownPanel.instance.home.Hide();
+                            break;
+                        case TownPanel.TownState.HOME_INVENTORY_FRAGMENT:
+                        case TownPanel.TownState.HOME_INVENTORY_FRAGMENT_SELECTED:
+                            TownPanel.instance.home.CancelFragment();
+                            TownPanel.instance.home.Hide();
+                            break;
                         default:
                             TownPanel.instance.home.Hide();
                             break;

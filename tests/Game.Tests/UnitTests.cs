@@ -344,6 +344,9 @@ namespace Game.Tests
 
 			ItemIcon ore = Host.Program.Resolve(Home + "/InventoryGrid/Item(Clone)#3").GetComponent<ItemIcon>();
 			Assert.True(ore.Selected.activeSelf);
+			// Back ends the sell mode: the inventory opens again without the sell bar.
+			GameRun.Run("send Navigation BackButton", "wait 3", "click UI Root/TownPanel(Clone)/TownContainer/home", "wait 3", "send " + Home + " EnterInventory", "wait 3");
+			Assert.True(!TownPanel.instance.home.SellBar.activeSelf && TownPanel.instance.home.ButtonSort.isEnabled);
 		}
 	}
 }
