@@ -214,6 +214,10 @@ namespace Game.Tests
 			GameRun.Run("click " + Info + "/characterInfoController/jobRaceSelectButton", "wait 3",
 				"click " + Info + "/jobRaceSelectController/JobGrid/JobIcon(Clone)#3", "wait 3");
 			Assert.Equal(UnitPanel.UnitStage.CHARACTER_JOB_UNLOCK, UnitPanel.instance.currentState);
+			// Back returns to the job list, from which the job opens again.
+			GameRun.Run("send Navigation BackButton", "wait 3");
+			Assert.True(UnitAndCharacterInfoPanel.instance.Container.gameObject.activeSelf && !UnitPanel.instance.JobUnlock.gameObject.activeSelf);
+			GameRun.Run("click " + Info + "/jobRaceSelectController/JobGrid/JobIcon(Clone)#3", "wait 3");
 			GameRun.Run("click " + Page + "/JobUnlock/ButtonUnlock", "wait 2");
 			BeginAndClose();
 
@@ -340,6 +344,9 @@ namespace Game.Tests
 
 			ItemIcon ore = Host.Program.Resolve(Home + "/InventoryGrid/Item(Clone)#3").GetComponent<ItemIcon>();
 			Assert.True(ore.Selected.activeSelf);
+			// Back ends the sell mode: the inventory opens again without the sell bar.
+			GameRun.Run("send Navigation BackButton", "wait 3", "click UI Root/TownPanel(Clone)/TownContainer/home", "wait 3", "send " + Home + " EnterInventory", "wait 3");
+			Assert.True(!TownPanel.instance.home.SellBar.activeSelf && TownPanel.instance.home.ButtonSort.isEnabled);
 		}
 	}
 }
