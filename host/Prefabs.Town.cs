@@ -7,7 +7,7 @@ namespace Host
 	public static partial class Prefabs
 	{
 		// The buildings' pages, inactive until their Show; the town map's button of each, named as
-		// its page, calls that Show.
+		// its page, calls that Show. The inventory's sell and fragment bars and cancels wait for their mode.
 		[Prefab("Main/TownPanel")]
 		static void TownMap(GameObject go)
 		{
@@ -20,6 +20,7 @@ namespace Host
 				page.gameObject.SetActive(false);
 				Wire(town.TownContainer.transform, page.name, page, "Show");
 			}
+			Utils.Hide(town.home.ButtonSellCancel, town.home.SellBar, town.home.ButtonFragmentCancel, town.home.FragmentBar);
 			UpgradeRows((global::TownHall)pages[1]);
 			FuseFooterLabels(town.home.fuseController);
 		}
