@@ -6,8 +6,9 @@ namespace Host
 	public static partial class Prefabs
 	{
 		// The unit page: the menu bar's buttons, each a UnitMenuBarButton that acts by its name,
-		// with its label first; the team strip's reserves and arrows; the sell bar's buttons, the
-		// upgrade's button and the fuse pages below.
+		// with its label first; the team strip's reserves and arrows (under TeamEditorContainer,
+		// where position mode finds them); the sell bar's buttons, the upgrade's button and the
+		// fuse pages below.
 		[Prefab("Main/UnitPanel")]
 		static void UnitPanel(GameObject go)
 		{
@@ -21,7 +22,11 @@ namespace Host
 			TeamController team = panel.TeamController;
 			team.Reserves = new UnitReserve[2];
 			for (int i = 0; i < 2; i++) team.Reserves[i] = Scenes.Child(team.transform, "Reserve" + (i + 1)).gameObject.AddComponent<UnitReserve>();
-			foreach (UIButton arrow in new[] { team.ButtonLeft, team.ButtonRight }) arrow.gameObject.AddComponent<UnitMenuBarButton>();
+			Transform editor = Scenes.Child(team.transform, "TeamEditorContainer");
+			foreach (UIButton arrow in new[] { team.ButtonLeft, team.ButtonRight }) {
+				arrow.transform.SetParent(editor, false);
+				arrow.gameObject.AddComponent<UnitMenuBarButton>();
+			}
 			UnitSellController sell = panel.UnitSell;
 			sell.ButtonSell.onClick.Add(new EventDelegate(sell, "Commit"));
 			sell.ButtonClear.onClick.Add(new EventDelegate(sell, "Clear"));

@@ -59,7 +59,7 @@ namespace Game.Tests
 			int exceptions = EngineHost.ExceptionCount;
 			OpenUnitPage();
 
-			GameRun.Run("click " + Page + "/TeamManage", "wait 3", "click " + Page + "/TeamController/ButtonRight", "wait 2");
+			GameRun.Run("click " + Page + "/TeamManage", "wait 3", "click " + Page + "/TeamController/TeamEditorContainer/ButtonRight", "wait 2");
 			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
 			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
 			NoMarks(GameObject.Find(Page + "/TeamController/TeamGrid/2"));
