@@ -261,7 +261,33 @@ public class Navigation : MonoBehaviour
                     }
                     else
                     {
-                        UnitPanel.instance.Show(UnitPanel.UnitStage.NORMAL);
+                        switch (UnitPanel.instance.currentState)
+                        {
+                            case UnitPanel.UnitStage.UNIT_UPGRADE:
+                            case UnitPanel.UnitStage.UNIT_UPGRADE_BASE:
+                            case UnitPanel.UnitStage.UNIT_UPGRADE_ADD:
+                            case UnitPanel.UnitStage.CHARACTER_UPGRADE:
+                                UnitPanel.instance.transform.Find("UpgradeButton").GetComponent<UnitMenuBarButton>().OnClick();
+                                break;
+                            case UnitPanel.UnitStage.UNIT_EVOLVE:
+                            case UnitPanel.UnitStage.UNIT_EVOLVE_BASE:
+                                UnitPanel.instance.transform.Find("EvolveButton").GetComponent<UnitMenuBarButton>().OnClick();
+                                break;
+                            case UnitPanel.UnitStage.CHARACTER_LEVELUP_SKILL:
+                            case UnitPanel.UnitStage.UNIT_LEVELUP_SKILL:
+                                UnitPanel.instance.transform.Find("LevelUpSkillButton").GetComponent<UnitMenuBarButton>().OnClick();
+                                break;
+                            case UnitPanel.UnitStage.UNIT_SELL:
+                                UnitPanel.instance.transform.Find("SellButton").GetComponent<UnitMenuBarButton>().OnClick();
+                                break;
+                            case UnitPanel.UnitStage.TEAM_MANAGE_POSITION:
+                            case UnitPanel.UnitStage.TEAM_MANAGE_DESTINATION:
+                                UnitPanel.instance.TeamController.ButtonChangePositionDone();
+                                break;
+                            default:
+                                UnitPanel.instance.Show(UnitPanel.UnitStage.NORMAL);
+                                break;
+                        }
                     }
                     return;
                 }

@@ -39,6 +39,10 @@ namespace Game.Tests
 			int exceptions = NewPlayerOnUnitPage();
 			int zeny = GameManager.instance.UserObj.Money.Zeny;
 			int price = GameManager.instance.UserObj.OUnit.Unit(4).Price + GameManager.instance.UserObj.OUnit.Unit(6).Price;
+			// Back in sell mode cancels it, as the button does.
+			GameRun.Run("click " + Page + "/SellButton", "wait 2", "send Navigation BackButton", "wait 3");
+			Assert.True(UnitPanel.instance.AllUnitTeamContainer.activeSelf);
+			Assert.Equal("Sell", GameObject.Find(Page + "/SellButton/Label").GetComponent<UILabel>().text);
 
 			GameRun.Run("click " + Page + "/SellButton", "wait 2",
 				"click " + Page + "/UnitController/UnitGrid/4", "click " + Page + "/UnitController/UnitGrid/6",
@@ -75,10 +79,18 @@ namespace Game.Tests
 			// The page stays on the team the unit went into.
 			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
 			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
-			// A place picked in position mode is outlined until Done.
+			// A place picked in position mode is outlined until Done, and the team arrows are locked.
 			GameRun.Run("send " + Page + "/TeamController ButtonChangePosition", "click " + Page + "/TeamController/TeamGrid/2/1/Unit",
-				"send " + Page + "/TeamController ButtonChangePositionDone", "wait 1");
+				"click " + Page + "/TeamController/TeamEditorContainer/ButtonRight", "wait 1");
+			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
+			Assert.Contains(GameObject.Find(Page + "/TeamController/TeamGrid/2").GetComponentsInChildren<UnitIcon>(), icon => icon.SelectingBorder.activeInHierarchy);
+			GameRun.Run("send " + Page + "/TeamController ButtonChangePositionDone", "wait 1");
 			Assert.DoesNotContain(GameObject.Find(Page + "/TeamController/TeamGrid/2").GetComponentsInChildren<UnitIcon>(), icon => icon.SelectingBorder.activeInHierarchy);
+			// Back in position mode returns to the team page and unlocks the arrows, as Done does.
+			GameRun.Run("send " + Page + "/TeamController ButtonChangePosition", "click " + Page + "/TeamController/TeamGrid/2/1/Unit",
+				"send Navigation BackButton", "wait 1");
+			Assert.Equal(UnitPanel.UnitStage.TEAM_MANAGE, UnitPanel.instance.currentState);
+			Assert.True(UnitPanel.instance.TeamController.ButtonRight.isEnabled);
 			// A second visit to the team page shows the strip again.
 			GameRun.Run("click " + Page + "/AllUnit", "wait 3", "click " + Page + "/TeamManage", "wait 3");
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
