@@ -158,14 +158,7 @@ namespace GameServer
             }
             ArenaFights.Remove(call.Player);
             JsonObject state = call.Player.State;
-            int orbs = Int(state["arena_orb"]);
-            if (orbs >= Int(state["arena_orb_max"]))
-            {
-                state["arena_orb_refill_time"] = Now;
-                call.Updated("arena_orb_refill_time");
-            }
-            state["arena_orb"] = orbs - 1;
-            call.Updated("arena_orb");
+            Spend(call, "arena_orb", 1);
             JsonObject arena = state["arena"] as JsonObject;
             int point = Int(call.Server.Data.Table("config")["arena"]?["win_point"]);
             bool win = posted["result"]?.ToString() == "win";
@@ -231,6 +224,19 @@ namespace GameServer
             state[point + "_refill_time"] = refillTime + passed * interval;
             call.Updated(point);
             call.Updated(point + "_refill_time");
+        }
+
+        /// <summary>The points (arena_orb, ap) spent; spent from full, their refill starts now.</summary>
+        internal static void Spend(Call call, string point, int count)
+        {
+            JsonObject state = call.Player.State;
+            if (Int(state[point]) >= Int(state[point + "_max"]))
+            {
+                state[point + "_refill_time"] = Now;
+                call.Updated(point + "_refill_time");
+            }
+            state[point] = Int(state[point]) - count;
+            call.Updated(point);
         }
 
         /// <summary>The orbs filled to their max.</summary>

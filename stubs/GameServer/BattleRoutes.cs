@@ -264,8 +264,7 @@ namespace GameServer
             {
                 throw new ServerError(400, "Not enough AP.");
             }
-            call.Player.State["ap"] = ap - Int(dungeon["ap"]);
-            call.Updated("ap");
+            Routes.Spend(call, "ap", Int(dungeon["ap"]));
 
             var waves = new JsonArray();
             foreach (JsonNode wave in dungeon["wave"] as JsonArray ?? new JsonArray()) waves.Add(Wave(call, wave));

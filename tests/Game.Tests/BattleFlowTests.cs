@@ -94,7 +94,12 @@ namespace Game.Tests
 			int exceptions = EngineHost.ExceptionCount;
 			int requests = GameRun.Server.Log.Count;
 			// The next dungeon, unlocked by that win, on the next act's map, with a guest as the partner.
+			// Its AP is spent from full (the level up filled it), so the enter's answer moves the AP's
+			// refill time on to the enter.
+			long entered = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			GameManager.instance.UserObj.Ap.LastRefillTime = entered - 1;
 			GameRun.EnterQuestBattle(3, "Guest(Clone)", 2);
+			Assert.True(GameManager.instance.UserObj.Ap.LastRefillTime >= entered);
 			Assert.Equal(ServerData.Table("player")["friend"]["a_random"][0]["nick"].AsString, BattleManager.instance.playerDataFirstTime["army"][5]["name"].AsString);
 			bool reserveJoined = false;
 			Callback<int> joined = position => reserveJoined = true;
