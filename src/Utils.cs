@@ -437,11 +437,13 @@ public static class Utils
     }
 
     /// <summary>
-    /// "hh:mm:ss", or its first length parts ("hh:mm" for 2).
+    /// "hh:mm:ss", or its first length parts ("hh:mm" for 2), the last one rounded up, so it
+    /// reads all zeros only once the time is due.
     /// </summary>
     public static string timeToString(double seconds, int length)
     {
-        long total = (long)Math.Max(0, Math.Floor(seconds));
+        long unit = (long)Math.Pow(60, 3 - Mathf.Clamp(length, 1, 3));
+        long total = (long)Math.Max(0, Math.Ceiling(seconds / unit)) * unit;
         long[] parts = new long[] { total / 3600, total % 3600 / 60, total % 60 };
         List<string> result = new List<string>();
         for (int i = 0; i < Mathf.Clamp(length, 1, 3); i++)

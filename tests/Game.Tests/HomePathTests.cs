@@ -34,6 +34,13 @@ namespace Game.Tests
 			Assert.Contains("LevelLabel \"Lv." + player["level"].AsInt + "\"", statusBar);
 			Assert.Contains("ZenyLabel \"" + player["money"].AsInt.ToString("n0") + "\"", statusBar);
 			Assert.Contains("ApLabel \"" + player["ap"].AsInt + "/" + player["ap_max"].AsInt + "\"", statusBar);
+
+			// The countdown reads all zeros only once the next point is due, so its tick gives the point then.
+			GameManager.instance.UserObj.Ap.LastRefillTime = Utils.Timestamp() - GameManager.instance.GameData.Refill.Ap + 0.9;
+			GameRun.Run("wait 2");
+			GameManager.instance.UserObj.Ap.LastRefillTime -= 1;
+			GameRun.Run("wait 2");
+			Assert.Contains("ApLabel \"" + (player["ap"].AsInt + 1) + "/" + player["ap_max"].AsInt + "\"", Host.Program.Tree(GameObject.Find("HeaderFooterPanel/StatusBar")));
 		}
 
 		[Fact]
