@@ -199,6 +199,9 @@ namespace Game.Tests
 		public void ASkillLevelsUpForItsItemMaterial()
 		{
 			int exceptions = NewPlayerOnUnitPage();
+			// Back from the picked unit's skill page ends the mode.
+			GameRun.Run("click " + Page + "/LevelUpSkillButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/1", "wait 3", "send Navigation BackButton", "wait 3");
+			Assert.Equal("Level up skill", GameObject.Find(Page + "/LevelUpSkillButton/Label").GetComponent<UILabel>().text);
 
 			GameRun.Run("click " + Page + "/LevelUpSkillButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/1", "wait 3",
 				"click " + Page + "/UnitUpSkill/UpSkillButton", "wait 2");
