@@ -197,10 +197,10 @@ public class FriendPanel : MonoBehaviour
         Utils.Show(Container);
 
         Navigation.instance.Current = Navigation.GamePage.Friend;
-        Navigation.instance.setLabel();
 
         // "Menu" falls into the default case, which resets the state to MENU.
         SetState("Menu");
+        Navigation.instance.setLabel();
 
         PageController.instance.AnimateMainPage(this.gameObject, delegate()
         {

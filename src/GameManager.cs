@@ -143,6 +143,7 @@ public class GameManager : MonoBehaviour {
 	void Start() {
 		// Resets the popup offer flag at each launch.
 		PlayerPrefs.SetInt("PopupOfferSaw", 0);
+
 		StartCoroutine(loadLocalization());
 
 		// Scales this object to match the UI root's x scale.

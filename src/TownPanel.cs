@@ -62,6 +62,7 @@ public class TownPanel : MonoBehaviour {
 	public void Show() {
 		Utils.Show(gameObject);
 		CurrentState = TownState.TOWN;
+		Navigation.instance.GoTo(Navigation.GamePage.Town);
 		Navigation.instance.setLabel();
 		Utils.Show(TownContainer);
 		CurrentPageGameObject = TownContainer;

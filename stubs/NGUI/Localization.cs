@@ -1,8 +1,9 @@
 // Stand-in for NGUI (a Unity UI plug-in): Localization, the table of texts by key and language.
 // Written from the game's calls; not NGUI's code. The table is a CSV: its first row is `KEY` then the
 // language names, each other row a key then its text in each language. Until the game loads one, the
-// table comes from Resources ("Localization", src/Resources/Localization.txt). Get gives the key itself
-// where the table has no text for it; Get with arguments puts them in the text's {0}, {1}, ...
+// table comes from Resources ("Localization", src/Resources/Localization.txt). Get gives the first
+// language's text where the chosen one has none, and the key itself where the table has none at all;
+// Get with arguments puts them in the text's {0}, {1}, ...
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -79,6 +80,8 @@ public static class Localization
 		{
 			string v = values[mLanguageIndex];
 			if (!string.IsNullOrEmpty(v)) return v;
+			// A text the chosen language lacks is the first language's.
+			if (!string.IsNullOrEmpty(values[0])) return values[0];
 		}
 		return key;
 	}

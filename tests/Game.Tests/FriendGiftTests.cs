@@ -66,6 +66,10 @@ namespace Game.Tests
 
 			GameRun.Run("send UI Root/UserInfoPanel(Clone) Favorite", "wait 2", "send UI Root/UserInfoPanel(Clone) Remove", "wait 2");
 			Assert.False(Friends.Friends.ContainsKey("100902"));
+
+			// Left from the list, the screen opens again on its menu with the menu's title.
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3", "send FriendPanel Show", "wait 2");
+			Assert.Equal(Localization.Get("menu"), Navigation.instance.Label.text);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 

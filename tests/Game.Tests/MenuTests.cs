@@ -71,6 +71,8 @@ namespace Game.Tests
 				GameRun.Run("wait 11", "send GameManager/LoadAssetBundlePanel Touch", "wait 10", "click " + Home + "/MenuButton", "wait 1",
 					"send MenuPanel Show SettingContainer", "wait 1", "send MenuPanel Show SettingLanguageContainer", "wait 1");
 				Assert.Equal("ภาษา", Navigation.instance.Label.text);
+				// A text with no Thai, as the level's, is the English one.
+				Assert.Contains("LevelLabel \"Lv.", Host.Program.Tree(GameObject.Find("HeaderFooterPanel/StatusBar")));
 				Assert.NotNull(GameObject.Find(Pages + "SettingLanguageContainer/Grid/th/Check"));
 				Assert.Null(GameObject.Find(Pages + "SettingLanguageContainer/Grid/en/Check"));
 				GameRun.Run("send Navigation BackButton", "wait 1");
@@ -223,6 +225,13 @@ namespace Game.Tests
 			Assert.True(GameRun.Requested(0, "user/mission_claim/beginner/5 -> ok"));
 			Assert.Equal(zeny + 300, GameManager.instance.UserObj.Money.Zeny);
 			Assert.Null(BeginnerMissionPanel.instance);
+
+			// A mission whose Go leads to the town makes the town the page the bar names.
+			GameManager.instance.UserObj.Mission["weekly"]["3"]["warp_to"] = "town";
+			GameRun.Run("click HeaderFooterPanel/MenuBar/Container/Home", "wait 3", "send " + Home + "/NormalMission Show", "wait 1",
+				"send " + Home + "/NormalMission WeeklyButtonClick", "wait 1", "send " + Missions + "#1 GoTo", "wait 3");
+			Assert.Equal(Navigation.GamePage.Town, Navigation.instance.Current);
+			Assert.Equal(Localization.Get("town"), Navigation.instance.Label.text);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
