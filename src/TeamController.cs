@@ -63,6 +63,8 @@ public class TeamController : MonoBehaviour
 		Paint();
 		RenderReserve();
 		TeamScrollView.enabled = true;
+		ButtonLeft.isEnabled = true;
+		ButtonRight.isEnabled = true;
 		CanChange = true;
 	}
 

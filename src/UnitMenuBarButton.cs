@@ -72,10 +72,14 @@ public class UnitMenuBarButton : MonoBehaviour {
 
 			case "TeamManage":
 				// While an evolve or skill level up selection is active the team button does
-				// nothing, so those modes must be left through their own cancel button first.
+				// nothing, so those modes must be left through their own cancel button first. On
+				// the team page itself it leaves the page as it is.
 				switch (UnitPanel.instance.currentState) {
 					case UnitPanel.UnitStage.UNIT_EVOLVE:
 					case UnitPanel.UnitStage.UNIT_LEVELUP_SKILL:
+					case UnitPanel.UnitStage.TEAM_MANAGE:
+					case UnitPanel.UnitStage.TEAM_MANAGE_POSITION:
+					case UnitPanel.UnitStage.TEAM_MANAGE_DESTINATION:
 					break;
 					default:
 						Navigation.instance.GoTo( Navigation.GamePage.Unit);

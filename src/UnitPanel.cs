@@ -422,6 +422,9 @@ public class UnitPanel : MonoBehaviour {
         LoadingPanel.instance.ShowSmall();
         UnitController.Show(LoadingPanel.instance.Hide);
         UnitController.EnableAllBuntton();
+        transform.Find("UpgradeButton").GetComponent<UnitMenuBarButton>().BackToNormal("upgrade");
+        transform.Find("EvolveButton").GetComponent<UnitMenuBarButton>().BackToNormal("evolve");
+        transform.Find("LevelUpSkillButton").GetComponent<UnitMenuBarButton>().BackToNormal("level_up_skill");
     }
 
     void AnimateCurrentToTeamController() {

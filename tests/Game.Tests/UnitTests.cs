@@ -91,8 +91,12 @@ namespace Game.Tests
 				"send Navigation BackButton", "wait 1");
 			Assert.Equal(UnitPanel.UnitStage.TEAM_MANAGE, UnitPanel.instance.currentState);
 			Assert.True(UnitPanel.instance.TeamController.ButtonRight.isEnabled);
-			// A second visit to the team page shows the strip again.
+			// The team button on the team page leaves it as it is, in position mode too.
+			GameRun.Run("click " + Page + "/TeamManage", "wait 3", "send " + Page + "/TeamController ButtonChangePosition", "click " + Page + "/TeamManage", "wait 3");
+			Assert.True(UnitPanel.instance.TeamController.gameObject.activeSelf);
+			// A second visit to the team page, position mode left by the list button, shows the strip again with its arrows unlocked.
 			GameRun.Run("click " + Page + "/AllUnit", "wait 3", "click " + Page + "/TeamManage", "wait 3");
+			Assert.True(UnitPanel.instance.TeamController.ButtonRight.isEnabled);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 			// Back from the team page returns to the unit list.
 			GameRun.Run("send Navigation BackButton", "wait 3");
@@ -166,6 +170,7 @@ namespace Game.Tests
 
 			GameRun.Run("click " + Fuse + "/Result/ResultContainer", "click " + Fuse + "/Result/ResultContainer", "wait 2");
 			Assert.Equal(UnitPanel.UnitStage.NORMAL, UnitPanel.instance.currentState);
+			Assert.Equal("Upgrade", GameObject.Find(Page + "/UpgradeButton/Label").GetComponent<UILabel>().text);
 
 			// The hero's job gains no enhance level from its two Enhancers.
 			GameRun.Run("click " + Page + "/UpgradeButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/CharacterIcon(Clone)", "wait 1",
@@ -185,6 +190,10 @@ namespace Game.Tests
 			GameRun.Run("click " + Page + "/EvolveButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/5", "wait 3");
 			Assert.True(UnitPanel.instance.UnitEvolve.ButtonEvo.isEnabled);
 			NoMarks(UnitPanel.instance.UnitEvolve.BaseUnitImage.gameObject);
+			// The fuse page's back returns to the list, the mode's button read again.
+			GameRun.Run("click " + Page + "/UnitEvolve/ButtonEvo", "wait 2", "send " + Fuse + " BackButton", "wait 3");
+			Assert.Equal("Evolve", GameObject.Find(Page + "/EvolveButton/Label").GetComponent<UILabel>().text);
+			GameRun.Run("click " + Page + "/EvolveButton", "wait 1", "click " + Page + "/UnitController/UnitGrid/5", "wait 3");
 			GameRun.Run("click " + Page + "/UnitEvolve/ButtonEvo", "wait 2");
 			BeginAndClose();
 
@@ -209,6 +218,7 @@ namespace Game.Tests
 
 			Assert.Contains("POST unit/levelup_skill/1 -> ok", GameRun.Server.Log);
 			Assert.Equal(2, GameManager.instance.UserObj.OUnit.Unit(1).SkillLevel);
+			Assert.Equal("Level up skill", GameObject.Find(Page + "/LevelUpSkillButton/Label").GetComponent<UILabel>().text);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
