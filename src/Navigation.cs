@@ -292,10 +292,6 @@ public class Navigation : MonoBehaviour
                             case UnitPanel.UnitStage.UNIT_LEVELUP_SKILL:
                                 UnitPanel.instance.transform.Find("LevelUpSkillButton").GetComponent<UnitMenuBarButton>().OnClick();
                                 break;
-                            case UnitPanel.UnitStage.UNIT_LEVELUP_SKILL_BASE:
-                                UnitPanel.instance.transform.Find("LevelUpSkillButton").GetComponent<UnitMenuBarButton>().BackToNormal("level_up_skill");
-                                UnitPanel.instance.Show(UnitPanel.UnitStage.NORMAL);
-                                break;
                             case UnitPanel.UnitStage.UNIT_SELL:
                                 UnitPanel.instance.transform.Find("SellButton").GetComponent<UnitMenuBarButton>().OnClick();
                                 break;
