@@ -56,7 +56,13 @@ public class ArenaHomeContainer : MonoBehaviour
 			RefillPoint orb = GameManager.instance.UserObj.ArenaOrb;
 			double nextRefillTime = orb.LastRefillTime + GameManager.instance.GameData.Refill.ArenaOrb;
 			OrbTimeLabel.text = Utils.timeToString(Math.Max(0, nextRefillTime - Utils.Timestamp()));
+			if (nextRefillTime <= Utils.Timestamp()) {
+				orb.LastRefillTime = Utils.Timestamp();
+				orb.Current++;
+				break;
+			}
 			yield return new WaitForSeconds(1f);
 		}
+		UpdateArenaOrb();
 	}
 }
