@@ -85,6 +85,12 @@ namespace Host
 			box.YesButton.AddComponent<YesButton>();
 		}
 
+		// The bar: its Container waits until a page that has the bar shows it.
+		internal static void Navigation(GameObject go)
+		{
+			go.GetComponent<global::Navigation>().Container.SetActive(false);
+		}
+
 		// The gift box: its list and button in the Container, which waits until Show shows it.
 		internal static void GiftPanel(GameObject go)
 		{

@@ -7,7 +7,8 @@ namespace Host
 	public static partial class Prefabs
 	{
 		// The controller points at the scene's own header, navigation and summon screens, and
-		// starts its two battles hidden.
+		// starts its two battles hidden. The bar's Container, which the unit screen's job unlock
+		// page showed as it was laid out, starts hidden as in the home scene.
 		internal static void Tutorial(GameObject go)
 		{
 			TutorialController controller = go.GetComponent<TutorialController>();
@@ -16,6 +17,7 @@ namespace Host
 			Object.DestroyImmediate(controller.SummonPanel);
 			controller.HeaderPanel = GameObject.Find("HeaderFooterPanel");
 			controller.NavigationPanel = GameObject.Find("Navigation");
+			Navigation(controller.NavigationPanel);
 			controller.SummonPanel = GameObject.Find("SummonPanel");
 
 			TutorialBattle1Controller battle1 = controller.Battle1Controller;

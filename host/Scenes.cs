@@ -57,7 +57,7 @@ namespace Host
 				new Root("NavigationPanelBackground", "NavigationPanelBackground"),
 				new Root("MenuBarContainerBackground", "MenuBarContainerBackground"),
 				new Root("StatusBarBackground", "StatusBarBackground"),
-				Panel("Navigation"), Panel("PageController"), Panel("IconManager"), Panel("OverCapPanel"),
+				Panel("Navigation", Prefabs.Navigation), Panel("PageController"), Panel("IconManager"), Panel("OverCapPanel"),
 				new Root("MenuPanel", null) { Setup = Prefabs.Menu }, Panel("ShopPanel"), Panel("GiftPanel", Prefabs.GiftPanel),
 				new Root("FriendPanel", null) { Setup = Prefabs.FriendPages },
 				new Root("HeaderFooterPanel", null, "HeaderFooterPanel") { Setup = Footer },

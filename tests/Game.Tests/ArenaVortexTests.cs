@@ -216,6 +216,7 @@ namespace Game.Tests
 			GameRun.Run("click ResultPanelBackground", "wait 5", "click HeaderFooterPanel/MenuBar/Container/Vortex", "wait 3");
 
 			Assert.True(VortexPanel.instance.vortexContainer.Data["complete"].AsArray.Contain("102"));
+			Assert.False(Navigation.instance.Container.activeSelf);
 		}
 
 		[Fact]

@@ -76,6 +76,7 @@ namespace Game.Tests
 			string prefs = NewTutorialPlayer("new2");
 			int exceptions = EngineHost.ExceptionCount;
 			Assert.Equal("HELPPPPPPPPPPPP", TutorialPlotPanel.instance.Message.text);
+			Assert.False(Navigation.instance.Container.activeSelf);
 			GameRun.Run("click TutorialPlotPanel");
 			Assert.Equal("Huh? What's that sound?", TutorialPlotPanel.instance.Message.text);
 
