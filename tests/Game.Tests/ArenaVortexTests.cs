@@ -54,6 +54,9 @@ namespace Game.Tests
 
 			Assert.Equal("Main", Application.loadedLevelName);
 			Assert.Contains("OrbLabel \"4/5\"", Host.Program.Tree(GameObject.Find("UI Root/ArenaPanel(Clone)")));
+			GameManager.instance.UserObj.ArenaOrb.LastRefillTime = Utils.Timestamp() - GameManager.instance.GameData.Refill.ArenaOrb;
+			GameRun.Run("wait 2");
+			Assert.Contains("OrbLabel \"5/5\"", Host.Program.Tree(GameObject.Find("UI Root/ArenaPanel(Clone)")));
 			Assert.Equal(Localization.Get("arena"), Navigation.instance.Label.text);
 			GameRun.Run("send UI Root/ArenaPanel(Clone) ShowRanking", "wait 2", "send Navigation BackButton", "wait 2");
 			Assert.True(ArenaPanel.instance.homeContainer.gameObject.activeSelf);
@@ -213,6 +216,7 @@ namespace Game.Tests
 			GameRun.Run("click ResultPanelBackground", "wait 5", "click HeaderFooterPanel/MenuBar/Container/Vortex", "wait 3");
 
 			Assert.True(VortexPanel.instance.vortexContainer.Data["complete"].AsArray.Contain("102"));
+			Assert.False(Navigation.instance.Container.activeSelf);
 		}
 
 		[Fact]
