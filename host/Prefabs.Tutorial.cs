@@ -8,7 +8,7 @@ namespace Host
 	{
 		// The controller points at the scene's own header, navigation and summon screens, and
 		// starts its two battles hidden. The bar's Container, which the unit screen's job unlock
-		// page showed as it was laid out, starts hidden as in the home scene.
+		// page showed as it was laid out, starts hidden as in the Main scene.
 		internal static void Tutorial(GameObject go)
 		{
 			TutorialController controller = go.GetComponent<TutorialController>();

@@ -14,6 +14,10 @@ public class ArenaHomeContainer : MonoBehaviour
 	public UILabel TournamentTimeLabel;
 	public UILabel BattleCountResetTimeLabel;
 
+	void OnEnable() {
+		UpdateArenaOrb();
+	}
+
 	public void Render(DateTime tournamentEndTime, DateTime battleCountResetTime) {
 		TournamentTimeLabel.text = Utils.timeToLongString((tournamentEndTime - Utils.DateTimeNow()).TotalSeconds);
 		BattleCountResetTimeLabel.text = Utils.timeToLongString((battleCountResetTime - Utils.DateTimeNow()).TotalSeconds);

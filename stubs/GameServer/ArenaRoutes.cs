@@ -222,8 +222,8 @@ namespace GameServer
             long passed = (Now - refillTime) / interval;
             state[point] = (int)Math.Min(max, points + passed);
             state[point + "_refill_time"] = refillTime + passed * interval;
-            call.Updated(point);
             call.Updated(point + "_refill_time");
+            call.Updated(point);
         }
 
         /// <summary>The points (arena_orb, ap) spent; spent from full, their refill starts now.</summary>

@@ -25,6 +25,7 @@ namespace GameServer
             routes["user/server_status"] = ServerStatus;
             routes["main/file_check"] = FileCheck;
             routes["user/init_load"] = InitLoad;
+            routes["user/update_data"] = UpdateData;
             routes["user/change_name"] = ChangeName;
             routes["user/tutorial_completed"] = TutorialCompleted;
             routes["dungeon/complete_cutscene"] = CompleteCutscene;
@@ -109,6 +110,7 @@ namespace GameServer
             routes["user/seen_cg"] = SeenCG;
             routes["user/seen_koma"] = SeenKoma;
             routes["user/mission_claim"] = MissionClaim;
+            routes["tester/unit_add_all"] = TesterUnitAddAll;
         }
 
         private static long Now
@@ -693,6 +695,25 @@ namespace GameServer
                 ["session_id"] = player.Token ?? string.Empty,
                 ["server_time"] = Now,
             };
+        }
+
+        /// <summary>user/update_data: on the game's return to the front, the arena orbs and AP that came back while it was away, as updates.</summary>
+        private static JsonNode UpdateData(Call call)
+        {
+            Refill(call, "arena_orb");
+            Refill(call, "ap");
+            return new JsonObject();
+        }
+
+        /// <summary>tester/unit_add_all: one unit of each unit of data/unit.json (GameManager.CheatUnit).</summary>
+        private static JsonNode TesterUnitAddAll(Call call)
+        {
+            foreach (KeyValuePair<string, JsonNode> unit in call.Server.Data.Table("unit").AsObject())
+            {
+                AddUnit(call, int.Parse(unit.Key), false);
+            }
+            NewUnitsUpdated(call);
+            return new JsonObject();
         }
 
         /// <summary>user/change_name, data {nickname}: the player's new name; GameManager.ChangeName reads name.</summary>

@@ -54,12 +54,13 @@ namespace Game.Tests
 
 			Assert.Equal("Main", Application.loadedLevelName);
 			Assert.Contains("OrbLabel \"4/5\"", Host.Program.Tree(GameObject.Find("UI Root/ArenaPanel(Clone)")));
-			GameManager.instance.UserObj.ArenaOrb.LastRefillTime = Utils.Timestamp() - GameManager.instance.GameData.Refill.ArenaOrb;
-			GameRun.Run("wait 2");
-			Assert.Contains("OrbLabel \"5/5\"", Host.Program.Tree(GameObject.Find("UI Root/ArenaPanel(Clone)")));
 			Assert.Equal(Localization.Get("arena"), Navigation.instance.Label.text);
 			GameRun.Run("send UI Root/ArenaPanel(Clone) ShowRanking", "wait 2", "send Navigation BackButton", "wait 2");
 			Assert.True(ArenaPanel.instance.homeContainer.gameObject.activeSelf);
+			// Back from a sub page, the countdown runs again and adds the orb when it is due.
+			GameManager.instance.UserObj.ArenaOrb.LastRefillTime = Utils.Timestamp() - GameManager.instance.GameData.Refill.ArenaOrb;
+			GameRun.Run("wait 2");
+			Assert.Contains("OrbLabel \"5/5\"", Host.Program.Tree(GameObject.Find("UI Root/ArenaPanel(Clone)")));
 		}
 
 		// Fights until the orbs are spent, each back to the arena.

@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// From the first scene to the home screen, through GameStart, the login, file_check,
-	// the bundles and init_load, against the game-server stand-in.
+	// the bundles and init_load, against the game-server stand-in; the return to the front.
 	public class HomePathTests
 	{
 		[Fact]
@@ -69,6 +69,19 @@ namespace Game.Tests
 			Assert.Equal("LoadAssetBundle", Application.loadedLevelName);
 			Assert.Equal(userID, GameManager.instance.UserID);
 			Assert.DoesNotMatch("main/register/.*/0 ", GameRun.Server.Log[GameRun.Server.Log.FindLastIndex(l => l.Contains("main/register/"))]);
+		}
+
+		[Fact]
+		public void BackAtTheFrontTheGameFetchesWhatChangedWhileAway()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int requests = GameRun.Server.Log.Count;
+
+			GameRun.Run("send GameManager OnApplicationPause false", "wait 3");
+
+			Assert.True(GameRun.Requested(requests, "user/update_data -> ok"));
+			Assert.Equal(string.Empty, MessageBoxPanel.instance.Message.text);
+			Assert.False(LoadingPanel.instance.SmallContainer.activeSelf);
 		}
 	}
 }

@@ -373,5 +373,17 @@ namespace Game.Tests
 			GameRun.Run("send Navigation BackButton", "wait 3", "click UI Root/TownPanel(Clone)/TownContainer/home", "wait 3", "send " + Home + " EnterInventory", "wait 3");
 			Assert.True(!TownPanel.instance.home.SellBar.activeSelf && TownPanel.instance.home.ButtonSort.isEnabled);
 		}
+
+		[Fact]
+		public void TheTestUnitsAddOneOfEachUnit()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int units = GameManager.instance.UserObj.OUnit.Units.Count;
+
+			GameRun.Run("send GameManager CheatUnit", "wait 5");
+
+			Assert.Equal(units + ServerData.Table("unit").Count, GameManager.instance.UserObj.OUnit.Units.Count);
+			Assert.Equal("Test Unit Added", MessageBoxPanel.instance.Message.text);
+		}
 	}
 }
