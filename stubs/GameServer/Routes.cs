@@ -67,6 +67,9 @@ namespace GameServer
             routes["unit/summon_honor_many"] = SummonHonorMany;
             routes["unit/summon_rare"] = SummonRare;
             routes["unit/summon_rare_ticket"] = SummonRareTicket;
+            routes["unit/summon_sr_ticket"] = SummonSRTicket;
+            routes["unit/summon_ssr_ticket"] = SummonSSRTicket;
+            routes["unit/summon_fragment"] = SummonFragment;
             routes["unit/summon_rare_many"] = SummonRareMany;
             routes["user/mobile_prepare"] = MobilePrepare;
             routes["character/change_gender"] = ChangeGender;

@@ -12,6 +12,9 @@ namespace GameServer
         /// <summary>The summon ticket's item id, as SummonPanel counts it.</summary>
         internal const int SummonTicket = 197;
 
+        /// <summary>The SR and SSR summon tickets' item ids, as SummonPanel counts them.</summary>
+        internal const int SRTicket = 267, SSRTicket = 268;
+
         /// <summary>user/get_rare_summon_bg: the rare summon's background bundle and message (GameManager.LoadRareSummonBgCompleted reads bg and message).</summary>
         private static JsonNode RareSummonBg(Call call)
         {
@@ -45,6 +48,43 @@ namespace GameServer
         private static JsonNode SummonRareTicket(Call call)
         {
             return Summon(call, "rare", 1, SummonTicket);
+        }
+
+        /// <summary>unit/summon_sr_ticket: one unit of the SR pool for an SR ticket (item 267, as SummonPanel counts it).</summary>
+        private static JsonNode SummonSRTicket(Call call)
+        {
+            return Summon(call, "sr", 1, SRTicket);
+        }
+
+        /// <summary>unit/summon_ssr_ticket: one unit of the SSR pool for an SSR ticket (item 268, as SummonPanel counts it).</summary>
+        private static JsonNode SummonSSRTicket(Call call)
+        {
+            return Summon(call, "ssr", 1, SSRTicket);
+        }
+
+        /// <summary>
+        /// unit/summon_fragment/ITEM_ID: the fragment's unit (its a_effect's unit_id) for its count of
+        /// fragments and its cost in zeny, as the inventory's fragment bar reads them; FuseController
+        /// reads result.
+        /// </summary>
+        private static JsonNode SummonFragment(Call call)
+        {
+            return AllOrNothing(call, c =>
+            {
+                JsonNode master = c.Server.Data.Table("item")[c.Arg(0)];
+                if (master?["type"]?.ToString() != "fragment")
+                {
+                    throw new ServerError(400, "Unknown fragment: " + c.Arg(0));
+                }
+                JsonNode effect = master["a_effect"][0];
+                CheckUnitSpace(c);
+                Pay(c, "money", Int(effect["cost"]));
+                TakeItem(c, Int(master["id"]), Int(effect["count"]));
+                ItemsUpdated(c);
+                AddUnit(c, Int(effect["unit_id"]), false);
+                NewUnitsUpdated(c);
+                return new JsonObject { ["result"] = "success" };
+            });
         }
 
         /// <summary>unit/summon_rare_many: ten units of the rare pool for the config's unit.summon_many_cost gems.</summary>

@@ -145,6 +145,34 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void RedeemedFragmentsFuseIntoTheirUnitForTheirCountAndZenyUntilTooFewAreLeft()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int zeny = GameManager.instance.UserObj.Money.Zeny;
+			int units = GameManager.instance.UserObj.OUnit.Units.Count;
+			int exceptions = EngineHost.ExceptionCount;
+			string home = Town + "/home", redeem = "MenuPanel/Container/RedeemCodeContainer";
+			GameRun.Run("click UI Root/HomePanel(Clone)/MenuButton", "wait 1", "send MenuPanel Show RedeemCodeContainer", "wait 1",
+				"type " + redeem + "/SubmitCodeInput FRAGMENTPACK", "send " + redeem + " SubmitCode", "wait 1", "send MessageBoxPanel Close",
+				"click HeaderFooterPanel/MenuBar/Container/Home", "wait 2", "click UI Root/HomePanel(Clone)/GiftButton", "wait 1", "send GiftPanel RecieveAll", "wait 2");
+			EnterBuilding("home");
+			GameRun.Run("send " + home + " EnterInventory", "wait 3", "send " + home + " OnClickButtonFragment", "wait 1",
+				"click " + home + "/InventoryGrid/Item(Clone)#8", "wait 1");
+			Assert.Equal(Localization.Get("have") + ": 6/5", GameObject.Find(home + "/FragmentBar/CountContainer/OwnedLabel").GetComponent<UILabel>().text);
+
+			GameRun.Run("send " + home + " OnFuseFragment", "wait 2", "send " + home + "/fuseController CommitButton", "wait 6");
+			Assert.Equal("Rollo Lv.1", TownPanel.instance.home.fuseController.FooterFragment.NewUnit.text);
+			Assert.Equal(units + 1, GameManager.instance.UserObj.OUnit.Units.Count);
+			Assert.Equal(1, GameManager.instance.UserObj.OItem.CountByID(5));
+			Assert.Equal(zeny - 100, GameManager.instance.UserObj.Money.Zeny);
+			// The one fragment left is refused by the server as well.
+			GameRun.Run("send " + home + "/fuseController CommitButton", "wait 3");
+			Assert.Equal("Not enough of item 5.", Message());
+			Assert.Equal(zeny - 100, GameManager.instance.UserObj.Money.Zeny);
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
+
+		[Fact]
 		public void OtherPearlAndSecretShopsSellForTheirPrice()
 		{
 			GameRun.NewPlayerToHome("Tester");

@@ -356,6 +356,26 @@ namespace Game.Tests
 			Assert.Equal(0, GameManager.instance.UserObj.Money.Gem);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
+
+		[Fact]
+		public void AnSSRTicketFromItsCodeSummonsTheSSRPoolsUnitOnItsPage()
+		{
+			GameRun.NewPlayerToHome("Tester");
+			int exceptions = EngineHost.ExceptionCount;
+			int units = GameManager.instance.UserObj.OUnit.Units.Count;
+			string redeem = "MenuPanel/Container/RedeemCodeContainer";
+			GameRun.Run("click UI Root/HomePanel(Clone)/MenuButton", "wait 1", "send MenuPanel Show RedeemCodeContainer", "wait 1",
+				"type " + redeem + "/SubmitCodeInput SSRTICKET", "send " + redeem + " SubmitCode", "wait 1", "send MessageBoxPanel Close",
+				"click HeaderFooterPanel/MenuBar/Container/Home", "wait 2", "click UI Root/HomePanel(Clone)/GiftButton", "wait 1", "send GiftPanel RecieveAll", "wait 2",
+				"click HeaderFooterPanel/MenuBar/Container/Summon", "wait 3", "click " + Summon + "/ButtonRight", "wait 2", "click " + Summon + "/ButtonRight", "wait 2");
+
+			SummonAndSkip("ButtonSSRX1", false);
+			Assert.Contains("POST unit/summon_ssr_ticket -> ok", GameRun.Server.Log);
+			Assert.Equal(units + 1, GameManager.instance.UserObj.OUnit.Units.Count);
+			Assert.Contains(GameManager.instance.UserObj.OUnit.Units.Values, u => u.ID == 6);
+			Assert.Equal(0, GameManager.instance.UserObj.OItem.CountByID(268));
+			Assert.Equal(exceptions, EngineHost.ExceptionCount);
+		}
 	
 		[Fact]
 		public void AnItemsFirstTouchInTheSellModeSelectsIt()
