@@ -81,5 +81,12 @@ namespace Host
 			prepare.Reserves = new UnitReserve[2];
 			for (int i = 0; i < prepare.Reserves.Length; i++) prepare.Reserves[i] = Scenes.Child(prepare.transform, "Reserve" + (i + 1)).gameObject.AddComponent<UnitReserve>();
 		}
+
+		// The prepare screen's team page: the unit page's team strip (Prefabs.Units.cs).
+		[Prefab("Main/TeamPanel")]
+		static void TeamPanel(GameObject go)
+		{
+			TeamStrip(go.GetComponent<global::TeamPanel>().TeamManage);
+		}
 	}
 }

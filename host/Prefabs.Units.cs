@@ -6,27 +6,23 @@ namespace Host
 	public static partial class Prefabs
 	{
 		// The unit page: the menu bar's buttons, each a UnitMenuBarButton that acts by its name,
-		// with its label first; the team strip's reserves and arrows (under TeamEditorContainer,
-		// where position mode finds them); the sell bar's buttons, the upgrade's button and the
-		// fuse pages below.
+		// with its label first, localized by its text key; the team strip (below); the sell bar's
+		// buttons, the upgrade's button and the fuse pages below.
 		[Prefab("Main/UnitPanel")]
 		static void UnitPanel(GameObject go)
 		{
 			global::UnitPanel panel = go.GetComponent<global::UnitPanel>();
-			foreach (string name in new[] { "AllUnit", "TeamManage", "SortButton", "UpgradeButton", "EvolveButton", "LevelUpSkillButton", "SellButton" }) {
-				Transform button = Scenes.Child(go.transform, name);
+			string[] keys = { "units", "team", "sort", "upgrade", "evolve", "level_up_skill", "sell" };
+			string[] names = { "AllUnit", "TeamManage", "SortButton", "UpgradeButton", "EvolveButton", "LevelUpSkillButton", "SellButton" };
+			for (int i = 0; i < names.Length; i++) {
+				Transform button = Scenes.Child(go.transform, names[i]);
 				button.gameObject.AddComponent<UIButton>();
 				button.gameObject.AddComponent<UnitMenuBarButton>();
-				Scenes.Child(button, "Label").gameObject.AddComponent<UILocalize>();
+				GameObject label = Scenes.Child(button, "Label").gameObject;
+				label.AddComponent<UILabel>();
+				label.AddComponent<UILocalize>().key = keys[i];
 			}
-			TeamController team = panel.TeamController;
-			team.Reserves = new UnitReserve[2];
-			for (int i = 0; i < 2; i++) team.Reserves[i] = Scenes.Child(team.transform, "Reserve" + (i + 1)).gameObject.AddComponent<UnitReserve>();
-			Transform editor = Scenes.Child(team.transform, "TeamEditorContainer");
-			foreach (UIButton arrow in new[] { team.ButtonLeft, team.ButtonRight }) {
-				arrow.transform.SetParent(editor, false);
-				arrow.gameObject.AddComponent<UnitMenuBarButton>();
-			}
+			TeamStrip(panel.TeamController);
 			UnitSellController sell = panel.UnitSell;
 			sell.ButtonSell.onClick.Add(new EventDelegate(sell, "Commit"));
 			sell.ButtonClear.onClick.Add(new EventDelegate(sell, "Clear"));
@@ -35,6 +31,19 @@ namespace Host
 			Evolve(panel.UnitEvolve);
 			LevelUpSkill(panel.UnitUpSkill);
 			JobUnlock(panel.JobUnlock);
+		}
+
+		// A team strip, the unit page's and the prepare screen's team page's: its two reserves and its
+		// arrows, each a UnitMenuBarButton, under TeamEditorContainer, where position mode finds them.
+		static void TeamStrip(TeamController team)
+		{
+			team.Reserves = new UnitReserve[2];
+			for (int i = 0; i < 2; i++) team.Reserves[i] = Scenes.Child(team.transform, "Reserve" + (i + 1)).gameObject.AddComponent<UnitReserve>();
+			Transform editor = Scenes.Child(team.transform, "TeamEditorContainer");
+			foreach (UIButton arrow in new[] { team.ButtonLeft, team.ButtonRight }) {
+				arrow.transform.SetParent(editor, false);
+				arrow.gameObject.AddComponent<UnitMenuBarButton>();
+			}
 		}
 
 		// The fuse page: Begin commits, and a touch on the result closes it.

@@ -77,6 +77,16 @@ namespace Game.Tests
 			OpenMap();
 			Choose(1, "NPC(Clone)");
 			const string Bag = "UI Root/PreparePanel(Clone)/BagSelectItemContainer(Clone)";
+			// The team page shows team 1's units; Right gives team 2, whose Rollo and hero swap places
+			// in position mode; back gives the prepare view on team 2.
+			const string Team = "UI Root/TeamPanel(Clone)/TeamManage";
+			GameRun.Run("send " + Prepare + " ButtonTeamManage", "wait 3");
+			Assert.Equal(1, GameObject.Find(Team + "/TeamGrid/1/1/Unit").GetComponent<UnitIcon>().StorageID);
+			GameRun.Run("click " + Team + "/TeamEditorContainer/ButtonRight", "wait 2");
+			Assert.Equal(Localization.Get("team") + " 2", TeamPanel.instance.TeamManage.LabelTeam.text);
+			GameRun.Run("send " + Team + " ButtonChangePosition", "click " + Team + "/TeamGrid/2/0/Unit", "click " + Team + "/TeamGrid/2/2/Unit",
+				"send " + Team + " ButtonChangePositionDone", "send Navigation BackButton", "wait 3");
+			Assert.Equal(Localization.Get("team") + " 2", PreparePanel.instance.Prepare.LabelTeam.text);
 
 			GameRun.Run("send " + Prepare + " ManageBag", "wait 2", "click " + Bag + "/Grid/1", "send " + Bag + " Done", "wait 2");
 
@@ -92,6 +102,8 @@ namespace Game.Tests
 			Assert.Equal(npc["id"].AsInt, BattleManager.instance.playerDataFirstTime["army"][5]["unit_id"].AsInt);
 			// The battle carries the bag as kept: nothing.
 			Assert.Equal(0, BattleManager.instance.Inventory.Count);
+			// and the team as changed: Rollo on team 2's third place.
+			Assert.Equal(ServerData.Table("player")["unit"]["o_unit"]["1"]["id"].AsInt, BattleManager.instance.playerDataFirstTime["army"][2]["unit_id"].AsInt);
 		}
 
 		[Fact]

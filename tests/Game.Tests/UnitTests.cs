@@ -39,6 +39,9 @@ namespace Game.Tests
 			int exceptions = NewPlayerOnUnitPage();
 			int zeny = GameManager.instance.UserObj.Money.Zeny;
 			int price = GameManager.instance.UserObj.OUnit.Unit(4).Price + GameManager.instance.UserObj.OUnit.Unit(6).Price;
+			// The fresh page's buttons read their texts, a mode button's too.
+			Assert.Equal("Units", GameObject.Find(Page + "/AllUnit/Label").GetComponent<UILabel>().text);
+			Assert.Equal("Sell", GameObject.Find(Page + "/SellButton/Label").GetComponent<UILabel>().text);
 			// Back in sell mode cancels it, as the button does.
 			GameRun.Run("click " + Page + "/SellButton", "wait 2", "send Navigation BackButton", "wait 3");
 			Assert.True(UnitPanel.instance.AllUnitTeamContainer.activeSelf);
