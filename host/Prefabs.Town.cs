@@ -1,5 +1,6 @@
 // The prefab layouts of the town: the town map with its buildings' pages and the buttons that open
-// them, the town hall's upgrade rows, and the labels of the home page's fuse footers.
+// them, the town hall's upgrade rows, and the home page's fuse page (as the unit page's, with its
+// footers' labels).
 using UnityEngine;
 
 namespace Host
@@ -22,6 +23,7 @@ namespace Host
 			}
 			Utils.Hide(town.home.ButtonSellCancel, town.home.SellBar, town.home.ButtonFragmentCancel, town.home.FragmentBar);
 			UpgradeRows((global::TownHall)pages[1]);
+			Fuse(town.home.fuseController);
 			FuseFooterLabels(town.home.fuseController);
 		}
 

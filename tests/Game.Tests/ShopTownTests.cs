@@ -160,7 +160,7 @@ namespace Game.Tests
 				"click " + home + "/InventoryGrid/Item(Clone)#8", "wait 1");
 			Assert.Equal(Localization.Get("have") + ": 6/5", GameObject.Find(home + "/FragmentBar/CountContainer/OwnedLabel").GetComponent<UILabel>().text);
 
-			GameRun.Run("send " + home + " OnFuseFragment", "wait 2", "send " + home + "/fuseController CommitButton", "wait 6");
+			GameRun.Run("send " + home + " OnFuseFragment", "wait 2", "click " + home + "/fuseController/ButtonContainer/Begin", "wait 6");
 			Assert.Equal("Rollo Lv.1", TownPanel.instance.home.fuseController.FooterFragment.NewUnit.text);
 			Assert.Equal(units + 1, GameManager.instance.UserObj.OUnit.Units.Count);
 			Assert.Equal(1, GameManager.instance.UserObj.OItem.CountByID(5));
