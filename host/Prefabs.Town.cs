@@ -8,7 +8,8 @@ namespace Host
 	public static partial class Prefabs
 	{
 		// The buildings' pages, inactive until their Show; the town map's button of each, named as
-		// its page, calls that Show. The inventory's sell and fragment bars and cancels wait for their mode.
+		// its page, calls that Show. The inventory's sell and fragment bars and cancels wait for their mode,
+		// and its fuse page for a fragment.
 		[Prefab("Main/TownPanel")]
 		static void TownMap(GameObject go)
 		{
@@ -21,7 +22,7 @@ namespace Host
 				page.gameObject.SetActive(false);
 				Wire(town.TownContainer.transform, page.name, page, "Show");
 			}
-			Utils.Hide(town.home.ButtonSellCancel, town.home.SellBar, town.home.ButtonFragmentCancel, town.home.FragmentBar);
+			Utils.Hide(town.home.ButtonSellCancel, town.home.SellBar, town.home.ButtonFragmentCancel, town.home.FragmentBar, town.home.fuseController.gameObject);
 			UpgradeRows((global::TownHall)pages[1]);
 			Fuse(town.home.fuseController);
 			FuseFooterLabels(town.home.fuseController);

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Local reminders scheduled while the game is in the background: full AP, full arena orbs, the
-/// login bonus, the fairy and the daily promise. Times are server timestamps.
+/// login bonus, the fairy and the daily promise. Each is given the seconds from now until it fires.
 /// </summary>
 public class WTFNotification : MonoBehaviour
 {
@@ -26,19 +26,19 @@ public class WTFNotification : MonoBehaviour
         Scheduled.Clear();
     }
 
-    public void SetAPFull(double fullTime)
+    public void SetAPFull(double seconds)
     {
-        Schedule("notification_ap_full", fullTime);
+        Schedule("notification_ap_full", Utils.Timestamp() + seconds);
     }
 
-    public void SetArenaOrbFull(double fullTime)
+    public void SetArenaOrbFull(double seconds)
     {
-        Schedule("notification_arena_orb_full", fullTime);
+        Schedule("notification_arena_orb_full", Utils.Timestamp() + seconds);
     }
 
-    public void SetLoginBonus(double time)
+    public void SetLoginBonus(double seconds)
     {
-        Schedule("notification_login_bonus", time);
+        Schedule("notification_login_bonus", Utils.Timestamp() + seconds);
     }
 
     /// <summary>

@@ -77,7 +77,6 @@ namespace GameServer
                     throw new ServerError(400, "Unknown fragment: " + c.Arg(0));
                 }
                 JsonNode effect = master["a_effect"][0];
-                CheckUnitSpace(c);
                 Pay(c, "money", Int(effect["cost"]));
                 TakeItem(c, Int(master["id"]), Int(effect["count"]));
                 ItemsUpdated(c);

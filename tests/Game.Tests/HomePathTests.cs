@@ -82,6 +82,9 @@ namespace Game.Tests
 			Assert.True(GameRun.Requested(requests, "user/update_data -> ok"));
 			Assert.Equal(string.Empty, MessageBoxPanel.instance.Message.text);
 			Assert.False(LoadingPanel.instance.SmallContainer.activeSelf);
+
+			GameRun.Run("send GameManager OnApplicationFocus false");
+			Assert.True(WTFNotification.instance.Scheduled.ContainsKey("notification_ap_full"));
 		}
 	}
 }

@@ -159,16 +159,20 @@ namespace Game.Tests
 			GameRun.Run("send " + home + " EnterInventory", "wait 3", "send " + home + " OnClickButtonFragment", "wait 1",
 				"click " + home + "/InventoryGrid/Item(Clone)#8", "wait 1");
 			Assert.Equal(Localization.Get("have") + ": 6/5", GameObject.Find(home + "/FragmentBar/CountContainer/OwnedLabel").GetComponent<UILabel>().text);
+			Assert.False(TownPanel.instance.home.fuseController.gameObject.activeSelf);
 
 			GameRun.Run("send " + home + " OnFuseFragment", "wait 2", "click " + home + "/fuseController/ButtonContainer/Begin", "wait 6");
 			Assert.Equal("Rollo Lv.1", TownPanel.instance.home.fuseController.FooterFragment.NewUnit.text);
 			Assert.Equal(units + 1, GameManager.instance.UserObj.OUnit.Units.Count);
 			Assert.Equal(1, GameManager.instance.UserObj.OItem.CountByID(5));
 			Assert.Equal(zeny - 100, GameManager.instance.UserObj.Money.Zeny);
-			// The one fragment left is refused by the server as well.
-			GameRun.Run("send " + home + "/fuseController CommitButton", "wait 3");
-			Assert.Equal("Not enough of item 5.", Message());
-			Assert.Equal(zeny - 100, GameManager.instance.UserObj.Money.Zeny);
+			// The one fragment left is refused by the bar.
+			GameRun.Run("click " + home + "/fuseController/Result/ResultContainer", "wait 6", "send UI Root/NewUnitPanel(Clone) HideFromBackground", "wait 3",
+				"send UI Root/NewUnitPanel(Clone) HideFromBackground", "wait 3", "send " + home + " OnClickButtonFragment", "wait 1",
+				"click " + home + "/InventoryGrid/Item(Clone)#8", "wait 1");
+			Assert.Equal(Localization.Get("have") + ": 1/5", GameObject.Find(home + "/FragmentBar/CountContainer/OwnedLabel").GetComponent<UILabel>().text);
+			Assert.Equal(Localization.Get("error_not_enough_fragment"), GameObject.Find(home + "/FragmentBar/ReasonLabel").GetComponent<UILabel>().text);
+			Assert.False(GameObject.Find(home + "/FragmentBar/ButtonCommit").GetComponent<UIButton>().isEnabled);
 			Assert.Equal(exceptions, EngineHost.ExceptionCount);
 		}
 
