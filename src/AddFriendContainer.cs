@@ -97,9 +97,10 @@ public class AddFriendContainer : MonoBehaviour {
 	{
 		JSONArray Friends = data.AsArray;
 		if(Friends != null){
-			// Rows are added to the grid without clearing it first, so opening this tab again
-			// appends a second copy of the list.
+			// The grid is cleared before rows are added, so opening this tab again shows the list
+			// only once.
 			Utils.LoadAsync("Main/Friend/FriendInviteRow", delegate(GameObject rowPrototype) {
+				Utils.ClearGrid(Grid);
 				for(int i = 0; i < Friends.Count; i++)
 				{
 					GameObject row = (GameObject)Instantiate(rowPrototype);
