@@ -345,7 +345,7 @@ public class Alchemist : MonoBehaviour {
 				if (f.ID == CurrentItemCreateID) {
 					// Currency is deducted locally here, and the server is told only through the
 					// batched PostData.
-					GameManager.instance.UpdateKarma(GameManager.instance.UserObj.Money.Karma - f.Cost);
+					GameManager.instance.UpdateKarma(GameManager.instance.UserObj.Money.Karma - Mathf.CeilToInt(f.Cost * (1-GameManager.instance.UserObj.VIPEffect("alchemist_blacksmith_discount"))));
 					foreach (CraftItem ci in f.Give) {
 						Use(ci.ID, ci.Count);
 					}
@@ -434,7 +434,7 @@ public class Alchemist : MonoBehaviour {
 	
 	
 	private bool CanCraft (Formula formula) {
-		if (formula.Cost > GameManager.instance.UserObj.Money.Karma) {
+		if (Mathf.CeilToInt(formula.Cost * (1-GameManager.instance.UserObj.VIPEffect("alchemist_blacksmith_discount"))) > GameManager.instance.UserObj.Money.Karma) {
 			return false;
 		}		
 		return EnoughMaterial (formula);
