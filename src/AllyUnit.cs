@@ -438,6 +438,7 @@ public class AllyUnit : MonoBehaviour {
 						lastChange = Time.time;
 						if (currentIndex == aStatus.Count - 1) {
 							StatusIcon.spriteName = aStatus[0];
+							currentIndex = 0;
 						} else {
 							StatusIcon.spriteName = aStatus[currentIndex + 1];
 						}
@@ -451,6 +452,10 @@ public class AllyUnit : MonoBehaviour {
 			// Removal comes after the icon update so indices refer to the old list. The list then
 			// shifts, so currentIndex already points at the next entry.
 			aStatus.Remove(status);
+			if (aStatus.Count == 0) {
+				StatusIcon.spriteName = null;
+				Utils.Hide(StatusIcon.gameObject);
+			}
 
 			switch (status) {
 				case "paralyze":
