@@ -330,8 +330,8 @@ public partial class BattleManager : MonoBehaviour {
                         continue;
                     }
                 }
-                // With several buffs, only the first entry plays its effect.
-                if (buffCount > 1 && c > 0)
+                // With several buffs, only a buff in the first entry plays its effect.
+                if (buffCount > 1 && c > 0 && ActiveSkill[c]["id"].AsInt == 3)
                 {
                     continue;
                 }
@@ -595,10 +595,9 @@ public partial class BattleManager : MonoBehaviour {
                     if (particleSide == "p1") {
                         CutScene.instance.hitCount = SkillCount;
                         for (int hit = 0; hit < SkillCount; hit++) {
-                            // This check uses aAction[hit] while everything below uses aAction[0].
-                            // For a single entry with hit > 1, the later index reads a missing
-                            // node.
-                            if (action["aAction"][hit]["position"].AsInt < 0)
+                            // A negative position means there is no target, so the particle, hit
+                            // and delay are all skipped.
+                            if (action["aAction"][0]["position"].AsInt < 0)
                             {
                                 continue;
                             }
