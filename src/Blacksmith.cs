@@ -514,9 +514,7 @@ public class Blacksmith : MonoBehaviour {
 						}
 					}
 					
-					// The full formula cost is taken here, without the VIP discount shown on the
-					// label.
-					GameManager.instance.UpdateKarma(GameManager.instance.UserObj.Money.Karma - formula.Cost);
+					GameManager.instance.UpdateKarma(GameManager.instance.UserObj.Money.Karma - Mathf.CeilToInt(formula.Cost * (1 - GameManager.instance.UserObj.VIPEffect("alchemist_blacksmith_discount"))));
 					
 					foreach(CraftItem craftItem in formula.Give) {
 						Use(craftItem.ID, craftItem.Count);
@@ -641,9 +639,9 @@ public class Blacksmith : MonoBehaviour {
 						MaterialItemTransform.localScale = Vector3.one;
 					}
 					if (CanCraft (formula)) {
-						SpecialCraftButton.isEnabled = true;
+						BeginSpecialCraftButton.isEnabled = true;
 					} else {
-						SpecialCraftButton.isEnabled = false;
+						BeginSpecialCraftButton.isEnabled = false;
 					}
 					
 					break;
@@ -685,9 +683,9 @@ public class Blacksmith : MonoBehaviour {
 				}
 				
 				if(CanCraft(formula)) {
-					CreateButton.isEnabled = true;
+					BeginSpecialCraftButton.isEnabled = true;
 				} else {
-					CreateButton.isEnabled = false;
+					BeginSpecialCraftButton.isEnabled = false;
 				}
 				break;
 			}
@@ -709,7 +707,7 @@ public class Blacksmith : MonoBehaviour {
 						}
 					}
 					
-					GameManager.instance.UpdateKarma(GameManager.instance.UserObj.Money.Karma - formula.Cost);
+					GameManager.instance.UpdateKarma(GameManager.instance.UserObj.Money.Karma - Mathf.CeilToInt(formula.Cost * (1 - GameManager.instance.UserObj.VIPEffect("alchemist_blacksmith_discount"))));
 					
 					foreach(CraftItem craftItem in formula.Give) {
 						Use(craftItem.ID, craftItem.Count);
@@ -732,7 +730,7 @@ public class Blacksmith : MonoBehaviour {
 						});
 					}
 					
-					UpdateCreateData();
+					UpdateSpecialCraftData();
                     // Mission Beginner 4
                     if (GameManager.instance.UserObj.Mission.HasKey("beginner") && GameManager.instance.UserObj.Mission["beginner"].Count == 1)
                     {
@@ -999,7 +997,7 @@ public class Blacksmith : MonoBehaviour {
 	}
 	
 	private bool CanCraft (Formula formula) {
-		if (formula.Cost > GameManager.instance.UserObj.Money.Karma)
+		if (Mathf.CeilToInt(formula.Cost * (1 - GameManager.instance.UserObj.VIPEffect("alchemist_blacksmith_discount"))) > GameManager.instance.UserObj.Money.Karma)
 			return false;
 		
 		return EnoughMaterial (formula);
