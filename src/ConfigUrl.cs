@@ -296,8 +296,9 @@ public class ConfigUrl : MonoBehaviour {
         case "quest":
           return DungeonLose;
         case "event":
-        case "event_damage_contest":
           return EventLost;
+        case "event_damage_contest":
+          return DamageContestLose;
         case "unit_quest":
           return TierLose;
         case "event_sp":
