@@ -72,7 +72,7 @@ public class DragableUnit : MonoBehaviour
         }
 
         // A selected item targets this unit instead of changing state. Paralysis blocks input only
-        // when no item container exists.
+        // when no item is selected.
         if(ItemContainer.instance)
         {
             if(ItemContainer.instance.CurrentIndex != -1)
@@ -81,7 +81,7 @@ public class DragableUnit : MonoBehaviour
                 return;
             }
         }
-        else if(battleControllState == GlobalEnum.BattleControllState.PARALYZE)
+        if(battleControllState == GlobalEnum.BattleControllState.PARALYZE)
         {
             return;
         }
