@@ -171,12 +171,14 @@ public class EmblemPanel : MonoBehaviour
 				continue;
 			}
 			listedItem.Add(item.ID);
+			int index = ownedEmblemList.FindIndex(x => x.ID == ownedEmblemList[i].ID && equipedEmblemList.Contains(x));
+			if (index >= 0) { item = ownedEmblemList[index]; } else { index = i; }
 			GameObject newItem = Instantiate(ItemPrototype);
 			Transform myTransform = newItem.transform;
 			// Select parses this name back as an index into ownedEmblemList, so it must stay the
-			// list index, not the item ID. With duplicates skipped, it is the index of the first
-			// item carrying that ID.
-			newItem.name = i.ToString();
+			// list index, not the item ID. With duplicates skipped, it is the index of the equipped
+			// item carrying that ID, or of the first such item if none is equipped.
+			newItem.name = index.ToString();
 			newItem.GetComponent<UIOnClick>().onClick = new EventDelegate(this, "Select");
 			newItem.GetComponent<UIOnClick>().Parameters = new UnityEngine.Object[] { newItem };
 			newItem.GetComponent<ItemList>().Set(item.ID);
