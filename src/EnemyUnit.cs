@@ -448,13 +448,17 @@ public class EnemyUnit : MonoBehaviour
 						lastChange = Time.time;
 						// The icon moves on to the next status before removal, and the rotation
 						// timer restarts so it stays up a full second.
-						if (currentIndex == aStatus.Count-1) StatusIcon.spriteName = aStatus[0];
+						if (currentIndex == aStatus.Count-1) { StatusIcon.spriteName = aStatus[0]; currentIndex = 0; }
 						else StatusIcon.spriteName = aStatus[currentIndex+1];
 					}
 				}
 			} catch {}
 
 			aStatus.Remove(status);
+			if (aStatus.Count == 0) {
+				StatusIcon.spriteName = null;
+				Utils.Hide(StatusIcon.gameObject);
+			}
 		}
 	}
 
