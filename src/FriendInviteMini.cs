@@ -23,11 +23,8 @@ public class FriendInviteMini : MonoBehaviour {
 		// Selection is stored by list index, not ID, so rows drawn again after scrolling restore
 		// their check from selectedKeys.
 		Key = key;
-		if(FriendPanel.instance.inviteFriendContainer.selectedKeys.Contains(key))
-		{
-			isCheck = true;
-			Check.SetActive(isCheck);
-		}
+		isCheck = FriendPanel.instance.inviteFriendContainer.selectedKeys.Contains(key);
+		Check.SetActive(isCheck);
 	}
 	
 	void OnClick()
