@@ -220,6 +220,7 @@ public class FuseController : MonoBehaviour {
 			MenuBarController.instance.Show();
 			Navigation.instance.Show();
 			Utils.Show (TownPanel.instance.home.InventoryContainer);
+			Utils.Hide (FooterFragment.gameObject);
 			break;
 		}
 		Utils.Hide (gameObject);
@@ -937,6 +938,7 @@ public class FuseController : MonoBehaviour {
 			SoundManager.SFX.Play(SoundManager.SFX.Success);
 			break;
 		}
+		UnsetResultData ();
 		
 		TweenAlpha tweenAlpha = TweenAlpha.Begin(ShadowImage, 0.5f, 0.0f);
 		tweenAlpha.method = UITweener.Method.EaseInOut;
