@@ -275,6 +275,7 @@ public class GalleryPanel : MonoBehaviour
                 Debug.LogError("Cannot load koma image error: " + www.error + " \nURL: " + www.url);
                 LoadingPanel.instance.Hide();
                 Hide();
+                yield break;
             }
         }
 
