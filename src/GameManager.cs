@@ -1551,9 +1551,9 @@ public class GameManager : MonoBehaviour {
 		// Missing times fall back to seven days ahead for the tournament end and one hour ahead
 		// for the battle count reset, both from now.
 		if(Utils.empty(tournamentEndTime))
-			tournamentEndTime = (Utils.Timestamp() + 7 * 24 * 60 * 60).ToString();
+			tournamentEndTime = Utils.DateTimeNow().AddDays(7).ToString("s");
 		if(Utils.empty(battleCountResetTime))
-			battleCountResetTime = (Utils.Timestamp() + 1 * 60 * 60).ToString();
+			battleCountResetTime = Utils.DateTimeNow().AddHours(1).ToString("s");
 		ArenaPanel.instance.TournamentEndTime = DateTime.Parse(tournamentEndTime);
 		ArenaPanel.instance.BattleCountResetTime = DateTime.Parse(battleCountResetTime);
 		ArenaPanel.instance.ShowHome();
