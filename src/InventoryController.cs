@@ -50,8 +50,10 @@ public class InventoryController : MonoBehaviour
 	{
 		Command.transform.Find("CapacityBG").Find("BottomLabel").GetComponent<UILabel>().text = Localization.Get("sort") + ": " + CurrentSort;
 		GameManager.instance.UserObj.OItem.SetCapacity(Command.transform.Find("CapacityBG").Find("UpperLabel").GetComponent<UILabel>());
-		// The first pass creates one icon per item; later passes only refill existing icons, which
-		// assumes the sorted list has no more entries than the grid has children.
+		// The first pass creates one icon per item; later passes only refill existing icons, and
+		// the grid is rebuilt when the item count no longer matches the number of icons.
+		if (!MustRender && GameManager.instance.UserObj.OItem.SortBy(SortBy).Count() != Grid.transform.childCount)
+			MustRender = true;
 		if (MustRender) {
 			Utils.ClearGrid(Grid);
 			var items = GameManager.instance.UserObj.OItem.SortBy(SortBy);
