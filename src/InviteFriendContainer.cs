@@ -84,6 +84,7 @@ public class InviteFriendContainer : MonoBehaviour
         }
         // Reached on a transfer error or an error in the body, and shows the same message as an
         // unsynced account.
+        LoadingPanel.instance.Hide();
         Utils.Show(WarningContainer);
         WarningLabel.text = Localization.Get("you_did_not_sync_account");
     }
