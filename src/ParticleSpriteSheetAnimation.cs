@@ -29,9 +29,9 @@ public class ParticleSpriteSheetAnimation : MonoBehaviour {
     // The frame comes from time since Awake, not frame count, so dropped frames skip cells instead
     // of slowing the animation.
     int index = Mathf.FloorToInt((Time.time - startTime) * fps);
-    // With 16 cells, index 0..16 gives cycle 0..1 and 17 gives 2; once past circle cycles the last
+    // With 16 cells, index 0..15 gives cycle 1 and 16 gives 2; once past circle cycles the last
     // cell shown stays.
-    currentCircle = Mathf.CeilToInt(index*1.0f/(uvX*uvY));
+    currentCircle = Mathf.FloorToInt(index*1.0f/(uvX*uvY)) + 1;
     if (currentCircle <= circle) {
       if(index % (uvX*uvY) != currentIndex) {
         currentIndex = index % (uvX*uvY);
