@@ -391,6 +391,7 @@ public class QuestBarGlobal:MonoBehaviour {
 	/// </summary>
 	public void SetCondition(JSONNode data)
 	{
+		CurrentRestrict = null;
 		if (Utils.IsSetJSONObject (data)) {
 			if(
 					(Utils.IsSetJSONObject(data["rule"])) 
@@ -408,7 +409,7 @@ public class QuestBarGlobal:MonoBehaviour {
 				
 				if(Utils.IsSetJSONObject(data) &&Utils.IsSetJSONObject(data["rule"])){
 					// CurrentRestrict is assigned only when a rule object exists. Otherwise it
-					// keeps whatever value it had before, and that value is passed on by OnClick.
+					// stays null, so OnClick passes no restriction on.
 					CurrentRestrict = data.AsObject;
 					// offset is 0 here, so this only checks that rule has at least one key.
 					if(offset < data["rule"].AsObject.Count)
