@@ -45,6 +45,7 @@ public class RedeemCodeContainer: MonoBehaviour
                         // Each callback names its bar from the next list entry, so bars are named
                         // in callback order.
                         TypeIndex = 0;
+                        Utils.ClearTable(RedeemTypeTable);
                         for (int i = 0; i < GameManager.instance.GameData.RedeemCodeList.AsArray.Count; i++)
                         {
                                 Utils.InstantiateEasy(RedeemTypeTable.gameObject, "Main/Menu/RedeemBar", (GameObject redeemBarObj)=>{

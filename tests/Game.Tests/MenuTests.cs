@@ -139,6 +139,9 @@ namespace Game.Tests
 			// A type's bar opens the inner page with the type's header.
 			GameRun.Run("send " + Pages + "RedeemCodeContainer/RedeemTypeTable/EVENT OnSelectItem", "wait 1");
 			Assert.True(RedeemCodeContainer.instance.GetCodeHeaderLabel.gameObject.activeInHierarchy);
+			// Shown again, the page lists each type once.
+			GameRun.Run("send MenuPanel Show RedeemCodeContainer", "wait 1");
+			Assert.Equal(GameManager.instance.GameData.RedeemCodeList.Count, RedeemCodeContainer.instance.RedeemTypeTable.transform.childCount);
 		}
 
 		[Fact]
