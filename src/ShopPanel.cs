@@ -470,9 +470,8 @@ public class ShopPanel : MonoBehaviour
 		yield return null;
 		for (int vipLevel = 0; vipLevel < GameManager.instance.GameData.VIP.AsArray.Count; vipLevel++)
 		{
-			// Tiers with an empty object get no page and no pagination dot. Page names, dot
-			// indices and the CenterOn index below all assume each built page sits at the index of
-			// its vipLevel.
+			// Tiers with an empty object get no page and no pagination dot. Pages and dots are
+			// named by their vipLevel and looked up by that name.
 			if (GameManager.instance.GameData.VIP[vipLevel].AsObject.Count > 0)
 			{
 				GameObject Page = GameObject.Instantiate(DetailPagePagePrototype) as GameObject;
@@ -616,9 +615,8 @@ public class ShopPanel : MonoBehaviour
 				Utils.DoNextFrame(child.GetComponent<UIScrollView>().ResetPosition);
 			}
 		}
-		// Centers on the child at the player's own tier index, so the grid must already hold a
-		// page for every tier up to it.
-		DetailPageScrollView.centerOnChild.CenterOn(DetailPagePageGrid.GetChild(myVIPLevel));
+		// Centers on the page named after the player's own tier.
+		DetailPageScrollView.centerOnChild.CenterOn(DetailPagePageGrid.transform.FindChild(myVIPLevel.ToString()));
 
 		LoadingPanel.instance.Hide();
 	}
@@ -626,9 +624,8 @@ public class ShopPanel : MonoBehaviour
 	{
 		// Every dot highlight is hidden first, then only the centered page's highlight is shown.
 		Utils.Hide(PaginationSelected.ToArray());
-		// Page names are vipLevel numbers, used directly as indices into PaginationSelected. This
-		// matches only while the dots were added in tier order with none skipped.
-		Utils.Show(PaginationSelected[int.Parse(centeredObject.name)]);
+		// Page names are vipLevel numbers, matching the name of the dot built for the same tier.
+		Utils.Show(DetailPagePaginationGrid.transform.FindChild(centeredObject.name).GetChild(0).gameObject);
 	}
 
 	public void BackFromVIPDetail()
