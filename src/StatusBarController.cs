@@ -133,10 +133,20 @@ using System.Collections;
                     TimeLabel.text = newTime;
                     if (nextRefillTime <= Timestamp)
                     {
-                        // Resets the refill clock to now and adds one point; the tick ends and
-                        // UpdateAP decides whether to start another countdown.
-                        GameManager.instance.UserObj.Ap.LastRefillTime = Utils.Timestamp();
-                        GameManager.instance.UserObj.Ap.Current++;
+                        // Adds one point for each whole interval passed, up to max, keeping the
+                        // partial interval; at max the refill clock resets to now. The tick ends
+                        // and UpdateAP decides whether to start another countdown.
+                        do
+                        {
+                            GameManager.instance.UserObj.Ap.LastRefillTime += GameManager.instance.GameData.Refill.Ap;
+                            GameManager.instance.UserObj.Ap.Current++;
+                        }
+                        while (GameManager.instance.UserObj.Ap.Current < GameManager.instance.UserObj.Ap.Max
+                               && GameManager.instance.UserObj.Ap.LastRefillTime + GameManager.instance.GameData.Refill.Ap <= Timestamp);
+                        if (GameManager.instance.UserObj.Ap.Current >= GameManager.instance.UserObj.Ap.Max)
+                        {
+                            GameManager.instance.UserObj.Ap.LastRefillTime = Timestamp;
+                        }
                         isUpdate = true;
                         break;
                     }
