@@ -197,8 +197,10 @@ public class SummonPanel : MonoBehaviour
             Utils.Show(NoticeContainer);
             NoticeLabel.text = SummonSSRMessage;
 
-            // A new tween is added each time a page with a message is centered.
-            TweenPosition TweenPos = NoticeLabel.gameObject.AddComponent<TweenPosition>();
+            // The label's tween is reused; one is added only when the label has none.
+            TweenPosition TweenPos = NoticeLabel.GetComponent<TweenPosition>();
+            if (TweenPos == null)
+                TweenPos = NoticeLabel.gameObject.AddComponent<TweenPosition>();
             TweenPos.from = new Vector3(500, 0);
             // Ends left of the origin by the label's full width plus half the reference
             // container's width, so the text scrolls fully off before the loop restarts.
