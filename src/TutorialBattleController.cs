@@ -98,11 +98,11 @@ public class TutorialBattleController : MonoBehaviour {
 				yield return new WaitForSeconds(0.04166666666666666666666666666666666666666f);
 			}
 
-			// After the flash, the unit jolts 20 units left for one frame and then goes back to
-			// where it was when the hit began.
-			trans.localPosition = new Vector3(originalLocalPosition.x - 20, originalLocalPosition.y); 
+			// After the flash, the unit jolts 20 units left for one frame and then moves the same
+			// 20 units back.
+			trans.localPosition -= new Vector3(20, 0); 
 			yield return new WaitForSeconds(0.04166666666666666666666666666666666666666f);
-			trans.localPosition = originalLocalPosition;
+			trans.localPosition += new Vector3(20, 0);
 			break;
 		case "lose":
 			animations [4].enabled = true;
