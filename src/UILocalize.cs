@@ -19,13 +19,8 @@ public class UILocalize : MonoBehaviour
 	public string key;
 
 	/// <summary>
-	/// Set once Start runs, so later OnEnable calls skip localizing and only the first enable
-	/// before Start does.
-	/// </summary>
-	bool mStarted = false;
-	
-	/// <summary>
-	/// Localize the widget on enable, but only if it hasn't been started yet.
+	/// Localize the widget on every enable, the first before Start too, so a language changed while
+	/// it was off shows once it is back.
 	/// </summary>
 
 	void OnEnable()
@@ -42,16 +37,13 @@ public class UILocalize : MonoBehaviour
 		}
 		
 
-		if (!mStarted)
+		if (printDebug)
 		{
-			if (printDebug)
-			{
-				Debug.LogError("OnEnable 04");
-			}
-			
-
-			OnLocalize();
+			Debug.LogError("OnEnable 04");
 		}
+		
+
+		OnLocalize();
 	}
 
 	/// <summary>
@@ -73,8 +65,6 @@ public class UILocalize : MonoBehaviour
 		}
 		
 
-		// Set before localizing so that OnEnable, from here on, leaves the widget as it is.
-		mStarted = true;
 		OnLocalize();
 	}
 
