@@ -216,6 +216,10 @@ public class UnitInfoController : MonoBehaviour
 
 		mUnit.setFavorite(favoriteIcon);
 
+		Utils.Show(weaponIcon.gameObject);
+		Utils.Show(armorIcon.gameObject);
+		Utils.Show(storyButton);
+
 		//ARMS
 		if (mUnit.WeaponStorageID > -1)
 		{
@@ -1015,11 +1019,11 @@ public class UnitInfoController : MonoBehaviour
 				label.text = "Passive";
 				break;
 			case BottomSkill.PassiveSkill:
-				if (GameManager.instance.UserObj.OUnit.Unit(mStorageID).Data.BondUnit != null)
+				if (mUnitData.BondUnit != null)
 				{
 					label.text = "Bond";
 				}
-				else if (GameManager.instance.UserObj.OUnit.Unit(mStorageID).Data.BondWeapon != null)
+				else if (mUnitData.BondWeapon != null)
 				{
 					label.text = "Weapon";
 				}
@@ -1029,7 +1033,7 @@ public class UnitInfoController : MonoBehaviour
 				}
 				break;
 			case BottomSkill.BondUnitSkill:
-				if (GameManager.instance.UserObj.OUnit.Unit(mStorageID).Data.BondWeapon != null)
+				if (mUnitData.BondWeapon != null)
 				{
 					label.text = "Weapon";
 				}
@@ -1050,6 +1054,7 @@ public class UnitInfoController : MonoBehaviour
     public void Clean()
     {
         unitSprite.sprite2D = null;
+        lastImageUnitCodename = null;
         Resources.UnloadUnusedAssets();
     }
 }
