@@ -47,7 +47,7 @@ public class UserInfoPanel : MonoBehaviour
       DescriptionLabel.text = Description;
     // Non-friends cannot fight and lose the remove, favourite and message buttons; friends keep
     // messaging disabled.
-    ButtonFight.isEnabled = isFriend;
+    ButtonFight.isEnabled = isFriend && CanFight;
     if (isFriend)
       ButtonMessage.isEnabled = false;
     else
