@@ -570,9 +570,8 @@ public class VortexContainer : MonoBehaviour
                 aThumb = Sprites;
             }));
 
-        // aThumb is indexed by AllKomaList[i], which matches slot i only while the regular list is
-        // full or there are no event komas; event slots start at MaxKomaCount, not at
-        // KomaList.Count.
+        // Regular slots use AllKomaList[i]; event slots start at MaxKomaCount and map to the
+        // AllKomaList entries that start at KomaList.Count.
         for (var i = 0; i < ThumbIcon.Length; i++)
         {
             if (i < KomaList.Count)
@@ -588,9 +587,10 @@ public class VortexContainer : MonoBehaviour
             {
                 ThumbIcon[i] = Instantiate(ThumbPrototype) as GameObject;
                 var Thumb = ThumbIcon[i].GetComponent<GalleryThumb>();
-                Thumb.SetImage(aThumb[AllKomaList[i]]);
+                var allIndex = KomaList.Count + i - MaxKomaCount;
+                Thumb.SetImage(aThumb[AllKomaList[allIndex]]);
                 Thumb.SetNew(EventKomaNewList.Contains(EventKomaList[i - MaxKomaCount]));
-                Thumb.SetConfig(gameObject, i, AllKomaList, GlobalEnum.GalleryType.Koma, AllKomaPageList);
+                Thumb.SetConfig(gameObject, allIndex, AllKomaList, GlobalEnum.GalleryType.Koma, AllKomaPageList);
                 galleryThumbs.Add(Thumb);
             }
             else
