@@ -22,6 +22,7 @@ public class VortexQuestContainer : MonoBehaviour
 	public void Show(int ID)
 	{
 		Utils.Hide(SpecialEvent.gameObject);
+		Utils.Hide(DamageContest.gameObject);
 		Utils.Show(gameObject);
 		// Clears any background left by a special event or damage contest page.
 		transform.FindChild("Background").GetComponent<UI2DSprite>().sprite2D = null;
@@ -109,6 +110,7 @@ public class VortexQuestContainer : MonoBehaviour
 		// Not an event group, so the next event group open always rebuilds the list.
 		CurrentGroupID = -1 ;
 		Utils.Hide(SpecialEvent.gameObject);
+		Utils.Hide(DamageContest.gameObject);
 		Utils.Show(gameObject);
 		transform.FindChild("Background").GetComponent<UI2DSprite>().sprite2D = null;
 
@@ -228,8 +230,8 @@ public class VortexQuestContainer : MonoBehaviour
 		DamageContest.RenderHome(data);
 		Utils.ClearTable(QuestTable);
 
-		// Comma-separated ids. An empty string still splits into one empty entry.
-		List<string> Unlock = new List<string>(data["user_data"]["dungeon"]["unlock"].AsString.Split(','));
+		// Comma-separated ids. Empty entries are dropped, so an empty string gives no ids.
+		List<string> Unlock = new List<string>(data["user_data"]["dungeon"]["unlock"].AsString.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 		List<string> Complete = new List<string>(data["user_data"]["dungeon"]["complete"].AsString.Split(','));
 		// Sorted as strings, then reversed, so ids are in descending text order, e.g. "9" before
 		// "10".
@@ -282,7 +284,7 @@ public class VortexQuestContainer : MonoBehaviour
 		SpecialEvent.RenderHome(data);
 		Utils.ClearTable(QuestTable);
 
-		List<string> Unlock = new List<string>(data["user_data"]["unlock"].AsString.Split(','));
+		List<string> Unlock = new List<string>(data["user_data"]["unlock"].AsString.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 		List<string> Complete = new List<string>(data["user_data"]["complete"].AsString.Split(','));
 		Unlock.Sort();
 		Unlock.Reverse();
