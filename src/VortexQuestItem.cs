@@ -93,13 +93,12 @@ public class VortexQuestItem : MonoBehaviour {
 		} else {
 			Utils.Hide(IconClear);
 			Utils.Show(IconNew);
-			try {
-				BonusImage.spriteName = GetBonusSpriteName(data["bonus"]["type"].AsString);
-			} catch(System.Exception ex) {
-				Debug.LogException(ex);
-				Utils.SendErrorToServer(ex.Message);
+			if (data["bonus"] != null && data["bonus"]["type"] != null) {
+				SetBonusImage(BonusImage, data["bonus"] as JSONClass);
+				Utils.Show(BonusImage.gameObject);
+			} else {
+				Utils.Hide(BonusImage.gameObject);
 			}
-			Utils.Show(BonusImage.gameObject);
 		}
 	}
 
@@ -128,13 +127,12 @@ public class VortexQuestItem : MonoBehaviour {
 		} else {
 			Utils.Hide(IconClear);
 			Utils.Show(IconNew);
-			try {
-				BonusImage.spriteName = GetBonusSpriteName(data["bonus"]["type"].AsString);
-			} catch(System.Exception ex) {
-				Debug.LogException(ex);
-				Utils.SendErrorToServer(ex.Message);
+			if (data["bonus"] != null && data["bonus"]["type"] != null) {
+				SetBonusImage(BonusImage, data["bonus"] as JSONClass);
+				Utils.Show(BonusImage.gameObject);
+			} else {
+				Utils.Hide(BonusImage.gameObject);
 			}
-			Utils.Show(BonusImage.gameObject);
 		}
 	}
 
