@@ -49,8 +49,8 @@ public class WebViewCaller : MonoBehaviour
         WebViewObject.Init(msg => { }, true);
         // Converts UI units to pixels for the title bar offset.
         var scale = Screen.width/Root.width;
-        // Example: a Root width of 600 gives 20 on each side.
-        int marginLR = Mathf.RoundToInt((640 - Root.width)/2);
+        // Example: a Root width of 600 gives 20 UI units on each side, scaled to pixels.
+        int marginLR = Mathf.RoundToInt((640 - Root.width)/2 * scale);
         WebViewObject.SetMargins(marginLR, (int)System.Math.Round(System.Math.Abs(Titlebar.bottomAnchor.absolute) * scale), marginLR, 0);
         WebViewObject.SetVisibility(true);
 
