@@ -11,6 +11,10 @@ public class WinAnimation : MonoBehaviour {
         SoundManager.BGM.Play(SoundManager.BGM.Victory, true, false, false);
     }
 
+    private void OnEnable() {
+        canClick = true;
+    }
+
     private void OnClick() {
         // A running tutorial takes priority over every battle mode.
         if (TutorialController.instance) {
