@@ -388,7 +388,7 @@ public class BattleIOProxy : IBattleIOProxy
 		case "event_damage_contest":
 			enterKey = "event" + enterKey;
 			loseKey = "event" + loseKey;
-			url = ConfigUrl.EventLost;
+			url = GameManager.instance.BattleMode == "event" ? ConfigUrl.EventLost : ConfigUrl.DamageContestLose;
 
 			if(PlayerPrefs.GetInt("NewUserFirstTime", 0) == 0)
 				GoogleAnalyticsV4.instance.LogScreen("DimensionGateBattleLose");
