@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
-using Coroutiner = System.Collections.IEnumerator;
 
 public class VortexContainer : MonoBehaviour
 {
@@ -71,7 +70,7 @@ public class VortexContainer : MonoBehaviour
         return GameManager.instance.StartCoroutine(show(data, isMainPage, cb));
     }
 
-    public Coroutiner show(
+    public IEnumerator show(
         JSONNode data, 
         bool isMainPage,
         System.Action cb)
@@ -390,7 +389,7 @@ public class VortexContainer : MonoBehaviour
         }
     }
 
-    Coroutiner RenderPeriodEvent(JSONClass PeriodEvent)
+    IEnumerator RenderPeriodEvent(JSONClass PeriodEvent)
     {
         if (PeriodEvent != null)
         {
@@ -440,7 +439,7 @@ public class VortexContainer : MonoBehaviour
             MessageBoxPanel.instance.Show(Localization.Get("error_cannot_enter_unit_quest"));
     }
 
-    Coroutiner RenderEventSP(JSONNode data, ResourceRequest req)
+    IEnumerator RenderEventSP(JSONNode data, ResourceRequest req)
     {
         if (data.ToString() != "\"null\"")
         {
@@ -490,7 +489,7 @@ public class VortexContainer : MonoBehaviour
         GameManager.instance.StartCoroutine(_renderKoma());
     }
 
-    Coroutiner _renderKoma()
+    IEnumerator _renderKoma()
     {
         var request = Resources.LoadAsync<GameObject>("Main/KomaPanel");
         yield return request;
@@ -548,7 +547,7 @@ public class VortexContainer : MonoBehaviour
         GoogleAnalyticsV4.instance.LogEvent("DimensionGate", "TopPanel", "DimensionGateKoma", 1);
     }
 
-    Coroutiner CreateGalleryThumb()
+    IEnumerator CreateGalleryThumb()
     {
         // The prototypes are loaded only once and kept until this object is destroyed.
         if (ThumbPrototype == null && ThumbUnknownPrototype == null)

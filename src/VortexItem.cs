@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Coroutiner = System.Collections.IEnumerator;
 
 public class VortexItem : MonoBehaviour
 {
@@ -27,7 +26,7 @@ public class VortexItem : MonoBehaviour
             VortexPanel.instance.vortexQuestContainer.Show((int)GroupID);
     }
 
-    public Coroutiner SetPeriodEvent(int GroudID, string EventKey, string TimeLeft)
+    public IEnumerator SetPeriodEvent(int GroudID, string EventKey, string TimeLeft)
     {
         Key = EventKey;
         GroupID = GroudID;
