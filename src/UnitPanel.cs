@@ -188,11 +188,12 @@ public class UnitPanel : MonoBehaviour {
     }
 
     /// <summary>
-    /// The previous state is kept in temp because several branches depend on where the transition
-    /// comes from. currentState is set before setLabel so NavText already reads the new state.
+    /// The state left is kept in previousState because several branches depend on where the
+    /// transition comes from. currentState is set before setLabel so NavText already reads the new
+    /// state.
     /// </summary>
     public void Show(UnitStage target, bool isDontAnimateBackward) {
-        UnitStage temp = currentState;
+        UnitStage previousState = currentState;
         currentState = target;
         Navigation.instance.setLabel();
         switch (target) {
@@ -200,14 +201,14 @@ public class UnitPanel : MonoBehaviour {
                 // Leaving the team pages fades the team controller out and shows the unit list
                 // again only after AnimationTime, through TeamControllerTweenAlphaCompleted. If a
                 // unit was picked, it is unselected first.
-                if(temp == UnitStage.TEAM_MANAGE || temp == UnitStage.TEAM_MANAGE_POSITION || temp == UnitStage.TEAM_MANAGE_DESTINATION) {
-                    if(temp == UnitStage.TEAM_MANAGE_POSITION || temp == UnitStage.TEAM_MANAGE_DESTINATION) {
+                if(previousState == UnitStage.TEAM_MANAGE || previousState == UnitStage.TEAM_MANAGE_POSITION || previousState == UnitStage.TEAM_MANAGE_DESTINATION) {
+                    if(previousState == UnitStage.TEAM_MANAGE_POSITION || previousState == UnitStage.TEAM_MANAGE_DESTINATION) {
                         TeamController.UnSelect(UnitSelecting);
                     }
                     TweenAlpha.Begin(TeamController.gameObject, PageController.instance.AnimationTime, 0).method = UITweener.Method.EaseOut;
                     Utils.DoNextSecs(PageController.instance.AnimationTime, TeamControllerTweenAlphaCompleted);
                     GoogleAnalyticsV4.instance.LogEvent("Unit", "TeamManage", "UnitListOpen", 1);
-                } else if (temp != currentState) {
+                } else if (previousState != currentState) {
                     Navigation.instance.OverRideUnitBuffer(false);
                     Navigation.instance.GoTo(Navigation.GamePage.Unit);
                     Navigation.instance.Show();
@@ -241,7 +242,7 @@ public class UnitPanel : MonoBehaviour {
             case UnitStage.TEAM_MANAGE:
                 // Entering from the list fades the list out and the team controller in. From any
                 // other state the sub page slides back to the team controller.
-                if(temp == UnitStage.NORMAL) {
+                if(previousState == UnitStage.NORMAL) {
                     TweenAlpha.Begin(UnitController.gameObject, PageController.instance.AnimationTime, 0).method = UITweener.Method.EaseOut;
                     TeamController.Show();
                     //if first enter to this page , it will refresh data completely, but second time is not really nessecery.

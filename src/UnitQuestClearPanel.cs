@@ -51,21 +51,21 @@ public class UnitQuestClearPanel : MonoBehaviour
                 if (i == Current)
                 {
                     UnitQuestIcon.transform.GetChild(0).GetComponent<UISprite>().alpha = 0;
-                    Utils.DoNextSecs(1f, UnitQuestIconDoNextSecs1);
+                    Utils.DoNextSecs(1f, FadeInCurrentIcon);
                 }
                 else
                     Utils.Hide(UnitQuestIcon.transform.GetChild(0).gameObject);
             }
         }
     }
-    private void UnitQuestIconDoNextSecs1()
+    private void FadeInCurrentIcon()
     {
         // Child index Current - 1 is the icon animated in show; Current must be at least 1 and at
         // most Max.
         TweenAlpha.Begin(IconGrid.transform.GetChild(Current - 1).GetChild(0).gameObject, 1, 1);
-        Utils.DoNextSecs(1f, UnitQuestIconDoNextSecs2);
+        Utils.DoNextSecs(1f, PlayCurrentIconEffect);
     }
-    private void UnitQuestIconDoNextSecs2()
+    private void PlayCurrentIconEffect()
     {
         CanHide = true;
         GameObject item = GameObject.Instantiate(EffectParticle);
