@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The string parsers and enum extensions of src/GlobalEnum/TutorialTypeExtensions.cs that need
+	// The string parsers and enum extensions of src/GlobalEnum/EnumExtensions.cs that need
 	// no GameManager or Localization.
 	public class GlobalEnumTests
 	{
