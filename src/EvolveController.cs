@@ -248,9 +248,9 @@ public class EvolveController : MonoBehaviour
         foreach (MaterialData each in NewUnit.EvolveMaterial)
         {
         	List<int> UnitsMounted = GameManager.instance.UserObj.OUnit.UnitsMounted;
-        	// This adds the base unit to the shared mounted list itself, not a copy, so the base
-        	// unit is excluded from the available count along with team members; the add is
-        	// guarded so repeated passes do not insert it twice.
+        	// UnitsMounted builds a new list on each read, so the base unit is added to this pass's
+        	// list only: it is excluded from the available count along with team members, and the
+        	// add is guarded because the base unit may already be in a team.
         	if (!(UnitsMounted.Contains(BaseUnit.StorageID))) UnitsMounted.Add(BaseUnit.StorageID);
         	// The required count is compared against owned copies that are neither mounted nor the
         	// base unit; any shortfall stops the flow before the prepare stage is shown.
