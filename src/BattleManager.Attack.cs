@@ -309,6 +309,7 @@ public partial class BattleManager : MonoBehaviour {
             int hit = 0;
             while (hit < action["aAction"][0]["hit"].AsInt) {
                 JSONNode _action = action["aAction"][0];
+                int _hit = hit;
                 if(hit > 0){
                     yield return new WaitForSeconds(0.2f);
                 }
@@ -333,7 +334,7 @@ public partial class BattleManager : MonoBehaviour {
                     }
                     EnemyUnits[action["position"].AsInt].ParticleSet(Particle, new Vector2(-50, 0), 
                                                           (GameObject ParticleObject)=>{
-                                                              ProjectTileParticleMove(Particle, ParticleObject, action, hit, "p2", 
+                                                              ProjectTileParticleMove(Particle, ParticleObject, action, _hit, "p2", 
                                                                                       AllyOriginalPosition[action["position"].AsInt], HitClips.ToArray());
                                                           });
                 }else{
@@ -346,7 +347,7 @@ public partial class BattleManager : MonoBehaviour {
                             AllyUnits[_action["position"].AsInt].DamageSet(
                                 _action["damage"].AsInt,
                                 _action["advantageType"].AsString,
-                                _action["criticalType"].AsString, hit);
+                                _action["criticalType"].AsString, _hit);
                             // If the targeted ally chose "defend" this turn, the guard shake and
                             // sound are used and the ally's hit clips are not played. This check
                             // comes before the critical check.
@@ -429,13 +430,13 @@ public partial class BattleManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Each projectile impact moves the log on, and so does every hit, unlike the non-projectile
-    /// path, which does this only on the first hit.
+    /// The first hit's impact moves the log on, as the non-projectile path does on its first hit.
     /// </summary>
     void ProjectTileImpactP1(GameObject Particle, GameObject ParticleObject, JSONNode action, int hit, Vector3 originalPosition, AudioClip[] HitClips){
-        Utils.DoNextSecs(0.2f, ()=>{
-            logRun(currentLogIndex+=1);
-        });
+        if(hit == 0){
+            Utils.DoNextSecs(0.2f, ()=>{
+                logRun(currentLogIndex+=1);
+            });}
         // The flying copy is destroyed immediately, before the impact particle is created at the
         // target.
         GameObject.DestroyImmediate(ParticleObject);
@@ -487,9 +488,10 @@ public partial class BattleManager : MonoBehaviour {
         });
     }
     void ProjectTileImpactP2(GameObject Particle, GameObject ParticleObject, JSONNode action, int hit, Vector3 originalPosition, AudioClip[] HitClips){
-        Utils.DoNextSecs(0.2f, ()=>{
-            logRun(currentLogIndex+=1);
-        });
+        if(hit == 0){
+            Utils.DoNextSecs(0.2f, ()=>{
+                logRun(currentLogIndex+=1);
+            });}
         GameObject.DestroyImmediate(ParticleObject);
         JSONNode _action = action["aAction"][0];
         GameObject ImpactParticle = null;

@@ -719,10 +719,10 @@ public partial class BattleManager : MonoBehaviour
 		{
 			// Icon count is 3 plus one per fifth of the min..max drop range above min, capped at
 			// 7. For example, with min 100 and max 600 the step is 100, so a drop of 350 gives 3 +
-			// ceil(2) = 5 icons. The division is integer, so a range under 5 makes the step zero
-			// and the division fails.
+			// ceil(2) = 5 icons. The step is whole and at least 1, so a range under 5 takes a step
+			// of 1.
 			JSONClass Drop = stardust ? StardustDrop : MoneyDrop;
-			IconCreateCount = Mathf.Min(7, 3 + Mathf.CeilToInt((float)((Count - Drop["min"].AsInt)/((Drop["max"].AsInt - Drop["min"].AsInt)/5))));
+			IconCreateCount = Mathf.Min(7, 3 + Mathf.CeilToInt((float)((Count - Drop["min"].AsInt)/Mathf.Max(1, (Drop["max"].AsInt - Drop["min"].AsInt)/5))));
 		}
 		
 		// Icons are split into three launch groups: two equal groups of floor(n/3), and the rest

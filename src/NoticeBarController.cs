@@ -83,9 +83,13 @@ public class NoticeBarController : MonoBehaviour
     {
         if (TextContainer != null)
         {
-            // Resets x to 0 and clears old pieces and the old tween before laying out again.
+            // Resets x to 0 and clears old pieces and the old tween before laying out again. The
+            // sync warning is kept.
             TextContainer.localPosition = new Vector3(0, TextContainer.localPosition.y);
+            Transform warning = TextContainer.FindChild("FacebookSyncWarning");
+            warning.parent = null;
             Utils.RemoveAllChildren(TextContainer, true);
+            warning.parent = TextContainer;
             DestroyImmediate(TextContainer.gameObject.GetComponent<TweenPosition>());
         }
 
@@ -195,20 +199,6 @@ public class NoticeBarController : MonoBehaviour
             if (resultImage[2].Contains(Tags["image"].Begin) && resultImage[2].Contains(Tags["image"].End))
             {
                 Texts = SplitAndAdd(resultImage[2], Texts);
-
-                var resultLink = Split(Split(resultImage[2], Tags["image"].Begin, Tags["image"].End)[2], Tags["link"].Begin, Tags["link"].End);
-                if (!string.IsNullOrEmpty(resultLink[0]))
-                {
-                    Texts.Add(new TextItem(resultLink[0], "text"));
-                }
-                if (!string.IsNullOrEmpty(resultLink[1]))
-                {
-                    Texts.Add(new TextItem(resultLink[1], "link"));
-                }
-                if (!string.IsNullOrEmpty(resultLink[2]))
-                {
-                    Texts.Add(new TextItem(resultLink[2], "text"));
-                }
             }
             else
             {

@@ -237,9 +237,9 @@ public class TeamController : MonoBehaviour
 
 					Count++;
 				}
-				// NumberDisplay is 1-based. With 3 teams and NumberDisplay 2 this picks
-				// tempList[1], so a value of 0 or above the team count throws.
-				TeamID2 = tempList[NumberDisplay - 1];
+				// The displayed team is found by its number through KeyMapper, so a number that no
+				// listed team has throws.
+				TeamID2 = tempList[KeyMapper[NumberDisplay]];
 				TeamInfo2 = sortedTeam[TeamID2];
 			}
 			GameObject obj;
@@ -256,16 +256,17 @@ public class TeamController : MonoBehaviour
 				if(TeamInfo2.TeamUnitStorageID[i].HasValue)
 				{
 					ImageHelper iHelper2 = obj.transform.GetChild(i).gameObject.GetComponent<ImageHelper>();
+					string codeName = OUnitInfo.Unit(TeamInfo2.TeamUnitStorageID[i].Value).Data.CodeName;
 					
-					// These downloads are not waited on. Each callback reads i when it runs, and
-					// by then the loop may have moved i on.
-					iHelper2.DownloadAndCache("unit/" + OUnitInfo.Unit(TeamInfo2.TeamUnitStorageID[i].Value).Data.CodeName + ".unity3d",
+					// These downloads are not waited on. Each callback caches under the code name
+					// read when its download started.
+					StartCoroutine(iHelper2.DownloadAndCache("unit/" + codeName + ".unity3d",
 					                          new List<string>{ "thumbnail" }, obj.transform.GetChild(i).gameObject,
 					                          
 					                          delegate(Dictionary<string, Sprite> Sprites)
 					                          {
-						LoadUnitThumbnailCompleted(Sprites, OUnitInfo.Unit(TeamInfo2.TeamUnitStorageID[i].Value).Data.CodeName);
-					});
+						LoadUnitThumbnailCompleted(Sprites, codeName);
+					}));
 				}
 			}
 			
@@ -274,13 +275,13 @@ public class TeamController : MonoBehaviour
 			
 			Utils.Show(ih2.gameObject);
 			
-			ih2.DownloadAndCache("character/" + GameManager.instance.UserObj.Character.CodeName + ".unity3d",
+			StartCoroutine(ih2.DownloadAndCache("character/" + GameManager.instance.UserObj.Character.CodeName + ".unity3d",
 			                     new List<string>{ "thumbnail" }, obj.transform.GetChild(TeamInfo2.CharacterPosition).gameObject,
 			                     
 			                     delegate(Dictionary<string, Sprite> Sprites)
 			                     {
 				LoadUnitThumbnailCompleted(Sprites, GameManager.instance.UserObj.Character.CodeName);
-			});
+			}));
 			
 			obj.GetComponent<TeamInfo>().SetInfo(TeamInfo2);
 			
@@ -341,8 +342,8 @@ public class TeamController : MonoBehaviour
 				case (UnitPanel.UnitStage.ENHANCE_SELECT_MATERIAL):
 				case (UnitPanel.UnitStage.GROWTH_SELECT_MATERIAL):
 					foreach (var item in sortedTeam) {
-						RenderTeam(Teams[item.Key], nextPos);
-						nextPos++;
+						for (nextPos = 0; nextPos < 5; nextPos++)
+							RenderTeam(Teams[item.Key], nextPos);
 					}
 					((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).enabled = true;
 					if (!GameManager.instance.AllowTeamMoveNextTime) {
@@ -359,8 +360,8 @@ public class TeamController : MonoBehaviour
 					// In QUEST_LIST the strip is centered and then locked, so the player cannot
 					// drag to another team.
 					foreach (var item in sortedTeam) {
-						RenderTeam(Teams[item.Key], nextPos);
-						nextPos++;
+						for (nextPos = 0; nextPos < 5; nextPos++)
+							RenderTeam(Teams[item.Key], nextPos);
 					}
 					((UICenterOnChild)TeamGrid.GetComponent("UICenterOnChild")).enabled = true;
 					((UIScrollView)TeamScrollView.GetComponent<UIScrollView>()).enabled = false;
@@ -633,7 +634,7 @@ public class TeamController : MonoBehaviour
 	
 	void RenderTeam(GameObject obj, int Position)
 	{
-		Team Team = GameManager.instance.UserObj.OUnit.CurrentTeam;
+		Team Team = GameManager.instance.UserObj.OUnit.Team(obj.GetComponent<TeamInfo>().TeamID);
 		Utils.ShowAllChild(obj.transform.GetChild(Position));
 		UnitIcon unitIcon = obj.transform.GetChild(Position).gameObject.GetComponentInChildren<UnitIcon>();
 		

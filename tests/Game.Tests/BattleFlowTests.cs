@@ -64,6 +64,37 @@ namespace Game.Tests
 			Assert.Equal(Navigation.GamePage.Quest, Navigation.instance.Current);
 		}
 
+		// A dungeon whose zeny range is a single value: the first wave's zeny drop falls as icons
+		// and counts.
+		[Fact]
+		public void ZenyDropOfADungeonWithANarrowRangeIsCounted()
+		{
+			string file = System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "dungeon.json");
+			string dungeons = System.IO.File.ReadAllText(file);
+			try
+			{
+				System.Text.Json.Nodes.JsonNode narrow = System.Text.Json.Nodes.JsonNode.Parse(dungeons);
+				narrow["2"]["money"]["max"] = 20;
+				System.IO.File.WriteAllText(file, narrow.ToJsonString());
+				GameRun.NewPlayerToHome("Tester");
+				int exceptions = EngineHost.ExceptionCount;
+				GameRun.EnterQuestBattle();
+				for (int turn = 0; turn < 5 && BattleManager.instance.WaveLabel.text == "1/2"; turn++)
+				{
+					GameRun.Run("send BattleManager/AttackButton Attack", "wait 1");
+					WaitForInput();
+				}
+				GameRun.Run("wait 3");
+				Assert.Equal("2/2", BattleManager.instance.WaveLabel.text);
+				Assert.Equal(30, BattleManager.instance.CurrentMoney);
+				Assert.Equal(exceptions, EngineHost.ExceptionCount);
+			}
+			finally
+			{
+				System.IO.File.WriteAllText(file, dungeons);
+			}
+		}
+
 		// Attacks, each played out, until the battle is lost (at most ten turns).
 		static void AttackUntilLost()
 		{

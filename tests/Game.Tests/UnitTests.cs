@@ -67,6 +67,9 @@ namespace Game.Tests
 			OpenUnitPage();
 
 			GameRun.Run("click " + Page + "/TeamManage", "wait 3", "click " + Page + "/TeamController/TeamEditorContainer/ButtonRight", "wait 2");
+			// The strip's first render keeps the shown team's thumbnails, Golem's and the hero's.
+			Assert.Contains("golem", UnitPanel.instance.TeamController.aUnitThumbnail.Keys);
+			Assert.Contains(GameManager.instance.UserObj.Character.CodeName, UnitPanel.instance.TeamController.aUnitThumbnail.Keys);
 			Assert.Equal(2, GameManager.instance.UserObj.ActiveTeamID);
 			Assert.Equal(Localization.Get("team") + " 2", UnitPanel.instance.TeamController.LabelTeam.text);
 			NoMarks(GameObject.Find(Page + "/TeamController/TeamGrid/2"));
