@@ -69,13 +69,8 @@ namespace Game.Tests
 		[Fact]
 		public void ZenyDropOfADungeonWithANarrowRangeIsCounted()
 		{
-			string file = System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "dungeon.json");
-			string dungeons = System.IO.File.ReadAllText(file);
-			try
+			ServerData.WithChangedTable("dungeon", dungeons => dungeons["2"]["money"]["max"] = 20, () =>
 			{
-				System.Text.Json.Nodes.JsonNode narrow = System.Text.Json.Nodes.JsonNode.Parse(dungeons);
-				narrow["2"]["money"]["max"] = 20;
-				System.IO.File.WriteAllText(file, narrow.ToJsonString());
 				GameRun.NewPlayerToHome("Tester");
 				int exceptions = EngineHost.ExceptionCount;
 				GameRun.EnterQuestBattle();
@@ -88,11 +83,7 @@ namespace Game.Tests
 				Assert.Equal("2/2", BattleManager.instance.WaveLabel.text);
 				Assert.Equal(30, BattleManager.instance.CurrentMoney);
 				Assert.Equal(exceptions, EngineHost.ExceptionCount);
-			}
-			finally
-			{
-				System.IO.File.WriteAllText(file, dungeons);
-			}
+			});
 		}
 
 		// Attacks, each played out, until the battle is lost (at most ten turns).

@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -132,6 +134,21 @@ namespace Game.Tests
 			Assert.Equal(gems + 5, GameManager.instance.UserObj.Money.Gem);
 			Assert.Equal(1, Copies("HomePanel(Clone)"));
 			Assert.False(HomePanel.instance.GiftButton.transform.GetChild(0).gameObject.activeSelf);
+		}
+
+		// A guest's notice bar keeps its sync warning past the first fill, and a notice with two
+		// images lists the text after the second once.
+		[Fact]
+		public void NoticeBarKeepsTheGuestsSyncWarningAndListsEachPieceOnce()
+		{
+			ServerData.WithChangedTable("server", server => server["notice"] = JsonNode.Parse(
+				"[{\"text\": \"A[img]https://example.com/a.png[/img]B[img]https://example.com/b.png[/img]C\"}]"), () =>
+			{
+				GameRun.NewPlayerToHome("Tester");
+				Transform text = GameObject.Find("HeaderFooterPanel/NoticeBar/TextContainer").transform;
+				Assert.Contains(text.Cast<Transform>(), child => child.name == "FacebookSyncWarning");
+				Assert.Equal(new[] { "A", "B", "C" }, text.GetComponentsInChildren<UILabel>().Select(label => label.text));
+			});
 		}
 
 		[Fact]

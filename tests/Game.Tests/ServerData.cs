@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.Json.Nodes;
 using GlobalEnum;
 using SimpleJSON;
 using UnityEngine;
@@ -13,6 +14,24 @@ namespace Game.Tests
 		public static JSONNode Table(string name)
 		{
 			return JSON.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", name + ".json")));
+		}
+
+		// Runs run with the stand-in's data file NAME.json changed by edit, and puts the file back.
+		public static void WithChangedTable(string name, Action<JsonNode> edit, Action run)
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, "data", name + ".json");
+			string original = File.ReadAllText(file);
+			try
+			{
+				JsonNode table = JsonNode.Parse(original);
+				edit(table);
+				File.WriteAllText(file, table.ToJsonString());
+				run();
+			}
+			finally
+			{
+				File.WriteAllText(file, original);
+			}
 		}
 
 		// A GameManager holding every table and the new player, as _initDB and InitLoad leave it.
